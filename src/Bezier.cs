@@ -1,0 +1,42 @@
+using UnityEngine;
+
+public static class Bezier
+{
+
+	//3 point bezier
+	public static Vector3 GetPoint(Vector3 p0, Vector3 p1, Vector3 p2, float t)
+	{
+		t = Mathf.Clamp01(t);
+		float oneMinusT = 1f - t;
+		// Quadratic Bernstein form, e.g. t = 0.5 gives 0.25*p0 + 0.5*p1 + 0.25*p2.
+		return oneMinusT * oneMinusT * p0 + 2f * oneMinusT * t * p1 + t * t * p2;
+	}
+
+	public static Vector3 GetFirstDerivative(Vector3 p0, Vector3 p1, Vector3 p2, float t)
+	{		
+		return 2f * (1f - t) * (p1 - p0) + 2f * t * (p2 - p1);
+	}
+
+	//4 point bezier
+	public static Vector3 GetPoint(Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3, float t)
+	{
+		t = Mathf.Clamp01(t);
+		float oneMinusT = 1f - t;
+		return
+			oneMinusT * oneMinusT * oneMinusT * p0 +
+				3f * oneMinusT * oneMinusT * t * p1 +
+				3f * oneMinusT * t * t * p2 +
+				t * t * t * p3;
+	}
+
+	public static Vector3 GetFirstDerivative(Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3, float t)
+	{
+		t = Mathf.Clamp01(t);
+		float oneMinusT = 1f - t;
+		// Tangent of the cubic curve, not a point; its length varies with t.
+		return
+			3f * oneMinusT * oneMinusT * (p1 - p0) +
+				6f * oneMinusT * t * (p2 - p1) +
+				3f * t * t * (p3 - p2);
+	}
+}

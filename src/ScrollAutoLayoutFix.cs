@@ -1,0 +1,85 @@
+using UniRx;
+using UniRx.Triggers;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ScrollAutoLayoutFix : MonoBehaviour
+{
+	public ScrollRect m_scrollRect;
+
+	public ScrollRect ScrollRect
+	{
+		get
+		{
+			return (!(m_scrollRect != null)) ? GetComponent<ScrollRect>() : m_scrollRect;
+		}
+	}
+
+	private void Start()
+	{
+		StartReactive();
+	}
+
+	protected virtual void StartReactive()
+	{
+		// Throttled to the end of the frame so many child changes in one frame trigger a single
+		// relayout.
+		ScrollRect.content.OnTransformChildrenChangedAsObservable().ThrottleFrame(1, FrameCountType.EndOfFrame).Subscribe(delegate
+		{
+			ReLayout();
+		})
+			.AddTo(this);
+	}
+
+	public void ReLayout()
+	{
+		ReLayout(ScrollRect);
+	}
+
+	/// <summary>
+	/// Forces an immediate layout pass on the scroll content rather than waiting for the layout
+	/// system.
+	/// </summary>
+	public static void ReLayout(ScrollRect scrollRect)
+	{
+		RectTransform content = scrollRect.content;
+		Transform parent = content.transform.parent;
+		// Content is temporarily moved beside the scroll rect and restored to its original parent
+		// at the end; the searches below find layout components still under the scroll rect, such
+		// as on the viewport.
+		content.transform.SetParent(scrollRect.transform.parent, worldPositionStays: false);
+		if (scrollRect.vertical)
+		{
+			VerticalLayoutGroup componentInChildren = scrollRect.GetComponentInChildren<VerticalLayoutGroup>();
+			ContentSizeFitter componentInChildren2 = scrollRect.GetComponentInChildren<ContentSizeFitter>();
+			if (componentInChildren != null)
+			{
+				// Child sizes are computed before the group positions them and before the scroll
+				// rect and size fitter use the result.
+				componentInChildren.CalculateLayoutInputVertical();
+				componentInChildren.SetLayoutVertical();
+			}
+			scrollRect.SetLayoutVertical();
+			if (componentInChildren2 != null)
+			{
+				componentInChildren2.SetLayoutVertical();
+			}
+		}
+		if (scrollRect.horizontal)
+		{
+			HorizontalLayoutGroup componentInChildren3 = scrollRect.GetComponentInChildren<HorizontalLayoutGroup>();
+			ContentSizeFitter componentInChildren4 = scrollRect.GetComponentInChildren<ContentSizeFitter>();
+			if (componentInChildren3 != null)
+			{
+				componentInChildren3.CalculateLayoutInputHorizontal();
+				componentInChildren3.SetLayoutHorizontal();
+			}
+			scrollRect.SetLayoutHorizontal();
+			if (componentInChildren4 != null)
+			{
+				componentInChildren4.SetLayoutHorizontal();
+			}
+		}
+		content.transform.SetParent(parent, worldPositionStays: false);
+	}
+}
