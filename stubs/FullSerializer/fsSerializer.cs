@@ -15,6 +15,8 @@ namespace FullSerializer
         const string TypeKey = "$type";
         static readonly Dictionary<Type, List<KeyValuePair<string, FieldInfo>>> s_members = new Dictionary<Type, List<KeyValuePair<string, FieldInfo>>>();
 
+        List<string> m_failures = new List<string>();
+
         sealed class Failure : Exception { public Failure(string message) : base(message) { } }
 
         public fsResult TrySerialize<T>(T instance, out fsData data) { return TrySerialize(typeof(T), instance, out data); }
@@ -29,14 +31,18 @@ namespace FullSerializer
         {
             object boxed = instance;
             var result = TryDeserialize(data, typeof(T), ref boxed);
-            if (result.Succeeded) instance = boxed == null ? default(T) : (T)boxed;
+            if (boxed is T || boxed == null) instance = boxed == null ? default(T) : (T)boxed;
             return result;
         }
 
+        /// <summary>A member that cannot be read keeps its value and the rest is still read; the result then
+        /// fails with the reasons, and the instance holds what was read.</summary>
         public fsResult TryDeserialize(fsData data, Type storageType, ref object instance)
         {
-            try { instance = Deserialize(data, storageType, instance); return fsResult.Success; }
-            catch (Exception e) { return fsResult.Fail(e.Message); }
+            m_failures = new List<string>();
+            try { instance = Deserialize(data, storageType, instance); }
+            catch (Exception e) { m_failures.Add(e.Message); }
+            return m_failures.Count == 0 ? fsResult.Success : fsResult.Fail(string.Join("; ", m_failures.ToArray()));
         }
 
         /// <summary>A new object of the type: through its parameterless constructor, else without one.</summary>
@@ -152,8 +158,9 @@ namespace FullSerializer
             foreach (var member in Members(type))
             {
                 fsData value;
-                if (fields.TryGetValue(member.Key, out value))
-                    member.Value.SetValue(result, Deserialize(value, member.Value.FieldType, member.Value.GetValue(result)));
+                if (!fields.TryGetValue(member.Key, out value)) continue;
+                try { member.Value.SetValue(result, Deserialize(value, member.Value.FieldType, member.Value.GetValue(result))); }
+                catch (Exception e) { m_failures.Add(type.Name + "." + member.Key + ": " + e.Message); }
             }
             return result;
         }
