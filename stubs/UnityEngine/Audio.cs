@@ -1,0 +1,66 @@
+// Stand-in for the game engine (UnityEngine, UnityEngine.Audio): audio as plain state; a source plays for its clip's length on engine time, nothing is heard. The engine is a host and is not rebuilt.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class AudioClip : Object
+    {
+        public float length { get; internal set; }
+    }
+
+    public class AudioSource : Behaviour
+    {
+        float _startTime = float.NegativeInfinity;
+        bool _playing;
+
+        public AudioClip clip { get; set; }
+        public float volume { get { return _volume; } set { _volume = Mathf.Clamp01(value); } }
+        float _volume = 1f;
+        public float pitch { get; set; } = 1f;
+        public bool loop { get; set; }
+        public bool playOnAwake { get; set; } = true;
+
+        public bool isPlaying
+        {
+            get
+            {
+                if (!_playing || clip == null) return false;
+                var now = Time.unscaledTime;
+                if (now < _startTime) return true;
+                if (loop) return true;
+                var speed = Mathf.Abs(pitch);
+                return speed > 0f && (now - _startTime) * speed < clip.length;
+            }
+        }
+
+        public void Play() { PlayDelayed(0f); }
+
+        public void PlayDelayed(float delay)
+        {
+            _playing = true;
+            _startTime = Time.unscaledTime + delay;
+        }
+
+        public void Stop() { _playing = false; }
+
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
+    }
+
+    public class AudioListener : Behaviour
+    {
+        public static float volume { get; set; } = 1f;
+    }
+}
+
+namespace UnityEngine.Audio
+{
+    // Exposed parameters are kept by name.
+    public class AudioMixer : Object
+    {
+        readonly Dictionary<string, float> _values = new Dictionary<string, float>();
+
+        public bool SetFloat(string name, float value) { _values[name] = value; return true; }
+        public bool GetFloat(string name, out float value) { return _values.TryGetValue(name, out value); }
+    }
+}

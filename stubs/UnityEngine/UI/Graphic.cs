@@ -1,0 +1,164 @@
+// Stand-in for the game engine (UnityEngine.UI): drawable widgets as plain state (no canvas rendering). The engine is a host and is not rebuilt.
+using System.Collections.Generic;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public enum CanvasUpdate { Prelayout, Layout, PostLayout, PreRender, LatePreRender }
+
+    public struct UIVertex
+    {
+        public Vector3 position;
+        public Color32 color;
+        public Vector2 uv0;
+    }
+
+    public class VertexHelper
+    {
+        readonly List<UIVertex> _vertices = new List<UIVertex>();
+        public int currentVertCount { get { return _vertices.Count; } }
+        public void Clear() { _vertices.Clear(); }
+    }
+
+    public abstract class Graphic : UIBehaviour
+    {
+        Color _color = Color.white;
+        Material _material;
+        CanvasRenderer _canvasRenderer;
+
+        public virtual Color color { get { return _color; } set { _color = value; } }
+        public bool raycastTarget { get; set; } = true;
+
+        public virtual Material material
+        {
+            get { return _material != null ? _material : defaultMaterial; }
+            set { _material = value; }
+        }
+
+        static Material s_defaultMaterial;
+        public virtual Material defaultMaterial
+        {
+            get { return s_defaultMaterial ?? (s_defaultMaterial = new Material(Shader.Find("UI/Default"))); }
+        }
+
+        public virtual Texture mainTexture { get { return null; } }
+
+        public RectTransform rectTransform { get { return transform as RectTransform; } }
+
+        public CanvasRenderer canvasRenderer
+        {
+            get
+            {
+                if (_canvasRenderer == null)
+                {
+                    _canvasRenderer = GetComponent<CanvasRenderer>();
+                    if (_canvasRenderer == null) _canvasRenderer = gameObject.AddComponent<CanvasRenderer>();
+                }
+                return _canvasRenderer;
+            }
+        }
+
+        // Fades end at once: no renderer animates them, the end state is what callers read.
+        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
+        {
+            canvasRenderer.SetAlpha(alpha);
+        }
+
+        public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
+        {
+            var c = canvasRenderer.GetColor();
+            canvasRenderer.SetColor(new Color(targetColor.r, targetColor.g, targetColor.b, useAlpha ? targetColor.a : c.a));
+        }
+
+        public virtual bool Raycast(Vector2 sp, Camera eventCamera) { return isActiveAndEnabled; }
+        public virtual void Rebuild(CanvasUpdate update) { }
+        protected virtual void UpdateMaterial() { }
+        protected virtual void UpdateGeometry() { }
+        protected virtual void OnFillVBO(List<UIVertex> vbo) { }
+        protected virtual void OnPopulateMesh(Mesh m) { }
+        protected virtual void OnPopulateMesh(VertexHelper vh) { vh.Clear(); }
+    }
+
+    public abstract class MaskableGraphic : Graphic
+    {
+    }
+
+    public class Image : MaskableGraphic
+    {
+        public enum Type { Simple, Sliced, Tiled, Filled }
+
+        public Sprite sprite { get; set; }
+        public Sprite overrideSprite { get { return _overrideSprite != null ? _overrideSprite : sprite; } set { _overrideSprite = value; } }
+        Sprite _overrideSprite;
+        public Type type { get; set; }
+        public float fillAmount { get { return _fillAmount; } set { _fillAmount = Mathf.Clamp01(value); } }
+        float _fillAmount = 1f;
+        public bool preserveAspect { get; set; }
+
+        public override Texture mainTexture { get { return overrideSprite != null ? overrideSprite.texture : null; } }
+
+        // Sizes the rect to the sprite's pixel size.
+        public void SetNativeSize()
+        {
+            var s = overrideSprite;
+            if (s == null || rectTransform == null) return;
+            rectTransform.sizeDelta = new Vector2(s.rect.width, s.rect.height);
+        }
+    }
+
+    public class RawImage : MaskableGraphic
+    {
+        public Texture texture { get; set; }
+        public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
+        public override Texture mainTexture { get { return texture; } }
+    }
+
+    public class Text : MaskableGraphic
+    {
+        string _text = "";
+        public virtual string text { get { return _text; } set { _text = value ?? ""; } }
+        public Font font { get; set; }
+        public int fontSize { get; set; } = 14;
+        public TextAnchor alignment { get; set; }
+        public HorizontalWrapMode horizontalOverflow { get; set; }
+        public float lineSpacing { get; set; } = 1f;
+
+        // Estimated from the character count at an average glyph width of half the font size.
+        public float preferredWidth
+        {
+            get
+            {
+                var widest = 0;
+                foreach (var line in _text.Split('\n')) widest = Mathf.Max(widest, line.Length);
+                return widest * fontSize * 0.5f;
+            }
+        }
+
+        public float preferredHeight
+        {
+            get
+            {
+                var width = rectTransform != null ? rectTransform.rect.width : 0f;
+                var wrap = width > 0f && horizontalOverflow == HorizontalWrapMode.Wrap;
+                var perLine = wrap ? Mathf.Max(1, (int)(width / (fontSize * 0.5f))) : 1;
+                var lines = 0;
+                foreach (var line in _text.Split('\n')) lines += !wrap || line.Length == 0 ? 1 : (line.Length + perLine - 1) / perLine;
+                return lines * fontSize * lineSpacing;
+            }
+        }
+    }
+}
+
+namespace UnityEngine
+{
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum HorizontalWrapMode { Wrap, Overflow }
+
+    public class CanvasRenderer : Component
+    {
+        Color _color = Color.white;
+        public void SetColor(Color color) { _color = color; }
+        public Color GetColor() { return _color; }
+        public void SetAlpha(float alpha) { _color.a = alpha; }
+    }
+}
