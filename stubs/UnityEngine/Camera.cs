@@ -14,6 +14,7 @@ namespace UnityEngine
         public float nearClipPlane = 0.3f;
         public float farClipPlane = 1000f;
         public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
+        public RenderTexture targetTexture;
 
         public static Camera main
         {

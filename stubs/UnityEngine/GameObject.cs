@@ -6,6 +6,7 @@ using System.Reflection;
 namespace UnityEngine
 {
     public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
+    public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
 
     public sealed class GameObject : Object
     {
@@ -219,6 +220,18 @@ namespace UnityEngine
             if (!activeInHierarchy) return;
             SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
             foreach (var ch in m_transform.m_children.ToArray()) ch.gameObject.BroadcastMessage(methodName, parameter, options);
+        }
+
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var go = new GameObject(type.ToString());
+            var mesh = new Mesh { name = type.ToString() };
+            go.AddComponent<MeshFilter>().sharedMesh = mesh;
+            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+            if (type == PrimitiveType.Sphere) go.AddComponent<SphereCollider>();
+            else if (type == PrimitiveType.Quad || type == PrimitiveType.Plane) go.AddComponent<MeshCollider>().sharedMesh = mesh;
+            else go.AddComponent<BoxCollider>();
+            return go;
         }
 
         // ---- find ----
