@@ -74,6 +74,7 @@ namespace UnityEngine
             behaviours.Clear(); coroutines.Clear(); invokes.Clear(); pendingDestroy.Clear();
             registeredResources.Clear();
             pendingLoads.Clear();
+            visible.Clear();
             fixedAccumulator = 0;
             Time.ResetClock();
             Input.ResetState();
@@ -108,6 +109,7 @@ namespace UnityEngine
             RunInvokes();
             ResumeCoroutines(Coroutine.Wait.Frame);
             ForEachRunning(b => CallMessage(b, "LateUpdate"));
+            Render();
             RunLoads();
             ResumeCoroutines(Coroutine.Wait.EndOfFrame);
             RunDestroys();
@@ -197,6 +199,59 @@ namespace UnityEngine
             if (b == null || !b.enabledState) return;
             b.enabledState = false;
             CallMessage(b, "OnDisable");
+        }
+
+        /// <summary>Sends an engine message to the running scripts of an active object (and of its active children).</summary>
+        internal static void SendToObject(GameObject go, string message)
+        {
+            if (go.isAsset || !go.activeInHierarchy) return;
+            foreach (var c in go.components.ToArray())
+            {
+                var b = c as MonoBehaviour;
+                if (b != null && b.enabledState && !b.destroyed) CallMessage(b, message);
+            }
+        }
+        internal static void SendToTree(GameObject go, string message)
+        {
+            SendToObject(go, message);
+            foreach (var ch in go.transform.m_children.ToArray()) SendToTree(ch.gameObject, message);
+        }
+
+        // The render step: no pixels, but camera scripts get OnPreCull/OnPostRender, and renderers' scripts learn
+        // when their bounds enter or leave every camera's view (OnBecameVisible/OnBecameInvisible).
+        static readonly HashSet<Renderer> visible = new HashSet<Renderer>();
+        static void Render()
+        {
+            var cams = Object.FindObjectsOfType<Camera>();
+            foreach (var cam in cams) SendToObject(cam.gameObject, "OnPreCull");
+            foreach (var b in behaviours.ToArray())
+            {
+                if (!Running(b)) continue;
+                Type t = b.GetType();
+                if (FindMethod(t, "OnBecameVisible", 0) == null && FindMethod(t, "OnBecameInvisible", 0) == null) continue;
+                var r = b.GetComponent<Renderer>();
+                if (r == null) continue;
+                bool now = r.enabled && InView(r.bounds, cams), was = visible.Contains(r);
+                if (now == was) continue;
+                if (now) visible.Add(r); else visible.Remove(r);
+                SendToObject(b.gameObject, now ? "OnBecameVisible" : "OnBecameInvisible");
+            }
+            visible.RemoveWhere(r => r.destroyed);
+            foreach (var cam in cams) if (!cam.destroyed) SendToObject(cam.gameObject, "OnPostRender");
+        }
+        static bool InView(Bounds b, Camera[] cams)
+        {
+            foreach (var cam in cams)
+            {
+                if (cam.destroyed) continue;
+                for (int i = 0; i < 9; i++)
+                {
+                    Vector3 p = i == 8 ? b.center : b.center + Vector3.Scale(b.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
+                    Vector3 v = cam.WorldToViewportPoint(p);
+                    if (v.z > cam.nearClipPlane && v.z < cam.farClipPlane && v.x >= 0 && v.x <= 1 && v.y >= 0 && v.y <= 1) return true;
+                }
+            }
+            return false;
         }
 
         // ---- messages by name (private methods of the script and its bases) ----

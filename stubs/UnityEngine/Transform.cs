@@ -125,6 +125,7 @@ namespace UnityEngine
             if (p == m_parent) return;
             for (var a = p; a != null; a = a.m_parent) if (a == this) return;
             bool wasActive = gameObject.activeInHierarchy;
+            Transform oldParent = m_parent;
             Vector3 wp = position, ws = lossyScale; Quaternion wr = rotation;
             SetParentRaw(p);
             if (worldPositionStays)
@@ -134,9 +135,10 @@ namespace UnityEngine
                 localScale = new Vector3(ps.x != 0 ? ws.x / ps.x : ws.x, ps.y != 0 ? ws.y / ps.y : ws.y, ps.z != 0 ? ws.z / ps.z : ws.z);
             }
             Changed();
-            EngineHost.CallMessage(this, "OnTransformParentChanged");
-            foreach (var c in gameObject.components.ToArray())
-                if (c is MonoBehaviour && !c.destroyed) EngineHost.CallMessage(c, "OnTransformParentChanged");
+            EngineHost.SendToTree(gameObject, "OnTransformParentChanged");
+            if (this is RectTransform) EngineHost.SendToTree(gameObject, "OnRectTransformDimensionsChange");
+            if (oldParent != null) EngineHost.SendToObject(oldParent.gameObject, "OnTransformChildrenChanged");
+            if (p != null) EngineHost.SendToObject(p.gameObject, "OnTransformChildrenChanged");
             bool isActive = gameObject.activeInHierarchy;
             if (gameObject.isAsset || wasActive == isActive) return;
             if (isActive) EngineHost.ActivateTree(gameObject);
@@ -168,6 +170,7 @@ namespace UnityEngine
             var l = m_parent.m_children;
             l.Remove(this);
             l.Insert(Math.Max(0, Math.Min(index, l.Count)), this);
+            EngineHost.SendToObject(m_parent.gameObject, "OnTransformChildrenChanged");
         }
         public void SetAsFirstSibling() { SetSiblingIndex(0); }
         public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
@@ -214,10 +217,15 @@ namespace UnityEngine
                 return pr.position + Vector2.Scale(a, pr.size);
             }
         }
-        public Vector2 anchorMin { get { return m_anchorMin; } set { Vector2 ap = anchoredPosition; m_anchorMin = value; anchoredPosition = ap; } }
-        public Vector2 anchorMax { get { return m_anchorMax; } set { Vector2 ap = anchoredPosition; m_anchorMax = value; anchoredPosition = ap; } }
-        public Vector2 pivot { get { return m_pivot; } set { m_pivot = value; } }
-        public Vector2 sizeDelta { get { return m_sizeDelta; } set { m_sizeDelta = value; } }
+        public Vector2 anchorMin { get { return m_anchorMin; } set { Vector2 ap = anchoredPosition; Rect r = rect; m_anchorMin = value; anchoredPosition = ap; Resized(r); } }
+        public Vector2 anchorMax { get { return m_anchorMax; } set { Vector2 ap = anchoredPosition; Rect r = rect; m_anchorMax = value; anchoredPosition = ap; Resized(r); } }
+        public Vector2 pivot { get { return m_pivot; } set { Rect r = rect; m_pivot = value; Resized(r); } }
+        public Vector2 sizeDelta { get { return m_sizeDelta; } set { Rect r = rect; m_sizeDelta = value; Resized(r); } }
+        // The engine tells the object and its children when a rect changes size.
+        void Resized(Rect before)
+        {
+            if (rect != before && gameObject != null) EngineHost.SendToTree(gameObject, "OnRectTransformDimensionsChange");
+        }
         public Vector2 anchoredPosition
         {
             get { return (Vector2)m_localPosition - AnchorReference; }
@@ -242,7 +250,7 @@ namespace UnityEngine
             set
             {
                 Vector2 d = value - offsetMin;
-                m_sizeDelta -= d;
+                sizeDelta = m_sizeDelta - d;
                 anchoredPosition += Vector2.Scale(d, Vector2.one - m_pivot);
             }
         }
@@ -252,7 +260,7 @@ namespace UnityEngine
             set
             {
                 Vector2 d = value - offsetMax;
-                m_sizeDelta += d;
+                sizeDelta = m_sizeDelta + d;
                 anchoredPosition += Vector2.Scale(d, m_pivot);
             }
         }
@@ -261,7 +269,7 @@ namespace UnityEngine
             int i = (int)axis;
             Vector2 sd = m_sizeDelta;
             sd[i] = size - ParentRect.size[i] * (m_anchorMax[i] - m_anchorMin[i]);
-            m_sizeDelta = sd;
+            sizeDelta = sd;
         }
         public void GetLocalCorners(Vector3[] corners)
         {
