@@ -238,6 +238,10 @@ namespace UnityEngine
 
     public class Font : Object { }
 
+    public class TextMesh : Component { }
+
+    public class ParticleSystem : Component { }
+
     public static class RenderSettings
     {
         public static Material skybox { get; set; }

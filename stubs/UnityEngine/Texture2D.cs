@@ -70,7 +70,7 @@ namespace UnityEngine
         // Replaces size and pixels with the decoded image; false (texture unchanged) when the data is no PNG.
         public bool LoadImage(byte[] data)
         {
-            int w, h;
+            int w = 0, h = 0;
             var pixels = data == null ? null : Png.Decode(data, out w, out h);
             if (pixels == null) return false;
             width = w;
