@@ -41,6 +41,7 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = 2000;
 
+        Material() { }
         public Material(Shader shader) { this.shader = shader; }
 
         public Material(Material source)
@@ -93,6 +94,8 @@ namespace UnityEngine
     {
         public static RenderTexture active { get; set; }
 
+        RenderTexture() { }
+
         public RenderTexture(int width, int height, int depth)
         {
             this.width = width;
@@ -102,6 +105,13 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
+        // A blank placeholder: the whole of a one-pixel white texture.
+        internal Sprite()
+        {
+            texture = new Texture2D();
+            rect = new Rect(0f, 0f, 1f, 1f);
+        }
+
         public Texture2D texture { get; internal set; }
         public Rect rect { get; internal set; }
     }
@@ -134,30 +144,30 @@ namespace UnityEngine
 
     public class MeshFilter : Component
     {
-        Mesh _mesh;
+        [SerializeField] Mesh m_Mesh;
         bool _meshIsInstance;
 
-        public Mesh sharedMesh { get { return _mesh; } set { _mesh = value; _meshIsInstance = false; } }
+        public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; _meshIsInstance = false; } }
 
         // The first read makes the filter's own copy of the shared mesh.
         public Mesh mesh
         {
             get
             {
-                if (_mesh != null && !_meshIsInstance)
+                if (m_Mesh != null && !_meshIsInstance)
                 {
-                    _mesh = Instantiate(_mesh);
+                    m_Mesh = Instantiate(m_Mesh);
                     _meshIsInstance = true;
                 }
-                return _mesh;
+                return m_Mesh;
             }
-            set { _mesh = value; _meshIsInstance = true; }
+            set { m_Mesh = value; _meshIsInstance = true; }
         }
     }
 
     public class Renderer : Component
     {
-        Material[] _materials = new Material[0];
+        [SerializeField] Material[] m_Materials = new Material[0];
         bool _enabled = true;
 
         public bool enabled { get { return _enabled; } set { _enabled = value; } }
@@ -166,36 +176,36 @@ namespace UnityEngine
 
         public Material sharedMaterial
         {
-            get { return _materials.Length > 0 ? _materials[0] : null; }
+            get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
             set
             {
-                if (_materials.Length == 0) _materials = new Material[1];
-                else _materials = (Material[])_materials.Clone();
-                _materials[0] = value;
+                if (m_Materials.Length == 0) m_Materials = new Material[1];
+                else m_Materials = (Material[])m_Materials.Clone();
+                m_Materials[0] = value;
             }
         }
 
         public Material[] sharedMaterials
         {
-            get { return (Material[])_materials.Clone(); }
-            set { _materials = value == null ? new Material[0] : (Material[])value.Clone(); }
+            get { return (Material[])m_Materials.Clone(); }
+            set { m_Materials = value == null ? new Material[0] : (Material[])value.Clone(); }
         }
 
         Material Instance(int i)
         {
-            var m = _materials[i];
+            var m = m_Materials[i];
             if (m == null || m.owner == this) return m;
             var copy = new Material(m) { name = m.name + " (Instance)" };
             copy.owner = this;
-            _materials = (Material[])_materials.Clone();
-            _materials[i] = copy;
+            m_Materials = (Material[])m_Materials.Clone();
+            m_Materials[i] = copy;
             return copy;
         }
 
         // Reading material(s) gives this renderer its own copies, as the engine does.
         public Material material
         {
-            get { return _materials.Length > 0 ? Instance(0) : null; }
+            get { return m_Materials.Length > 0 ? Instance(0) : null; }
             set { sharedMaterial = value; if (value != null) value.owner = this; }
         }
 
@@ -203,13 +213,13 @@ namespace UnityEngine
         {
             get
             {
-                for (var i = 0; i < _materials.Length; i++) Instance(i);
-                return (Material[])_materials.Clone();
+                for (var i = 0; i < m_Materials.Length; i++) Instance(i);
+                return (Material[])m_Materials.Clone();
             }
             set
             {
                 sharedMaterials = value;
-                foreach (var m in _materials) if (m != null) m.owner = this;
+                foreach (var m in m_Materials) if (m != null) m.owner = this;
             }
         }
 

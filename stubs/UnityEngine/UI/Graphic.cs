@@ -22,17 +22,17 @@ namespace UnityEngine.UI
 
     public abstract class Graphic : UIBehaviour
     {
-        Color _color = Color.white;
-        Material _material;
+        [SerializeField] Color m_Color = Color.white;
+        [SerializeField] Material m_Material;
         CanvasRenderer _canvasRenderer;
 
-        public virtual Color color { get { return _color; } set { _color = value; } }
+        public virtual Color color { get { return m_Color; } set { m_Color = value; } }
         public bool raycastTarget { get; set; } = true;
 
         public virtual Material material
         {
-            get { return _material != null ? _material : defaultMaterial; }
-            set { _material = value; }
+            get { return m_Material != null ? m_Material : defaultMaterial; }
+            set { m_Material = value; }
         }
 
         static Material s_defaultMaterial;
@@ -87,7 +87,8 @@ namespace UnityEngine.UI
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
 
-        public Sprite sprite { get; set; }
+        [SerializeField] Sprite m_Sprite;
+        public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
         public Sprite overrideSprite { get { return _overrideSprite != null ? _overrideSprite : sprite; } set { _overrideSprite = value; } }
         Sprite _overrideSprite;
         public Type type { get; set; }
@@ -115,8 +116,8 @@ namespace UnityEngine.UI
 
     public class Text : MaskableGraphic
     {
-        string _text = "";
-        public virtual string text { get { return _text; } set { _text = value ?? ""; } }
+        [SerializeField] string m_Text = "";
+        public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
         public Font font { get; set; }
         public int fontSize { get; set; } = 14;
         public TextAnchor alignment { get; set; }
@@ -129,7 +130,7 @@ namespace UnityEngine.UI
             get
             {
                 var widest = 0;
-                foreach (var line in _text.Split('\n')) widest = Mathf.Max(widest, line.Length);
+                foreach (var line in m_Text.Split('\n')) widest = Mathf.Max(widest, line.Length);
                 return widest * fontSize * 0.5f;
             }
         }
@@ -142,7 +143,7 @@ namespace UnityEngine.UI
                 var wrap = width > 0f && horizontalOverflow == HorizontalWrapMode.Wrap;
                 var perLine = wrap ? Mathf.Max(1, (int)(width / (fontSize * 0.5f))) : 1;
                 var lines = 0;
-                foreach (var line in _text.Split('\n')) lines += !wrap || line.Length == 0 ? 1 : (line.Length + perLine - 1) / perLine;
+                foreach (var line in m_Text.Split('\n')) lines += !wrap || line.Length == 0 ? 1 : (line.Length + perLine - 1) / perLine;
                 return lines * fontSize * lineSpacing;
             }
         }

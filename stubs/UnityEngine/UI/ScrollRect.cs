@@ -9,9 +9,14 @@ namespace UnityEngine.UI
         [System.Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2> { }
 
-        public RectTransform content { get; set; }
-        public bool horizontal { get; set; } = true;
-        public bool vertical { get; set; } = true;
+        // Serialized under the engine's field names, so placeholder prefabs can set them.
+        [SerializeField] RectTransform m_Content;
+        [SerializeField] bool m_Horizontal = true;
+        [SerializeField] bool m_Vertical = true;
+
+        public RectTransform content { get { return m_Content; } set { m_Content = value; } }
+        public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
+        public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
         public float decelerationRate { get; set; } = 0.135f;
         public Vector2 velocity { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();

@@ -35,7 +35,8 @@ namespace UnityEngine.UI
             fadeDuration = 0.1f,
         };
 
-        public Graphic targetGraphic { get; set; }
+        [SerializeField] Graphic m_TargetGraphic;
+        public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
         public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
         public Animator animator { get { return GetComponent<Animator>(); } }
 
