@@ -49,6 +49,7 @@ namespace UnityEngine
 
     public class AudioListener : Behaviour
     {
+        static AudioListener() { EngineHost.Resetting += () => volume = 1f; }
         public static float volume { get; set; } = 1f;
     }
 }

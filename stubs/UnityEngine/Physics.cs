@@ -173,7 +173,9 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        static readonly Vector3 DefaultGravity = new Vector3(0f, -9.81f, 0f);
+        static Physics() { EngineHost.Resetting += () => gravity = DefaultGravity; }
+        public static Vector3 gravity { get; set; } = DefaultGravity;
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Raycast(ray, out hitInfo, float.PositiveInfinity); }
 

@@ -254,6 +254,7 @@ namespace UnityEngine
 
     public static class RenderSettings
     {
+        static RenderSettings() { EngineHost.Resetting += () => skybox = null; }
         public static Material skybox { get; set; }
     }
 
@@ -275,6 +276,7 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
+        static QualitySettings() { EngineHost.Resetting += () => masterTextureLimit = 0; }
         public static int masterTextureLimit { get; set; }
     }
 
