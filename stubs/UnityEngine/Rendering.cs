@@ -41,7 +41,6 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = 2000;
 
-        Material() { }
         public Material(Shader shader) { this.shader = shader; }
 
         public Material(Material source)
@@ -94,8 +93,6 @@ namespace UnityEngine
     {
         public static RenderTexture active { get; set; }
 
-        RenderTexture() { }
-
         public RenderTexture(int width, int height, int depth)
         {
             this.width = width;
@@ -105,13 +102,6 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        // A blank placeholder: the whole of a one-pixel white texture.
-        internal Sprite()
-        {
-            texture = new Texture2D();
-            rect = new Rect(0f, 0f, 1f, 1f);
-        }
-
         public Texture2D texture { get; internal set; }
         public Rect rect { get; internal set; }
     }

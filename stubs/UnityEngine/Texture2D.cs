@@ -12,9 +12,6 @@ namespace UnityEngine
 
         public TextureFormat format { get; private set; }
 
-        // A blank placeholder asset: one white pixel.
-        internal Texture2D() : this(1, 1) { _pixels[0] = new Color32(255, 255, 255, 255); }
-
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height, format, mipmap, false) { }
 
