@@ -69,6 +69,11 @@ namespace UnityEngine
         }
     }
 
+    public class ConstantForce : Behaviour
+    {
+        public Vector3 force { get; set; }
+    }
+
     public abstract class Collider : Component
     {
         public bool enabled { get; set; } = true;

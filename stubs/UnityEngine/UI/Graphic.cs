@@ -112,6 +112,13 @@ namespace UnityEngine.UI
         public Texture texture { get; set; }
         public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
         public override Texture mainTexture { get { return texture; } }
+
+        // Sizes the rect to the texture's pixel size.
+        public void SetNativeSize()
+        {
+            if (texture == null || rectTransform == null) return;
+            rectTransform.sizeDelta = new Vector2(texture.width, texture.height);
+        }
     }
 
     public class Text : MaskableGraphic
