@@ -18,7 +18,7 @@ namespace UniRx
     [Serializable]
     public class ReactiveProperty<T> : IReactiveProperty<T>, IDisposable
     {
-        //SERIALIZEFIELD
+        [UnityEngine.SerializeField]
         T value;
         [NonSerialized] Subject<T> subject;
         [NonSerialized] bool disposed;
@@ -65,6 +65,9 @@ namespace UniRx
     [Serializable] public class IntReactiveProperty : ReactiveProperty<int> { public IntReactiveProperty() { } public IntReactiveProperty(int initialValue) : base(initialValue) { } }
     [Serializable] public class FloatReactiveProperty : ReactiveProperty<float> { public FloatReactiveProperty() { } public FloatReactiveProperty(float initialValue) : base(initialValue) { } }
     [Serializable] public class StringReactiveProperty : ReactiveProperty<string> { public StringReactiveProperty() { } public StringReactiveProperty(string initialValue) : base(initialValue) { } }
+    [Serializable] public class Vector2ReactiveProperty : ReactiveProperty<UnityEngine.Vector2> { public Vector2ReactiveProperty() { } public Vector2ReactiveProperty(UnityEngine.Vector2 initialValue) : base(initialValue) { } }
+    [Serializable] public class Vector3ReactiveProperty : ReactiveProperty<UnityEngine.Vector3> { public Vector3ReactiveProperty() { } public Vector3ReactiveProperty(UnityEngine.Vector3 initialValue) : base(initialValue) { } }
+    [Serializable] public class QuaternionReactiveProperty : ReactiveProperty<UnityEngine.Quaternion> { public QuaternionReactiveProperty() { } public QuaternionReactiveProperty(UnityEngine.Quaternion initialValue) : base(initialValue) { } }
 
     // Follows its source from creation on; subscribers get the latest value (if any) and then distinct changes.
     public class ReadOnlyReactiveProperty<T> : IReadOnlyReactiveProperty<T>, IDisposable
