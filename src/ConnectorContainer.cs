@@ -196,7 +196,7 @@ public class ConnectorContainer : MonoBehaviour {
 							Tex = selected ? typeSprite.textureActive : typeSprite.textureDefault;
 						}
 						var alpha = selected ? alphaStates[0] : alphaStates[1];
-						return new gt<Texture, float>(Tex, alpha);
+						return new { texture = Tex, alpha = alpha };
 					}
 				)
 				.DistinctUntilChanged()

@@ -112,8 +112,8 @@ public class DroidAssembly : MonoBehaviour
             .CombineLatest(
                 touch.MouseActive
                     .Where(x => isBuilding.Value)
-                    .Select(x => new ej<float, float, float, float>(
-                            (touch.MouseActive.Value && isBuilding.Value) ? 1f : 0f, power.Value, Time.time, FORCE_DURATION)),
+                    .Select(x => new { to = (touch.MouseActive.Value && isBuilding.Value) ? 1f : 0f,
+                            from = power.Value, startTime = Time.time, duration = FORCE_DURATION }),
                 (update, interpolation) => interpolation)
             .Select(x =>
             {

@@ -790,7 +790,7 @@ public class PaintingColorPicker : MonoBehaviour
             .DistinctUntilChanged()
             .Select(x => x ? 0.0f : 1.0f)
             .CombineLatest(m_forceController.FakeForceActive.CombineLatest(ForceDestroyAnimating, (l, r) => l || r).Throttle(TimeSpan.FromSeconds(0.1)), 
-                (l, r) => new ez<float, int>(l, r ? 1 : 0))
+                (l, r) => new { tween = l, fake = r ? 1 : 0 })
             .Subscribe(x =>
             {
                 m_schemeDeleteTweeners.ForEach(y => y.globalAmount = x.tween);
