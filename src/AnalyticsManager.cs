@@ -416,7 +416,7 @@ public class AnalyticsManager
 		case "Photos":
 		case "Publish":
 		case "Videos":
-		case "Photobooth":
+		case "PhotoBooth":
 		{
 			eventName = eventName.ToLower();
 			break;

@@ -302,7 +302,7 @@ public class BlueprintPicker : MonoBehaviour
 
                 // Relayout must run before assigning prefabs, so the item order matches the new
                 // children.
-                m_list.ScrollRect.ReLayout();
+                ScrollAutoLayoutFix.ReLayout(m_list.ScrollRect);
 
                 m_list.GetComponentsInChildren<BlueprintItem>()
                     .Where(x => x != null && x.gameObject != null && x.gameObject.activeSelf)
@@ -410,7 +410,7 @@ public class BlueprintPicker : MonoBehaviour
         {
             // Stored in model root space, so the hint follows the connector as the model moves;
             // recomputed only when the hint turns on.
-            return _selectedRelativeCenterPosition ?? (_selectedRelativeCenterPosition = Observable.Merge(Observable.Return((Transform)null), ShouldShowHint.DistinctUntilChanged().Where(x => x).Select(_ => SelectedDetachedConnector.Value)).Select(connector => connector == null ? (Vector3?)null : m_selection.modelRoot.transform.InverseTransformPoint(ModelRecenter.FindCenter(connector, bounds_mode: ModelRecenter.CenterMode.SphericalBounds))).ToReadOnlyReactiveProperty());
+            return _selectedRelativeCenterPosition ?? (_selectedRelativeCenterPosition = Observable.Merge(Observable.Return((Transform)null), ShouldShowHint.DistinctUntilChanged().Where(x => x).Select(_ => SelectedDetachedConnector.Value)).Select(connector => connector == null ? (Vector3?)null : m_selection.modelRoot.transform.InverseTransformPoint(ModelRecenter.FindCenter(connector, centerMode: ModelRecenter.CenterMode.SphericalBounds))).ToReadOnlyReactiveProperty());
         }
     }
 

@@ -279,7 +279,7 @@ public class ForceController: MonoBehaviour
 							physics.rootSegment.OnContainerDetached.Where(x => physics.rootSegment.SelectedConnector.Value == x.transform).Select(x => x.transform)
 						)
 					: Observable.Return((Transform)null)
-					).Select(x => x != null && !ModelSegment.IsAttached(x) && ModelSegment.GetConnectorType(x) != ConnectorType.Core ? x : null).ThrottleFrame(1)
+					).Select(x => x != null && !ModelSegment.IsAttached(x) && ModelSegment.GetConnectorType(x) != ModelSegmentType.Core ? x : null).ThrottleFrame(1)
 				.ToReadOnlyReactiveProperty());
 		}
 	}

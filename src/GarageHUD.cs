@@ -141,7 +141,7 @@ public class GarageHUD : MonoBehaviour
 
 	public void BackClicked()
 	{
-		GameStateManager.instance.loadSceneDelayed (Scene.HANGAR, GameStateManager.LoadingScreenMode.ExcludeFromTransition, reverseTransitionAnimation: true);
+		GameStateManager.instance.loadSceneDelayed (Scene.HANGAR, GameStateManager.LoadingScreenMode.ExcludeFromTransition);
 	}
 
 	public void DeleteClicked()
@@ -156,7 +156,7 @@ public class GarageHUD : MonoBehaviour
 		GameStateManager.instance.specificationsManager.currentShip = GameStateManager.instance.specificationsManager.userModelSpecifications[scrollIndex];
 
 
-		GameStateManager.instance.loadScene (Scene.HANGAR, GameStateManager.LoadingScreenMode.ExcludeFromTransition, reverseTransitionAnimation: true);
+		GameStateManager.instance.loadScene (Scene.HANGAR, GameStateManager.LoadingScreenMode.ExcludeFromTransition);
 	}
 
 	public void AddClicked()
@@ -166,7 +166,7 @@ public class GarageHUD : MonoBehaviour
 				Tuple.Create(AnalyticsManager.PARAM_NUMBER_OF_SHIPS, (GameStateManager.instance.specificationsManager.userModelSpecifications.Count + 1).ToString())
 			}
 			.ToDictionary (k => k.Item1, v => v.Item2));
-		GameStateManager.instance.loadSceneDelayed (Scene.BUILDER, GameStateManager.LoadingScreenMode.ExcludeFromTransition, reverseTransitionAnimation: true);
+		GameStateManager.instance.loadSceneDelayed (Scene.BUILDER, GameStateManager.LoadingScreenMode.ExcludeFromTransition);
 	}
 
 	public void LeftClicked()
@@ -193,7 +193,7 @@ public class GarageHUD : MonoBehaviour
 		Observable.Return (true)
 			.DelayFrame (1, FrameCountType.EndOfFrame)
 			.Subscribe (x => {
-				_snapScrollList.Snap (shipIndex < 0 ? 0 : shipIndex, immediateUpdate: true);
+				_snapScrollList.Snap (shipIndex < 0 ? 0 : shipIndex, immediate: true);
 			})
 			.AddTo (this);
 

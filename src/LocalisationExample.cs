@@ -9,7 +9,7 @@ public class LocalisationExample : MonoBehaviour
 	{
 		Debug.Log(ScriptLocalization.Get("INTRO/INTRO1"));
 
-		List<string> langs = LocalizationManager.GetAllLanguages ();
+		List<string> langs = I2.Loc.LocalizationManager.GetAllLanguages ();
 		foreach (string l in langs) {
 						print (l);
 				}
@@ -44,12 +44,12 @@ public class LocalisationExample : MonoBehaviour
 
 	private void setLanguage(string lang)
 	{
-		print ("set lang " + lang + " " + LocalizationManager.HasLanguage(lang, true, true));
+		print ("set lang " + lang + " " + I2.Loc.LocalizationManager.HasLanguage(lang, true, true));
 				// The language changes only if the manager knows it; otherwise the current
 				// language stays.
-				if (LocalizationManager.HasLanguage (lang, true, true))
+				if (I2.Loc.LocalizationManager.HasLanguage (lang, true, true))
 				{
-						LocalizationManager.CurrentLanguage = lang;
+						I2.Loc.LocalizationManager.CurrentLanguage = lang;
 				}
 
 	}

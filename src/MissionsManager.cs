@@ -423,7 +423,7 @@ public class MissionsManager
 			foreach (Mission mission in allMissions) {
 				if (mission.missionType == Mission.MissionTypes.CharactersWithShip_FixShip 
 					|| mission.missionType == Mission.MissionTypes.Replica
-					|| mission.missionType == Mission.MissionTypes.CharactersWithShip) {
+					|| mission.missionType == Mission.MissionTypes.CharactersWithShip_CustomizeShip) {
 					selectedMissions.Insert(0, mission);
 					return true;
 				}

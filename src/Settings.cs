@@ -226,7 +226,7 @@ public class Settings : MonoBehaviour
 	public void completeAllMissions()
 	{
 		MissionsManager.Instance.allMissions().ForEach (x => {
-			MissionsManager.Instance.completedMission(x);
+			MissionsManager.Instance.completedMission(x, null);
 			MissionsManager.Instance.giveRewardForMission(x);
 			MissionsManager.Instance.unlockMission(x);
 			CharactersManager.Instance.unlockCharacter(x.legoCharacter);

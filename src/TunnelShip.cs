@@ -262,7 +262,7 @@ public class TunnelShip : MonoBehaviour
             .Select(x=>x.gameObject.AddComponent<BoxCollider>())
             .ToArray();
         
-        ModelRecenter.ReCenter(me, ModelRecenter.CENTER_MODE.Minimum, recurse:false);
+        ModelRecenter.ReCenter(me, ModelRecenter.CENTER_MODE.Minimum, autoRotate:false);
         
         var delta = me.localPosition;
         // Only part of the recentering offset is kept: 75% on x and y and 25% on z.
@@ -287,7 +287,7 @@ public class TunnelShip : MonoBehaviour
         if (objectHit!=null && !objectHit.isDestroyed)
         {
             TunnelHighScoreModel.currentModel.amountOfCrashes++;
-            if (objectHit.type == TunnelObstacle.ObstacleType.Trash)
+            if (objectHit.type == TunnelObstacle.Type.Manouver)
             {
                 TunnelHighScoreModel.currentModel.obstaclesPassed--;
             }

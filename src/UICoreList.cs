@@ -198,7 +198,7 @@ public class UICoreList : MonoBehaviour
         }).AddTo(this);
 
 
-        GetComponentInChildren<ScrollRect>().ReLayout();
+        ScrollAutoLayoutFix.ReLayout(GetComponentInChildren<ScrollRect>());
 
         // Snapping waits one frame so the layout built above has been applied first.
         Observable.Return(Unit.Default).DelayFrame(1).Subscribe(x =>
@@ -229,7 +229,7 @@ public class UICoreList : MonoBehaviour
             }).GroupBy(x => x.baseName).Select(x => x.Where(y => y.prefab == missionPrefab).Concat(x.Where(y => y.hasConnectors)).Concat(x).FirstOrDefault()).Select(x => x.prefab);
 
 
-            coresAll = coresUnique;
+            coresAll = coresUnique.ToList();
         }
 
         return coresAll.ToList();
