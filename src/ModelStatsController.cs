@@ -68,8 +68,8 @@ public class ModelStatsController : MonoBehaviour {
 			PowerBar = PowerBar.InstantiateBar(
 				barPieces : NumberOfPieces,
 				barText : LabelText ?? string.Empty,
-				lockThreshold : DisplayMode == PowerBar.DisplayMode.Threshold ?
-					(int?)Threshold :
+				lockThreshold : DisplayMode == PowerBar.DisplayMode.ThresholdDisplay ?
+					(float?)(Threshold / MaxValue) :
 					null,
 				parentTransform : barObject,
 				powerBarDisplayMode : DisplayMode,
