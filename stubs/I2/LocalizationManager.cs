@@ -14,6 +14,16 @@ namespace I2.Loc
         static string currentLanguage = string.Empty;
         static string currentLanguageCode = string.Empty;
 
+        /// <summary>An engine reset is a fresh start of the game: no sources loaded, no language chosen yet.</summary>
+        static LocalizationManager()
+        {
+            EngineHost.Resetting += () =>
+            {
+                Sources.Clear();
+                currentLanguage = currentLanguageCode = string.Empty;
+            };
+        }
+
         /// <summary>
         /// Makes sure the game's language source exists: its data would be the "I2Languages" resource,
         /// imported from a CSV text asset when one is provided; terms also arrive later through Import_CSV.
