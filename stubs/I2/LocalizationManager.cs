@@ -1,6 +1,7 @@
 // Stand-in for the I2 Localization plug-in: the static manager (sources, current language, term lookup) and ScriptLocalization.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 
 namespace I2.Loc
@@ -25,18 +26,19 @@ namespace I2.Loc
         }
 
         /// <summary>
-        /// Makes sure the game's language source exists: its data would be the "I2Languages" resource,
-        /// imported from a CSV text asset when one is provided; terms also arrive later through Import_CSV.
+        /// Makes sure the game's language source exists. Its shipped terms (the plug-in's "I2Languages"
+        /// resource) are read from assets/Resources/I2Languages.csv when that file is there; more terms
+        /// arrive later through Import_CSV.
         /// </summary>
         public static void UpdateSources()
         {
             if (Sources.Count > 0) return;
             var source = new LanguageSource();
             Sources.Add(source);
-            var asset = Resources.Load<TextAsset>("I2Languages");
-            if (asset != null && !string.IsNullOrEmpty(asset.text))
+            string file = Path.Combine(Path.Combine(EngineHost.AssetsPath, "Resources"), "I2Languages.csv");
+            if (File.Exists(file))
             {
-                string error = source.Import_CSV(string.Empty, asset.text, null, ';');
+                string error = source.Import_CSV(string.Empty, File.ReadAllText(file), null, ';');
                 if (!string.IsNullOrEmpty(error)) Debug.LogError(error);
             }
         }
