@@ -75,6 +75,8 @@ namespace LinqTools
         public static IEnumerable<T> OrderBy<T, TKey>(this IEnumerable<T> source, Func<T, TKey> keySelector, Tie _ = null) { return L.OrderBy(source, keySelector); }
         public static IEnumerable<T> OrderBy<T, TKey>(this IEnumerable<T> source, Func<T, TKey> keySelector, IComparer<TKey> comparer, Tie _ = null) { return L.OrderBy(source, keySelector, comparer); }
 
+        public static IEnumerable<T> OrderByDescending<T, TKey>(this IEnumerable<T> source, Func<T, TKey> keySelector, Tie _ = null) { return L.OrderByDescending(source, keySelector); }
+
         public static T[] ToArray<T>(this IEnumerable<T> source, Tie _ = null) { return L.ToArray(source); }
         public static List<T> ToList<T>(this IEnumerable<T> source, Tie _ = null) { return L.ToList(source); }
         public static Dictionary<TKey, T> ToDictionary<T, TKey>(this IEnumerable<T> source, Func<T, TKey> keySelector, Tie _ = null) { return L.ToDictionary(source, keySelector); }
