@@ -216,7 +216,7 @@ namespace FullSerializer
                 foreach (var field in t.GetFields(flags))
                 {
                     if (field.IsDefined(typeof(NonSerializedAttribute), true) || field.Name.StartsWith("<")) continue;
-                    if ((field.IsPublic || (!engineValue && HasSerializeField(field))) && names.Add(field.Name))
+                    if ((field.IsPublic || (!engineValue && field.IsDefined(typeof(UnityEngine.SerializeField), true))) && names.Add(field.Name))
                         members.Add(new KeyValuePair<string, FieldInfo>(field.Name, field));
                 }
                 if (engineValue) continue;
@@ -230,13 +230,6 @@ namespace FullSerializer
             }
             lock (s_members) s_members[type] = members;
             return members;
-        }
-
-        static bool HasSerializeField(FieldInfo field)
-        {
-            foreach (var attr in field.GetCustomAttributes(true))
-                if (attr.GetType().Name == "SerializeField") return true;
-            return false;
         }
     }
 }
