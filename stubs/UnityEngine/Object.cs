@@ -169,6 +169,8 @@ namespace UnityEngine
             if (!ReferenceEquals(o, null)) { Object m; return map.TryGetValue(o, out m) ? m : o; }
             Type t = v.GetType();
             if (t.IsPrimitive || t.IsEnum || v is string || t.IsValueType || depth > 8 || v is Delegate) return v;
+            // Listeners added at run time are not part of a copy.
+            if (v is Events.UnityEventBase) return Activator.CreateInstance(t, true);
             if (v is Array)
             {
                 var a = (Array)v;
