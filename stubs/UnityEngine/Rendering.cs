@@ -219,11 +219,7 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer { }
 
-    public class SpriteRenderer : Renderer
-    {
-        public Sprite sprite { get; set; }
-        public Color color { get; set; } = Color.white;
-    }
+    public class SpriteRenderer : Renderer { }
 
     public enum LightType { Spot, Directional, Point, Area }
 
@@ -231,6 +227,7 @@ namespace UnityEngine
     {
         public LightType type { get; set; } = LightType.Point;
         public float spotAngle { get; set; } = 30f;
+        public float bounceIntensity { get; set; } = 1f;
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
         public Color color { get; set; } = Color.white;

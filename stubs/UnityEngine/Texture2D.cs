@@ -10,14 +10,11 @@ namespace UnityEngine
     {
         Color32[] _pixels;
 
-        public TextureFormat format { get; private set; }
-
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height, format, mipmap, false) { }
 
         public Texture2D(int width, int height, TextureFormat format, bool mipmap, bool linear)
         {
-            this.format = format;
             SetSize(width, height);
         }
 
@@ -76,7 +73,6 @@ namespace UnityEngine
             width = w;
             height = h;
             _pixels = pixels;
-            format = TextureFormat.RGBA32;
             return true;
         }
     }

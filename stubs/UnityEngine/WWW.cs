@@ -129,7 +129,6 @@ namespace UnityEngine
 
         public bool isDone { get { return _done; } }
         public override bool keepWaiting { get { return !_done; } }
-        public float progress { get { return _done ? 1f : 0f; } }
 
         public string error { get { lock (_lock) return _done ? _error : null; } }
         public byte[] bytes { get { lock (_lock) return _done ? _bytes : new byte[0]; } }

@@ -30,11 +30,9 @@ namespace UnityEngine.EventSystems
     {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-        public int pointerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }
-        public int clickCount { get; set; }
         public PointerButton button { get; set; }
     }
 
@@ -79,7 +77,6 @@ namespace UnityEngine.EventSystems
         public static readonly EventFunction<IPointerExitHandler> pointerExitHandler = (h, d) => h.OnPointerExit((PointerEventData)d);
         public static readonly EventFunction<IPointerDownHandler> pointerDownHandler = (h, d) => h.OnPointerDown((PointerEventData)d);
         public static readonly EventFunction<IPointerUpHandler> pointerUpHandler = (h, d) => h.OnPointerUp((PointerEventData)d);
-        public static readonly EventFunction<IPointerClickHandler> pointerClickHandler = (h, d) => h.OnPointerClick((PointerEventData)d);
         public static readonly EventFunction<ISubmitHandler> submitHandler = (h, d) => h.OnSubmit(d);
 
         // Calls the handler on every active, enabled component of the object that implements it.

@@ -27,7 +27,6 @@ namespace UnityEngine.UI
         CanvasRenderer _canvasRenderer;
 
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
-        public bool raycastTarget { get; set; } = true;
 
         public virtual Material material
         {
@@ -36,7 +35,7 @@ namespace UnityEngine.UI
         }
 
         static Material s_defaultMaterial;
-        public virtual Material defaultMaterial
+        Material defaultMaterial
         {
             get { return s_defaultMaterial ?? (s_defaultMaterial = new Material(Shader.Find("UI/Default"))); }
         }
@@ -94,7 +93,6 @@ namespace UnityEngine.UI
         public Type type { get; set; }
         public float fillAmount { get { return _fillAmount; } set { _fillAmount = Mathf.Clamp01(value); } }
         float _fillAmount = 1f;
-        public bool preserveAspect { get; set; }
 
         public override Texture mainTexture { get { return overrideSprite != null ? overrideSprite.texture : null; } }
 
@@ -129,7 +127,6 @@ namespace UnityEngine.UI
         public int fontSize { get; set; } = 14;
         public TextAnchor alignment { get; set; }
         public HorizontalWrapMode horizontalOverflow { get; set; }
-        public float lineSpacing { get; set; } = 1f;
 
         // Estimated from the character count at an average glyph width of half the font size.
         public float preferredWidth
@@ -151,7 +148,7 @@ namespace UnityEngine.UI
                 var perLine = wrap ? Mathf.Max(1, (int)(width / (fontSize * 0.5f))) : 1;
                 var lines = 0;
                 foreach (var line in m_Text.Split('\n')) lines += !wrap || line.Length == 0 ? 1 : (line.Length + perLine - 1) / perLine;
-                return lines * fontSize * lineSpacing;
+                return lines * fontSize;
             }
         }
     }
