@@ -127,6 +127,11 @@ namespace UniRx
             return MergeAll(all);
         }
 
+        public static IObservable<T> Merge<T>(this IEnumerable<IObservable<T>> sources)
+        {
+            return MergeAll(sources);
+        }
+
         static IObservable<T> MergeAll<T>(IEnumerable<IObservable<T>> sources)
         {
             return sources.ToObservable().SelectMany(x => x);
@@ -287,10 +292,14 @@ namespace UniRx
 
         public static IObservable<T> DistinctUntilChanged<T, TKey>(this IObservable<T> source, Func<T, TKey> keySelector)
         {
+            return source.DistinctUntilChanged(keySelector, EqualityComparer<TKey>.Default);
+        }
+
+        public static IObservable<T> DistinctUntilChanged<T, TKey>(this IObservable<T> source, Func<T, TKey> keySelector, IEqualityComparer<TKey> cmp)
+        {
             return Create<T>(o =>
             {
                 var hasLast = false; var last = default(TKey);
-                var cmp = EqualityComparer<TKey>.Default;
                 return source.Subscribe(Observer.Create<T>(x =>
                 {
                     TKey key;

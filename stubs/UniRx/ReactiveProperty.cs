@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UniRx
 {
-    public interface IReadOnlyReactiveProperty<T> : IObservable<T>
+    public interface IReadOnlyReactiveProperty<out T> : IObservable<T>
     {
         T Value { get; }
     }
