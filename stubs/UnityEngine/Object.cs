@@ -81,6 +81,7 @@ namespace UnityEngine
             if (srcGo == null)
             {
                 var copy = (Object)original.MemberwiseCloneInternal();
+                CopyCollections(copy);
                 copy.id = ++nextId;
                 copy.destroyed = false;
                 all[copy.id] = copy;
@@ -147,19 +148,33 @@ namespace UnityEngine
             return Activator.CreateInstance(t, true);
         }
 
-        // Serialized state: public fields and [SerializeField] ones (for the engine's own stand-in types, every field).
+        // Serialized state: public fields and [SerializeField] ones of the types the engine serializes; for the engine's
+        // own stand-in types every field, with collections copied.
         static void CopyFields(Component src, Component dst, Dictionary<Object, Object> map)
         {
             bool engineType = src.GetType().Assembly == typeof(Object).Assembly;
             for (Type t = src.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
             {
+                bool engineLevel = engineType || t.Assembly == typeof(Object).Assembly;
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized) continue;
-                    if (!engineType && !f.IsPublic && f.GetCustomAttributes(typeof(SerializeField), true).Length == 0) continue;
+                    if (f.IsNotSerialized) continue;
+                    if (!engineLevel && (f.IsInitOnly || !Serializable(f.FieldType) ||
+                        (!f.IsPublic && f.GetCustomAttributes(typeof(SerializeField), true).Length == 0))) continue;
                     f.SetValue(dst, CopyValue(f.GetValue(src), map, 0));
                 }
             }
+        }
+
+        static bool Serializable(Type t)
+        {
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
+            if (t.IsArray) return t.GetArrayRank() == 1 && !t.GetElementType().IsArray && Serializable(t.GetElementType());
+            if (t.IsGenericType) return t.GetGenericTypeDefinition() == typeof(List<>) && Serializable(t.GetGenericArguments()[0]);
+            if (typeof(Events.UnityEventBase).IsAssignableFrom(t)) return true;
+            if (t.Namespace == "UnityEngine" && t.IsValueType) return true;
+            return (t.Namespace == null || !t.Namespace.StartsWith("System")) && !t.IsInterface && !t.IsAbstract
+                && t.GetCustomAttributes(typeof(SerializableAttribute), false).Length > 0;
         }
 
         static object CopyValue(object v, Dictionary<Object, Object> map, int depth)
@@ -174,6 +189,7 @@ namespace UnityEngine
             if (v is Array)
             {
                 var a = (Array)v;
+                if (a.Rank != 1) return a.Clone();
                 var na = Array.CreateInstance(t.GetElementType(), a.Length);
                 for (int i = 0; i < a.Length; i++) na.SetValue(CopyValue(a.GetValue(i), map, depth + 1), i);
                 return na;
@@ -185,6 +201,9 @@ namespace UnityEngine
                 foreach (var e in l) nl.Add(CopyValue(e, map, depth + 1));
                 return nl;
             }
+            if (t.IsGenericType && (t.GetGenericTypeDefinition() == typeof(Dictionary<,>) || t.GetGenericTypeDefinition() == typeof(HashSet<>)))
+                return Activator.CreateInstance(t, v);
+            if (t.Namespace != null && t.Namespace.StartsWith("System")) return v;
             if (t.GetCustomAttributes(typeof(SerializableAttribute), false).Length > 0 && t.GetConstructor(Type.EmptyTypes) != null)
             {
                 var n = Activator.CreateInstance(t);
@@ -194,6 +213,17 @@ namespace UnityEngine
                 return n;
             }
             return v;
+        }
+
+        // A copy of a plain asset (material, mesh, texture...): its own collections, the rest shared.
+        static void CopyCollections(Object copy)
+        {
+            for (Type t = copy.GetType(); t != null && t != typeof(Object); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var v = f.GetValue(copy);
+                    if (v is Array || v is IList || v is IDictionary) f.SetValue(copy, CopyValue(v, new Dictionary<Object, Object>(), 0));
+                }
         }
 
         // ---- Destroy ----
