@@ -134,30 +134,30 @@ namespace UnityEngine
 
     public class MeshFilter : Component
     {
-        Mesh _mesh;
+        [SerializeField] Mesh m_Mesh;
         bool _meshIsInstance;
 
-        public Mesh sharedMesh { get { return _mesh; } set { _mesh = value; _meshIsInstance = false; } }
+        public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; _meshIsInstance = false; } }
 
         // The first read makes the filter's own copy of the shared mesh.
         public Mesh mesh
         {
             get
             {
-                if (_mesh != null && !_meshIsInstance)
+                if (m_Mesh != null && !_meshIsInstance)
                 {
-                    _mesh = Instantiate(_mesh);
+                    m_Mesh = Instantiate(m_Mesh);
                     _meshIsInstance = true;
                 }
-                return _mesh;
+                return m_Mesh;
             }
-            set { _mesh = value; _meshIsInstance = true; }
+            set { m_Mesh = value; _meshIsInstance = true; }
         }
     }
 
     public class Renderer : Component
     {
-        Material[] _materials = new Material[0];
+        [SerializeField] Material[] m_Materials = new Material[0];
         bool _enabled = true;
 
         public bool enabled { get { return _enabled; } set { _enabled = value; } }
@@ -166,36 +166,36 @@ namespace UnityEngine
 
         public Material sharedMaterial
         {
-            get { return _materials.Length > 0 ? _materials[0] : null; }
+            get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
             set
             {
-                if (_materials.Length == 0) _materials = new Material[1];
-                else _materials = (Material[])_materials.Clone();
-                _materials[0] = value;
+                if (m_Materials.Length == 0) m_Materials = new Material[1];
+                else m_Materials = (Material[])m_Materials.Clone();
+                m_Materials[0] = value;
             }
         }
 
         public Material[] sharedMaterials
         {
-            get { return (Material[])_materials.Clone(); }
-            set { _materials = value == null ? new Material[0] : (Material[])value.Clone(); }
+            get { return (Material[])m_Materials.Clone(); }
+            set { m_Materials = value == null ? new Material[0] : (Material[])value.Clone(); }
         }
 
         Material Instance(int i)
         {
-            var m = _materials[i];
+            var m = m_Materials[i];
             if (m == null || m.owner == this) return m;
             var copy = new Material(m) { name = m.name + " (Instance)" };
             copy.owner = this;
-            _materials = (Material[])_materials.Clone();
-            _materials[i] = copy;
+            m_Materials = (Material[])m_Materials.Clone();
+            m_Materials[i] = copy;
             return copy;
         }
 
         // Reading material(s) gives this renderer its own copies, as the engine does.
         public Material material
         {
-            get { return _materials.Length > 0 ? Instance(0) : null; }
+            get { return m_Materials.Length > 0 ? Instance(0) : null; }
             set { sharedMaterial = value; if (value != null) value.owner = this; }
         }
 
@@ -203,13 +203,13 @@ namespace UnityEngine
         {
             get
             {
-                for (var i = 0; i < _materials.Length; i++) Instance(i);
-                return (Material[])_materials.Clone();
+                for (var i = 0; i < m_Materials.Length; i++) Instance(i);
+                return (Material[])m_Materials.Clone();
             }
             set
             {
                 sharedMaterials = value;
-                foreach (var m in _materials) if (m != null) m.owner = this;
+                foreach (var m in m_Materials) if (m != null) m.owner = this;
             }
         }
 
@@ -219,11 +219,7 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer { }
 
-    public class SpriteRenderer : Renderer
-    {
-        public Sprite sprite { get; set; }
-        public Color color { get; set; } = Color.white;
-    }
+    public class SpriteRenderer : Renderer { }
 
     public enum LightType { Spot, Directional, Point, Area }
 
@@ -231,6 +227,7 @@ namespace UnityEngine
     {
         public LightType type { get; set; } = LightType.Point;
         public float spotAngle { get; set; } = 30f;
+        public float bounceIntensity { get; set; } = 1f;
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
         public Color color { get; set; } = Color.white;
@@ -238,8 +235,13 @@ namespace UnityEngine
 
     public class Font : Object { }
 
+    public class TextMesh : Component { }
+
+    public class ParticleSystem : Component { }
+
     public static class RenderSettings
     {
+        static RenderSettings() { EngineHost.Resetting += () => skybox = null; }
         public static Material skybox { get; set; }
     }
 
@@ -261,6 +263,7 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
+        static QualitySettings() { EngineHost.Resetting += () => masterTextureLimit = 0; }
         public static int masterTextureLimit { get; set; }
     }
 
