@@ -94,7 +94,7 @@ namespace UnityEngine
 
         internal abstract bool Hit(Ray ray, out Vector3 point, out Vector3 normal);
 
-        // A ray against a box given in the transform's own space.
+        // A ray against a box given in the transform's own space; as in the engine, a ray that starts inside does not hit.
         internal bool HitBox(Ray ray, Vector3 center, Vector3 size, out Vector3 point, out Vector3 normal)
         {
             point = normal = Vector3.zero;
@@ -104,7 +104,7 @@ namespace UnityEngine
             var local = new Ray(t.InverseTransformPoint(ray.origin), localDir);
             float enter;
             var box = new Bounds(center, size);
-            if (!box.IntersectRay(local, out enter)) return false;
+            if (box.Contains(local.origin) || !box.IntersectRay(local, out enter)) return false;
             var p = local.GetPoint(enter);
             var rel = p - center;
             Vector3 n;
@@ -152,14 +152,13 @@ namespace UnityEngine
             var c = transform.TransformPoint(center);
             var r = WorldRadius;
             var oc = ray.origin - c;
+            if (oc.sqrMagnitude < r * r) return false;
             var b = Vector3.Dot(oc, ray.direction);
             var disc = b * b - (oc.sqrMagnitude - r * r);
             if (disc < 0f) return false;
             var s = Mathf.Sqrt(disc);
             var enter = -b - s;
-            if (enter < 0f) enter = -b + s;
             if (enter < 0f) return false;
-            if (oc.sqrMagnitude < r * r) enter = 0f;
             point = ray.GetPoint(enter);
             normal = (point - c).normalized;
             return true;
