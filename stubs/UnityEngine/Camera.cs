@@ -15,6 +15,7 @@ namespace UnityEngine
         public float farClipPlane = 1000f;
         public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
         public RenderTexture targetTexture;
+        public float depth;
 
         public static Camera main
         {

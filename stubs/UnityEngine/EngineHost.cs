@@ -223,6 +223,7 @@ namespace UnityEngine
         static void Render()
         {
             var cams = Object.FindObjectsOfType<Camera>();
+            Array.Sort(cams, (a, b) => a.depth.CompareTo(b.depth));
             foreach (var cam in cams) SendToObject(cam.gameObject, "OnPreCull");
             foreach (var b in behaviours.ToArray())
             {
