@@ -77,6 +77,7 @@ namespace UnityEngine
             visible.Clear();
             fixedAccumulator = 0;
             Time.ResetClock();
+            Random.InitState(0);
             Input.ResetState();
             PlayerPrefs.Forget();
             Application.ResetState();

@@ -34,6 +34,7 @@ namespace UnityEngine
         static Touch[] pendingTouches, m_touches = new Touch[0];
 
         public static bool multiTouchEnabled { get; set; }
+        static Input() { ResetState(); }
         public static Vector3 mousePosition { get { return m_mousePosition; } }
         public static bool GetMouseButton(int button) { return mouse[button].held; }
         public static bool GetMouseButtonDown(int button) { return mouse[button].down; }
