@@ -18,8 +18,6 @@ namespace UnityEngine
         public static string loadedLevelName { get; private set; }
         public static int loadedLevel { get; private set; }
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-        public static bool isEditor { get { return false; } }
-        public static bool isPlaying { get { return true; } }
         public static int targetFrameRate { get; set; }
         public static NetworkReachability internetReachability { get; set; }
         public static ThreadPriority backgroundLoadingPriority { get; set; }
@@ -58,7 +56,6 @@ namespace UnityEngine
     public static class SleepTimeout
     {
         public const int NeverSleep = -1;
-        public const int SystemSetting = -2;
     }
 
     public static class Screen

@@ -1,4 +1,4 @@
-// Stand-in for the game engine (UnityEngine): Camera with a real projection (no rendering). The engine is a host and is not rebuilt.
+// Stand-in for the game engine (UnityEngine): Camera with a real perspective projection (no rendering). The engine is a host and is not rebuilt.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,8 +9,6 @@ namespace UnityEngine
     {
         float? m_aspect;
         public float fieldOfView = 60f;
-        public bool orthographic;
-        public float orthographicSize = 5f;
         public float nearClipPlane = 0.3f;
         public float farClipPlane = 1000f;
         public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
@@ -21,20 +19,18 @@ namespace UnityEngine
         {
             get
             {
-                foreach (var c in Object.FindObjectsOfType<Camera>()) if (c.CompareTag("MainCamera")) return c;
+                foreach (var c in Object.FindObjectsOfType<Camera>()) if (c.gameObject.tag == "MainCamera") return c;
                 return null;
             }
         }
         public static Camera[] allCameras { get { return Object.FindObjectsOfType<Camera>(); } }
-        public static int allCamerasCount { get { return allCameras.Length; } }
 
         public int pixelWidth { get { return Screen.width; } }
         public int pixelHeight { get { return Screen.height; } }
         public float aspect { get { return m_aspect ?? (float)pixelWidth / pixelHeight; } set { m_aspect = value; } }
-        public void ResetAspect() { m_aspect = null; }
         public void Render() { }
 
-        float HalfHeightAt(float z) { return orthographic ? orthographicSize : z * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad); }
+        float HalfHeightAt(float z) { return z * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad); }
 
         public Vector3 WorldToViewportPoint(Vector3 p)
         {
@@ -50,13 +46,12 @@ namespace UnityEngine
             return transform.position + transform.rotation * l;
         }
         public Vector3 WorldToScreenPoint(Vector3 p) { return ViewportToScreenPoint(WorldToViewportPoint(p)); }
-        public Vector3 ScreenToWorldPoint(Vector3 s) { return ViewportToWorldPoint(ScreenToViewportPoint(s)); }
         public Vector3 ScreenToViewportPoint(Vector3 s) { return new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z); }
         public Vector3 ViewportToScreenPoint(Vector3 v) { return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z); }
         public Ray ViewportPointToRay(Vector3 v)
         {
             Vector3 origin = ViewportToWorldPoint(new Vector3(v.x, v.y, nearClipPlane));
-            return new Ray(origin, orthographic ? transform.forward : origin - transform.position);
+            return new Ray(origin, origin - transform.position);
         }
         public Ray ScreenPointToRay(Vector3 s) { return ViewportPointToRay(ScreenToViewportPoint(s)); }
     }

@@ -415,11 +415,6 @@ namespace UnityEngine
             foreach (var e in invokes) if (e.owner == (object)owner && (name == null || e.name == name)) e.cancelled = true;
             invokes.RemoveAll(e => e.cancelled);
         }
-        internal static bool IsInvoking(MonoBehaviour owner, string name)
-        {
-            foreach (var e in invokes) if (!e.cancelled && e.owner == (object)owner && (name == null || e.name == name)) return true;
-            return false;
-        }
         static void RunInvokes()
         {
             foreach (var e in invokes.ToArray())
@@ -518,7 +513,6 @@ namespace UnityEngine
             foreach (var p in pendingLoads.ToArray())
             {
                 if (Time.frameCount < p.frame) continue;
-                if (p.op != null && !p.op.allowSceneActivation) { p.op.m_progress = 0.9f; continue; }
                 pendingLoads.Remove(p);
                 LoadNow(p.name);
                 if (p.op != null) p.op.m_done = true;

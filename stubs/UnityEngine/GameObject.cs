@@ -5,7 +5,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
     public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
 
     public sealed class GameObject : Object
@@ -42,7 +41,6 @@ namespace UnityEngine
             get { return m_activeSelf && !destroyed && (m_transform.m_parent == null || m_transform.m_parent.gameObject.activeInHierarchy); }
         }
         public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
-        public bool CompareTag(string t) { return tag == t; }
 
         public void SetActive(bool value)
         {
@@ -187,41 +185,6 @@ namespace UnityEngine
             }
             return null;
         }
-        public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var r = new List<T>();
-            for (Transform t = m_transform; t != null; t = t.m_parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) r.AddRange(t.gameObject.GetComponents<T>());
-            return r.ToArray();
-        }
-
-        // ---- messages ----
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
-        {
-            bool received = false;
-            foreach (var c in components.ToArray())
-                if (c is MonoBehaviour && Alive(c) && EngineHost.CallMessage(c, methodName, value)) received = true;
-            if (!received && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            for (Transform t = m_transform; t != null; t = t.m_parent) t.gameObject.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-        }
-        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            if (!activeInHierarchy) return;
-            SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
-            foreach (var ch in m_transform.m_children.ToArray()) ch.gameObject.BroadcastMessage(methodName, parameter, options);
-        }
-
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             var go = new GameObject(type.ToString());
@@ -264,18 +227,6 @@ namespace UnityEngine
             foreach (var go in SceneObjects()) if (go.name == name && go.activeInHierarchy) return go;
             return null;
         }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (var go in SceneObjects()) if (go.tag == tag && go.activeInHierarchy) return go;
-            return null;
-        }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var r = new List<GameObject>();
-            foreach (var go in SceneObjects()) if (go.tag == tag && go.activeInHierarchy) r.Add(go);
-            return r.ToArray();
-        }
     }
 
     public class Component : Object
@@ -284,7 +235,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return m_go; } }
         public Transform transform { get { return m_go == null ? null : m_go.transform; } }
         public string tag { get { return m_go.tag; } set { m_go.tag = value; } }
-        public bool CompareTag(string t) { return m_go.tag == t; }
 
         public Component GetComponent(Type type) { return m_go.GetComponent(type); }
         public T GetComponent<T>() { return m_go.GetComponent<T>(); }
@@ -302,18 +252,7 @@ namespace UnityEngine
         public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return m_go.GetComponentsInChildren(type, includeInactive); }
         public T GetComponentInParent<T>() { return m_go.GetComponentInParent<T>(); }
         public Component GetComponentInParent(Type type) { return m_go.GetComponentInParent(type); }
-        public T[] GetComponentsInParent<T>() { return m_go.GetComponentsInParent<T>(); }
-        public T[] GetComponentsInParent<T>(bool includeInactive) { return m_go.GetComponentsInParent<T>(includeInactive); }
 
-        public void SendMessage(string methodName) { m_go.SendMessage(methodName); }
-        public void SendMessage(string methodName, object value) { m_go.SendMessage(methodName, value); }
-        public void SendMessage(string methodName, SendMessageOptions options) { m_go.SendMessage(methodName, options); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { m_go.SendMessage(methodName, value, options); }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { m_go.SendMessageUpwards(methodName, value, options); }
-        public void BroadcastMessage(string methodName) { m_go.BroadcastMessage(methodName); }
-        public void BroadcastMessage(string methodName, object parameter) { m_go.BroadcastMessage(methodName, parameter); }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { m_go.BroadcastMessage(methodName, options); }
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { m_go.BroadcastMessage(methodName, parameter, options); }
     }
 
     public class Behaviour : Component

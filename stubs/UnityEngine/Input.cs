@@ -16,11 +16,8 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
     }
 
@@ -33,8 +30,6 @@ namespace UnityEngine
         static Vector3 m_mousePosition;
         static Touch[] pendingTouches, m_touches = new Touch[0];
 
-        public static bool multiTouchEnabled { get; set; }
-        static Input() { ResetState(); }
         public static Vector3 mousePosition { get { return m_mousePosition; } }
         public static bool GetMouseButton(int button) { return mouse[button].held; }
         public static bool GetMouseButtonDown(int button) { return mouse[button].down; }
@@ -47,7 +42,6 @@ namespace UnityEngine
         public static bool GetKeyUp(string name) { return Key(name).up; }
         public static Touch[] touches { get { return (Touch[])m_touches.Clone(); } }
         public static int touchCount { get { return m_touches.Length; } }
-        public static Touch GetTouch(int index) { return m_touches[index]; }
 
         // ---- the driver's side ----
         public static void SetMousePosition(Vector3 position) { m_mousePosition = position; }
@@ -94,7 +88,7 @@ namespace UnityEngine
                 {
                     if (t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled) continue;
                     var n = t;
-                    if (n.phase == TouchPhase.Began || n.phase == TouchPhase.Moved) { n.phase = TouchPhase.Stationary; n.deltaPosition = Vector2.zero; }
+                    if (n.phase == TouchPhase.Began || n.phase == TouchPhase.Moved) n.phase = TouchPhase.Stationary;
                     next.Add(n);
                 }
                 m_touches = next.ToArray();
@@ -111,7 +105,6 @@ namespace UnityEngine
             foreach (var b in mouse) { b.held = b.pressed = b.released = b.down = b.up = false; }
             m_mousePosition = Vector3.zero;
             pendingTouches = null; m_touches = new Touch[0];
-            multiTouchEnabled = true;
         }
     }
 }

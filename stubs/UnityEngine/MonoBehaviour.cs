@@ -26,8 +26,6 @@ namespace UnityEngine
         public void InvokeRepeating(string methodName, float time, float repeatRate) { EngineHost.AddInvoke(this, methodName, time, repeatRate); }
         public void CancelInvoke() { EngineHost.CancelInvoke(this, null); }
         public void CancelInvoke(string methodName) { EngineHost.CancelInvoke(this, methodName); }
-        public bool IsInvoking() { return EngineHost.IsInvoking(this, null); }
-        public bool IsInvoking(string methodName) { return EngineHost.IsInvoking(this, methodName); }
 
         public static void print(object message) { Debug.Log(message); }
     }
@@ -69,12 +67,7 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         internal bool m_done;
-        internal float m_progress;
-        internal Action onActivate;
-        bool m_allow = true;
         public bool isDone { get { return m_done; } }
-        public float progress { get { return m_done ? 1f : m_progress; } }
-        public int priority { get; set; }
-        public bool allowSceneActivation { get { return m_allow; } set { m_allow = value; } }
+        public float progress { get { return m_done ? 1f : 0f; } }
     }
 }

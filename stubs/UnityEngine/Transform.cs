@@ -14,7 +14,6 @@ namespace UnityEngine
         internal Vector3 m_localScale = Vector3.one;
         internal Transform m_parent;
         internal readonly List<Transform> m_children = new List<Transform>();
-        public bool hasChanged { get; set; }
 
         internal Transform() { }
 
@@ -22,16 +21,15 @@ namespace UnityEngine
         {
             m_localPosition = s.m_localPosition; m_localRotation = s.m_localRotation; m_localScale = s.m_localScale;
         }
-        void Changed() { hasChanged = true; }
 
         // ---- local ----
-        public Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; Changed(); } }
-        public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = Quaternion.Normalize(value); Changed(); } }
-        public Vector3 localScale { get { return m_localScale; } set { m_localScale = value; Changed(); } }
+        public Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; } }
+        public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = Quaternion.Normalize(value); } }
+        public Vector3 localScale { get { return m_localScale; } set { m_localScale = value; } }
         public Vector3 localEulerAngles { get { return m_localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 
         // ---- world ----
-        public Matrix4x4 localToWorldMatrix
+        internal Matrix4x4 localToWorldMatrix
         {
             get
             {
@@ -39,7 +37,7 @@ namespace UnityEngine
                 return m_parent == null ? m : m_parent.localToWorldMatrix * m;
             }
         }
-        public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
+        internal Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
         public Vector3 position
         {
             get { return m_parent == null ? m_localPosition : m_parent.TransformPoint(m_localPosition); }
@@ -65,14 +63,11 @@ namespace UnityEngine
         public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
         public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-        public Vector3 InverseTransformDirection(float x, float y, float z) { return InverseTransformDirection(new Vector3(x, y, z)); }
         public Vector3 TransformVector(Vector3 v) { return localToWorldMatrix.MultiplyVector(v); }
         public Vector3 TransformVector(float x, float y, float z) { return TransformVector(new Vector3(x, y, z)); }
         public Vector3 InverseTransformVector(Vector3 v) { return worldToLocalMatrix.MultiplyVector(v); }
         public Vector3 InverseTransformVector(float x, float y, float z) { return InverseTransformVector(new Vector3(x, y, z)); }
 
-        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
         public void Translate(Vector3 t) { Translate(t, Space.Self); }
         public void Translate(Vector3 t, Space relativeTo)
         {
@@ -105,14 +100,6 @@ namespace UnityEngine
             position = point + q * (position - point);
             rotation = q * rotation;
         }
-        public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-        public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
-        public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            Vector3 d = worldPosition - position;
-            if (d.sqrMagnitude > 1e-12f) rotation = Quaternion.LookRotation(d, worldUp);
-        }
 
         // ---- hierarchy ----
         public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
@@ -134,7 +121,6 @@ namespace UnityEngine
                 Vector3 ps = p == null ? Vector3.one : p.lossyScale;
                 localScale = new Vector3(ps.x != 0 ? ws.x / ps.x : ws.x, ps.y != 0 ? ws.y / ps.y : ws.y, ps.z != 0 ? ws.z / ps.z : ws.z);
             }
-            Changed();
             EngineHost.SendToTree(gameObject, "OnTransformParentChanged");
             if (this is RectTransform) EngineHost.SendToTree(gameObject, "OnRectTransformDimensionsChange");
             if (oldParent != null) EngineHost.SendToObject(oldParent.gameObject, "OnTransformChildrenChanged");
@@ -154,26 +140,7 @@ namespace UnityEngine
                 if (p.gameObject.isAsset) gameObject.isAsset = true;
             }
         }
-        public void DetachChildren()
-        {
-            foreach (var c in m_children.ToArray()) c.SetParent(null, true);
-        }
-        public bool IsChildOf(Transform p)
-        {
-            for (var t = this; t != null; t = t.m_parent) if (t == p) return true;
-            return false;
-        }
         public int GetSiblingIndex() { return m_parent == null ? 0 : m_parent.m_children.IndexOf(this); }
-        public void SetSiblingIndex(int index)
-        {
-            if (m_parent == null) return;
-            var l = m_parent.m_children;
-            l.Remove(this);
-            l.Insert(Math.Max(0, Math.Min(index, l.Count)), this);
-            EngineHost.SendToObject(m_parent.gameObject, "OnTransformChildrenChanged");
-        }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
         public Transform Find(string name)
         {
             Transform t = this;
@@ -186,14 +153,12 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string name) { return Find(name); }
         public IEnumerator GetEnumerator() { return new List<Transform>(m_children).GetEnumerator(); }
     }
 
     public sealed class RectTransform : Transform
     {
         public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
 
         Vector2 m_anchorMin = new Vector2(0.5f, 0.5f), m_anchorMax = new Vector2(0.5f, 0.5f), m_sizeDelta = new Vector2(100, 100), m_pivot = new Vector2(0.5f, 0.5f);
         RectTransform() { }
