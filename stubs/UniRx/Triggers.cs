@@ -134,7 +134,8 @@ namespace UniRx
 
         public static IObservable<Unit> OnClickAsObservable(this Button button) { return button.onClick.AsObservable(); }
 
-        public static IObservable<Vector2> OnValueChangedAsObservable(this ScrollRect scrollRect) { return scrollRect.onValueChanged.AsObservable(); }
+        // Sends the current position on subscribe, then each change.
+        public static IObservable<Vector2> OnValueChangedAsObservable(this ScrollRect scrollRect) { return Observable.Defer(() => Observable.Return(scrollRect.normalizedPosition).Concat(scrollRect.onValueChanged.AsObservable())); }
     }
 }
 
