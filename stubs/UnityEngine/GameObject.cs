@@ -83,6 +83,7 @@ namespace UnityEngine
                     if (rt != null && GetComponent(rt) == null) AddComponent(rt);
             var c = (Component)CreateComponentInstance(type);
             c.m_go = this;
+            if (c is MonoBehaviour) InitSerializedFields(c);
             components.Add(c);
             if (!isAsset && activeInHierarchy) EngineHost.ActivateComponent(c);
             return c;

@@ -166,6 +166,32 @@ namespace UnityEngine
             }
         }
 
+        // The engine's serializer leaves no serialized field of a new script null: arrays and lists start empty,
+        // strings blank, plain [Serializable] classes as new instances.
+        internal static void InitSerializedFields(object o, int depth = 0)
+        {
+            if (depth > 7) return;
+            for (Type t = o.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)
+            {
+                if (t.Assembly == typeof(Object).Assembly) break;
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || f.IsNotSerialized || f.GetValue(o) != null || !Serializable(f.FieldType)) continue;
+                    if (!f.IsPublic && f.GetCustomAttributes(typeof(SerializeField), true).Length == 0) continue;
+                    Type ft = f.FieldType;
+                    if (ft == typeof(string)) f.SetValue(o, "");
+                    else if (ft.IsArray) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (ft.IsGenericType) f.SetValue(o, Activator.CreateInstance(ft));
+                    else if (!typeof(Object).IsAssignableFrom(ft) && !ft.IsValueType && ft.GetConstructor(Type.EmptyTypes) != null)
+                    {
+                        var n = Activator.CreateInstance(ft);
+                        InitSerializedFields(n, depth + 1);
+                        f.SetValue(o, n);
+                    }
+                }
+            }
+        }
+
         static bool Serializable(Type t)
         {
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
@@ -292,6 +318,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            InitSerializedFields(so);
             EngineHost.CallMessage(so, "Awake");
             EngineHost.CallMessage(so, "OnEnable");
             return so;
