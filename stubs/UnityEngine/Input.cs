@@ -16,6 +16,7 @@ namespace UnityEngine
 
     public struct Touch
     {
+        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public float deltaTime { get; set; }
         public TouchPhase phase { get; set; }
