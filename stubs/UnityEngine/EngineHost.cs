@@ -77,6 +77,7 @@ namespace UnityEngine
             visible.Clear();
             fixedAccumulator = 0;
             Time.ResetClock();
+            Random.InitState(0);
             Input.ResetState();
             PlayerPrefs.Forget();
             Application.ResetState();
@@ -223,6 +224,7 @@ namespace UnityEngine
         static void Render()
         {
             var cams = Object.FindObjectsOfType<Camera>();
+            Array.Sort(cams, (a, b) => a.depth.CompareTo(b.depth));
             foreach (var cam in cams) SendToObject(cam.gameObject, "OnPreCull");
             foreach (var b in behaviours.ToArray())
             {
@@ -413,11 +415,6 @@ namespace UnityEngine
             foreach (var e in invokes) if (e.owner == (object)owner && (name == null || e.name == name)) e.cancelled = true;
             invokes.RemoveAll(e => e.cancelled);
         }
-        internal static bool IsInvoking(MonoBehaviour owner, string name)
-        {
-            foreach (var e in invokes) if (!e.cancelled && e.owner == (object)owner && (name == null || e.name == name)) return true;
-            return false;
-        }
         static void RunInvokes()
         {
             foreach (var e in invokes.ToArray())
@@ -516,7 +513,6 @@ namespace UnityEngine
             foreach (var p in pendingLoads.ToArray())
             {
                 if (Time.frameCount < p.frame) continue;
-                if (p.op != null && !p.op.allowSceneActivation) { p.op.m_progress = 0.9f; continue; }
                 pendingLoads.Remove(p);
                 LoadNow(p.name);
                 if (p.op != null) p.op.m_done = true;
