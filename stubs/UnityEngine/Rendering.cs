@@ -219,10 +219,7 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer { }
 
-    public class SpriteRenderer : Renderer
-    {
-        public Color color { get; set; } = Color.white;
-    }
+    public class SpriteRenderer : Renderer { public Color color { get; set; } = Color.white; }
 
     public enum LightType { Spot, Directional, Point, Area }
 
