@@ -20,6 +20,7 @@ namespace UnityEngine.UI
         public void Clear() { _vertices.Clear(); }
     }
 
+    [RequireComponent(typeof(RectTransform), typeof(CanvasRenderer))]
     public abstract class Graphic : UIBehaviour
     {
         [SerializeField] Color m_Color = Color.white;

@@ -4,6 +4,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
         [System.Serializable]
@@ -110,6 +111,7 @@ namespace UnityEngine.UI
         }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class LayoutElement : UIBehaviour
     {
         public float preferredWidth { get; set; } = -1f;
@@ -117,6 +119,7 @@ namespace UnityEngine.UI
     }
 
     // Children are laid out in a row (horizontal) or column (vertical) in sibling order, each at its own or preferred size.
+    [RequireComponent(typeof(RectTransform))]
     public abstract class HorizontalOrVerticalLayoutGroup : UIBehaviour
     {
         internal float preferredSize;
@@ -176,6 +179,7 @@ namespace UnityEngine.UI
     }
 
     // Sizes its rect to the layout group's preferred size on the same object.
+    [RequireComponent(typeof(RectTransform))]
     public class ContentSizeFitter : UIBehaviour
     {
         public enum FitMode { Unconstrained, MinSize, PreferredSize }
