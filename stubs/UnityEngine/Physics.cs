@@ -69,6 +69,11 @@ namespace UnityEngine
         }
     }
 
+    public class ConstantForce : Behaviour
+    {
+        public Vector3 force { get; set; }
+    }
+
     public abstract class Collider : Component
     {
         public bool enabled { get; set; } = true;
@@ -115,8 +120,10 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; }
-        public Vector3 size { get; set; } = Vector3.one;
+        [SerializeField] Vector3 m_Center;
+        [SerializeField] Vector3 m_Size = Vector3.one;
+        public Vector3 center { get { return m_Center; } set { m_Center = value; } }
+        public Vector3 size { get { return m_Size; } set { m_Size = value; } }
 
         public override Bounds bounds { get { return Physics.WorldBox(transform, center, size); } }
 
@@ -171,7 +178,9 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        static readonly Vector3 DefaultGravity = new Vector3(0f, -9.81f, 0f);
+        static Physics() { EngineHost.Resetting += () => gravity = DefaultGravity; }
+        public static Vector3 gravity { get; set; } = DefaultGravity;
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Raycast(ray, out hitInfo, float.PositiveInfinity); }
 
