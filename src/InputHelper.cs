@@ -10,7 +10,6 @@ public static class InputHelper
     const float TAP_MAX_DURATION = 0.5f;
     const float TAP_MAX_MOVE = 0.05f;
 
-    static int _trackedFrame = -1;
     static Vector2 _pressPosition;
     static float _pressTime;
     static bool _pressTracked;
@@ -64,11 +63,6 @@ public static class InputHelper
 
     static void Track()
     {
-        if (_trackedFrame == Time.frameCount)
-        {
-            return;
-        }
-        _trackedFrame = Time.frameCount;
         if (inputStarted())
         {
             _pressTracked = true;
