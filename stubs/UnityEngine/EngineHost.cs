@@ -77,6 +77,7 @@ namespace UnityEngine
             visible.Clear();
             fixedAccumulator = 0;
             Time.ResetClock();
+            Random.InitState(0);
             Input.ResetState();
             PlayerPrefs.Forget();
             Application.ResetState();
@@ -223,6 +224,7 @@ namespace UnityEngine
         static void Render()
         {
             var cams = Object.FindObjectsOfType<Camera>();
+            Array.Sort(cams, (a, b) => a.depth.CompareTo(b.depth));
             foreach (var cam in cams) SendToObject(cam.gameObject, "OnPreCull");
             foreach (var b in behaviours.ToArray())
             {
