@@ -6,7 +6,7 @@ Run from the repository root: python3 assets/make_part_assets.py
 - assets/Resources/Models/Lego/Buildable/Craft/<part>: part prefabs with only what the code looks up;
 - assets/Resources/Prefabs/Blueprints/<Type>BlueprintSprites: blank blueprint sprites named after the parts.
 """
-import collections, json, os, re
+import collections, glob, json, os, re
 
 TYPES = ['None', 'BaseStart', 'Core', 'Engine', 'Gun', 'Flap', 'Front', 'L_Wing', 'R_Wing', 'Attached']
 # Placeholder stats per type: fire power, maneuver, speed, size.
@@ -60,6 +60,52 @@ def write_catalogue(names, out='assets/Resources/Data/Parts.csv'):
     open(out, 'w').write('\n'.join(rows) + '\n')
 
 
+# Placeholder layout: where a connector of each type sits on its part (the n-th one shifted along y).
+OFFSETS = {'Core': (0, 0, 0), 'Engine': (0, 0, -1), 'Gun': (0, 0, 1), 'Flap': (0, -0.5, 0),
+           'L_Wing': (-1, 0, 0), 'R_Wing': (1, 0, 0)}
+
+
+def write_json(path, data):
+    os.makedirs(os.path.dirname(path), exist_ok=True)
+    open(path, 'w').write(json.dumps(data, separators=(',', ':')) + '\n')
+
+
+def write_prefabs(names, connectors, materials, out='assets/Resources/Models/Lego/Buildable/Craft'):
+    for f in glob.glob(out + '/*.json'):
+        os.remove(f)
+    for n in names:
+        mats = sorted(materials.get(n) or ['Mat 1', 'Mat 2'], key=lambda m: int(m.split()[1]))
+        children, count = [], collections.Counter()
+        for c in sorted(connectors[n]):
+            x, y, z = OFFSETS[part_type(c)]
+            children.append({'name': c, 'position': {'x': x, 'y': round(y + 0.3 * count[part_type(c)], 2), 'z': z}})
+            count[part_type(c)] += 1
+        t = part_type(n)
+        if t == 'Engine':
+            children.append({'name': 'Nozzle', 'position': {'x': 0, 'y': 0, 'z': -0.5}})
+        if t == 'Gun':
+            children.append({'name': 'Muzzle', 'position': {'x': 0, 'y': 0, 'z': 0.5}})
+        write_json('%s/%s.json' % (out, n), {
+            'name': n,
+            'components': [{'type': 'MeshFilter', 'fields': {'m_Mesh': {'subMeshCount': len(mats)}}},
+                           {'type': 'MeshRenderer', 'fields': {'m_Materials': ['res:Materials/' + m for m in mats]}}],
+            'children': children})
+
+
+def write_blueprints(names, out='assets/Resources/Prefabs/Blueprints'):
+    by_type = collections.defaultdict(list)
+    for n in names:
+        by_type[part_type(n)].append(n)
+    by_type['Extra'] = EXTRA_SPRITES
+    for t, sprites in by_type.items():
+        fields = {'m_sprites': ['res:Textures/Blueprints/' + s for s in sprites], 'm_hasType': t != 'Extra'}
+        if t != 'Extra':
+            fields['m_type'] = t
+        write_json('%s/%sBlueprintSprites.json' % (out, t), {'type': 'BlueprintSpriteDatabase', 'fields': fields})
+
+
 if __name__ == '__main__':
     names, connectors, materials = read_specs()
     write_catalogue(names)
+    write_prefabs(names, connectors, materials)
+    write_blueprints(names)
