@@ -20,6 +20,8 @@ namespace UnityEngine.UI
         public void Clear() { _vertices.Clear(); }
     }
 
+    // A graphic lives on a RectTransform (ForceMeterInfo.cs reads it right after AddComponent<Image>).
+    [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : UIBehaviour
     {
         [SerializeField] Color m_Color = Color.white;
