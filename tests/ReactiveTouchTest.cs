@@ -40,11 +40,11 @@ public class ReactiveTouchTest
 		var pinch = touch.Pinch;
 		EngineHost.Run(2);
 
-		Input.SetTouches(new Touch { fingerId = 0, position = new Vector2(100, 100), phase = TouchPhase.Began },
-			new Touch { fingerId = 1, position = new Vector2(200, 100), phase = TouchPhase.Began });
+		Input.SetTouches(new Touch { position = new Vector2(100, 100), phase = TouchPhase.Began },
+			new Touch { position = new Vector2(200, 100), phase = TouchPhase.Began });
 		EngineHost.Step();
-		Input.SetTouches(new Touch { fingerId = 0, position = new Vector2(50, 100), phase = TouchPhase.Moved },
-			new Touch { fingerId = 1, position = new Vector2(250, 100), phase = TouchPhase.Moved });
+		Input.SetTouches(new Touch { position = new Vector2(50, 100), phase = TouchPhase.Moved },
+			new Touch { position = new Vector2(250, 100), phase = TouchPhase.Moved });
 		EngineHost.Run(2);
 
 		// The mean distance of the fingers from their centre grew from 50 to 100 pixels.

@@ -440,6 +440,21 @@ namespace UniRx
             });
         }
 
+        public static IObservable<T> FirstOrDefault<T>(this IObservable<T> source)
+        {
+            return Create<T>(o => source.Subscribe(Observer.Create<T>(x => { o.OnNext(x); o.OnCompleted(); }, o.OnError,
+                () => { o.OnNext(default(T)); o.OnCompleted(); })));
+        }
+
+        public static IObservable<T> LastOrDefault<T>(this IObservable<T> source)
+        {
+            return Create<T>(o =>
+            {
+                var last = default(T);
+                return source.Subscribe(Observer.Create<T>(x => last = x, o.OnError, () => { o.OnNext(last); o.OnCompleted(); }));
+            });
+        }
+
         // Lists of `count` items, a new list starting every `skip` items; partial lists are sent on completion.
         public static IObservable<IList<T>> Buffer<T>(this IObservable<T> source, int count, int skip)
         {
