@@ -45,8 +45,9 @@ namespace Analytics
             public Dictionary<string, string> Parameters;
         }
 
-        /// <summary>Every event received, in order.</summary>
-        public readonly List<Event> Events = new List<Event>();
+        /// <summary>Every event received, in order (one list for the process: the game keeps its service
+        /// object for good, so an engine reset does not part its events from the ones the host reads).</summary>
+        public static readonly List<Event> Events = new List<Event>();
         public Enum Level;
         public bool SessionStarted;
 
