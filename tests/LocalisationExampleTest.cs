@@ -1,0 +1,33 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Job 35 (debug tools): the localisation example switches the language and fills the score into the shown text.
+[Collection("Engine")]
+public class LocalisationExampleTest
+{
+    [Fact]
+    public void ExampleSwitchesLanguageAndFillsTheScore()
+    {
+        EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "loc-example-" + Guid.NewGuid().ToString("N"));
+        EngineHost.Reset();
+        LocalizationManager.Instance.importCSVData("Key;English [en-US];Swedish [sv]\nHUD/SCORE;Score {PLAYER_SCORE};Poäng {PLAYER_SCORE}\n");
+
+        var label = new GameObject("label");
+        var text = label.AddComponent<Text>();
+        var example = label.AddComponent<LocalisationExample>();
+        var localize = label.AddComponent<I2.Loc.Localize>();
+        localize.LocalizeCallBack = example.translateCallback;
+        EngineHost.Step();
+
+        example.clickSetEN();
+        localize.SetTerm("HUD/SCORE");
+        Assert.Equal("Score 34", text.text);
+
+        example.clickSetSV();
+        Assert.Equal("sv", LocalizationManager.Instance.getCurrentLanguage());
+        Assert.Equal("Poäng 34", text.text);
+    }
+}
