@@ -17,6 +17,13 @@ public enum LEGOSDKLegalLanguages
 public class LEGOSDKFacade
 {
 	static LEGOSDKFacade instance;
+
+	// A fresh engine is a fresh start of the app: the SDK starts unconfigured, with no handler and no one signed in.
+	static LEGOSDKFacade()
+	{
+		EngineHost.Resetting += () => instance = null;
+	}
+
 	public static LEGOSDKFacade Instance
 	{
 		get { return instance ?? (instance = new LEGOSDKFacade()); }

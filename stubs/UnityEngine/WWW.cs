@@ -66,7 +66,8 @@ namespace UnityEngine
                 case "user-agent": request.UserAgent = value; break;
                 case "accept": request.Accept = value; break;
                 case "referer": request.Referer = value; break;
-                default: request.Headers[name] = value; break;
+                // Host, Connection and the other restricted headers are the client's own (the request may go to GAME_SERVER_URL).
+                default: if (!WebHeaderCollection.IsRestricted(name)) request.Headers[name] = value; break;
             }
         }
 
