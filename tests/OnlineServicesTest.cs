@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Servers;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Jobs 5, 30, 31, 33: the game's own config, sign-in and gallery code against the servers and sign-in stand-ins.
+[Collection("Engine")]
+public class OnlineServicesTest : IDisposable
+{
+	readonly GameServerStandIn m_server = new GameServerStandIn();
+	readonly string m_dataPath = Path.Combine(Path.GetTempPath(), "online-test-" + Guid.NewGuid().ToString("N"));
+
+	public OnlineServicesTest()
+	{
+		EngineHost.Reset();
+		EngineHost.PersistentDataPath = m_dataPath;
+		m_server.Start();
+		WWW.ServerUrl = m_server.Url;
+		LEGOSDKFacade.SignInUser = "Ann|pub-7|SID=c00kie|sess-42";
+	}
+
+	public void Dispose()
+	{
+		WWW.ServerUrl = null;
+		m_server.Stop();
+		EngineHost.Reset();
+		if (Directory.Exists(m_dataPath)) Directory.Delete(m_dataPath, true);
+	}
+
+	/// <summary>Steps frames until the condition holds; the servers answer in real time.</summary>
+	static void Until(Func<bool> condition)
+	{
+		Stopwatch clock = Stopwatch.StartNew();
+		while (!condition())
+		{
+			Assert.True(clock.Elapsed.TotalSeconds < 20, "timed out");
+			EngineHost.Step();
+			Thread.Sleep(1);
+		}
+	}
+
+	/// <summary>The scene's sign-in object: the callback handler and LegoIDLogin with the fields they read.</summary>
+	static LegoIDLogin StartSignIn()
+	{
+		GameObject go = new GameObject("LegoIDLogin");
+		go.SetActive(false);
+		Text debugLog = new GameObject("DebugLog").AddComponent<Text>();
+		go.AddComponent<LEGOIDCallback>().debugLog = debugLog;
+		LegoIDLogin login = go.AddComponent<LegoIDLogin>();
+		login.debugLog = debugLog;
+		login.loginPopup = new GameObject("LoginPopup");
+		login.loginPopupBackground = new GameObject("LoginPopupBackground");
+		go.SetActive(true);
+		return login;
+	}
+
+	static ConfigManager StartConfig()
+	{
+		return new GameObject("ConfigManager").AddComponent<ConfigManager>();
+	}
+
+	static LegoIDLogin SignIn()
+	{
+		LegoIDLogin login = StartSignIn();
+		StartConfig();
+		Until(() => LEGOSDKFacade.Instance.IsSetUp);
+		bool signedIn = false;
+		login.OnLogin += () => signedIn = true;
+		login.login();
+		Until(() => signedIn);
+		return login;
+	}
+
+	[Fact]
+	public void ConfigFromTheServerStoresItsEndpoints()
+	{
+		ConfigManager config = StartConfig();
+		bool loaded = false;
+		config.OnConfigLoaded += () => loaded = true;
+		Until(() => loaded);
+
+		string url = m_server.Url;
+		Assert.Equal(url + "/api/v1", config.getGalleryUrl());
+		Assert.Equal(url + "/v3", config.getLikeUrl());
+		Assert.Equal(url + "/api/v2", config.getCommentsUrl());
+		Assert.Equal(url + "/services/contentpromotionapi", config.getVideoListUrl());
+		Assert.Equal(url + "/mediaplayer/api/video.json", config.getVideoDetailUrl());
+		Assert.Equal(url + "/account/apiconfigservice", config.getLegoIDEndpointConfiguration());
+		Assert.Equal("starwars-force-builder-app", config.getSystem());
+	}
+
+	[Fact]
+	public void SignInStoresUserCookieAndSessionAndSignOutClearsThem()
+	{
+		LegoIDLogin login = SignIn();
+		Assert.True(login.isLoggedIn());
+		Assert.Equal("Ann", login.getUserName());
+		Assert.Equal("pub-7", login.getUserId());
+		Assert.Equal("SID=c00kie", login.getCookie());
+		Assert.Equal("sess-42", login.getSessionId());
+
+		var states = new List<bool>();
+		login.LoginStateUpdated += state => states.Add(state);
+		login.logout();
+		Assert.False(login.isLoggedIn());
+		Assert.Equal("", login.getCookie());
+		Assert.Equal("", login.getSessionId());
+		Until(() => states.Count > 0);
+		Assert.Equal(new[] { false }, states.ToArray());
+	}
+
+	[Fact]
+	public void PublishedPhotoIsListedInTheAlbums()
+	{
+		SignIn();
+		GameObject go = new GameObject("LegoApi");
+		go.SetActive(false);
+		LegoApi api = go.AddComponent<LegoApi>();
+		api.loadingCanvas = new GameObject("Loading");
+		api.errorCanvas = new GameObject("Error");
+		api.droidBackgroundError = new GameObject("ErrorBackground").AddComponent<DroidBackground>();
+		go.SetActive(true);
+
+		File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "ship.png"), new Texture2D(2, 2).EncodeToPNG());
+		bool published = false;
+		api.OnPublishComplete += () => published = true;
+		api.publishPhoto("/ship.png", "Red Five", "Fast and red");
+		Until(() => published);
+
+		List<GalleryItem> albums = null;
+		api.OnGetAlbums += items => albums = items;
+		api.getAlbums();
+		Until(() => albums != null);
+		GalleryItem album = Assert.Single(albums);
+		Assert.Equal("Red Five", album.title);
+		Assert.Equal("Fast and red", album.description);
+		Assert.Equal("pub-7", album.author);
+		Assert.False(api.errorCanvas.activeSelf);
+	}
+}
