@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 5, 30, 31, 33: the game's own config, sign-in and gallery code against the servers and sign-in stand-ins.
+// Jobs 5, 30, 31, 33 (sign-in, parental gate then legal page): the game's own config, sign-in and gallery code against the servers and sign-in stand-ins.
 [Collection("Engine")]
 public class OnlineServicesTest : IDisposable
 {
@@ -27,6 +27,8 @@ public class OnlineServicesTest : IDisposable
 	public void Dispose()
 	{
 		WWW.ServerUrl = null;
+		LEGOSDKFacade.SignInUser = null;
+		LEGOSDKFacade.ParentalGateAnswer = null;
 		m_server.Stop();
 		EngineHost.Reset();
 		if (Directory.Exists(m_dataPath)) Directory.Delete(m_dataPath, true);
@@ -112,6 +114,21 @@ public class OnlineServicesTest : IDisposable
 		Assert.Equal("", login.getSessionId());
 		Until(() => states.Count > 0);
 		Assert.Equal(new[] { false }, states.ToArray());
+	}
+
+	[Fact]
+	public void LegalPageOpensOnlyAfterTheParentalGateIsPassed()
+	{
+		LegoIDLogin login = StartSignIn();
+		LEGOSDKFacade.ParentalGateAnswer = "0";
+		login.showTerms();
+		EngineHost.Run(5);
+		Assert.Null(LEGOSDKFacade.Instance.PresentedPage);
+
+		LEGOSDKFacade.ParentalGateAnswer = "1";
+		login.showTerms();
+		Until(() => LEGOSDKFacade.Instance.PresentedPage != null);
+		Assert.Equal("TermsOfUse LEGO_enUS", LEGOSDKFacade.Instance.PresentedPage);
 	}
 
 	[Fact]
