@@ -19,11 +19,19 @@ namespace UnityEngine
         {
             get
             {
-                foreach (var c in Object.FindObjectsOfType<Camera>()) if (c.gameObject.tag == "MainCamera") return c;
+                foreach (var c in allCameras) if (c.gameObject.tag == "MainCamera") return c;
                 return null;
             }
         }
-        public static Camera[] allCameras { get { return Object.FindObjectsOfType<Camera>(); } }
+        public static Camera[] allCameras
+        {
+            get
+            {
+                var r = new List<Camera>();
+                foreach (var c in Object.FindObjectsOfType<Camera>()) if (c.enabled) r.Add(c);
+                return r.ToArray();
+            }
+        }
 
         public int pixelWidth { get { return Screen.width; } }
         public int pixelHeight { get { return Screen.height; } }

@@ -223,7 +223,7 @@ namespace UnityEngine
         static readonly HashSet<Renderer> visible = new HashSet<Renderer>();
         static void Render()
         {
-            var cams = Object.FindObjectsOfType<Camera>();
+            var cams = Camera.allCameras;
             Array.Sort(cams, (a, b) => a.depth.CompareTo(b.depth));
             foreach (var cam in cams) SendToObject(cam.gameObject, "OnPreCull");
             foreach (var b in behaviours.ToArray())

@@ -297,18 +297,14 @@ namespace UnityEngine
                 if (o is T && InScene(o)) r.Add((T)o);
             return r.ToArray();
         }
-        // Active scene objects only (components: enabled ones of active game objects).
+        // Scene objects of active game objects (disabled components included, as the engine does).
         static bool InScene(Object o)
         {
             if (o.destroyed) return false;
             var go = o as GameObject;
             if (go != null) return !go.isAsset && go.activeInHierarchy;
             var c = o as Component;
-            if (c != null)
-            {
-                if (c.gameObject == null || c.gameObject.isAsset || !c.gameObject.activeInHierarchy) return false;
-                return !(c is Behaviour) || ((Behaviour)c).enabled;
-            }
+            if (c != null) return c.gameObject != null && !c.gameObject.isAsset && c.gameObject.activeInHierarchy;
             return true;
         }
     }
