@@ -3,13 +3,21 @@ namespace UnityEngine
 {
     public static class RectTransformUtility
     {
-        // With no camera (overlay canvas) screen and world coordinates coincide.
+        // With no camera (overlay canvas) screen and world coordinates coincide, the root overlay canvases being placed so.
         public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
         {
+            if (cam == null) Canvas.PlaceOverlayRoots();
             return cam == null ? new Vector2(worldPoint.x, worldPoint.y) : (Vector2)cam.WorldToScreenPoint(worldPoint);
         }
 
         public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
+            if (cam == null) Canvas.PlaceOverlayRoots();
+            return ToLocal(rect, screenPoint, cam, out localPoint);
+        }
+
+        // As above, the overlay canvases already placed.
+        internal static bool ToLocal(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
         {
             localPoint = Vector2.zero;
             Vector3 world;

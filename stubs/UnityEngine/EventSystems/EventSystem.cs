@@ -57,15 +57,48 @@ namespace UnityEngine.EventSystems
         protected virtual void OnEnable() { if (_current == null) _current = this; }
         protected virtual void OnDisable() { if (_current == this) _current = null; }
 
-        // No graphics are drawn here, so nothing is hit by a screen-space raycast; the host calls handlers directly.
+        // The graphics of enabled canvases whose rect holds the screen point, topmost first (higher sorting order, then later in the hierarchy).
         public void RaycastAll(PointerEventData eventDataCurrentPosition, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
+            Canvas.PlaceOverlayRoots();
+            var hits = new List<KeyValuePair<List<int>, GameObject>>();
+            foreach (var g in FindObjectsOfType<UI.Graphic>())
+            {
+                Canvas root = null;
+                var blocked = false;
+                for (var t = g.transform; t != null; t = t.parent)
+                {
+                    var c = t.GetComponent<Canvas>();
+                    if (c != null) { if (!c.enabled) blocked = true; root = c; }
+                }
+                if (blocked || root == null) continue;
+                var cam = root.renderMode == RenderMode.ScreenSpaceOverlay ? null : root.worldCamera;
+                var pos = eventDataCurrentPosition.position;
+                Vector2 local;
+                if (!RectTransformUtility.ToLocal(g.rectTransform, pos, cam, out local) || !g.rectTransform.rect.Contains(local) || !g.Raycast(pos, cam)) continue;
+                var key = new List<int> { root.sortingOrder };
+                var path = new List<int>();
+                for (var t = g.transform; t != null; t = t.parent) path.Insert(0, t.GetSiblingIndex());
+                key.AddRange(path);
+                hits.Add(new KeyValuePair<List<int>, GameObject>(key, g.gameObject));
+            }
+            hits.Sort((a, b) => Compare(b.Key, a.Key));
+            foreach (var h in hits) raycastResults.Add(new RaycastResult { gameObject = h.Value });
+        }
+
+        static int Compare(List<int> a, List<int> b)
+        {
+            for (var i = 0; i < a.Count && i < b.Count; i++)
+                if (a[i] != b[i]) return a[i].CompareTo(b[i]);
+            return a.Count.CompareTo(b.Count);
         }
 
         public bool IsPointerOverGameObject()
         {
-            return false;
+            var results = new List<RaycastResult>();
+            RaycastAll(new PointerEventData(this) { position = Input.mousePosition }, results);
+            return results.Count > 0;
         }
     }
 
