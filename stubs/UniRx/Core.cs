@@ -16,8 +16,6 @@ namespace UniRx
         IDisposable Subscribe(IObserver<T> observer);
     }
 
-    public interface ISubject<T> : IObserver<T>, IObservable<T> { }
-
     [Serializable]
     public struct Unit : IEquatable<Unit>
     {
@@ -33,10 +31,6 @@ namespace UniRx
         public static IObserver<T> Create<T>(Action<T> onNext, Action<Exception> onError, Action onCompleted)
         {
             return new AnonymousObserver<T>(onNext, onError, onCompleted);
-        }
-        public static IObserver<T> Create<T>(Action<T> onNext)
-        {
-            return new AnonymousObserver<T>(onNext, null, null);
         }
     }
 
@@ -71,10 +65,9 @@ namespace UniRx
     }
 
     // Holds one later-assigned disposable; disposing first makes the assignment dispose at once.
-    public sealed class SingleAssignmentDisposable : IDisposable
+    internal sealed class SingleAssignmentDisposable : IDisposable
     {
         IDisposable current; bool disposed;
-        public bool IsDisposed { get { return disposed; } }
         public IDisposable Disposable
         {
             get { return current; }
@@ -94,7 +87,7 @@ namespace UniRx
     }
 
     // Replacing the inner disposable disposes the previous one.
-    public sealed class SerialDisposable : IDisposable
+    internal sealed class SerialDisposable : IDisposable
     {
         IDisposable current; bool disposed;
         public IDisposable Disposable
@@ -116,15 +109,11 @@ namespace UniRx
         }
     }
 
-    public sealed class CompositeDisposable : ICollection<IDisposable>, IDisposable
+    internal sealed class CompositeDisposable : IDisposable
     {
         readonly List<IDisposable> items = new List<IDisposable>();
         bool disposed;
-        public CompositeDisposable() { }
         public CompositeDisposable(params IDisposable[] disposables) { items.AddRange(disposables); }
-        public bool IsDisposed { get { return disposed; } }
-        public int Count { get { return items.Count; } }
-        public bool IsReadOnly { get { return false; } }
         public void Add(IDisposable item)
         {
             if (item == null) return;
@@ -147,10 +136,6 @@ namespace UniRx
             disposed = true;
             Clear();
         }
-        public bool Contains(IDisposable item) { return items.Contains(item); }
-        public void CopyTo(IDisposable[] array, int arrayIndex) { items.CopyTo(array, arrayIndex); }
-        public IEnumerator<IDisposable> GetEnumerator() { return items.GetEnumerator(); }
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return items.GetEnumerator(); }
     }
 
     public sealed class CancellationToken
@@ -161,12 +146,10 @@ namespace UniRx
     }
 
     // A hot source: every OnNext reaches the observers subscribed at that moment.
-    public class Subject<T> : ISubject<T>, IDisposable
+    public class Subject<T> : IObserver<T>, IObservable<T>, IDisposable
     {
         List<IObserver<T>> observers = new List<IObserver<T>>();
         bool stopped; Exception error; bool disposed;
-
-        public bool HasObservers { get { return observers.Count > 0; } }
 
         public void OnNext(T value)
         {

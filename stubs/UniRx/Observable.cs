@@ -252,11 +252,6 @@ namespace UniRx
             return source.Select(_ => Unit.Default);
         }
 
-        public static IObservable<T> AsObservable<T>(this IObservable<T> source)
-        {
-            return Create<T>(o => source.Subscribe(o));
-        }
-
         // Every inner sequence is subscribed; completes when the outer and all inners have completed.
         public static IObservable<TR> SelectMany<T, TR>(this IObservable<T> source, Func<T, IObservable<TR>> selector)
         {
@@ -596,12 +591,6 @@ namespace UniRx
         public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError, Action onCompleted)
         {
             return source.Subscribe(Observer.Create<T>(onNext, onError, onCompleted));
-        }
-
-        public static T AddTo<T>(this T disposable, ICollection<IDisposable> container) where T : IDisposable
-        {
-            container.Add(disposable);
-            return disposable;
         }
     }
 }

@@ -7,33 +7,19 @@ namespace UniRx
 {
     public struct CollectionAddEvent<T>
     {
-        public int Index { get; private set; }
         public T Value { get; private set; }
-        public CollectionAddEvent(int index, T value) : this() { Index = index; Value = value; }
+        public CollectionAddEvent(T value) : this() { Value = value; }
     }
 
     public struct CollectionRemoveEvent<T>
     {
-        public int Index { get; private set; }
         public T Value { get; private set; }
-        public CollectionRemoveEvent(int index, T value) : this() { Index = index; Value = value; }
+        public CollectionRemoveEvent(T value) : this() { Value = value; }
     }
 
-    public struct CollectionMoveEvent<T>
-    {
-        public int OldIndex { get; private set; }
-        public int NewIndex { get; private set; }
-        public T Value { get; private set; }
-        public CollectionMoveEvent(int oldIndex, int newIndex, T value) : this() { OldIndex = oldIndex; NewIndex = newIndex; Value = value; }
-    }
-
-    public struct CollectionReplaceEvent<T>
-    {
-        public int Index { get; private set; }
-        public T OldValue { get; private set; }
-        public T NewValue { get; private set; }
-        public CollectionReplaceEvent(int index, T oldValue, T newValue) : this() { Index = index; OldValue = oldValue; NewValue = newValue; }
-    }
+    // The game only counts moves and replacements, so these carry nothing.
+    public struct CollectionMoveEvent<T> { }
+    public struct CollectionReplaceEvent<T> { }
 
     // A list that reports every change: add, remove (Clear removes item by item from the end), move, replace.
     [Serializable]
@@ -45,13 +31,10 @@ namespace UniRx
         [NonSerialized] Subject<CollectionReplaceEvent<T>> replace;
         [NonSerialized] Subject<int> count;
 
-        public ReactiveCollection() { }
-        public ReactiveCollection(IEnumerable<T> collection) { foreach (var x in collection) Items.Add(x); }
-
         protected override void InsertItem(int index, T item)
         {
             base.InsertItem(index, item);
-            if (add != null) add.OnNext(new CollectionAddEvent<T>(index, item));
+            if (add != null) add.OnNext(new CollectionAddEvent<T>(item));
             if (count != null) count.OnNext(Count);
         }
 
@@ -59,7 +42,7 @@ namespace UniRx
         {
             var old = this[index];
             base.RemoveItem(index);
-            if (remove != null) remove.OnNext(new CollectionRemoveEvent<T>(index, old));
+            if (remove != null) remove.OnNext(new CollectionRemoveEvent<T>(old));
             if (count != null) count.OnNext(Count);
         }
 
@@ -70,9 +53,8 @@ namespace UniRx
 
         protected override void SetItem(int index, T item)
         {
-            var old = this[index];
             base.SetItem(index, item);
-            if (replace != null) replace.OnNext(new CollectionReplaceEvent<T>(index, old, item));
+            if (replace != null) replace.OnNext(new CollectionReplaceEvent<T>());
         }
 
         public void Move(int oldIndex, int newIndex)
@@ -80,7 +62,7 @@ namespace UniRx
             var item = this[oldIndex];
             Items.RemoveAt(oldIndex);
             Items.Insert(newIndex, item);
-            if (move != null) move.OnNext(new CollectionMoveEvent<T>(oldIndex, newIndex, item));
+            if (move != null) move.OnNext(new CollectionMoveEvent<T>());
         }
 
         public IObservable<CollectionAddEvent<T>> ObserveAdd() { return add ?? (add = new Subject<CollectionAddEvent<T>>()); }

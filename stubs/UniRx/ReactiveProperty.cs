@@ -32,14 +32,9 @@ namespace UniRx
             set
             {
                 if (EqualityComparer<T>.Default.Equals(this.value, value)) return;
-                SetValueAndForceNotify(value);
+                this.value = value;
+                if (subject != null && !disposed) subject.OnNext(value);
             }
-        }
-
-        public void SetValueAndForceNotify(T value)
-        {
-            this.value = value;
-            if (subject != null && !disposed) subject.OnNext(value);
         }
 
         public IDisposable Subscribe(IObserver<T> observer)

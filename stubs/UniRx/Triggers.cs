@@ -112,7 +112,7 @@ namespace UniRx
 
     public static class UnityUIComponentExtensions
     {
-        public static IObservable<Unit> AsObservable(this UnityEvent unityEvent)
+        static IObservable<Unit> AsObservable(UnityEvent unityEvent)
         {
             return Observable.Create<Unit>(o =>
             {
@@ -122,7 +122,7 @@ namespace UniRx
             });
         }
 
-        public static IObservable<T> AsObservable<T>(this UnityEvent<T> unityEvent)
+        static IObservable<T> AsObservable<T>(UnityEvent<T> unityEvent)
         {
             return Observable.Create<T>(o =>
             {
@@ -132,10 +132,10 @@ namespace UniRx
             });
         }
 
-        public static IObservable<Unit> OnClickAsObservable(this Button button) { return button.onClick.AsObservable(); }
+        public static IObservable<Unit> OnClickAsObservable(this Button button) { return AsObservable(button.onClick); }
 
         // Sends the current position on subscribe, then each change.
-        public static IObservable<Vector2> OnValueChangedAsObservable(this ScrollRect scrollRect) { return Observable.Defer(() => Observable.Return(scrollRect.normalizedPosition).Concat(scrollRect.onValueChanged.AsObservable())); }
+        public static IObservable<Vector2> OnValueChangedAsObservable(this ScrollRect scrollRect) { return Observable.Defer(() => Observable.Return(scrollRect.normalizedPosition).Concat(AsObservable(scrollRect.onValueChanged))); }
     }
 }
 
