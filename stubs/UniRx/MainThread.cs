@@ -51,7 +51,7 @@ namespace UniRx
             foreach (var t in timed.ToArray())
             {
                 if (t.Key > now || !timed.Remove(t)) continue;
-                t.Value();
+                Run(t.Value);
             }
             Tick(FrameCountType.Update);
         }
@@ -60,7 +60,14 @@ namespace UniRx
 
         void Tick(FrameCountType type)
         {
-            foreach (var a in ticks[(int)type].ToArray()) a();
+            foreach (var a in ticks[(int)type].ToArray()) Run(a);
+        }
+
+        // An error in one subscriber is logged and does not stop the others or the loop.
+        static void Run(Action action)
+        {
+            try { action(); }
+            catch (Exception e) { Debug.LogException(e); }
         }
 
         void OnApplicationPause(bool pause) { applicationPause.OnNext(pause); }
