@@ -78,6 +78,18 @@ public class OnlineServicesTest : IDisposable
 		return login;
 	}
 
+	static LegoApi StartApi()
+	{
+		GameObject go = new GameObject("LegoApi");
+		go.SetActive(false);
+		LegoApi api = go.AddComponent<LegoApi>();
+		api.loadingCanvas = new GameObject("Loading");
+		api.errorCanvas = new GameObject("Error");
+		api.droidBackgroundError = new GameObject("ErrorBackground").AddComponent<DroidBackground>();
+		go.SetActive(true);
+		return api;
+	}
+
 	[Fact]
 	public void ConfigFromTheServerStoresItsEndpoints()
 	{
@@ -135,14 +147,7 @@ public class OnlineServicesTest : IDisposable
 	public void PublishedPhotoIsListedInTheAlbums()
 	{
 		SignIn();
-		GameObject go = new GameObject("LegoApi");
-		go.SetActive(false);
-		LegoApi api = go.AddComponent<LegoApi>();
-		api.loadingCanvas = new GameObject("Loading");
-		api.errorCanvas = new GameObject("Error");
-		api.droidBackgroundError = new GameObject("ErrorBackground").AddComponent<DroidBackground>();
-		go.SetActive(true);
-
+		LegoApi api = StartApi();
 		File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "ship.png"), new Texture2D(2, 2).EncodeToPNG());
 		bool published = false;
 		api.OnPublishComplete += () => published = true;
@@ -158,5 +163,28 @@ public class OnlineServicesTest : IDisposable
 		Assert.Equal("Fast and red", album.description);
 		Assert.Equal("pub-7", album.author);
 		Assert.False(api.errorCanvas.activeSelf);
+	}
+
+	[Fact]
+	public void LikeRaisesTheCountAndCommentIsListed()
+	{
+		SignIn();
+		LegoApi api = StartApi();
+		bool liked = false, commented = false;
+		api.OnPostedLike += () => liked = true;
+		api.OnPostedComment += () => commented = true;
+		api.postLike("video-1", "Video");
+		api.postComment("video-1", "Great flight");
+		Until(() => liked && commented);
+
+		int likes = -1;
+		List<CommentItem> comments = null;
+		api.OnGetLikes += n => likes = n;
+		api.OnGetComments += items => comments = items;
+		api.getLikes("video-1");
+		api.getComments("video-1");
+		Until(() => likes >= 0 && comments != null);
+		Assert.Equal(1, likes);
+		Assert.Equal("Great flight", Assert.Single(comments).comment);
 	}
 }
