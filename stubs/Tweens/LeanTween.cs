@@ -99,7 +99,9 @@ public static class LeanTween
         var current = tweens.ToArray();
         foreach (var d in current)
         {
-            if (d.Advance(dt)) tweens.Remove(d);
+            bool finished = true;
+            try { finished = d.Advance(dt); }
+            finally { if (finished) tweens.Remove(d); }   // a callback that throws ends its tween
         }
     }
 
