@@ -101,7 +101,7 @@ public class CoreSelectionTransition : MonoBehaviour
 					// reaches exactly 1 or ZoomMax once within ZOOM_TARGET_THRESHOLD. With ZoomMax
 					// 2, an internal value of 1.5 gives InverseLerp(0.0125, 0.9875, 0.5) = 0.5, so
 					// the output is 1.5.
-					return Mathf.Lerp(1f, ZoomMax.Value, Mathf.InverseLerp(ZOOM_TARGET_THRESHOLD, ZoomMax.Value - 1f - ZOOM_TARGET_THRESHOLD, _zoomValue = Mathf.Lerp(zoom, target, done ? 1f : _zoomAlpha) - 1f));
+					return Mathf.Lerp(1f, ZoomMax.Value, Mathf.InverseLerp(ZOOM_TARGET_THRESHOLD, ZoomMax.Value - 1f - ZOOM_TARGET_THRESHOLD, (_zoomValue = Mathf.Lerp(zoom, target, done ? 1f : _zoomAlpha)) - 1f));
 				}).DistinctUntilChanged()
 				.ToReadOnlyReactiveProperty());
 		}

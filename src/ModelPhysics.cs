@@ -406,7 +406,7 @@ public class ModelPhysics : MonoBehaviour {
         Vector3 downTravelPoint = Math3D.ProjectPointOnPlane(downPlane.normal, -downPlane.normal * downPlane.distance, position);
         Vector3 downTravelVector = downTravelPoint - position;
         Plane mayIndeedPlane = CameraPlanes[1];
-        Vector3 indeedTravelPoint = Math3D.ProjectPointOnPlane(mayIndeedPlane.normal, -mayIndeedPlane.normal * downPlane.distance, position);
+        Vector3 indeedTravelPoint = Math3D.ProjectPointOnPlane(mayIndeedPlane.normal, -mayIndeedPlane.normal * mayIndeedPlane.distance, position);
         Vector3 indeedTravelVector = indeedTravelPoint - position;
         // Picks whichever of the two side planes is closer, so bricks leave by the shortest
         // sideways route.

@@ -121,7 +121,7 @@ public class ModelSegmentGlow : MonoBehaviour {
                             Material material = _nonGlowMaterialsOriginal[i];
                             // The fade copy is the key and the original the value, so each fade
                             // colour's alpha can be scaled from its original's alpha.
-                            materials.Add(CreateFadeMaterial(material, fadeMaterials[Mathf.Clamp(i, 0, fadeMaterials.Length)]), material);
+                            materials.Add(CreateFadeMaterial(material, fadeMaterials.Length > 0 ? fadeMaterials[Mathf.Clamp(i, 0, fadeMaterials.Length - 1)] : null), material);
                         }
                         _nonGlowMaterialsAlpha = materials;
                     }

@@ -119,7 +119,7 @@ public class TunnelHUDController : MonoBehaviour {
     }
 
     public void setHighscoreTime(int time) {
-        if (time < 0) {
+        if (time > 0) {
             hightscoreLabel.gameObject.SetActive(true);
         } else {
             hightscoreLabel.gameObject.SetActive(false);
