@@ -14,6 +14,7 @@ namespace UnityEngine
     {
         // No build settings here: a level gets its index when it is first loaded (the first loaded level is 0).
         static readonly List<string> levelNames = new List<string>();
+        static Application() { ResetState(); }
         public static string persistentDataPath { get { return EngineHost.PersistentDataPath; } }
         public static string loadedLevelName { get; private set; }
         public static int loadedLevel { get; private set; }
