@@ -1,0 +1,54 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class ShipSpecificationTest
+{
+	const string SHIP = "{\"Core\":{\"Connectors\":{"
+		+ "\"Connector_Engine\":{\"Connectors\":{},\"Model\":\"OB1_Engine\",\"Palette\":[]},"
+		+ "\"Connector_Gun 1\":{\"Connectors\":{},\"Model\":\"Tie_Gun\",\"Palette\":[]},"
+		+ "\"Connector_L_Wing\":{\"Connectors\":{"
+		+ "\"Connector_Flap 1\":{\"Connectors\":{},\"Model\":\"OB1_Flap\",\"Palette\":[]},"
+		+ "\"Connector_Gun\":{\"Connectors\":{},\"Model\":\"OB1_Gun\",\"Palette\":[]}},"
+		+ "\"Model\":\"OB1_L_Wing\",\"Palette\":[{\"MaterialName\":\"Mat 1\",\"OriginalColor\":{\"r\":124,\"g\":124,\"b\":124,\"a\":255},\"SavedColor\":{\"r\":181,\"g\":36,\"b\":29,\"a\":255}}]}},"
+		+ "\"Model\":\"OB1_Core\",\"Palette\":[{\"MaterialName\":\"Mat 2\",\"OriginalColor\":{\"r\":84,\"g\":84,\"b\":84,\"a\":255},\"SavedColor\":{\"r\":1,\"g\":70,\"b\":145,\"a\":255}}]},"
+		+ "\"rotation\":{\"x\":0,\"y\":0,\"z\":0,\"w\":1}}";
+
+	[Fact]
+	public void ALoadedShipSavesBackAsItsSpecification()
+	{
+		EngineHost.Reset();
+		new GameObject("game").AddComponent<GameStateManager>();
+		// The colour scheme config asset, as the engine has it once loaded: no part names its own materials.
+		var config = ScriptableObject.CreateInstance<ColorSchemeConfig>();
+		config.ConfigJson = "{}";
+		EngineHost.RegisterResource(ColorSchemeConfig.DEFAULT_CONFIG_ASSET_PATH, config);
+		var root = new GameObject("ship").AddComponent<ModelSegment>();
+		var types = new[] { ModelSegmentType.Engine, ModelSegmentType.Gun, ModelSegmentType.Flap, ModelSegmentType.L_Wing, ModelSegmentType.R_Wing };
+		var sprite = new GameObject("connector sprite");
+		sprite.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+		root.spriteSettings = new SpriteSettings {
+			prefab = sprite,
+			connectorTextures = types.Select(t => new ModelTypeSprite { type = t }).ToArray()
+		};
+
+		root.LoadSpecification(SHIP);
+		EngineHost.Step();
+
+		var expected = ModelSpecification.FromJson(SHIP).Core;
+		AssertSame(expected, root.SaveSpecification().Core);
+		// Only the connectors the specification names are filled.
+		Assert.Equal(6, root.Connectors.Count);
+		Assert.True(ModelSegment.IsEmpty(root.Connectors.First(x => x.name == "Connector_R_Wing")));
+	}
+
+	static void AssertSame(ModelSegmentSpecification expected, ModelSegmentSpecification actual)
+	{
+		Assert.Equal(expected.Model, actual.Model);
+		Assert.Equal(expected.Palette.Select(x => x.SavedColor), actual.Palette.Select(x => x.SavedColor));
+		Assert.Equal(expected.Connectors.Keys.OrderBy(x => x), actual.Connectors.Keys.OrderBy(x => x));
+		foreach (var connector in expected.Connectors)
+			AssertSame(connector.Value, actual.Connectors[connector.Key]);
+	}
+}
