@@ -1,13 +1,9 @@
-using UnityEngine;
-
 public partial class MultiTouchForceController
 {
 	/// <summary>
-	/// A fling gesture: its screen direction and its power scaled to 0..1.
+	/// A fling gesture, as sent through OnFling; no caller reads anything from it.
 	/// </summary>
 	public struct FlingEvent
 	{
-		public Vector2 Direction;
-		public float Power;
 	}
 }
