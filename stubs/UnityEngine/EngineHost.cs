@@ -257,19 +257,21 @@ namespace UnityEngine
         }
 
         // ---- messages by name (private methods of the script and its bases) ----
-        static readonly Dictionary<string, MethodInfo> methodCache = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<Type, Dictionary<string, MethodInfo>> methodCache = new Dictionary<Type, Dictionary<string, MethodInfo>>();
         internal static MethodInfo FindMethod(Type type, string name, int argc)
         {
-            string key = type.FullName + "|" + name + "|" + argc;
+            Dictionary<string, MethodInfo> byName;
+            if (!methodCache.TryGetValue(type, out byName)) methodCache[type] = byName = new Dictionary<string, MethodInfo>();
+            string key = argc == 0 ? name : name + "/" + argc;
             MethodInfo m;
-            if (methodCache.TryGetValue(key, out m)) return m;
+            if (byName.TryGetValue(key, out m)) return m;
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(Object); t = t.BaseType)
             {
                 foreach (var mi in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (mi.Name == name && mi.GetParameters().Length == argc && !mi.IsGenericMethodDefinition) { m = mi; break; }
                 if (m != null) break;
             }
-            methodCache[key] = m;
+            byName[key] = m;
             return m;
         }
         /// <summary>Calls a message method if the object has it; exceptions are logged as the engine does. True if found.</summary>

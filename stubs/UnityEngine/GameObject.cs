@@ -202,7 +202,7 @@ namespace UnityEngine
         internal static List<GameObject> SceneObjects()
         {
             var r = new List<GameObject>();
-            foreach (var o in Snapshot())
+            foreach (var o in all.Values)
             {
                 var go = o as GameObject;
                 if (go != null && !go.destroyed && !go.isAsset) r.Add(go);

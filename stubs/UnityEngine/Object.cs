@@ -278,7 +278,7 @@ namespace UnityEngine
         }
         public static Object FindObjectOfType(Type type)
         {
-            foreach (var o in Snapshot())
+            foreach (var o in all.Values)
                 if (type.IsInstanceOfType(o) && InScene(o)) return o;
             return null;
         }
@@ -286,14 +286,14 @@ namespace UnityEngine
         public static Object[] FindObjectsOfType(Type type)
         {
             var r = new List<Object>();
-            foreach (var o in Snapshot())
+            foreach (var o in all.Values)
                 if (type.IsInstanceOfType(o) && InScene(o)) r.Add(o);
             return r.ToArray();
         }
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             var r = new List<T>();
-            foreach (var o in Snapshot())
+            foreach (var o in all.Values)
                 if (o is T && InScene(o)) r.Add((T)o);
             return r.ToArray();
         }
