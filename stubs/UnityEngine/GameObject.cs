@@ -58,8 +58,8 @@ namespace UnityEngine
             var old = m_transform;
             var nt = (Transform)CreateComponentInstance(rectType);
             nt.m_go = this;
-            nt.CopyLocalFrom(old);
             nt.m_parent = old.m_parent;
+            nt.CopyLocalFrom(old);
             if (old.m_parent != null) old.m_parent.m_children[old.m_parent.m_children.IndexOf(old)] = nt;
             nt.m_children.AddRange(old.m_children);
             foreach (var c in nt.m_children) c.m_parent = nt;

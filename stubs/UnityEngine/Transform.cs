@@ -9,7 +9,9 @@ namespace UnityEngine
 
     public class Transform : Component, IEnumerable
     {
-        internal Vector3 m_localPosition;
+        // A RectTransform keeps its anchored position instead, so its children follow when a parent rect changes size.
+        Vector3 m_localPosition;
+        internal virtual Vector3 LocalPos { get { return m_localPosition; } set { m_localPosition = value; } }
         internal Quaternion m_localRotation = Quaternion.identity;
         internal Vector3 m_localScale = Vector3.one;
         internal Transform m_parent;
@@ -23,7 +25,7 @@ namespace UnityEngine
         }
 
         // ---- local ----
-        public Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; } }
+        public Vector3 localPosition { get { return LocalPos; } set { LocalPos = value; } }
         public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = Quaternion.Normalize(value); } }
         public Vector3 localScale { get { return m_localScale; } set { m_localScale = value; } }
         public Vector3 localEulerAngles { get { return m_localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
@@ -33,14 +35,14 @@ namespace UnityEngine
         {
             get
             {
-                var m = Matrix4x4.TRS(m_localPosition, m_localRotation, m_localScale);
+                var m = Matrix4x4.TRS(LocalPos, m_localRotation, m_localScale);
                 return m_parent == null ? m : m_parent.localToWorldMatrix * m;
             }
         }
         internal Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
         public Vector3 position
         {
-            get { return m_parent == null ? m_localPosition : m_parent.TransformPoint(m_localPosition); }
+            get { return m_parent == null ? LocalPos : m_parent.TransformPoint(LocalPos); }
             set { localPosition = m_parent == null ? value : m_parent.InverseTransformPoint(value); }
         }
         public Quaternion rotation
@@ -161,14 +163,17 @@ namespace UnityEngine
         public enum Axis { Horizontal = 0, Vertical = 1 }
 
         Vector2 m_anchorMin = new Vector2(0.5f, 0.5f), m_anchorMax = new Vector2(0.5f, 0.5f), m_sizeDelta = new Vector2(100, 100), m_pivot = new Vector2(0.5f, 0.5f);
+        Vector2 m_anchoredPosition;
+        float m_z;
         RectTransform() { }
 
         internal override void CopyLocalFrom(Transform s)
         {
             base.CopyLocalFrom(s);
             var r = s as RectTransform;
-            if (r == null) return;
+            if (r == null) { LocalPos = s.LocalPos; return; }
             m_anchorMin = r.m_anchorMin; m_anchorMax = r.m_anchorMax; m_sizeDelta = r.m_sizeDelta; m_pivot = r.m_pivot;
+            m_anchoredPosition = r.m_anchoredPosition; m_z = r.m_z;
         }
 
         Rect ParentRect { get { var p = m_parent as RectTransform; return p == null ? new Rect(0, 0, 0, 0) : p.rect; } }
@@ -182,8 +187,8 @@ namespace UnityEngine
                 return pr.position + Vector2.Scale(a, pr.size);
             }
         }
-        public Vector2 anchorMin { get { return m_anchorMin; } set { Vector2 ap = anchoredPosition; Rect r = rect; m_anchorMin = value; anchoredPosition = ap; Resized(r); } }
-        public Vector2 anchorMax { get { return m_anchorMax; } set { Vector2 ap = anchoredPosition; Rect r = rect; m_anchorMax = value; anchoredPosition = ap; Resized(r); } }
+        public Vector2 anchorMin { get { return m_anchorMin; } set { Rect r = rect; m_anchorMin = value; Resized(r); } }
+        public Vector2 anchorMax { get { return m_anchorMax; } set { Rect r = rect; m_anchorMax = value; Resized(r); } }
         public Vector2 pivot { get { return m_pivot; } set { Rect r = rect; m_pivot = value; Resized(r); } }
         public Vector2 sizeDelta { get { return m_sizeDelta; } set { Rect r = rect; m_sizeDelta = value; Resized(r); } }
         // The engine tells the object and its children when a rect changes size.
@@ -191,15 +196,16 @@ namespace UnityEngine
         {
             if (rect != before && gameObject != null) EngineHost.SendToTree(gameObject, "OnRectTransformDimensionsChange");
         }
-        public Vector2 anchoredPosition
+        internal override Vector3 LocalPos
         {
-            get { return (Vector2)m_localPosition - AnchorReference; }
-            set { Vector2 r = AnchorReference + value; localPosition = new Vector3(r.x, r.y, m_localPosition.z); }
+            get { Vector2 p = AnchorReference + m_anchoredPosition; return new Vector3(p.x, p.y, m_z); }
+            set { m_anchoredPosition = (Vector2)value - AnchorReference; m_z = value.z; }
         }
+        public Vector2 anchoredPosition { get { return m_anchoredPosition; } set { m_anchoredPosition = value; } }
         public Vector3 anchoredPosition3D
         {
-            get { Vector2 a = anchoredPosition; return new Vector3(a.x, a.y, m_localPosition.z); }
-            set { anchoredPosition = value; localPosition = new Vector3(m_localPosition.x, m_localPosition.y, value.z); }
+            get { return new Vector3(m_anchoredPosition.x, m_anchoredPosition.y, m_z); }
+            set { m_anchoredPosition = value; m_z = value.z; }
         }
         public Rect rect
         {
