@@ -13,12 +13,17 @@ namespace UnityEngine
         float _startTime = float.NegativeInfinity;
         bool _playing;
 
-        public AudioClip clip { get; set; }
-        public float volume { get { return _volume; } set { _volume = Mathf.Clamp01(value); } }
-        float _volume = 1f;
-        public float pitch { get; set; } = 1f;
-        public bool loop { get; set; }
-        public bool playOnAwake { get; set; } = true;
+        [SerializeField] AudioClip m_audioClip;
+        [SerializeField] float m_Volume = 1f;
+        [SerializeField] float m_Pitch = 1f;
+        [SerializeField] bool m_Loop;
+        [SerializeField] bool m_PlayOnAwake = true;
+
+        public AudioClip clip { get { return m_audioClip; } set { m_audioClip = value; } }
+        public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
+        public float pitch { get { return m_Pitch; } set { m_Pitch = value; } }
+        public bool loop { get { return m_Loop; } set { m_Loop = value; } }
+        public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
 
         public bool isPlaying
         {

@@ -132,8 +132,10 @@ namespace UnityEngine
 
     public class SphereCollider : Collider
     {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
+        [SerializeField] Vector3 m_Center;
+        [SerializeField] float m_Radius = 0.5f;
+        public Vector3 center { get { return m_Center; } set { m_Center = value; } }
+        public float radius { get { return m_Radius; } set { m_Radius = value; } }
 
         float WorldRadius
         {

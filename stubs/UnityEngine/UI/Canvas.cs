@@ -8,9 +8,12 @@ namespace UnityEngine
     [RequireComponent(typeof(RectTransform))]
     public class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
-        public Camera worldCamera { get; set; }
-        public int sortingOrder { get; set; }
+        [SerializeField] RenderMode m_RenderMode;
+        [SerializeField] Camera m_Camera;
+        [SerializeField] int m_SortingOrder;
+        public RenderMode renderMode { get { return m_RenderMode; } set { m_RenderMode = value; } }
+        public Camera worldCamera { get { return m_Camera; } set { m_Camera = value; } }
+        public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
         public float scaleFactor { get; set; } = 1f;
 
         internal bool isRootCanvas
@@ -40,9 +43,10 @@ namespace UnityEngine
 
     public class CanvasGroup : Behaviour
     {
-        public float alpha { get { return _alpha; } set { _alpha = Mathf.Clamp01(value); } }
-        float _alpha = 1f;
-        public bool interactable { get; set; } = true;
+        [SerializeField] float m_Alpha = 1f;
+        [SerializeField] bool m_Interactable = true;
+        public float alpha { get { return m_Alpha; } set { m_Alpha = Mathf.Clamp01(value); } }
+        public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
     }
 }
 

@@ -114,8 +114,10 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class LayoutElement : UIBehaviour
     {
-        public float preferredWidth { get; set; } = -1f;
-        public float preferredHeight { get; set; } = -1f;
+        [SerializeField] float m_PreferredWidth = -1f;
+        [SerializeField] float m_PreferredHeight = -1f;
+        public float preferredWidth { get { return m_PreferredWidth; } set { m_PreferredWidth = value; } }
+        public float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; } }
     }
 
     // Children are laid out in a row (horizontal) or column (vertical) in sibling order, each at its own or preferred size.

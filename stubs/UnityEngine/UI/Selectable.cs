@@ -20,7 +20,7 @@ namespace UnityEngine.UI
 
         protected enum SelectionState { Normal, Highlighted, Pressed, Disabled }
 
-        bool _interactable = true;
+        [SerializeField] bool m_Interactable = true;
         bool _pointerInside, _pointerDown;
 
         public Transition transition { get; set; } = Transition.ColorTint;
@@ -42,18 +42,18 @@ namespace UnityEngine.UI
 
         public bool interactable
         {
-            get { return _interactable; }
+            get { return m_Interactable; }
             set
             {
-                if (_interactable == value) return;
-                _interactable = value;
+                if (m_Interactable == value) return;
+                m_Interactable = value;
                 UpdateState(false);
             }
         }
 
         public virtual bool IsInteractable()
         {
-            if (!_interactable) return false;
+            if (!m_Interactable) return false;
             for (var t = transform; t != null; t = t.parent)
             {
                 var group = t.GetComponent<CanvasGroup>();
@@ -131,14 +131,14 @@ namespace UnityEngine.UI
 
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
 
-        bool _isOn;
+        [SerializeField] bool m_IsOn;
         public bool isOn
         {
-            get { return _isOn; }
+            get { return m_IsOn; }
             set
             {
-                if (_isOn == value) return;
-                _isOn = value;
+                if (m_IsOn == value) return;
+                m_IsOn = value;
                 onValueChanged.Invoke(value);
             }
         }
@@ -155,18 +155,21 @@ namespace UnityEngine.UI
         public class SliderEvent : UnityEvent<float> { }
 
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-        public float minValue { get; set; }
-        public float maxValue { get; set; } = 1f;
+        [SerializeField] float m_MinValue;
+        [SerializeField] float m_MaxValue = 1f;
+        [SerializeField] float m_Value;
 
-        float _value;
+        public float minValue { get { return m_MinValue; } set { m_MinValue = value; } }
+        public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; } }
+
         public float value
         {
-            get { return _value; }
+            get { return m_Value; }
             set
             {
                 var v = Mathf.Clamp(value, minValue, maxValue);
-                if (_value == v) return;
-                _value = v;
+                if (m_Value == v) return;
+                m_Value = v;
                 onValueChanged.Invoke(v);
             }
         }
