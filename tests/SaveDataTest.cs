@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -23,24 +24,130 @@ public class SaveDataTest : IDisposable
 		if (Directory.Exists(m_dataPath)) Directory.Delete(m_dataPath, true);
 	}
 
-	/// <summary>A new start of the game: the manager's singleton is made again and reads its files.</summary>
-	static void Restart<T>()
+	/// <summary>A new start of the game: the managers' singletons are made again and read their files.</summary>
+	static void Restart()
 	{
-		foreach (var field in typeof(T).GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
-			if (field.FieldType == typeof(T)) field.SetValue(null, null);
+		foreach (var type in new[] { typeof(PhotoManager), typeof(ForcePointsManager), typeof(CharactersManager), typeof(MissionsManager), typeof(PartsManager), typeof(ColorSchemeManager) })
+			foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
+				if (field.FieldType == type) field.SetValue(null, null);
+	}
+
+	/// <summary>The scene object the managers play their sounds through.</summary>
+	static void AddSoundManager()
+	{
+		new GameObject("SoundManager").AddComponent<SoundManager>();
 	}
 
 	[Fact]
 	public void PhotoListIsReadBackWithoutPhotosWhoseFileIsGone()
 	{
 		File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "kept.png"), new byte[] { 1, 2, 3 });
-		Restart<PhotoManager>();
+		Restart();
 		PhotoManager.Instance.addPhoto(new UserPhoto { filename = "kept.png" });
 		PhotoManager.Instance.addPhoto(new UserPhoto { filename = "gone.png" });
 
-		Restart<PhotoManager>();
+		Restart();
 		Assert.Equal(new[] { "kept.png" }, PhotoManager.Instance.getPhotos().Select(x => x.filename).ToArray());
-		Restart<PhotoManager>();
+		Restart();
 		Assert.Equal(new[] { "kept.png" }, PhotoManager.Instance.getPhotos().Select(x => x.filename).ToArray());
+	}
+
+	[Fact]
+	public void ShipSpecsOfTheMissionsRoundTripThroughJson()
+	{
+		Restart();
+		var missions = MissionsManager.Instance.allMissions();
+		var specs = missions.Select(x => x.startSpecification).Where(x => x != null).ToList();
+		Assert.Equal(25, specs.Count); // every spec MissionsFactory.cs embeds
+		foreach (var spec in specs)
+		{
+			string json = spec.ToJson();
+			var back = ModelSpecification.FromJson(json);
+			Assert.Equal(json, back.ToJson());
+			Assert.Equal(spec.Core.allPartsList(), back.Core.allPartsList());
+		}
+
+		var first = missions.First(x => x.missionNumber == 1).startSpecification;
+		Assert.Equal("OB1_Core", first.Core.Model);
+		Assert.Equal(6, first.Core.Connectors.Count);
+		Assert.Equal(0.387041836977005f, first.rotation.x);
+		Assert.Equal(new Color32(110, 13, 14, 255), first.Core.Palette[3].SavedColor);
+	}
+
+	[Fact]
+	public void ForcePointsAreKeptAcrossARestart()
+	{
+		AddSoundManager();
+		Restart();
+		ForcePointsManager.Instance.addForcePoints(120);
+		ForcePointsManager.Instance.addForcePoints(30);
+		Restart();
+		Assert.Equal(150, ForcePointsManager.Instance.totalForcePoints());
+
+		ForcePointsManager.Instance.resetForcePoints();
+		Restart();
+		Assert.Equal(0, ForcePointsManager.Instance.totalForcePoints());
+	}
+
+	[Fact]
+	public void CharacterUnlockDateIsKeptAcrossARestart()
+	{
+		Restart();
+		var rey = CharactersManager.Instance.characterForID(LegoCharacterID.Rey);
+		CharactersManager.Instance.unlockCharacter(rey);
+		DateTime? unlockedAt = rey.unlockedAt;
+		Restart();
+		Assert.NotNull(unlockedAt);
+		Assert.Equal(unlockedAt, CharactersManager.Instance.characterForID(LegoCharacterID.Rey).unlockedAt);
+		Assert.Null(CharactersManager.Instance.characterForID(LegoCharacterID.ObieWanKenobi).unlockedAt);
+	}
+
+	[Fact]
+	public void MissionRewardIsGivenOnlyOnceAcrossARestart()
+	{
+		AddSoundManager();
+		Restart();
+		var mission = MissionsManager.Instance.missionForMissionNumber(2);
+		MissionsManager.Instance.unlockMission(mission);
+		MissionsManager.Instance.giveRewardForMission(mission);
+		int points = ForcePointsManager.Instance.totalForcePoints();
+		Assert.Equal(mission.rewardForce, points);
+
+		Restart();
+		var stored = MissionsManager.Instance.missionForMissionNumber(2);
+		Assert.True(stored.unlocked);
+		Assert.True(stored.givenReward);
+		Assert.False(MissionsManager.Instance.missionForMissionNumber(3).unlocked);
+		MissionsManager.Instance.giveRewardForMission(stored);
+		Assert.Equal(points + stored.rewardForceRepeat, ForcePointsManager.Instance.totalForcePoints());
+	}
+
+	[Fact]
+	public void ColorSchemesAreReadBackForTheirMaterialList()
+	{
+		Restart();
+		var scheme = new[] { BrickColor.Color0xA10000, BrickColor.Color0xFFFFFF };
+		ColorSchemeManager.Instance.SaveColorSchemes(new[] { "Mat 1", "Mat 2" }, new IList<BrickColor>[] { scheme });
+		ColorSchemeManager.Instance.SaveColorSchemes(new[] { "Mat 3" }, new IList<BrickColor>[] { new[] { BrickColor.Color0x101010 } });
+
+		Restart();
+		var loaded = ColorSchemeManager.Instance.LoadColorSchemes(new[] { "Mat 1", "Mat 2" });
+		Assert.Single(loaded);
+		Assert.Equal(scheme, loaded[0]);
+		Assert.Empty(ColorSchemeManager.Instance.LoadColorSchemes(new[] { "Mat 2", "Mat 1" }));
+	}
+
+	[Fact]
+	public void SavedShipsAreReadBackAfterADelete()
+	{
+		var ships = new StoredSpecificationsManager();
+		ships.addUserModelSpecification(ModelSpecification.FromJson("{\"Core\":{\"Model\":\"OB1_Core\",\"Connectors\":{}}}"));
+		ships.addUserModelSpecification(ModelSpecification.FromJson("{\"Core\":{\"Model\":\"Tie_Core\",\"Connectors\":{\"Connector_Gun\":{\"Model\":\"Tie_Gun\"}}}}"));
+		ships.deleteUserModelSpecification(0);
+
+		var stored = new StoredSpecificationsManager().userModelSpecifications;
+		Assert.Single(stored);
+		Assert.Equal(ships.userModelSpecifications[0].ToJson(), stored[0].ToJson());
+		Assert.Equal(new List<string> { "Tie_Gun", "Tie_Core" }, stored[0].Core.allPartsList());
 	}
 }
