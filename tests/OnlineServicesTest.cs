@@ -105,7 +105,8 @@ public class OnlineServicesTest : IDisposable
 		Assert.Equal(url + "/services/contentpromotionapi", config.getVideoListUrl());
 		Assert.Equal(url + "/mediaplayer/api/video.json", config.getVideoDetailUrl());
 		Assert.Equal(url + "/account/apiconfigservice", config.getLegoIDEndpointConfiguration());
-		Assert.Equal("starwars-force-builder-app", config.getSystem());
+		Assert.Equal("builder-app", config.getSystem());
+		Assert.Equal("builder", config.getLegoIDExperience());
 	}
 
 	[Fact]
