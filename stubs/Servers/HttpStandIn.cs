@@ -131,6 +131,7 @@ namespace Servers
 			{
 				using (client)
 				{
+					client.ReceiveTimeout = 30000;
 					NetworkStream stream = client.GetStream();
 					HttpRequest request = Read(stream);
 					if (request == null) return;
