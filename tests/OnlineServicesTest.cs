@@ -93,9 +93,13 @@ public class OnlineServicesTest : IDisposable
 	[Fact]
 	public void ConfigFromTheServerStoresItsEndpoints()
 	{
-		ConfigManager config = StartConfig();
+		// Subscribed before Awake starts the load: an answer may come within that frame.
+		GameObject go = new GameObject("ConfigManager");
+		go.SetActive(false);
+		ConfigManager config = go.AddComponent<ConfigManager>();
 		bool loaded = false;
 		config.OnConfigLoaded += () => loaded = true;
+		go.SetActive(true);
 		Until(() => loaded);
 
 		string url = m_server.Url;
