@@ -90,6 +90,39 @@ public class OnlineServicesTest : IDisposable
 		return api;
 	}
 
+	static void Publish(LegoApi api, string title, string description)
+	{
+		File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "ship.png"), new Texture2D(2, 2).EncodeToPNG());
+		bool published = false;
+		LegoApi.OnPublishCompleteEvent done = () => published = true;
+		api.OnPublishComplete += done;
+		api.publishPhoto("/ship.png", title, description);
+		Until(() => published);
+		api.OnPublishComplete -= done;
+	}
+
+	static List<GalleryItem> Albums(LegoApi api)
+	{
+		List<GalleryItem> albums = null;
+		LegoApi.OnGetAlbumsEvent got = items => albums = new List<GalleryItem>(items);
+		api.OnGetAlbums += got;
+		api.getAlbums();
+		Until(() => albums != null);
+		api.OnGetAlbums -= got;
+		return albums;
+	}
+
+	static List<GalleryItem> MyAlbums(LegoApi api)
+	{
+		List<GalleryItem> albums = null;
+		LegoApi.OnGetMyAlbumsEvent got = items => albums = new List<GalleryItem>(items);
+		api.OnGetMyAlbums += got;
+		api.getMyAlbums();
+		Until(() => albums != null);
+		api.OnGetMyAlbums -= got;
+		return albums;
+	}
+
 	[Fact]
 	public void ConfigFromTheServerStoresItsEndpoints()
 	{
@@ -153,17 +186,9 @@ public class OnlineServicesTest : IDisposable
 	{
 		SignIn();
 		LegoApi api = StartApi();
-		File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "ship.png"), new Texture2D(2, 2).EncodeToPNG());
-		bool published = false;
-		api.OnPublishComplete += () => published = true;
-		api.publishPhoto("/ship.png", "Red Five", "Fast and red");
-		Until(() => published);
+		Publish(api, "Red Five", "Fast and red");
 
-		List<GalleryItem> albums = null;
-		api.OnGetAlbums += items => albums = items;
-		api.getAlbums();
-		Until(() => albums != null);
-		GalleryItem album = Assert.Single(albums);
+		GalleryItem album = Assert.Single(Albums(api));
 		Assert.Equal("Red Five", album.title);
 		Assert.Equal("Fast and red", album.description);
 		Assert.Equal("pub-7", album.author);
@@ -191,5 +216,26 @@ public class OnlineServicesTest : IDisposable
 		Until(() => likes >= 0 && comments != null);
 		Assert.Equal(1, likes);
 		Assert.Equal("Great flight", Assert.Single(comments).comment);
+	}
+
+	[Fact]
+	public void RejectedAlbumIsOnlyInMyAlbumsUntilDeleted()
+	{
+		SignIn();
+		LegoApi api = StartApi();
+		Publish(api, "Red Five", "Fast and red");
+		string id = Assert.Single(MyAlbums(api)).id;
+
+		m_server.Moderate(id, "Rejected", "Not a ship");
+		Assert.Empty(Albums(api));
+		GalleryItem mine = Assert.Single(MyAlbums(api));
+		Assert.Equal("Rejected", mine.moderationStatus);
+		Assert.Equal("Not a ship", mine.reason);
+
+		bool deleted = false;
+		api.OnDeleteAlbum += () => deleted = true;
+		api.deleteAlbum(id);
+		Until(() => deleted);
+		Assert.Empty(MyAlbums(api));
 	}
 }

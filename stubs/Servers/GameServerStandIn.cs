@@ -1,7 +1,7 @@
 // Stand-in for the game's servers (remote config, community gallery, likes, comments, video lists and details,
 // promotions). Not rebuilt: a small local server that keeps what it is sent in memory and serves the content of a
 // data folder. Requests are routed by path (the engine stand-in's WWW sends every host here, keeping path+query).
-// There is no moderation here: a finished album is "Approved" at once.
+// A finished album is "Approved" at once; Moderate stands in for the service's moderators.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,7 +17,7 @@ namespace Servers
 
 		class Album
 		{
-			public string Id, UserId, Culture, Title, Description, Status;
+			public string Id, UserId, Culture, Title, Description, Status, Reason;
 			public List<string> Experiences = new List<string>(), SystemTags = new List<string>();
 			public byte[] Image;
 			public bool Finished;
@@ -56,6 +56,19 @@ namespace Servers
 				if (Directory.Exists(candidate)) return candidate;
 			}
 			throw new DirectoryNotFoundException("no data folder for the server stand-in (set GAME_SERVER_DATA)");
+		}
+
+		/// <summary>A moderator's decision on an album (the service's people, not the game): e.g. "Rejected" with the
+		/// reason shown to its author. Only "Approved" albums are in the public lists.</summary>
+		public void Moderate(string albumId, string status, string reason)
+		{
+			lock (gate)
+			{
+				Album album = Find(albumId);
+				if (album == null) throw new ArgumentException("no album " + albumId);
+				album.Status = status;
+				album.Reason = reason;
+			}
 		}
 
 		JToken Data(string name)
@@ -213,7 +226,7 @@ namespace Servers
 			List<Comment> list;
 			return new JObject
 			{
-				{ "Id", a.Id }, { "Title", a.Title }, { "Description", a.Description }, { "Reason", null },
+				{ "Id", a.Id }, { "Title", a.Title }, { "Description", a.Description }, { "Reason", a.Reason },
 				// The create request names only the user id, so that is the name this server knows.
 				{ "UserName", a.UserId }, { "Status", a.Status },
 				{ "Created", a.Created.ToString("yyyy-MM-ddTHH:mm:ssZ") },
