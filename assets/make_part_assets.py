@@ -4,7 +4,8 @@
 Run from the repository root: python3 assets/make_part_assets.py
 - assets/Resources/Data/Parts.csv: the parts catalogue PartsManager reads (stats are placeholders);
 - assets/Resources/Models/Lego/Buildable/Craft/<part>: part prefabs with only what the code looks up;
-- assets/Resources/Prefabs/Blueprints/<Type>BlueprintSprites: blank blueprint sprites named after the parts.
+- assets/Resources/Prefabs/Blueprints/<Type>BlueprintSprites: blank blueprint sprites named after the parts;
+- assets/Resources/Prefabs/ColorSchemeConfig: no per-part material lists.
 """
 import collections, glob, json, os, re
 
@@ -109,3 +110,5 @@ if __name__ == '__main__':
     write_catalogue(names)
     write_prefabs(names, connectors, materials)
     write_blueprints(names)
+    # No part limits its palette to chosen materials: every Mat N of a part is paintable.
+    write_json('assets/Resources/Prefabs/ColorSchemeConfig.json', {'type': 'ColorSchemeConfig', 'fields': {'m_configJson': '{}'}})

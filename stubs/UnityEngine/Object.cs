@@ -311,10 +311,13 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static ScriptableObject CreateInstance(Type type)
+        public static ScriptableObject CreateInstance(Type type) { return CreateInstance(type, null); }
+        // A loaded asset gets its serialized fields (fill) before Awake and OnEnable, as the engine loads it.
+        internal static ScriptableObject CreateInstance(Type type, Action<ScriptableObject> fill)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
             InitSerializedFields(so);
+            if (fill != null) fill(so);
             EngineHost.CallMessage(so, "Awake");
             EngineHost.CallMessage(so, "OnEnable");
             return so;
