@@ -16,6 +16,7 @@ namespace UnityEngine
         readonly object _lock = new object();
         volatile bool _done;
         readonly ManualResetEvent _finished = new ManualResetEvent(false);
+        readonly int _startFrame = Time.frameCount;
         byte[] _bytes = new byte[0];
         string _error;
         Dictionary<string, string> _responseHeaders = new Dictionary<string, string>();
@@ -130,9 +131,12 @@ namespace UnityEngine
             _finished.Set();
         }
 
-        public bool isDone { get { return _done; } }
-        // Engine frames are not paced by the clock here, so a coroutine waiting on the request gives it up to 0.1 s per frame.
-        public override bool keepWaiting { get { return !_done && !_finished.WaitOne(100, false); } }
+        // As in the engine, a request is never done in the frame that started it.
+        bool Started { get { return Time.frameCount != _startFrame; } }
+        public bool isDone { get { return _done && Started; } }
+
+        // Engine frames are not paced by the clock here, so a coroutine waiting on the request gives it up to 0.1 s per later frame.
+        public override bool keepWaiting { get { return !Started || (!_done && !_finished.WaitOne(100, false)); } }
 
         public string error { get { lock (_lock) return _done ? _error : null; } }
         public byte[] bytes { get { lock (_lock) return _done ? _bytes : new byte[0]; } }
