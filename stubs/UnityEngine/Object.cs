@@ -278,7 +278,7 @@ namespace UnityEngine
         }
         public static Object FindObjectOfType(Type type)
         {
-            foreach (var o in Snapshot())
+            foreach (var o in all.Values)
                 if (type.IsInstanceOfType(o) && InScene(o)) return o;
             return null;
         }
@@ -286,14 +286,14 @@ namespace UnityEngine
         public static Object[] FindObjectsOfType(Type type)
         {
             var r = new List<Object>();
-            foreach (var o in Snapshot())
+            foreach (var o in all.Values)
                 if (type.IsInstanceOfType(o) && InScene(o)) r.Add(o);
             return r.ToArray();
         }
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             var r = new List<T>();
-            foreach (var o in Snapshot())
+            foreach (var o in all.Values)
                 if (o is T && InScene(o)) r.Add((T)o);
             return r.ToArray();
         }
@@ -311,10 +311,13 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static ScriptableObject CreateInstance(Type type)
+        public static ScriptableObject CreateInstance(Type type) { return CreateInstance(type, null); }
+        // A loaded asset gets its serialized fields (fill) before Awake and OnEnable, as the engine loads it.
+        internal static ScriptableObject CreateInstance(Type type, Action<ScriptableObject> fill)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
             InitSerializedFields(so);
+            if (fill != null) fill(so);
             EngineHost.CallMessage(so, "Awake");
             EngineHost.CallMessage(so, "OnEnable");
             return so;
