@@ -1,8 +1,8 @@
 // The start (the engine's part): builds the first scene, starts the servers stand-in, runs the frame loop and taps
-// through the intro until the game has loaded the hangar scene. Prints what the game does.
+// through the intro until the game has loaded the hangar scene. Prints what the game does; exit code 0 when the
+// hangar scene is loaded, 1 on a time-out.
 using System;
 using System.IO;
-using Servers;
 using UnityEngine;
 
 public static class Program
@@ -13,19 +13,14 @@ public static class Program
 		string fresh = null;
 		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH")))
 			EngineHost.PersistentDataPath = fresh = Path.Combine(Path.GetTempPath(), "game-start-" + Guid.NewGuid().ToString("N"));
-		var server = new GameServerStandIn();
-		server.Start();
-		WWW.ServerUrl = server.Url;
-		Console.WriteLine("start: servers stand-in on " + server.Url);
 		try
 		{
-			bool reached = StartRun.Run(Console.WriteLine, realTime: true);
+			bool reached = StartRun.Run(Console.WriteLine, true);
 			Console.WriteLine(reached ? "start: the hangar scene is loaded" : "start: timed out before the hangar scene");
 			return reached ? 0 : 1;
 		}
 		finally
 		{
-			server.Stop();
 			if (fresh != null) Directory.Delete(fresh, true);
 		}
 	}

@@ -2,6 +2,7 @@
 // program and its test.
 using System;
 using System.Threading;
+using Servers;
 using UnityEngine;
 
 public static class StartRun
@@ -15,6 +16,20 @@ public static class StartRun
 	/// text crawl to the video; the video plays to its end and the intro asks for the hangar. True when the hangar
 	/// scene is loaded and the load has finished (time running again).</summary>
 	public static bool Run(Action<string> print, bool realTime = false)
+	{
+		var server = new GameServerStandIn();
+		server.Start();
+		WWW.ServerUrl = server.Url;
+		print("start: servers stand-in on " + server.Url);
+		try { return RunIntro(print, realTime); }
+		finally
+		{
+			WWW.ServerUrl = null;
+			server.Stop();
+		}
+	}
+
+	static bool RunIntro(Action<string> print, bool realTime)
 	{
 		s_print = print;
 		s_frames = 0;
