@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// Job 1: scene navigation with history. A delayed load waits, refuses a second request, goes through "Empty" with the
+// default screen transition and time paused, and restores time; the history is popped by BACK in order; a load asked
+// for during a load is dropped; BACK with no history and a scene without a name are refused and leave navigation usable.
+[Collection("Engine")]
+public class NavigationTest
+{
+	readonly List<string> m_levels = new List<string>();
+
+	GameStateManager StartIn(string level)
+	{
+		EngineHost.Reset();
+		EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "NavigationTest-" + Guid.NewGuid().ToString("N"));
+		Application.LoadLevel(level);
+		EngineHost.Step();
+		new GameObject("SoundManager").AddComponent<SoundManager>();
+		return new GameObject("GameStateManager").AddComponent<GameStateManager>();
+	}
+
+	/// <summary>Steps frames until the manager has finished loading, noting each level loaded.</summary>
+	bool Settle(GameStateManager manager, int frames = 300)
+	{
+		return EngineHost.RunUntil(() =>
+		{
+			if (m_levels.Count == 0 || m_levels[m_levels.Count - 1] != Application.loadedLevelName) m_levels.Add(Application.loadedLevelName);
+			return !manager.IsCurrentlyLoading;
+		}, frames);
+	}
+
+	static string Errors(Action action)
+	{
+		TextWriter was = Console.Error;
+		var errors = new StringWriter();
+		Console.SetError(errors);
+		try { action(); }
+		finally { Console.SetError(was); }
+		return errors.ToString();
+	}
+
+	[Fact]
+	public void DelayedLoadWaitsRefusesASecondAndRestoresTime()
+	{
+		GameStateManager manager = StartIn("Intro");
+		manager.loadSceneDelayed(Scene.HANGAR);
+		manager.loadSceneDelayed(Scene.GARAGE);
+		Assert.True(manager.IsCurrentlyLoading);
+		EngineHost.Run(40);
+		Assert.Equal("Intro", Application.loadedLevelName);
+		Assert.Equal(1f, Time.timeScale);
+
+		Assert.True(EngineHost.RunUntil(() => Time.timeScale == 0f, 20));
+		Assert.True(Settle(manager));
+		Assert.Equal(new[] { "Intro", "Empty", "Hangar" }, m_levels.ToArray());
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Equal(Scene.INTRO, manager.getParentScene());
+		Assert.Empty(UnityEngine.Object.FindObjectsOfType<ScreenTransition>());
+	}
+
+	[Fact]
+	public void BackPopsTheHistoryAndALoadDuringALoadIsDropped()
+	{
+		GameStateManager manager = StartIn("Intro");
+		manager.loadScene(Scene.HANGAR);
+		manager.loadScene(Scene.PHOTOS);
+		Assert.True(Settle(manager));
+		manager.loadScene(Scene.GARAGE);
+		Assert.True(Settle(manager));
+		Assert.Equal(new[] { "Intro", "Empty", "Hangar", "Empty", "Garage" }, m_levels.ToArray());
+		Assert.Equal(Scene.HANGAR, manager.getParentScene());
+		Assert.Equal(Scene.HANGAR, manager.getPreviousScene());
+
+		manager.back();
+		Assert.True(Settle(manager));
+		Assert.Equal(Scene.HANGAR, manager.getCurrentScene());
+		manager.back();
+		Assert.True(Settle(manager));
+		Assert.Equal(Scene.INTRO, manager.getCurrentScene());
+		Assert.Equal(Scene.NONE, manager.getParentScene());
+	}
+
+	[Fact]
+	public void BackWithoutHistoryAndANamelessSceneAreRefused()
+	{
+		GameStateManager manager = StartIn("Hangar");
+		Assert.Contains("no previous view to go back to", Errors(manager.back));
+		Assert.Contains("scene not found NONE", Errors(() => manager.loadScene(Scene.NONE)));
+		Assert.False(manager.IsCurrentlyLoading);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Equal(Scene.NONE, manager.getParentScene());
+
+		manager.loadScene(Scene.GARAGE, GameStateManager.LoadingScreenMode.None, useTransition: false);
+		Assert.True(Settle(manager));
+		Assert.Equal(Scene.GARAGE, manager.getCurrentScene());
+	}
+}
