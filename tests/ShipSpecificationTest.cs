@@ -20,10 +20,6 @@ public class ShipSpecificationTest
 	{
 		EngineHost.Reset();
 		new GameObject("game").AddComponent<GameStateManager>();
-		// The colour scheme config asset, as the engine has it once loaded: no part names its own materials.
-		var config = ScriptableObject.CreateInstance<ColorSchemeConfig>();
-		config.ConfigJson = "{}";
-		EngineHost.RegisterResource(ColorSchemeConfig.DEFAULT_CONFIG_ASSET_PATH, config);
 		var root = new GameObject("ship").AddComponent<ModelSegment>();
 		var types = new[] { ModelSegmentType.Engine, ModelSegmentType.Gun, ModelSegmentType.Flap, ModelSegmentType.L_Wing, ModelSegmentType.R_Wing };
 		var sprite = new GameObject("connector sprite");
