@@ -39,6 +39,27 @@ public class ShipSpecificationTest
 		Assert.True(ModelSegment.IsEmpty(root.Connectors.First(x => x.name == "Connector_R_Wing")));
 	}
 
+	[Fact]
+	public void AConnectorSpriteShowsItsTypeTextureAndTheActiveOneWhenSelected()
+	{
+		EngineHost.Reset();
+		new GameObject("game").AddComponent<GameStateManager>();
+		var root = new GameObject("ship").AddComponent<ModelSegment>();
+		var sprite = new GameObject("connector sprite");
+		sprite.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+		var wing = new ModelTypeSprite { type = ModelSegmentType.R_Wing, textureDefault = new Texture2D(1, 1), textureActive = new Texture2D(1, 1) };
+		root.spriteSettings = new SpriteSettings { prefab = sprite, connectorTextures = new[] { wing } };
+		root.LoadSpecification(SHIP);
+		EngineHost.Step();
+
+		var container = root.Connectors.First(x => x.name == "Connector_R_Wing").GetComponent<ConnectorContainer>();
+		var material = container.sprite.GetComponent<MeshRenderer>().sharedMaterial;
+		Assert.Same(wing.textureDefault, material.mainTexture);
+		container.Selected.Value = true;
+		EngineHost.Step();
+		Assert.Same(wing.textureActive, material.mainTexture);
+	}
+
 	static void AssertSame(ModelSegmentSpecification expected, ModelSegmentSpecification actual)
 	{
 		Assert.Equal(expected.Model, actual.Model);
