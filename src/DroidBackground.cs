@@ -22,10 +22,7 @@ public class DroidBackground : MonoBehaviour {
 	}
 
 	CanvasGroup canvasGroup {
-		get {
-			CanvasGroup group = GetComponent<CanvasGroup>();
-			return group != null ? group : gameObject.AddComponent<CanvasGroup>();
-		}
+		get { return GetComponent<CanvasGroup>(); }
 	}
 
 	IEnumerator flickerIn() {
