@@ -1,0 +1,104 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The photo booth: a picture is grabbed after the camera renders, cropped to 280:160, saved as a PNG file with the photo list,
+// and the next visit shows that file as the last-photo preview.
+[Collection("Engine")]
+public class PhotoBoothTest : IDisposable
+{
+    readonly string m_dataPath = Path.Combine(Path.GetTempPath(), "photobooth-test-" + Guid.NewGuid().ToString("N"));
+
+    public PhotoBoothTest()
+    {
+        EngineHost.Reset();
+        EngineHost.PersistentDataPath = m_dataPath;
+    }
+
+    public void Dispose()
+    {
+        EngineHost.Reset();
+        if (Directory.Exists(m_dataPath)) Directory.Delete(m_dataPath, true);
+    }
+
+    static T Ui<T>(string name) where T : Component
+    {
+        return new GameObject(name, typeof(RectTransform)).AddComponent<T>();
+    }
+
+    static Button UiButton(string name)
+    {
+        var button = Ui<Button>(name);
+        button.targetGraphic = button.gameObject.AddComponent<Image>();
+        return button;
+    }
+
+    // The booth camera with the scene's fields; the ship and globe rotation stay inactive (the booth only reads them).
+    static PhotoBooth OpenBooth()
+    {
+        var camera = new GameObject("Main Camera");
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        var booth = camera.AddComponent<PhotoBooth>();
+        booth.textMaxSkyboxes = Ui<Text>("MaxSkyboxes");
+        booth.textCurrentSkybox = Ui<Text>("CurrentSkybox");
+        booth.textMaxEffects = Ui<Text>("MaxEffects");
+        booth.textCurrentEffect = Ui<Text>("CurrentEffect");
+        booth.textPhotoCount = Ui<Text>("PhotoCount");
+        booth.effectPrefabs = new GameObject[0];
+        booth.skyboxNames = new[] { "Space" };
+        booth.reflectionProbes = new[] { new GameObject("Probe") };
+        booth.ambients = new SoundEvent[0];
+        booth.previewImage = Ui<RawImage>("Preview");
+        booth.previewBackground = Ui<Image>("PreviewBackground");
+        booth.flash = Ui<Image>("Flash");
+        booth.animationImage = Ui<RawImage>("Animation");
+        booth.detailViewImage = Ui<RawImage>("DetailImage");
+        booth.photoBoothCanvas = new GameObject("PhotoBoothCanvas");
+        booth.detailViewCanvas = new GameObject("DetailViewCanvas");
+        booth.btnAcceptImage = new GameObject("Accept");
+        booth.btnDeleteImage = new GameObject("Delete");
+        booth.btnCamera = UiButton("Camera");
+        booth.btnShip = UiButton("Ship");
+        booth.photoboothControls = Ui<CanvasGroup>("Controls");
+        booth.hideAnimation = new GameObject("HideAnimation").AddComponent<Animator>();
+        booth.shipTransform = new GameObject("Ship").transform;
+        var inactive = new GameObject("Inactive");
+        inactive.SetActive(false);
+        booth.photoBoothShip = inactive.AddComponent<PhotoBoothShip>();
+        booth.touchGlobeRotation = inactive.AddComponent<TouchGlobeRotation>();
+        EngineHost.Step();
+        return booth;
+    }
+
+    [Fact]
+    public void AnAcceptedPictureIsSavedAsAPngAndShownAsTheLastPhotoNextTime()
+    {
+        new GameObject("SoundManager").AddComponent<SoundManager>();
+        var booth = OpenBooth();
+        var photosBefore = PhotoManager.Instance.getPhotos().Count;
+
+        booth.takePicture();
+        EngineHost.Step();
+        Assert.True(booth.detailViewCanvas.activeSelf);
+        booth.acceptImage();
+
+        var photos = PhotoManager.Instance.getPhotos();
+        Assert.Equal(photosBefore + 1, photos.Count);
+        var file = m_dataPath + photos[photos.Count - 1].filename;
+        Assert.True(File.Exists(file));
+        Assert.Equal(new byte[] { 137, 80, 78, 71 }, new ArraySegment<byte>(File.ReadAllBytes(file), 0, 4));
+
+        EngineHost.Reset();
+        EngineHost.PersistentDataPath = m_dataPath;
+        new GameObject("SoundManager").AddComponent<SoundManager>();
+        var again = OpenBooth();
+        var preview = again.previewImage.texture;
+        // A 1280x720 screen is wider than 280:160, so the sides were cropped: 720 * 1.75 = 1260 wide.
+        Assert.Equal(1260, preview.width);
+        Assert.Equal(720, preview.height);
+        Assert.True(again.previewBackground.gameObject.activeSelf);
+    }
+}
