@@ -20,10 +20,6 @@ public class ShipSpecificationTest
 	{
 		EngineHost.Reset();
 		new GameObject("game").AddComponent<GameStateManager>();
-		// The colour scheme config asset, as the engine has it once loaded: no part names its own materials.
-		var config = ScriptableObject.CreateInstance<ColorSchemeConfig>();
-		config.ConfigJson = "{}";
-		EngineHost.RegisterResource(ColorSchemeConfig.DEFAULT_CONFIG_ASSET_PATH, config);
 		var root = new GameObject("ship").AddComponent<ModelSegment>();
 		var types = new[] { ModelSegmentType.Engine, ModelSegmentType.Gun, ModelSegmentType.Flap, ModelSegmentType.L_Wing, ModelSegmentType.R_Wing };
 		var sprite = new GameObject("connector sprite");
@@ -41,6 +37,27 @@ public class ShipSpecificationTest
 		// Only the connectors the specification names are filled.
 		Assert.Equal(6, root.Connectors.Count);
 		Assert.True(ModelSegment.IsEmpty(root.Connectors.First(x => x.name == "Connector_R_Wing")));
+	}
+
+	[Fact]
+	public void AConnectorSpriteShowsItsTypeTextureAndTheActiveOneWhenSelected()
+	{
+		EngineHost.Reset();
+		new GameObject("game").AddComponent<GameStateManager>();
+		var root = new GameObject("ship").AddComponent<ModelSegment>();
+		var sprite = new GameObject("connector sprite");
+		sprite.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+		var wing = new ModelTypeSprite { type = ModelSegmentType.R_Wing, textureDefault = new Texture2D(1, 1), textureActive = new Texture2D(1, 1) };
+		root.spriteSettings = new SpriteSettings { prefab = sprite, connectorTextures = new[] { wing } };
+		root.LoadSpecification(SHIP);
+		EngineHost.Step();
+
+		var container = root.Connectors.First(x => x.name == "Connector_R_Wing").GetComponent<ConnectorContainer>();
+		var material = container.sprite.GetComponent<MeshRenderer>().sharedMaterial;
+		Assert.Same(wing.textureDefault, material.mainTexture);
+		container.Selected.Value = true;
+		EngineHost.Step();
+		Assert.Same(wing.textureActive, material.mainTexture);
 	}
 
 	static void AssertSame(ModelSegmentSpecification expected, ModelSegmentSpecification actual)
