@@ -1,7 +1,6 @@
 // Stand-in for the I2 Localization plug-in: the static manager (sources, current language, term lookup) and ScriptLocalization.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 
 namespace I2.Loc
@@ -26,19 +25,19 @@ namespace I2.Loc
         }
 
         /// <summary>
-        /// Makes sure the game's language source exists. Its shipped terms (the plug-in's "I2Languages"
-        /// resource) are read from assets/Resources/I2Languages.csv when that file is there; more terms
-        /// arrive later through Import_CSV.
+        /// Makes sure the game's language source exists, with the terms it ships: the plug-in's
+        /// "I2Languages" resource, read here as a semicolon CSV text asset (Resources/I2Languages.csv)
+        /// when there is one. More terms arrive later through Import_CSV.
         /// </summary>
         public static void UpdateSources()
         {
             if (Sources.Count > 0) return;
             var source = new LanguageSource();
             Sources.Add(source);
-            string file = Path.Combine(Path.Combine(EngineHost.AssetsPath, "Resources"), "I2Languages.csv");
-            if (File.Exists(file))
+            var shipped = Resources.Load<TextAsset>("I2Languages");
+            if (shipped != null && !string.IsNullOrEmpty(shipped.text))
             {
-                string error = source.Import_CSV(string.Empty, File.ReadAllText(file), null, ';');
+                string error = source.Import_CSV(string.Empty, shipped.text, null, ';');
                 if (!string.IsNullOrEmpty(error)) Debug.LogError(error);
             }
         }
