@@ -16,14 +16,16 @@ public class LocalisationExampleTest
         LocalizationManager.Instance.importCSVData("Key;English [en-US];Swedish [sv]\nHUD/SCORE;Score {PLAYER_SCORE};Poäng {PLAYER_SCORE}\n");
 
         var label = new GameObject("label");
+        label.SetActive(false);
         var text = label.AddComponent<Text>();
         var example = label.AddComponent<LocalisationExample>();
         var localize = label.AddComponent<I2.Loc.Localize>();
+        localize.Term = "HUD/SCORE";
         localize.LocalizeCallBack = example.translateCallback;
+        label.SetActive(true);
         EngineHost.Step();
 
         example.clickSetEN();
-        localize.SetTerm("HUD/SCORE");
         Assert.Equal("Score 34", text.text);
 
         example.clickSetSV();

@@ -6,13 +6,13 @@ using System.Text;
 
 namespace I2.Loc
 {
-    public class LanguageData
+    class LanguageData
     {
         public string Name;
         public string Code;
     }
 
-    public class TermData
+    class TermData
     {
         public string Term;
         public string TermType = "Text";
@@ -22,8 +22,8 @@ namespace I2.Loc
 
     public class LanguageSource
     {
-        public List<LanguageData> mLanguages = new List<LanguageData>();
-        public List<TermData> mTerms = new List<TermData>();
+        internal List<LanguageData> mLanguages = new List<LanguageData>();
+        internal List<TermData> mTerms = new List<TermData>();
         readonly Dictionary<string, TermData> termsByName = new Dictionary<string, TermData>();
 
         /// <summary>Names for languages a CSV header gives without a "[code]" part.</summary>
@@ -36,35 +36,28 @@ namespace I2.Loc
             { "Italian", "it" }, { "Polish", "pl" }, { "Russian", "ru" }, { "Portuguese", "pt" },
         };
 
-        public List<string> GetLanguages()
-        {
-            var names = new List<string>();
-            foreach (var l in mLanguages) names.Add(l.Name);
-            return names;
-        }
-
-        public int GetLanguageIndex(string name)
+        internal int GetLanguageIndex(string name)
         {
             for (int i = 0; i < mLanguages.Count; i++)
                 if (string.Equals(mLanguages[i].Name, name, StringComparison.OrdinalIgnoreCase)) return i;
             return -1;
         }
 
-        public int GetLanguageIndexFromCode(string code)
+        internal int GetLanguageIndexFromCode(string code)
         {
             for (int i = 0; i < mLanguages.Count; i++)
                 if (string.Equals(mLanguages[i].Code, code, StringComparison.OrdinalIgnoreCase)) return i;
             return -1;
         }
 
-        public TermData GetTermData(string term)
+        internal TermData GetTermData(string term)
         {
             TermData data;
             return term != null && termsByName.TryGetValue(term, out data) ? data : null;
         }
 
         /// <summary>The term's text in the named language; false when the term or language is unknown.</summary>
-        public bool TryGetTermTranslation(string term, string language, out string translation)
+        internal bool TryGetTermTranslation(string term, string language, out string translation)
         {
             translation = null;
             TermData data = GetTermData(term);

@@ -139,7 +139,7 @@ namespace I2.Loc
         }
 
         /// <summary>The term in the current language; null when no source has the term.</summary>
-        public static string GetTermTranslation(string Term)
+        internal static string GetTermTranslation(string Term)
         {
             EnsureLanguage();
             foreach (var s in Sources)

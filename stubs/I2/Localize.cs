@@ -31,13 +31,7 @@ namespace I2.Loc
             Active.Remove(this);
         }
 
-        public void SetTerm(string primary)
-        {
-            Term = primary;
-            OnLocalize(true);
-        }
-
-        public void OnLocalize(bool Force = false)
+        internal void OnLocalize(bool Force = false)
         {
             string language = LocalizationManager.CurrentLanguage;
             if (!Force && language == lastLanguage) return;

@@ -52,7 +52,7 @@ namespace I2.Loc.SimpleJSON
                     SkipSpace(s, ref pos);
                     string key = ReadString(s, ref pos);
                     Expect(s, ref pos, ':');
-                    obj[key] = ReadValue(s, ref pos);
+                    obj.Set(key, ReadValue(s, ref pos));
                     SkipSpace(s, ref pos);
                     if (pos < s.Length && s[pos] == ',') { pos++; continue; }
                     Expect(s, ref pos, '}');
@@ -74,16 +74,16 @@ namespace I2.Loc.SimpleJSON
                     return arr;
                 }
             }
-            if (c == '"') return new JSONData(ReadString(s, ref pos), true);
+            if (c == '"') return new JSONData(ReadString(s, ref pos));
             int start = pos;
             while (pos < s.Length && ",]} \t\r\n".IndexOf(s[pos]) < 0) pos++;
             string word = s.Substring(start, pos - start);
             if (word == "null") return new JSONNull();
-            if (word == "true" || word == "false") return new JSONData(word, false);
+            if (word == "true" || word == "false") return new JSONData(word);
             double d;
             if (word.Length == 0 || !double.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
                 throw new FormatException("JSON: bad value '" + word + "' at " + start);
-            return new JSONData(word, false);
+            return new JSONData(word);
         }
 
         static string ReadString(string s, ref int pos)
@@ -117,16 +117,16 @@ namespace I2.Loc.SimpleJSON
 
     /// <summary>
     /// A node of parsed JSON. Reading a key or index that is not there gives a missing node, which
-    /// compares equal to null, reads as a null string and as 0/false, so long paths never throw.
+    /// compares equal to null, reads as a null string and as 0, so long paths never throw.
     /// </summary>
     public class JSONNode
     {
-        public virtual JSONNode this[string key] { get { return new JSONMissing(); } set { } }
-        public virtual JSONNode this[int index] { get { return new JSONMissing(); } set { } }
+        public virtual JSONNode this[string key] { get { return new JSONMissing(); } }
+        public virtual JSONNode this[int index] { get { return new JSONMissing(); } }
         public virtual int Count { get { return 0; } }
-        public virtual string Value { get { return string.Empty; } set { } }
+        public virtual string Value { get { return string.Empty; } }
 
-        public virtual int AsInt
+        public int AsInt
         {
             get
             {
@@ -135,27 +135,7 @@ namespace I2.Loc.SimpleJSON
             }
         }
 
-        public virtual float AsFloat
-        {
-            get
-            {
-                float f;
-                return float.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out f) ? f : 0f;
-            }
-        }
-
-        public virtual bool AsBool
-        {
-            get
-            {
-                bool b;
-                if (bool.TryParse(Value, out b)) return b;
-                return !string.IsNullOrEmpty(Value) && Value != "0";
-            }
-        }
-
         public JSONArray AsArray { get { return this as JSONArray; } }
-        public JSONClass AsObject { get { return this as JSONClass; } }
 
         public static implicit operator string(JSONNode node)
         {
@@ -183,15 +163,14 @@ namespace I2.Loc.SimpleJSON
         public override JSONNode this[int index]
         {
             get { return index >= 0 && index < items.Count ? items[index] : new JSONMissing(); }
-            set { if (index >= 0 && index < items.Count) items[index] = value; else items.Add(value); }
         }
 
         public override int Count { get { return items.Count; } }
-        public void Add(JSONNode item) { items.Add(item); }
+        internal void Add(JSONNode item) { items.Add(item); }
         public IEnumerator GetEnumerator() { return items.GetEnumerator(); }
     }
 
-    public class JSONClass : JSONNode, IEnumerable
+    class JSONClass : JSONNode
     {
         readonly Dictionary<string, JSONNode> items = new Dictionary<string, JSONNode>();
         readonly List<string> order = new List<string>();
@@ -199,7 +178,6 @@ namespace I2.Loc.SimpleJSON
         public override JSONNode this[string key]
         {
             get { JSONNode n; return items.TryGetValue(key, out n) ? n : new JSONMissing(); }
-            set { if (!items.ContainsKey(key)) order.Add(key); items[key] = value; }
         }
 
         public override JSONNode this[int index]
@@ -209,29 +187,28 @@ namespace I2.Loc.SimpleJSON
 
         public override int Count { get { return items.Count; } }
 
-        public IEnumerator GetEnumerator()
+        internal void Set(string key, JSONNode value)
         {
-            foreach (var k in order) yield return new KeyValuePair<string, JSONNode>(k, items[k]);
+            if (!items.ContainsKey(key)) order.Add(key);
+            items[key] = value;
         }
     }
 
-    /// <summary>A string, number or boolean.</summary>
-    public class JSONData : JSONNode
+    /// <summary>A string, number or boolean, kept as its text.</summary>
+    class JSONData : JSONNode
     {
-        string value;
-        internal readonly bool quoted;
-        public JSONData(string value) : this(value, true) { }
-        internal JSONData(string value, bool quoted) { this.value = value; this.quoted = quoted; }
-        public override string Value { get { return value; } set { this.value = value; } }
+        readonly string value;
+        internal JSONData(string value) { this.value = value; }
+        public override string Value { get { return value; } }
     }
 
     class JSONNull : JSONNode
     {
-        public override string Value { get { return null; } set { } }
+        public override string Value { get { return null; } }
     }
 
     class JSONMissing : JSONNode
     {
-        public override string Value { get { return null; } set { } }
+        public override string Value { get { return null; } }
     }
 }

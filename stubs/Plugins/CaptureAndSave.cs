@@ -6,7 +6,7 @@ using UnityEngine;
 public class CaptureAndSave : MonoBehaviour
 {
     /// <summary>Folder under Application.persistentDataPath that stands for the device's photo gallery.</summary>
-    public const string GalleryFolder = "Gallery";
+    const string GalleryFolder = "Gallery";
 
     public void SaveTextureToGallery(Texture2D texture)
     {

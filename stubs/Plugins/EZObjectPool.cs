@@ -6,11 +6,11 @@ public class EZObjectPool : MonoBehaviour
 {
     static readonly Dictionary<string, EZObjectPool> SharedPools = new Dictionary<string, EZObjectPool>();
 
-    public GameObject Template;
-    public string PoolName;
-    public bool AutoResize;
-    public bool Shared;
-    public readonly List<GameObject> ObjectList = new List<GameObject>();
+    GameObject Template;
+    string PoolName;
+    bool AutoResize;
+    bool Shared;
+    readonly List<GameObject> ObjectList = new List<GameObject>();
 
     /// <summary>
     /// Makes a pool of size inactive copies of template (made now when instantiateImmediate, else as

@@ -12,7 +12,6 @@ namespace TMPro
     /// <summary>3D text on a mesh in the scene.</summary>
     public class TextMeshPro : MonoBehaviour
     {
-        public string text = string.Empty;
         public TextMeshProFont font;
         public float fontSize = 36f;
         public Color color = Color.white;

@@ -5,7 +5,6 @@ internal static class Easing
 {
     const double Back = 1.70158;
 
-    public static float Linear(float t) { return t; }
     public static float InQuad(float t) { return t * t; }
     public static float OutQuad(float t) { return t * (2 - t); }
     public static float InOutQuad(float t) { return t < 0.5f ? 2 * t * t : 1 - 2 * (1 - t) * (1 - t); }

@@ -11,7 +11,7 @@ public enum LeanTweenType
 
 public class LTDescr
 {
-    public int id;
+    internal int id;
     internal GameObject target;
     internal bool hasTarget;
     internal float from, to, time, delay, passed;

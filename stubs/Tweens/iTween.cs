@@ -5,8 +5,8 @@ using UnityEngine;
 
 public class iTween : MonoBehaviour
 {
-    public enum EaseType { linear, easeInQuad, easeOutQuad, easeInOutQuad, easeInQuint, easeOutQuint, easeOutExpo }
-    public enum LoopType { none, loop, pingPong }
+    public enum EaseType { easeOutQuad, easeInOutQuad, easeInQuint, easeOutQuint, easeOutExpo }
+    public enum LoopType { none, pingPong }
 
     enum Kind { MoveBy, RotateTo, ScaleTo }
 
@@ -96,8 +96,6 @@ public class iTween : MonoBehaviour
     {
         switch (easeType)
         {
-            case EaseType.linear: return Easing.Linear(t);
-            case EaseType.easeInQuad: return Easing.InQuad(t);
             case EaseType.easeOutQuad: return Easing.OutQuad(t);
             case EaseType.easeInOutQuad: return Easing.InOutQuad(t);
             case EaseType.easeInQuint: return Easing.InQuint(t);
@@ -129,8 +127,7 @@ public class iTween : MonoBehaviour
         if (t < 1) return false;
         if (loopType == LoopType.none) { Destroy(this); return true; }
         passed = 0;
-        if (loopType == LoopType.pingPong) forward = !forward;
-        else if (kind == Kind.MoveBy) applied = start;
+        forward = !forward;
         return false;
     }
 
