@@ -3,7 +3,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// The back key (Escape) presses the close button of the screen shown last, and only buttons on a visible canvas.
+// Job 34 (back key): Escape presses the close button of the screen shown last, and only buttons on a visible canvas.
 [Collection("Engine")]
 public class BackKeyTest
 {

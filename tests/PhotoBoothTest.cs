@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The photo booth: a picture is grabbed after the camera renders, cropped to 280:160, saved as a PNG file with the photo list,
+// Job 28 (photo booth): a picture is grabbed after the camera renders, cropped to 280:160, saved as a PNG file with the photo list,
 // and the next visit shows that file as the last-photo preview.
 [Collection("Engine")]
 public class PhotoBoothTest : IDisposable

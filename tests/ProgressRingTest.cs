@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The radial progress ring of the force meter and replica HUDs: progress drives the ring shader through the graphic's own material copy.
+// Jobs 14 and 25 (builder force bar, replica HUD): the radial progress ring; progress drives the ring shader through the graphic's own material copy.
 [Collection("Engine")]
 public class ProgressRingTest
 {

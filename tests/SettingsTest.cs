@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The settings screen: the sound switch mutes the game and the choice outlives the session; the language dropdown lists
+// Job 7 (settings panel): the sound switch mutes the game and the choice outlives the session; the language dropdown lists
 // every language and a pick becomes the game's language.
 [Collection("Engine")]
 public class SettingsTest : IDisposable

@@ -3,7 +3,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// The snapping scroll list behind the blueprint picker, core list and garage: a row of five items 100 wide seen through a 100 wide view.
+// Jobs 13, 14, 16, 18 (core list, blueprint picker, colour lists, garage): the snapping scroll list behind them, a row of five items 100 wide seen through a 100 wide view.
 [Collection("Engine")]
 public class SnapScrollListTest
 {

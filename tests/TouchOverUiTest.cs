@@ -3,7 +3,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// The game's touch stream (camera swipes, pinch, builder drags) leaves out presses that start on the UI.
+// Job 34 (touch): the game's touch stream (camera swipes, pinch, builder drags) leaves out presses that start on the UI.
 [Collection("Engine")]
 public class TouchOverUiTest
 {

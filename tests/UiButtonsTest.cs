@@ -3,7 +3,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// The game's own button behaviours, pressed the way the host delivers pointer events.
+// Jobs 7 and 34 (settings switches, button behaviours): the game's own buttons, pressed the way the host delivers pointer events.
 [Collection("Engine")]
 public class UiButtonsTest
 {
