@@ -119,4 +119,87 @@ public class MediaScene : IDisposable
 	{
 		Until(() => Application.loadedLevelName == level && !GameStateManager.instance.IsCurrentlyLoading);
 	}
+	/// <summary>A prefab: kept under an inactive holder so only its copies come to life.</summary>
+	public static T Prefab<T>(string name) where T : Component
+	{
+		GameObject holder = new GameObject(name + " (prefab)");
+		holder.SetActive(false);
+		return Ui<T>(name, holder.transform);
+	}
+
+	public static LikeButton Like(string name, Transform parent = null)
+	{
+		Button button = UiButton(name, parent);
+		button.gameObject.SetActive(false);
+		LikeButton like = button.gameObject.AddComponent<LikeButton>();
+		like.textLikes = Ui<Text>("Count", button.transform);
+		button.gameObject.SetActive(true);
+		return like;
+	}
+
+	/// <summary>The gallery scene: its LegoApi, the thumb grid in a 1500-high view, the category dropdown, the detail view
+	/// and the comments panel.</summary>
+	public static Gallery OpenGallery()
+	{
+		StartApi();
+		GameObject go = new GameObject("Gallery");
+		go.SetActive(false);
+		Gallery gallery = go.AddComponent<Gallery>();
+		GalleryThumb thumb = Prefab<GalleryThumb>("GalleryThumb");
+		thumb.thumbNail = Ui<RawImage>("Image", thumb.transform);
+		thumb.textTitle = Ui<Text>("Title", thumb.transform);
+		thumb.likeButton = Like("Like", thumb.transform);
+		thumb.pendingDisplay = new GameObject("Pending");
+		thumb.pendingDisplay.transform.SetParent(thumb.transform);
+		thumb.rejectedDisplay = new GameObject("Rejected");
+		thumb.rejectedDisplay.transform.SetParent(thumb.transform);
+		gallery.thumbPrefab = thumb.gameObject;
+		gallery.viewPort = Ui<RectTransform>("ViewPort");
+		gallery.viewPort.sizeDelta = new Vector2(2560, 1500);
+		gallery.contentHolder = Ui<RectTransform>("Content", gallery.viewPort);
+		gallery.dropdown = UiButton("Dropdown").gameObject.AddComponent<DropdownButton>();
+		gallery.dropdown.items = new[] { "RECENT", "MOST LIKED", "MY UPLOADS" };
+		gallery.dropdown.label = Ui<Text>("Label", gallery.dropdown.transform);
+		gallery.btnAdd = new GameObject("Add");
+		gallery.detailView = Ui<RectTransform>("Detail").gameObject;
+		((RectTransform)gallery.detailView.transform).sizeDelta = new Vector2(2560, 1440);
+		gallery.socialActions = new GameObject("SocialActions");
+		gallery.detailInfoView = new GameObject("DetailInfo");
+		gallery.detailImage = Ui<RawImage>("DetailImage", gallery.detailView.transform);
+		gallery.dropdownFaded = new GameObject("Faded");
+		gallery.detailTitle = Ui<Text>("DetailTitle");
+		gallery.detailText = Ui<Text>("DetailText");
+		gallery.detailAuthor = Ui<Text>("DetailAuthor");
+		gallery.detailDate = Ui<Text>("DetailDate");
+		gallery.detailLikeButton = Like("DetailLike", gallery.detailView.transform);
+		gallery.detailComments = new GameObject("DetailComments");
+		gallery.detailLikes = new GameObject("DetailLikes");
+		gallery.rejectedPanel = new GameObject("RejectedPanel");
+		gallery.rejectedText = Ui<Text>("RejectedText");
+		gallery.deleteRejected = new GameObject("DeleteRejected");
+		gallery.btnDeleteRejected = new GameObject("BtnDeleteRejected");
+
+		GalleryComments comments = Ui<GalleryComments>("Comments");
+		comments.gallery = gallery;
+		comments.textComments = Ui<Text>("CommentCount");
+		comments.commentsCanvas = new GameObject("CommentsCanvas");
+		comments.postCommentsCanvas = new GameObject("PostCommentsCanvas");
+		GalleryComment row = Prefab<GalleryComment>("Comment");
+		row.textComment = Ui<Text>("Text", row.transform);
+		row.textInfo = Ui<Text>("Info", row.transform);
+		comments.commentPrefab = row.gameObject;
+		comments.commentContainer = Ui<RectTransform>("CommentContainer");
+		comments.inputComment = Ui<InputField>("Input");
+		comments.btnSubmitComment = UiButton("Submit");
+		comments.commentPostedText = new GameObject("Posted");
+		comments.commentScrollview = Ui<RectTransform>("CommentScroll");
+		gallery.galleryComments = comments;
+		go.SetActive(true);
+		return gallery;
+	}
+
+	public static GalleryThumb[] Thumbs(Gallery gallery)
+	{
+		return gallery.contentHolder.GetComponentsInChildren<GalleryThumb>();
+	}
 }
