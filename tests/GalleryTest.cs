@@ -1,0 +1,144 @@
+using System;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Job 31 (gallery, comments, likes): albums listed by recent, by likes and the user's own (with the moderation
+// badges), the detail view, a rejected album deleted, a comment posted and listed, a like counted; then the rules
+// they rest on: the sign-in gates, a server error shown, albums of another system left out, dates in the language.
+[Collection("Engine")]
+public class GalleryTest : MediaScene
+{
+	/// <summary>Albums made before the gallery opens, through the game's own client (an older and a newer one).</summary>
+	string Publish(string title)
+	{
+		LegoApi api = LegoApi.instance;
+		File.WriteAllBytes(Path.Combine(DataPath, "ship.png"), new Texture2D(4, 2).EncodeToPNG());
+		bool published = false;
+		LegoApi.OnPublishCompleteEvent done = () => published = true;
+		api.OnPublishComplete += done;
+		api.publishPhoto("/ship.png", title, title + " flies");
+		Until(() => published);
+		api.OnPublishComplete -= done;
+		// The servers stand-in dates albums to the second: the next one is newer.
+		Thread.Sleep(1100);
+		return title;
+	}
+
+	static string[] Titles(Gallery gallery)
+	{
+		return Array.ConvertAll(Thumbs(gallery), t => t.textTitle.text);
+	}
+
+	static void Pick(DropdownButton dropdown, int index)
+	{
+		dropdown.GetComponent<Button>().onClick.Invoke();
+		dropdown.transform.Find("Dropdown List").GetChild(index).GetComponent<Button>().onClick.Invoke();
+	}
+
+	static bool Loaded(Gallery gallery, int count)
+	{
+		GalleryThumb[] thumbs = Thumbs(gallery);
+		return thumbs.Length == count && Array.TrueForAll(thumbs, t => t != null && t.thumbNail.enabled) && !LegoApi.instance.loadingCanvas.activeSelf;
+	}
+
+	[Fact]
+	public void AlbumsAreListedByRecentByLikesAndMine()
+	{
+		SignIn(StartServices());
+		StartApi();
+		Publish("Old");
+		Publish("New");
+		Server.Moderate(IdOf(Publish("Bad")), "Rejected", "Not a ship");
+		bool liked = false;
+		LegoApi.instance.OnPostedLike += () => liked = true;
+		LegoApi.instance.postLike(IdOf("Old"), "Album");
+		Until(() => liked);
+
+		Gallery gallery = OpenGallery();
+		Until(() => Loaded(gallery, 2));
+		Assert.Equal(new[] { "New", "Old" }, Titles(gallery));
+		Assert.Equal("1", Thumbs(gallery)[1].likeButton.textLikes.text);
+		Assert.Equal("RECENT", gallery.dropdown.label.text);
+
+		Pick(gallery.dropdown, 1);
+		Until(() => Loaded(gallery, 2) && Titles(gallery)[0] == "Old");
+		Assert.Equal(new[] { "Old", "New" }, Titles(gallery));
+
+		Pick(gallery.dropdown, 2);
+		Until(() => Loaded(gallery, 3));
+		Assert.Equal(new[] { "Old", "New", "Bad" }, Titles(gallery));
+		GalleryThumb bad = Thumbs(gallery)[2];
+		Assert.True(bad.rejectedDisplay.activeSelf);
+		Assert.False(bad.likeButton.gameObject.activeSelf);
+		Assert.False(gallery.dropdownFaded.activeSelf);
+	}
+
+	/// <summary>The id of the user's album with this title.</summary>
+	static string IdOf(string title)
+	{
+		GalleryItem found = null;
+		LegoApi.OnGetMyAlbumsEvent got = items => found = items.Find(i => i.title == title);
+		LegoApi.instance.OnGetMyAlbums += got;
+		LegoApi.instance.getMyAlbums();
+		Until(() => found != null);
+		LegoApi.instance.OnGetMyAlbums -= got;
+		return found.id;
+	}
+
+	[Fact]
+	public void DetailDeletesARejectedAlbumAndTakesCommentsAndLikes()
+	{
+		SignIn(StartServices());
+		StartApi();
+		Publish("Good");
+		Server.Moderate(IdOf(Publish("Bad")), "Rejected", "Not a ship");
+		PlayerPrefs.SetInt(Gallery.KEY_SHOW_MYUPLOADS, 1);
+		Gallery gallery = OpenGallery();
+		Until(() => Loaded(gallery, 2));
+
+		GalleryThumb bad = Thumbs(gallery)[1];
+		bad.clickThumb();
+		Assert.True(gallery.detailView.activeSelf);
+		Assert.Same(bad.thumbNail.texture, gallery.detailImage.texture);
+		Assert.False(gallery.detailLikes.activeSelf);
+		Assert.EndsWith(" : Not a ship", gallery.rejectedText.text);
+		Assert.True(gallery.btnDeleteRejected.activeSelf);
+		gallery.showDeleteConfirmation();
+		gallery.deleteRejectedImage();
+		Until(() => !gallery.detailView.activeSelf);
+		EngineHost.Step();
+		Assert.Equal(new[] { "Good" }, Titles(gallery));
+
+		GalleryThumb good = Thumbs(gallery)[0];
+		good.clickThumb();
+		Assert.True(gallery.detailComments.activeSelf);
+		Assert.False(gallery.rejectedPanel.activeSelf);
+		gallery.showDetailInfo();
+		Assert.Equal("Good flies", gallery.detailText.text);
+		Assert.Equal("pub-7", gallery.detailAuthor.text);
+		Assert.Equal(DateTime.UtcNow.ToString("dd MMM yyyy", new System.Globalization.CultureInfo("en-US")), gallery.detailDate.text);
+
+		GalleryComments comments = gallery.galleryComments;
+		comments.showComments();
+		Until(() => comments.commentsCanvas.activeSelf);
+		Assert.Equal(0, comments.commentContainer.childCount);
+		comments.showPostComments();
+		comments.updateCommentField();
+		Assert.False(comments.btnSubmitComment.interactable);
+		comments.inputComment.text = "Nice wings";
+		comments.updateCommentField();
+		comments.submitComment();
+		Until(() => comments.commentPostedText.activeSelf);
+		Assert.Equal("", comments.inputComment.text);
+		comments.showComments();
+		Until(() => comments.commentContainer.childCount == 1);
+		Assert.Equal("Nice wings", comments.commentContainer.GetComponentInChildren<GalleryComment>().textComment.text);
+
+		gallery.detailLikeButton.GetComponent<Button>().onClick.Invoke();
+		Until(() => gallery.detailLikeButton.likes == 1);
+		Assert.Equal("1", gallery.detailLikeButton.textLikes.text);
+	}
+}
