@@ -79,7 +79,8 @@ public class MediaScene : IDisposable
 		login.droidBackground = Ui<DroidBackground>("LoginDroid");
 		go.SetActive(true);
 		new GameObject("ConfigManager").AddComponent<ConfigManager>();
-		Until(() => LEGOSDKFacade.Instance.IsSetUp);
+		// Set up once the config has come; the language sheet it names follows.
+		Until(() => LEGOSDKFacade.Instance.IsSetUp && I2.Loc.LocalizationManager.GetAllLanguages().Count > 0);
 		return login;
 	}
 

@@ -1,0 +1,99 @@
+using System;
+using Analytics;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Job 33 (sign-in and legal pages) through the settings button: a cancelled sign-in changes nothing, a sign-in without
+// a cookie fails, a full one turns the label to log out, the next press logs out; the settings' legal-page buttons
+// open the page in the game's language only after the parental gate. Then the sign-in gates of the gallery: "my
+// uploads", a like and a comment asked for while logged out wait for the sign-in and then go through.
+[Collection("Engine")]
+public class SignInTest : MediaScene
+{
+	static string LastSignInResult()
+	{
+		Flurry.Event e = Flurry.Events.FindLast(x => x.Name == AnalyticsManager.EVENT_LEGO_ID);
+		return e == null ? null : e.Parameters[AnalyticsManager.PARAM_LOGGED_IN_SUCCESS];
+	}
+
+	[Fact]
+	public void TheSettingsButtonSignsInAndOutAndLegalPagesWaitForTheGate()
+	{
+		LegoIDLogin login = StartServices();
+		// The servers' language sheet names English with the code the game's language maps use.
+		Assert.Equal("en-us", LocalizationManager.Instance.getCurrentLanguageISOCode());
+		Button button = UiButton("LegoIDButton");
+		Text label = Ui<Text>("Label", button.transform);
+		login.LegoIDButton = button;
+		Assert.Equal("LOG IN", label.text);
+
+		LEGOSDKFacade.SignInUser = null;
+		button.onClick.Invoke();
+		EngineHost.Run(5);
+		Assert.False(login.isLoggedIn());
+		LEGOSDKFacade.SignInUser = "Ann|pub-7";
+		Flurry.Events.Clear();
+		button.onClick.Invoke();
+		Until(() => LastSignInResult() == "false");
+		Assert.False(login.isLoggedIn());
+
+		LEGOSDKFacade.SignInUser = "Ann|pub-7|SID=c00kie|sess-42";
+		button.onClick.Invoke();
+		Until(() => login.isLoggedIn());
+		Assert.Equal("LOG OUT ANN", label.text);
+		Assert.Equal("true", LastSignInResult());
+		button.onClick.Invoke();
+		Assert.False(login.isLoggedIn());
+		Until(() => label.text == "LOG IN");
+
+		GameObject panel = new GameObject("Settings");
+		panel.SetActive(false);
+		Settings settings = panel.AddComponent<Settings>();
+		settings.showPolicy();
+		EngineHost.Run(5);
+		Assert.Null(LEGOSDKFacade.Instance.PresentedPage);
+		LEGOSDKFacade.ParentalGateAnswer = "1";
+		settings.showCookies();
+		Until(() => LEGOSDKFacade.Instance.PresentedPage != null);
+		Assert.Equal("CookiePolicy LEGO_enUS", LEGOSDKFacade.Instance.PresentedPage);
+		LocalizationManager.Instance.setCurrentLanguage("de");
+		settings.showPolicy();
+		Until(() => LEGOSDKFacade.Instance.PresentedPage == "PrivacyPolicy LEGO_deDE");
+	}
+
+	[Fact]
+	public void GalleryActionsAskedForLoggedOutWaitForTheSignIn()
+	{
+		LegoIDLogin login = StartServices();
+		SignIn(login);
+		LegoApi api = StartApi();
+		System.IO.File.WriteAllBytes(DataPath + "/ship.png", new Texture2D(4, 2).EncodeToPNG());
+		bool published = false;
+		api.OnPublishComplete += () => published = true;
+		api.publishPhoto("/ship.png", "Mine", "My ship");
+		Until(() => published);
+		login.logout();
+
+		Gallery gallery = OpenGallery();
+		Until(() => Thumbs(gallery).Length == 1 && !LegoApi.instance.loadingCanvas.activeSelf);
+		GalleryThumb thumb = Thumbs(gallery)[0];
+		thumb.likeButton.GetComponent<Button>().onClick.Invoke();
+		thumb.clickThumb();
+		gallery.galleryComments.showComments();
+		Until(() => gallery.galleryComments.commentsCanvas.activeSelf);
+		gallery.galleryComments.inputComment.text = "First!";
+		gallery.galleryComments.submitComment();
+		gallery.selectCategory("MY UPLOADS");
+		Assert.True(login.loginPopup.activeSelf);
+		EngineHost.Run(5);
+		Assert.Equal(0, thumb.likeButton.likes);
+		Assert.False(gallery.galleryComments.commentPostedText.activeSelf);
+
+		SignIn(login);
+		Until(() => thumb.likeButton.likes == 1 && gallery.galleryComments.commentPostedText.activeSelf);
+		// "My uploads" adds the user's albums and hides the public list.
+		Until(() => Thumbs(gallery).Length == 1 && Thumbs(gallery)[0] != thumb);
+		Assert.Equal("Mine", Thumbs(gallery)[0].textTitle.text);
+	}
+}
