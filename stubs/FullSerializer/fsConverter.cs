@@ -5,9 +5,6 @@ namespace FullSerializer
 {
     public abstract class fsConverter
     {
-        /// <summary>The serializer running this converter (set before each use).</summary>
-        public fsSerializer Serializer;
-
         public abstract bool CanProcess(Type type);
         public abstract fsResult TrySerialize(object instance, out fsData serialized, Type storageType);
         public abstract fsResult TryDeserialize(fsData data, ref object instance, Type storageType);

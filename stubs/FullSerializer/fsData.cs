@@ -18,7 +18,6 @@ namespace FullSerializer
         public fsData(Dictionary<string, fsData> value) { m_value = value; }
         public fsData(List<fsData> value) { m_value = value; }
 
-        public static fsData Null { get { return new fsData(); } }
         public static fsData CreateDictionary() { return new fsData(new Dictionary<string, fsData>(StringComparer.Ordinal)); }
         public static fsData CreateList() { return new fsData(new List<fsData>()); }
 
@@ -37,12 +36,8 @@ namespace FullSerializer
         }
 
         public bool IsNull { get { return m_value == null; } }
-        public bool IsDictionary { get { return m_value is Dictionary<string, fsData>; } }
-        public bool IsList { get { return m_value is List<fsData>; } }
         public bool IsString { get { return m_value is string; } }
         public bool IsInt64 { get { return m_value is long; } }
-        public bool IsDouble { get { return m_value is double; } }
-        public bool IsBool { get { return m_value is bool; } }
 
         public Dictionary<string, fsData> AsDictionary { get { return Cast<Dictionary<string, fsData>>(); } }
         public List<fsData> AsList { get { return Cast<List<fsData>>(); } }
@@ -56,7 +51,5 @@ namespace FullSerializer
             if (m_value is T) return (T)m_value;
             throw new InvalidCastException("fsData holds " + Type + ", not " + typeof(T).Name);
         }
-
-        public override string ToString() { return fsJsonPrinter.CompressedJson(this); }
     }
 }

@@ -12,18 +12,15 @@ namespace FullSerializer
 {
     public class fsSerializer
     {
-        const string TypeKey = "$type";
         static readonly Dictionary<Type, List<KeyValuePair<string, FieldInfo>>> s_members = new Dictionary<Type, List<KeyValuePair<string, FieldInfo>>>();
 
         List<string> m_failures = new List<string>();
 
         sealed class Failure : Exception { public Failure(string message) : base(message) { } }
 
-        public fsResult TrySerialize<T>(T instance, out fsData data) { return TrySerialize(typeof(T), instance, out data); }
-
-        public fsResult TrySerialize(Type storageType, object instance, out fsData data)
+        public fsResult TrySerialize<T>(T instance, out fsData data)
         {
-            try { data = Serialize(storageType, instance); return fsResult.Success; }
+            try { data = Serialize(instance); return fsResult.Success; }
             catch (Exception e) { data = null; return fsResult.Fail(e.Message); }
         }
 
@@ -53,18 +50,16 @@ namespace FullSerializer
             return FormatterServices.GetUninitializedObject(type);
         }
 
-        fsConverter ConverterFor(Type type)
+        static fsConverter ConverterFor(Type type)
         {
             var attrs = type.GetCustomAttributes(typeof(fsObjectAttribute), true);
             if (attrs.Length == 0 || ((fsObjectAttribute)attrs[0]).Converter == null) return null;
-            var converter = (fsConverter)Activator.CreateInstance(((fsObjectAttribute)attrs[0]).Converter, true);
-            converter.Serializer = this;
-            return converter;
+            return (fsConverter)Activator.CreateInstance(((fsObjectAttribute)attrs[0]).Converter, true);
         }
 
         static void Check(fsResult result) { if (result.Failed) throw new Failure(result.FormattedMessages); }
 
-        fsData Serialize(Type storageType, object value)
+        fsData Serialize(object value)
         {
             if (value == null) return new fsData();
             var type = value.GetType();
@@ -86,24 +81,20 @@ namespace FullSerializer
             if (value is IDictionary)
             {
                 var result = fsData.CreateDictionary();
-                var valueType = ElementTypes(type, typeof(IDictionary<,>))[1];
                 foreach (DictionaryEntry entry in (IDictionary)value)
-                    result.AsDictionary[KeyToString(entry.Key)] = Serialize(valueType, entry.Value);
+                    result.AsDictionary[KeyToString(entry.Key)] = Serialize(entry.Value);
                 return result;
             }
-            if (value is IEnumerable && (type.IsArray || value is IList))
+            if (value is IList)
             {
-                var itemType = type.IsArray ? type.GetElementType() : ElementTypes(type, typeof(IList<>))[0];
                 var result = fsData.CreateList();
-                foreach (var item in (IEnumerable)value) result.AsList.Add(Serialize(itemType, item));
+                foreach (var item in (IEnumerable)value) result.AsList.Add(Serialize(item));
                 return result;
             }
 
             var obj = fsData.CreateDictionary();
-            var storage = Nullable.GetUnderlyingType(storageType) ?? storageType;
-            if (type != storage && !type.IsValueType) obj.AsDictionary[TypeKey] = new fsData(type.FullName);
             foreach (var member in Members(type))
-                obj.AsDictionary[member.Key] = Serialize(member.Value.FieldType, member.Value.GetValue(value));
+                obj.AsDictionary[member.Key] = Serialize(member.Value.GetValue(value));
             return obj;
         }
 
@@ -111,8 +102,6 @@ namespace FullSerializer
         {
             if (data == null || data.IsNull) return null;
             var type = Nullable.GetUnderlyingType(storageType) ?? storageType;
-            if (data.IsDictionary && data.AsDictionary.ContainsKey(TypeKey))
-                type = FindType(data.AsDictionary[TypeKey].AsString) ?? type;
 
             var converter = ConverterFor(type);
             if (converter != null)
@@ -185,16 +174,6 @@ namespace FullSerializer
             foreach (var i in type.GetInterfaces())
                 if (i.IsGenericType && i.GetGenericTypeDefinition() == genericInterface) return i.GetGenericArguments();
             return genericInterface == typeof(IList<>) ? new[] { typeof(object) } : new[] { typeof(string), typeof(object) };
-        }
-
-        static Type FindType(string name)
-        {
-            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                var type = assembly.GetType(name);
-                if (type != null) return type;
-            }
-            return null;
         }
 
         /// <summary>

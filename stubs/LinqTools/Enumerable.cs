@@ -61,17 +61,13 @@ namespace LinqTools
         public static IEnumerable<TResult> Select<T, TResult>(this IEnumerable<T> source, Func<T, TResult> selector, Tie _ = null) { return L.Select(source, selector); }
         public static IEnumerable<TResult> Select<T, TResult>(this IEnumerable<T> source, Func<T, int, TResult> selector, Tie _ = null) { return L.Select(source, selector); }
         public static IEnumerable<TResult> SelectMany<T, TResult>(this IEnumerable<T> source, Func<T, IEnumerable<TResult>> selector, Tie _ = null) { return L.SelectMany(source, selector); }
-        public static IEnumerable<TResult> SelectMany<T, TCollection, TResult>(this IEnumerable<T> source, Func<T, IEnumerable<TCollection>> collectionSelector, Func<T, TCollection, TResult> resultSelector, Tie _ = null) { return L.SelectMany(source, collectionSelector, resultSelector); }
         public static IEnumerable<T> Where<T>(this IEnumerable<T> source, Func<T, bool> predicate, Tie _ = null) { return L.Where(source, predicate); }
         public static IEnumerable<T> Concat<T>(this IEnumerable<T> first, IEnumerable<T> second, Tie _ = null) { return L.Concat(first, second); }
         public static IEnumerable<T> Cast<T>(this IEnumerable source, Tie _ = null) { return L.Cast<T>(source); }
         public static IEnumerable<T> AsEnumerable<T>(this IEnumerable<T> source, Tie _ = null) { return source; }
         public static IEnumerable<T> Distinct<T>(this IEnumerable<T> source, Tie _ = null) { return L.Distinct(source); }
-        public static IEnumerable<T> Reverse<T>(this IEnumerable<T> source, Tie _ = null) { return L.Reverse(source); }
         public static IEnumerable<T> Skip<T>(this IEnumerable<T> source, int count, Tie _ = null) { return L.Skip(source, count); }
         public static IEnumerable<T> Take<T>(this IEnumerable<T> source, int count, Tie _ = null) { return L.Take(source, count); }
-        public static IEnumerable<T> SkipWhile<T>(this IEnumerable<T> source, Func<T, bool> predicate, Tie _ = null) { return L.SkipWhile(source, predicate); }
-        public static IEnumerable<T> TakeWhile<T>(this IEnumerable<T> source, Func<T, bool> predicate, Tie _ = null) { return L.TakeWhile(source, predicate); }
         public static IEnumerable<T> OrderBy<T, TKey>(this IEnumerable<T> source, Func<T, TKey> keySelector, Tie _ = null) { return L.OrderBy(source, keySelector); }
         public static IEnumerable<T> OrderBy<T, TKey>(this IEnumerable<T> source, Func<T, TKey> keySelector, IComparer<TKey> comparer, Tie _ = null) { return L.OrderBy(source, keySelector, comparer); }
 
@@ -87,7 +83,6 @@ namespace LinqTools
         public static T FirstOrDefault<T>(this IEnumerable<T> source, Tie _ = null) { return L.FirstOrDefault(source); }
         public static T FirstOrDefault<T>(this IEnumerable<T> source, Func<T, bool> predicate, Tie _ = null) { return L.FirstOrDefault(source, predicate); }
         public static T Last<T>(this IEnumerable<T> source, Tie _ = null) { return L.Last(source); }
-        public static T Last<T>(this IEnumerable<T> source, Func<T, bool> predicate, Tie _ = null) { return L.Last(source, predicate); }
         public static T LastOrDefault<T>(this IEnumerable<T> source, Tie _ = null) { return L.LastOrDefault(source); }
         public static T LastOrDefault<T>(this IEnumerable<T> source, Func<T, bool> predicate, Tie _ = null) { return L.LastOrDefault(source, predicate); }
         public static T ElementAt<T>(this IEnumerable<T> source, int index, Tie _ = null) { return L.ElementAt(source, index); }
@@ -101,9 +96,6 @@ namespace LinqTools
         public static int Count<T>(this IEnumerable<T> source, Func<T, bool> predicate, Tie _ = null) { return L.Count(source, predicate); }
 
         public static T Max<T>(this IEnumerable<T> source, Tie _ = null) { return L.Max(source); }
-        public static TResult Max<T, TResult>(this IEnumerable<T> source, Func<T, TResult> selector, Tie _ = null) { return L.Max(source, selector); }
-        public static T Min<T>(this IEnumerable<T> source, Tie _ = null) { return L.Min(source); }
-        public static TResult Min<T, TResult>(this IEnumerable<T> source, Func<T, TResult> selector, Tie _ = null) { return L.Min(source, selector); }
         public static T Aggregate<T>(this IEnumerable<T> source, Func<T, T, T> func, Tie _ = null) { return L.Aggregate(source, func); }
         public static TAccumulate Aggregate<T, TAccumulate>(this IEnumerable<T> source, TAccumulate seed, Func<TAccumulate, T, TAccumulate> func, Tie _ = null) { return L.Aggregate(source, seed, func); }
     }
