@@ -11,7 +11,7 @@ public enum LeanTweenType
 
 public class LTDescr
 {
-    public int id;
+    internal int id;
     internal GameObject target;
     internal bool hasTarget;
     internal float from, to, time, delay, passed;
@@ -99,7 +99,9 @@ public static class LeanTween
         var current = tweens.ToArray();
         foreach (var d in current)
         {
-            if (d.Advance(dt)) tweens.Remove(d);
+            bool finished = true;
+            try { finished = d.Advance(dt); }
+            finally { if (finished) tweens.Remove(d); }   // a callback that throws ends its tween
         }
     }
 

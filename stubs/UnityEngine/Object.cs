@@ -278,7 +278,7 @@ namespace UnityEngine
         }
         public static Object FindObjectOfType(Type type)
         {
-            foreach (var o in Snapshot())
+            foreach (var o in all.Values)
                 if (type.IsInstanceOfType(o) && InScene(o)) return o;
             return null;
         }
@@ -286,39 +286,38 @@ namespace UnityEngine
         public static Object[] FindObjectsOfType(Type type)
         {
             var r = new List<Object>();
-            foreach (var o in Snapshot())
+            foreach (var o in all.Values)
                 if (type.IsInstanceOfType(o) && InScene(o)) r.Add(o);
             return r.ToArray();
         }
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             var r = new List<T>();
-            foreach (var o in Snapshot())
+            foreach (var o in all.Values)
                 if (o is T && InScene(o)) r.Add((T)o);
             return r.ToArray();
         }
-        // Active scene objects only (components: enabled ones of active game objects).
+        // Scene objects of active game objects (disabled components included, as the engine does).
         static bool InScene(Object o)
         {
             if (o.destroyed) return false;
             var go = o as GameObject;
             if (go != null) return !go.isAsset && go.activeInHierarchy;
             var c = o as Component;
-            if (c != null)
-            {
-                if (c.gameObject == null || c.gameObject.isAsset || !c.gameObject.activeInHierarchy) return false;
-                return !(c is Behaviour) || ((Behaviour)c).enabled;
-            }
+            if (c != null) return c.gameObject != null && !c.gameObject.isAsset && c.gameObject.activeInHierarchy;
             return true;
         }
     }
 
     public class ScriptableObject : Object
     {
-        public static ScriptableObject CreateInstance(Type type)
+        public static ScriptableObject CreateInstance(Type type) { return CreateInstance(type, null); }
+        // A loaded asset gets its serialized fields (fill) before Awake and OnEnable, as the engine loads it.
+        internal static ScriptableObject CreateInstance(Type type, Action<ScriptableObject> fill)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
             InitSerializedFields(so);
+            if (fill != null) fill(so);
             EngineHost.CallMessage(so, "Awake");
             EngineHost.CallMessage(so, "OnEnable");
             return so;

@@ -1,5 +1,6 @@
 // Stand-in for the game engine (UnityEngine): WWW as a real HTTP client (HttpWebRequest on a worker thread) and WWWForm. The engine is a host and is not rebuilt.
-// When GAME_SERVER_URL (or WWW.ServerUrl) is set, every request goes to that scheme/host/port, keeping path and query.
+// When GAME_SERVER_URL (or WWW.ServerUrl) is set, every request goes to that scheme/host/port, keeping path and query;
+// when neither is set, an http(s) request fails at once with an error, so no run reaches the hosts the code names.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,6 +17,7 @@ namespace UnityEngine
         readonly object _lock = new object();
         volatile bool _done;
         readonly ManualResetEvent _finished = new ManualResetEvent(false);
+        readonly int _startFrame = Time.frameCount;
         byte[] _bytes = new byte[0];
         string _error;
         Dictionary<string, string> _responseHeaders = new Dictionary<string, string>();
@@ -29,6 +31,11 @@ namespace UnityEngine
         {
             this.url = url;
             var target = Rewrite(url);
+            if (target == null)
+            {
+                Finish(null, null, "no server: GAME_SERVER_URL is not set");
+                return;
+            }
             try
             {
                 _request = (HttpWebRequest)WebRequest.Create(target);
@@ -52,9 +59,9 @@ namespace UnityEngine
         {
             var server = ServerUrl;
             if (string.IsNullOrEmpty(server)) server = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
-            if (string.IsNullOrEmpty(server)) return url;
             Uri original;
-            if (!Uri.TryCreate(url, UriKind.Absolute, out original)) return url;
+            if (!Uri.TryCreate(url, UriKind.Absolute, out original) || !original.Scheme.StartsWith("http")) return url;
+            if (string.IsNullOrEmpty(server)) return null;
             return server.TrimEnd('/') + original.PathAndQuery;
         }
 
@@ -130,9 +137,12 @@ namespace UnityEngine
             _finished.Set();
         }
 
-        public bool isDone { get { return _done; } }
-        // Engine frames are not paced by the clock here, so a coroutine waiting on the request gives it up to 0.1 s per frame.
-        public override bool keepWaiting { get { return !_done && !_finished.WaitOne(100, false); } }
+        // As in the engine, a request is never done in the frame that started it.
+        bool Started { get { return Time.frameCount != _startFrame; } }
+        public bool isDone { get { return _done && Started; } }
+
+        // Engine frames are not paced by the clock here, so a coroutine waiting on the request gives it up to 0.1 s per later frame.
+        public override bool keepWaiting { get { return !Started || (!_done && !_finished.WaitOne(100, false)); } }
 
         public string error { get { lock (_lock) return _done ? _error : null; } }
         public byte[] bytes { get { lock (_lock) return _done ? _bytes : new byte[0]; } }
