@@ -1,5 +1,6 @@
 // Stand-in for the game engine (UnityEngine): WWW as a real HTTP client (HttpWebRequest on a worker thread) and WWWForm. The engine is a host and is not rebuilt.
-// When GAME_SERVER_URL (or WWW.ServerUrl) is set, every request goes to that scheme/host/port, keeping path and query.
+// When GAME_SERVER_URL (or WWW.ServerUrl) is set, every request goes to that scheme/host/port, keeping path and query;
+// when neither is set, an http(s) request fails at once with an error, so no run reaches the hosts the code names.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,6 +31,11 @@ namespace UnityEngine
         {
             this.url = url;
             var target = Rewrite(url);
+            if (target == null)
+            {
+                Finish(null, null, "no server: GAME_SERVER_URL is not set");
+                return;
+            }
             try
             {
                 _request = (HttpWebRequest)WebRequest.Create(target);
@@ -53,9 +59,9 @@ namespace UnityEngine
         {
             var server = ServerUrl;
             if (string.IsNullOrEmpty(server)) server = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
-            if (string.IsNullOrEmpty(server)) return url;
             Uri original;
-            if (!Uri.TryCreate(url, UriKind.Absolute, out original)) return url;
+            if (!Uri.TryCreate(url, UriKind.Absolute, out original) || !original.Scheme.StartsWith("http")) return url;
+            if (string.IsNullOrEmpty(server)) return null;
             return server.TrimEnd('/') + original.PathAndQuery;
         }
 
