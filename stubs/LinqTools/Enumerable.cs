@@ -32,8 +32,8 @@ namespace LinqTools
         public static IEnumerable<T> Repeat<T>(T element, int count) { return L.Repeat(element, count); }
         public static IEnumerable<int> Range(int start, int count) { return L.Range(start, count); }
 
-        /// <summary>The sequence as it is, typed as a sequence (an empty one for null).</summary>
-        public static IEnumerable<T> AsSafeEnumerable<T>(this IEnumerable<T> source, Tie _ = null) { return source ?? L.Empty<T>(); }
+        /// <summary>The sequence as it is, typed as a sequence.</summary>
+        public static IEnumerable<T> AsSafeEnumerable<T>(this IEnumerable<T> source, Tie _ = null) { return source; }
         /// <summary>The sequence as a list: the list itself when it already is one, else a new list of it.</summary>
         public static IList<T> AsList<T>(this IEnumerable<T> source, Tie _ = null) { return source as IList<T> ?? new List<T>(source); }
 
