@@ -141,4 +141,38 @@ public class GalleryTest : MediaScene
 		Until(() => gallery.detailLikeButton.likes == 1);
 		Assert.Equal("1", gallery.detailLikeButton.textLikes.text);
 	}
+	[Fact]
+	public void AServerErrorIsShownAndAlbumsOfAnotherSystemAreLeftOut()
+	{
+		SignIn(StartServices());
+		StartApi();
+		Publish("Mine");
+		// The same user and experience under another system tag: the client leaves the album out.
+		PlayerPrefs.SetString("KEY_SYSTEM", "another-app");
+		PlayerPrefs.SetInt(Gallery.KEY_SHOW_MYUPLOADS, 1);
+		Gallery gallery = OpenGallery();
+		EngineHost.Step();
+		Until(() => !LegoApi.instance.loadingCanvas.activeSelf);
+		Assert.Empty(Thumbs(gallery));
+		Assert.False(LegoApi.instance.errorCanvas.activeSelf);
+
+		Server.Stop();
+		Pick(gallery.dropdown, 0);
+		Until(() => LegoApi.instance.errorCanvas.activeSelf);
+		Assert.False(LegoApi.instance.loadingCanvas.activeSelf);
+		Assert.True(LegoApi.instance.droidBackgroundError.gameObject.activeSelf);
+		Assert.Empty(Thumbs(gallery));
+	}
+
+	[Fact]
+	public void ServerDatesAreShownInTheGameLanguage()
+	{
+		LocalizationManager.Instance.importCSVData("Key;English [en-US];German [de];Chinese [zh-CN]\nX;x;x;x\n");
+		LocalizationManager.Instance.setCurrentLanguage("de");
+		Assert.Equal("05 M\u00e4r 2016", LegoApi.formatServerDate("2016-03-05T10:20:30Z"));
+		// A date the client cannot read shows as the first day of year 1.
+		Assert.Equal("01 Jan 0001", LegoApi.formatServerDate("soon"));
+		LocalizationManager.Instance.setCurrentLanguage("zh-cn");
+		Assert.Equal("05 3\u6708 2016", LegoApi.formatServerDate("2016-03-05T10:20:30Z"));
+	}
 }
