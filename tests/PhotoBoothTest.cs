@@ -36,7 +36,7 @@ public class PhotoBoothTest : IDisposable
     }
 
     // The booth camera with the scene's fields; the ship and globe rotation stay inactive (the booth only reads them).
-    static PhotoBooth OpenBooth()
+    static PhotoBooth OpenBooth(PhotoBoothShip ship = null, params GameObject[] effects)
     {
         var camera = new GameObject("Main Camera");
         camera.tag = "MainCamera";
@@ -47,7 +47,7 @@ public class PhotoBoothTest : IDisposable
         booth.textMaxEffects = Ui<Text>("MaxEffects");
         booth.textCurrentEffect = Ui<Text>("CurrentEffect");
         booth.textPhotoCount = Ui<Text>("PhotoCount");
-        booth.effectPrefabs = new GameObject[0];
+        booth.effectPrefabs = effects;
         booth.skyboxNames = new[] { "Space" };
         booth.reflectionProbes = new[] { new GameObject("Probe") };
         booth.ambients = new SoundEvent[0];
@@ -67,7 +67,7 @@ public class PhotoBoothTest : IDisposable
         booth.shipTransform = new GameObject("Ship").transform;
         var inactive = new GameObject("Inactive");
         inactive.SetActive(false);
-        booth.photoBoothShip = inactive.AddComponent<PhotoBoothShip>();
+        booth.photoBoothShip = ship ?? inactive.AddComponent<PhotoBoothShip>();
         booth.touchGlobeRotation = inactive.AddComponent<TouchGlobeRotation>();
         EngineHost.Step();
         return booth;
@@ -100,5 +100,39 @@ public class PhotoBoothTest : IDisposable
         Assert.Equal(1260, preview.width);
         Assert.Equal(720, preview.height);
         Assert.True(again.previewBackground.gameObject.activeSelf);
+    }
+    // The current ship from the garage stands in the booth on the screenshot layer with colliders, each engine nozzle
+    // gets the first effect, an accepted picture gives 20 force points and "my photos" opens the photos scene.
+    [Fact]
+    public void TheCurrentShipIsShownWithEffectsAndAnAcceptedPictureGivesPoints()
+    {
+        new GameObject("SoundManager").AddComponent<SoundManager>();
+        var game = new GameObject("GameStateManager").AddComponent<GameStateManager>();
+        game.specificationsManager.addUserModelSpecification(ModelSpecification.FromJson("{\"Core\":{\"Connectors\":{"
+            + "\"Connector_Engine\":{\"Connectors\":{},\"Model\":\"EscapePod_Engine\",\"Palette\":[]}},"
+            + "\"Model\":\"EscapePod_Core\",\"Palette\":[]},\"rotation\":{\"x\":0,\"y\":0,\"z\":0,\"w\":1}}"));
+        var ship = new GameObject("Ship").AddComponent<PhotoBoothShip>();
+        ship.segment = new GameObject("Segment").AddComponent<ModelSegment>();
+        ship.segment.transform.SetParent(ship.transform);
+        var holder = new GameObject("Prefabs");
+        holder.SetActive(false);
+        var flame = new GameObject("Flame");
+        flame.transform.SetParent(holder.transform);
+        var booth = OpenBooth(ship, flame);
+        EngineHost.Run(10);
+
+        Assert.Equal(27, ship.segment.GetComponentInChildren<MeshRenderer>().gameObject.layer);
+        Assert.NotNull(ship.segment.GetComponentInChildren<MeshRenderer>().GetComponent<MeshCollider>());
+        var nozzles = ship.getEnginePositions();
+        Assert.NotEmpty(nozzles);
+        Assert.All(nozzles, n => Assert.Equal(28, n.Find("Flame(Clone)").gameObject.layer));
+
+        var points = ForcePointsManager.Instance.getAcquiredPoints();
+        booth.takePicture();
+        EngineHost.Step();
+        booth.acceptImage();
+        Assert.Equal(points + 20, ForcePointsManager.Instance.getAcquiredPoints());
+        booth.showMyPhotos();
+        Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "Photos" && !game.IsCurrentlyLoading, 600));
     }
 }
