@@ -10,6 +10,9 @@ namespace I2.Loc
     {
         internal static readonly List<Localize> Active = new List<Localize>();
 
+        // An engine reset ends every object without disabling it.
+        static Localize() { EngineHost.Resetting += () => Active.Clear(); }
+
         /// <summary>The translation being applied; a callback may change it before it is shown.</summary>
         public static string MainTranslation;
 
