@@ -6,18 +6,12 @@ namespace UnityEngine.UI
 {
     public enum CanvasUpdate { Prelayout, Layout, PostLayout, PreRender, LatePreRender }
 
-    public struct UIVertex
-    {
-        public Vector3 position;
-        public Color32 color;
-        public Vector2 uv0;
-    }
+    // Geometry is never built here: the vertex types only carry the overridable members' signatures.
+    public struct UIVertex { }
 
     public class VertexHelper
     {
-        readonly List<UIVertex> _vertices = new List<UIVertex>();
-        public int currentVertCount { get { return _vertices.Count; } }
-        public void Clear() { _vertices.Clear(); }
+        public void Clear() { }
     }
 
     [RequireComponent(typeof(RectTransform), typeof(CanvasRenderer))]
