@@ -13,6 +13,7 @@ namespace UnityEngine
         static int nextId;
         // Every live object, in creation order (FindObjectsOfTypeAll, FindObjectOfType).
         internal static readonly Dictionary<int, Object> all = new Dictionary<int, Object>();
+        static Object() { EngineAssemblies.Register(); }
         internal int id;
         internal bool destroyed;
         string m_name = "";
