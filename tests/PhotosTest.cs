@@ -74,6 +74,15 @@ public class PhotosTest : MediaScene
 		Assert.Equal(40, thumbs[2].thumbImage.texture.width);
 		Assert.NotNull(thumbs[0].thumbImage.texture);
 
+		// The detail view widens every thumb and swaps the button bar for the close-detail button.
+		thumbs[2].EnableDetail(true);
+		Assert.True(photos.btnCloseDetail.gameObject.activeSelf);
+		Assert.False(photos.btnBar.activeSelf);
+		Assert.Equal(2560, thumbs[0].GetComponent<LayoutElement>().preferredWidth);
+		Assert.True(thumbs[0].detailImageContainer.activeSelf);
+		thumbs[2].EnableDetail(false);
+		Assert.True(photos.btnBar.activeSelf);
+
 		photos.addToAlbum();
 		string saved = Assert.Single(Directory.GetFiles(Path.Combine(DataPath, "Gallery")));
 		Texture2D savedImage = new Texture2D(1, 1);
@@ -98,5 +107,16 @@ public class PhotosTest : MediaScene
 		Assert.False(EngineHost.RunUntil(() => Application.loadedLevelName == "Publish", 30));
 		SignIn(login);
 		LoadedLevel("Publish");
+	}
+	[Fact]
+	public void WithoutPhotosTheViewerSaysSoAndHidesItsButtons()
+	{
+		StartServices();
+		// A listed photo whose file is gone is not shown.
+		PhotoManager.Instance.addPhoto(new UserPhoto { filename = "/gone.png" });
+		Photos photos = OpenPhotos();
+		Assert.Empty(Thumbs(photos));
+		Assert.True(photos.noPhotos.activeSelf);
+		Assert.False(photos.btnBar.activeSelf);
 	}
 }

@@ -91,4 +91,23 @@ public class PublishTest : MediaScene
 		Assert.Equal("MY UPLOADS", gallery.dropdown.label.text);
 		Assert.Equal(0, PlayerPrefs.GetInt(Gallery.KEY_SHOW_MYUPLOADS));
 	}
+	[Fact]
+	public void AFailedPublishShowsTheErrorAndGivesNothing()
+	{
+		LegoIDLogin login = StartServices();
+		SignIn(login);
+		AddPhoto("ship.png", 64, 32);
+		int points = ForcePointsManager.Instance.getAcquiredPoints();
+		Publish publish = OpenPublish();
+		publish.contentHolder.GetComponentInChildren<PublishThumb>().clickThumb();
+		publish.titleEntry.text = "Red Five";
+		publish.descriptionEntry.text = "Fast and red";
+		Server.Stop();
+		publish.submit();
+		Until(() => LegoApi.instance.errorCanvas.activeSelf);
+		EngineHost.Run(60);
+		Assert.Equal(points, ForcePointsManager.Instance.getAcquiredPoints());
+		Assert.False(GameStateManager.instance.IsCurrentlyLoading);
+		Assert.Equal(0, PlayerPrefs.GetInt(Gallery.KEY_SHOW_MYUPLOADS));
+	}
 }
