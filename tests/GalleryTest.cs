@@ -119,7 +119,7 @@ public class GalleryTest : MediaScene
 		gallery.showDetailInfo();
 		Assert.Equal("Good flies", gallery.detailText.text);
 		Assert.Equal("pub-7", gallery.detailAuthor.text);
-		Assert.Equal(DateTime.UtcNow.ToString("dd MMM yyyy", new System.Globalization.CultureInfo("en-US")), gallery.detailDate.text);
+		Assert.Equal(DateTime.Now.ToString("dd MMM yyyy", new System.Globalization.CultureInfo("en-US")), gallery.detailDate.text);
 
 		GalleryComments comments = gallery.galleryComments;
 		comments.showComments();
