@@ -74,6 +74,7 @@ public class HangarScene
         cam.tag = "MainCamera";
         camera = cam.AddComponent<Camera>();
         swipe = cam.AddComponent<CameraSwipeController>();
+        Make("EventSystem", r).AddComponent<UnityEngine.EventSystems.EventSystem>();
 
         // The ship on its hatch, and the hangar door.
         var hatchGo = Make("Hatch", r);
@@ -214,5 +215,6 @@ public class HangarScene
     public static void CloseInfoTexts()
     {
         foreach (var t in Object.FindObjectsOfType<InfoText>()) t.close();
+        EngineHost.Step();
     }
 }

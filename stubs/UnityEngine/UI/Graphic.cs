@@ -25,6 +25,8 @@ namespace UnityEngine.UI
     {
         [SerializeField] Color m_Color = Color.white;
         [SerializeField] Material m_Material;
+        // Set off in a prefab for art that lies over the screen without taking touches (a vignette, a progress ring).
+        [SerializeField] bool m_RaycastTarget = true;
         CanvasRenderer _canvasRenderer;
 
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
@@ -70,7 +72,7 @@ namespace UnityEngine.UI
             canvasRenderer.SetColor(new Color(targetColor.r, targetColor.g, targetColor.b, useAlpha ? targetColor.a : c.a));
         }
 
-        public virtual bool Raycast(Vector2 sp, Camera eventCamera) { return isActiveAndEnabled; }
+        public virtual bool Raycast(Vector2 sp, Camera eventCamera) { return m_RaycastTarget && isActiveAndEnabled; }
         public virtual void Rebuild(CanvasUpdate update) { }
         protected virtual void UpdateMaterial() { }
         protected virtual void UpdateGeometry() { }
