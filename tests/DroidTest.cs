@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using Servers;
 using UnityEngine;
 using Xunit;
 
@@ -11,8 +13,12 @@ public class DroidTest : IDisposable
 {
     readonly string m_dataPath = HangarScene.NewDataPath("droid-test");
 
+    readonly GameServerStandIn m_server = new GameServerStandIn();
+
     public void Dispose()
     {
+        WWW.ServerUrl = null;
+        m_server.Stop();
         Input.SetMouseButton(0, false);
         EngineHost.Reset();
         if (Directory.Exists(m_dataPath)) Directory.Delete(m_dataPath, true);
@@ -66,5 +72,97 @@ public class DroidTest : IDisposable
         HangarScene.CloseInfoTexts();
         Assert.True(s.tutorial.garageButton.activeSelf);
         Assert.True(s.tutorial.garageArrow.activeSelf);
+    }
+
+    // A player past the first run and the whole hangar tutorial.
+    HangarScene OpenAssembled()
+    {
+        var s = HangarScene.Begin(m_dataPath);
+        s.game.setDroidAssebled(true);
+        s.game.setCreatedShip(true);
+        s.game.setVisitTunnelTest(true);
+        s.game.setVisitMissionBay(true);
+        PlayerPrefs.SetInt("KEY_MISSIONSBAY_COMPLETE_TUTORIAL", 1);
+        return s.Open();
+    }
+
+    static void AssertNear(Vector3 expected, Vector3 actual)
+    {
+        Assert.True(Vector3.Distance(expected, actual) < 0.05f, expected + " != " + actual);
+    }
+
+    [Fact]
+    public void TheDroidWandersFromWaypointToWaypointAlongTheirPath()
+    {
+        var s = OpenAssembled();
+        var droid = s.droid.droidContainer;
+        s.droid.moveDuration = 1f;
+        var arrivals = new List<Waypoint>();
+        s.droid.OnDroidArrived += arrivals.Add;
+        AssertNear(new Vector3(-3, 0, 0), droid.position);
+
+        Assert.True(EngineHost.RunUntil(() => arrivals.Count == 1, 600));
+        Assert.Same(s.waypointB, arrivals[0]);
+        AssertNear(new Vector3(3, 0, 0), droid.position);
+
+        // Then back along the same path, upright on the floor and lined up with the path (its own way: it backs down it).
+        Assert.True(EngineHost.RunUntil(() => droid.position.x < 0f, 600));
+        Assert.Single(arrivals);
+        AssertNear(Vector3.right, droid.forward);
+        AssertNear(Vector3.up, droid.up);
+        Assert.True(EngineHost.RunUntil(() => arrivals.Count == 2, 600));
+        Assert.Same(s.waypointA, arrivals[1]);
+        AssertNear(new Vector3(-3, 0, 0), droid.position);
+    }
+
+    [Fact]
+    public void ATapOnTheDroidOpensItsMenuAndTheSettingsOpenFromIt()
+    {
+        // The services the settings use outlive the scenes before.
+        m_server.Start();
+        WWW.ServerUrl = m_server.Url;
+        var services = new GameObject("LegoIDLogin");
+        services.SetActive(false);
+        var debugLog = new GameObject("DebugLog").AddComponent<UnityEngine.UI.Text>();
+        services.AddComponent<LEGOIDCallback>().debugLog = debugLog;
+        var login = services.AddComponent<LegoIDLogin>();
+        login.debugLog = debugLog;
+        login.loginPopup = new GameObject("LoginPopup");
+        login.loginPopupBackground = new GameObject("LoginPopupBackground");
+        services.SetActive(true);
+        new GameObject("ConfigManager").AddComponent<ConfigManager>();
+        InfoText.showing = 0; // a static count: no tip is open in a fresh game
+
+        var s = OpenAssembled();
+        EngineHost.Run(30);
+        Input.SetMousePosition(s.camera.WorldToScreenPoint(s.menu.droidHitArea.position));
+        Input.SetMouseButton(0, true);
+        EngineHost.Step();
+        Input.SetMouseButton(0, false);
+        EngineHost.Step();
+        Assert.True(s.menu.droidMenuAnimator.GetBool("showmenu"));
+        Assert.True(s.menu.droidCanvas.gameObject.activeSelf);
+        Assert.False(s.swipe.enabled);
+        Assert.False(s.hangar._mainUI.activeSelf);
+        var stoppedAt = s.droid.droidContainer.position;
+        EngineHost.Run(60);
+        Assert.Equal(stoppedAt, s.droid.droidContainer.position);
+
+        s.menu.showSettings();
+        EngineHost.Step();
+        var settings = UnityEngine.Object.FindObjectOfType<Settings>();
+        Assert.Equal("1.0.0.24", settings.versionText.text);
+        Assert.False(s.menu.droidCanvas.enabled);
+        settings.Close();
+        EngineHost.Step();
+        Assert.True(settings == null);
+        Assert.True(s.menu.droidCanvas.enabled);
+
+        s.menu.closeDroidMenu();
+        EngineHost.Step();
+        Assert.False(s.menu.droidMenuAnimator.GetBool("showmenu"));
+        Assert.True(s.swipe.enabled);
+        Assert.True(s.hangar._mainUI.activeSelf);
+        Assert.True(EngineHost.RunUntil(() => s.droid.droidContainer.position != stoppedAt, 600));
     }
 }

@@ -94,7 +94,7 @@ public class HangarScene
         droid = droidGo.AddComponent<Droid>();
         droid.floor = Make("Floor", r).transform;
         droid.floor.rotation = Quaternion.Euler(90, 0, 0);
-        droid.droidContainer = Make("DroidContainer", droidGo.transform).transform;
+        droid.droidContainer = Make("DroidContainer", droidGo.transform, new Vector3(-2, 0, 0)).transform;
         droid.droidBody = Make("Body", droid.droidContainer).transform;
         droid.droidHead = Make("Head", droid.droidBody).transform;
         var hitArea = Make("HitArea", droid.droidContainer);
@@ -154,6 +154,7 @@ public class HangarScene
         menu.droid = droid;
         menu.droidMenuAnimator = Make("MenuAnimator", droidUi.transform).AddComponent<Animator>();
         menu.droidCanvas = Ui<Canvas>("DroidCanvas", droidUi.transform);
+        menu.droidCanvas.gameObject.SetActive(false);
         menu.flicker = Ui<DroidBackground>("Flicker", droidUi.transform);
         menu.closeButton = Make("Close", droidUi.transform).transform;
         meter.droidMenu = menu;
