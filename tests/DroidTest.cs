@@ -165,4 +165,40 @@ public class DroidTest : IDisposable
         Assert.True(s.hangar._mainUI.activeSelf);
         Assert.True(EngineHost.RunUntil(() => s.droid.droidContainer.position != stoppedAt, 600));
     }
+
+    // The charge eases in and out over 3.5 s for a full 0 to 1; let go, it eases back down in the time its level takes
+    // (3.5 s times the level) and the pieces fall back to physics; the next hold charges from where it stands.
+    [Fact]
+    public void TheChargeEasesInAndLettingGoLosesIt()
+    {
+        var s = HangarScene.Begin(m_dataPath).Open();
+        var points = ForcePointsManager.Instance.totalForcePoints();
+        HangarScene.CloseInfoTexts();
+        var assembly = Assembly();
+        var piece = assembly.parts[0].startPiece;
+        var start = piece.position;
+
+        Hold(true);
+        EngineHost.Run(53); // 0.88 s: a quarter of the time
+        Assert.InRange(assembly.power.Value, 0.14f, 0.18f); // smoothstep(1/4) = 0.156
+        EngineHost.Run(52);
+        Assert.InRange(assembly.power.Value, 0.47f, 0.53f);
+        Assert.True(piece.GetComponent<Rigidbody>().isKinematic);
+        Assert.True(Vector3.Distance(piece.position, assembly.parts[0].endPiece.position) < Vector3.Distance(start, assembly.parts[0].endPiece.position));
+
+        Hold(false);
+        EngineHost.Step();
+        Assert.False(piece.GetComponent<Rigidbody>().isKinematic);
+        EngineHost.Run(52);
+        Assert.InRange(assembly.power.Value, 0.22f, 0.28f);
+        EngineHost.Run(60);
+        Assert.Equal(0f, assembly.power.Value);
+        Assert.False(s.game.isDroidAssembled());
+        Assert.Equal(points, ForcePointsManager.Instance.totalForcePoints());
+
+        Hold(true);
+        var again = Time.time;
+        Assert.True(EngineHost.RunUntil(() => s.game.isDroidAssembled(), 600));
+        Assert.InRange(Time.time - again, 3.4f, 3.7f);
+    }
 }

@@ -126,6 +126,8 @@ public class HangarScene
         tutorial.tunneltestShipArrow = Make("TunnelTestShipArrow", mainUI.transform);
         tutorial.tunneltestArrow = Make("TunnelTestArrow", shipUI.transform);
         tutorial.garageButton = Make("GarageButton", mainUI.transform);
+        foreach (var arrow in new[] { tutorial.garageArrow, tutorial.missionBayArrow, tutorial.tunneltestShipArrow, tutorial.tunneltestArrow })
+            arrow.SetActive(false);
         tutorial.hangarShip = ship;
         tutorial.droid = droid;
 

@@ -127,4 +127,82 @@ public class HangarTest : IDisposable
         Assert.True(EngineHost.RunUntil(() => Loaded(level), 600));
         Assert.Null(s.game.currentMission);
     }
+
+    // The tutorial picks the first step not yet done: its messages show in turn on the first visit only (the step is
+    // marked done as its message opens), and the buttons and arrows for the next step are left showing.
+    [Theory]
+    [InlineData(false, false, false, "", "GarageArrow GarageButton")]
+    [InlineData(true, false, false, "", "GarageButton")]
+    [InlineData(true, true, false, "TUTORIALNEW/BUILDMISSIONS TUTORIALNEW/NEWMISSION", "GalleryButton GarageButton MissionBayArrow MissionBayButton")]
+    [InlineData(true, true, true, "TUTORIALNEW/COMPLETE", "GalleryButton GarageButton MissionBayButton")]
+    public void TheTutorialShowsTheFirstStepNotYetDone(bool createdShip, bool visitedTunnel, bool visitedBay, string messages, string showing)
+    {
+        for (int visit = 0; visit < 2; visit++)
+        {
+            var s = HangarScene.Begin(m_dataPath);
+            s.game.setDroidAssebled(true);
+            s.game.setCreatedShip(createdShip);
+            s.game.setVisitTunnelTest(visitedTunnel);
+            s.game.setVisitMissionBay(visitedBay);
+            s.Open();
+            var shown = new System.Collections.Generic.List<string>();
+            for (string[] open; (open = HangarScene.Messages()).Length > 0; HangarScene.CloseInfoTexts())
+                shown.AddRange(open);
+            var expected = visit == 0 && messages.Length > 0 ? messages.Split(' ').Select(HangarScene.Message).ToArray() : new string[0];
+            Assert.Equal(expected, shown.ToArray());
+            var t = s.tutorial;
+            var active = new[] { t.garageArrow, t.missionBayArrow, t.missionBayButton, t.galleryButton, t.tunneltestShipArrow, t.tunneltestArrow, t.garageButton }
+                .Where(x => x.activeSelf).Select(x => x.name).OrderBy(x => x, StringComparer.Ordinal);
+            Assert.Equal(showing, string.Join(" ", active.ToArray()));
+        }
+    }
+
+    [Fact]
+    public void WithoutAShipTheHatchLeadsStraightToTheGarage()
+    {
+        var s = HangarScene.Begin(m_dataPath);
+        s.game.setDroidAssebled(true);
+        s.Open();
+        Assert.Null(s.ship.shipIcon);
+        s.hangar.HatchClicked();
+        Assert.False(s.hangar._shipUI.activeSelf);
+        Assert.True(s.hatch.IsOpen.Value);
+        Assert.True(EngineHost.RunUntil(() => Loaded("Garage"), 600));
+    }
+
+    // The hatch ignores a call while it moves; it reports fully open or closed a frame after it stops. The door only
+    // shows or hides its upper part.
+    [Fact]
+    public void TheHatchIgnoresCallsWhileMovingAndTheDoorToggles()
+    {
+        var s = OpenHangar();
+        var hatch = s.hatch;
+        hatch.Toggle();
+        Assert.True(hatch.IsOpen.Value);
+        EngineHost.Step();
+        Assert.True(hatch._hatchMask.activeSelf);
+        hatch.Close();
+        hatch.Toggle();
+        Assert.True(hatch.IsOpen.Value);
+        EngineHost.Run(100);
+        Assert.False(hatch.FullyOpen.Value);
+        Assert.True(EngineHost.RunUntil(() => hatch.FullyOpen.Value, 40));
+        Assert.False(hatch._hatchMask.activeSelf);
+        Assert.InRange(hatch.transform.localPosition.y, -3.6f, -3.4f);
+
+        hatch.Toggle();
+        Assert.False(hatch.IsOpen.Value);
+        hatch.Open();
+        Assert.False(hatch.IsOpen.Value);
+        Assert.True(EngineHost.RunUntil(() => hatch.FullyClosed.Value, 120));
+        Assert.InRange(hatch.transform.localPosition.y, -0.1f, 0.1f);
+
+        s.door.ToggleDoors();
+        Assert.True(s.door.IsOpen);
+        Assert.False(s.door._upperDoor.gameObject.activeSelf);
+        Assert.True(s.door._lowerDoor.gameObject.activeSelf);
+        s.door.ToggleDoors();
+        Assert.False(s.door.IsOpen);
+        Assert.True(s.door._upperDoor.gameObject.activeSelf);
+    }
 }
