@@ -136,6 +136,12 @@ public class HangarScene
         selectPilot = pilotGo.AddComponent<SelectPilot>();
         selectPilot.droidBackground = Ui<DroidBackground>("DroidBackground", canvas);
 
+        // The new-parts badge that follows the ship icon on screen.
+        var badge = Ui<HangarFollowObject>("NewPartsFollow", canvas);
+        badge.childObject = Ui<HangarNewPartsContainer>("NewParts", badge.transform);
+        badge.childObject.text = Ui<Text>("Count", badge.childObject.transform);
+        ship.followObject = badge;
+
         var meterGo = Ui<RectTransform>("ForceMeter", canvas).gameObject;
         var meter = meterGo.AddComponent<ForceMeter>();
         meter.forceNumber = Ui<Text>("Number", meter.transform);
@@ -187,7 +193,7 @@ public class HangarScene
         hangar._swipeController = swipe;
         hangar._cameras = new[] { camera };
         hangar.hangarTutorial = tutorial;
-        hangar.newPartsObject = Make("NewParts", mainUI.transform);
+        hangar.newPartsObject = badge.childObject.gameObject;
         selectPilot.hangar = hangar;
 
         shipUI.SetActive(false);

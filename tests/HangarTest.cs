@@ -13,6 +13,7 @@ public class HangarTest : IDisposable
 
     public void Dispose()
     {
+        PartsManager.Instance.resetPartsProgress();
         EngineHost.Reset();
         if (Directory.Exists(m_dataPath)) Directory.Delete(m_dataPath, true);
     }
@@ -27,6 +28,8 @@ public class HangarTest : IDisposable
         s.game.setVisitMissionBay(tunnelVisited);
         PlayerPrefs.SetInt("KEY_MISSIONSBAY_COMPLETE_TUTORIAL", 1);
         s.game.specificationsManager.addUserModelSpecification(ModelSpecification.FromJson(HangarScene.SHIP));
+        PartsManager.Instance.resetPartsProgress();
+        PartsManager.Instance.unlockPart(PartsManager.Instance.partForName("OB1_Gun_02"));
         return s.Open();
     }
 
@@ -41,6 +44,10 @@ public class HangarTest : IDisposable
         var s = OpenHangar();
         Assert.Equal("OB1_Core", s.ship.segment.transform.GetChild(0).name);
         Assert.True(s.ship.shipIcon.GetComponent<Renderer>().enabled);
+        var badge = s.ship.followObject;
+        Assert.True(badge.childObject.gameObject.activeSelf);
+        Assert.Equal(PartsManager.Instance.getAllNewParts().Count.ToString(), badge.childObject.text.text);
+        Assert.Equal((Vector2)s.camera.WorldToViewportPoint(s.ship.shipIcon.transform.position), badge.rectTransform.anchorMin);
 
         var click = s.hatch.gameObject.AddComponent<HangarHatchClick>();
         click.hangar = s.hangar;
@@ -49,12 +56,14 @@ public class HangarTest : IDisposable
         Assert.True(s.hangar._shipUI.activeSelf);
         Assert.False(s.hangar._mainUI.activeSelf);
         Assert.False(s.ship.shipIcon.GetComponent<Renderer>().enabled);
+        Assert.False(badge.childObject.gameObject.activeSelf);
         Assert.InRange(s.camera.fieldOfView, 14.9f, 15.1f);
 
         s.hangar.ShipBackClicked();
         EngineHost.Run(60);
         Assert.True(s.hangar._mainUI.activeSelf);
         Assert.InRange(s.camera.fieldOfView, 26.3f, 26.5f);
+        Assert.True(badge.childObject.gameObject.activeSelf);
 
         s.hangar.GarageClicked();
         Assert.True(s.hatch.IsOpen.Value);
