@@ -9,7 +9,7 @@ public class HangarScene
     public const string SHIP = "{\"Core\":{\"Connectors\":{\"Connector_Engine\":{\"Connectors\":{},\"Model\":\"OB1_Engine\"}},\"Model\":\"OB1_Core\"}}";
 
     public GameStateManager game;
-    public Camera camera;
+    public Camera camera, background;
     public CameraSwipeController swipe;
     public Hangar hangar;
     public HangarDoor door;
@@ -75,6 +75,10 @@ public class HangarScene
         camera = cam.AddComponent<Camera>();
         swipe = cam.AddComponent<CameraSwipeController>();
         Make("EventSystem", r).AddComponent<UnityEngine.EventSystems.EventSystem>();
+        var back = Make("BackgroundCamera", r);
+        background = back.AddComponent<Camera>();
+        back.AddComponent<TrackMainCamera>();
+        back.AddComponent<CameraMatchFov>().src = camera;
 
         // The ship on its hatch, and the hangar door.
         var hatchGo = Make("Hatch", r);

@@ -58,6 +58,7 @@ public class HangarTest : IDisposable
         Assert.False(s.ship.shipIcon.GetComponent<Renderer>().enabled);
         Assert.False(badge.childObject.gameObject.activeSelf);
         Assert.InRange(s.camera.fieldOfView, 14.9f, 15.1f);
+        Assert.Equal(s.camera.fieldOfView, s.background.fieldOfView);
 
         s.hangar.ShipBackClicked();
         EngineHost.Run(60);
@@ -213,5 +214,37 @@ public class HangarTest : IDisposable
         s.door.ToggleDoors();
         Assert.False(s.door.IsOpen);
         Assert.True(s.door._upperDoor.gameObject.activeSelf);
+    }
+
+    // A drag turns the hangar camera (the background camera follows) and a flick carries on and settles; while the ship
+    // is zoomed in, drags are ignored and the camera holds the ship view.
+    [Fact]
+    public void ASwipeTurnsTheCameraUnlessTheShipIsZoomedIn()
+    {
+        var s = OpenHangar();
+        EngineHost.Run(10);
+        Assert.Equal(-3f, s.swipe.rotation, 3);
+        Func<float> drag = () =>
+        {
+            Input.SetMousePosition(new Vector3(800, 360, 0));
+            Input.SetMouseButton(0, true);
+            for (int x = 780; x >= 700; x -= 20) { EngineHost.Step(); Input.SetMousePosition(new Vector3(x, 360, 0)); }
+            EngineHost.Step();
+            Input.SetMouseButton(0, false);
+            EngineHost.Step();
+            return s.swipe.rotation;
+        };
+        var released = drag();
+        Assert.InRange(released, 5f, 15f); // 100 px at 720 px high: 104 * 7 / 60 degrees
+        EngineHost.Run(60);
+        Assert.True(s.swipe.rotation > released);
+        Assert.Equal(s.swipe.rotation, s.camera.transform.eulerAngles.y, 2);
+        Assert.Equal(s.camera.transform.rotation, s.background.transform.rotation);
+
+        s.hangar.HatchClicked();
+        EngineHost.Run(60);
+        drag();
+        EngineHost.Run(60);
+        Assert.Equal(-12f, s.swipe.rotation, 0);
     }
 }
