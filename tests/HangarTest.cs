@@ -124,6 +124,21 @@ public class HangarTest : IDisposable
         Assert.True(s.door._upperDoor.gameObject.activeSelf);
     }
 
+    // Back from the garage the hatch closes with the ship: both move 3.5 back along the axes the opening used, in 0.9 s.
+    [Fact]
+    public void BackFromTheGarageTheHatchClosesWithTheShip()
+    {
+        var s = OpenHangar(true, Scene.GARAGE);
+        Assert.True(s.hatch.Animating.Value);
+        Assert.False(s.hatch.IsOpen.Value);
+        Assert.InRange(s.hatch.transform.localPosition.y, 0f, 0.5f);
+        Assert.True(EngineHost.RunUntil(() => s.hatch.FullyClosed.Value, 120));
+        Assert.InRange(s.hatch.transform.localPosition.y, 3.4f, 3.6f);
+        Assert.InRange(s.hangar._ship.transform.localPosition.z, 3.4f, 3.6f);
+        EngineHost.Run(120);
+        Assert.InRange(s.swipe.rotation, -3.1f, -2.9f);
+    }
+
     [Theory]
     [InlineData("BuilderClicked", "Builder")]
     [InlineData("PhotoboothClicked", "PhotoBooth")]
