@@ -61,6 +61,7 @@ public class DroidTest : IDisposable
         Assert.True(s.swipe.enabled);
         Assert.Equal(new[] { HangarScene.Message("TUTORIALNEW/HANGAR") }, HangarScene.Messages());
         Assert.False(s.tutorial.garageButton.activeSelf);
+        Assert.True(s.droid.droidAnimator.GetBool("happy"));
 
         // The finger that finished the build lifts: the camera swipe is free again and the camera eases back.
         Hold(false);
@@ -72,6 +73,8 @@ public class DroidTest : IDisposable
         HangarScene.CloseInfoTexts();
         Assert.True(s.tutorial.garageButton.activeSelf);
         Assert.True(s.tutorial.garageArrow.activeSelf);
+        var standing = s.droid.droidContainer.position;
+        Assert.True(EngineHost.RunUntil(() => s.droid.droidContainer.position != standing, 900));
     }
 
     // A player past the first run and the whole hangar tutorial.
