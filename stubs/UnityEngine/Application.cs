@@ -6,9 +6,9 @@ using Newtonsoft.Json;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
-    public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
-    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+    public enum RuntimePlatform { IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+    public enum NetworkReachability { NotReachable = 0, ReachableViaLocalAreaNetwork = 2 }
+    public enum ThreadPriority { Low = 0, Normal = 2 }
 
     public static class Application
     {
@@ -61,11 +61,10 @@ namespace UnityEngine
 
     public static class Screen
     {
-        static int m_width = 1280, m_height = 720;
+        const int m_width = 1280, m_height = 720;
         public static int width { get { return m_width; } }
         public static int height { get { return m_height; } }
         public static int sleepTimeout { get; set; }
-        public static void SetResolution(int width, int height, bool fullscreen) { m_width = width; m_height = height; }
     }
 
     /// <summary>Kept in PlayerPrefs.json under the persistent data path, written on every change.</summary>

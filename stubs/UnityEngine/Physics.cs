@@ -3,15 +3,12 @@ using System;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+    public enum ForceMode { Force = 0, VelocityChange = 2 }
 
     [Flags]
     public enum RigidbodyConstraints
     {
-        None = 0,
-        FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8,
-        FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
-        FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126,
+        FreezeAll = 126,
     }
 
     public partial struct RaycastHit
@@ -52,8 +49,6 @@ namespace UnityEngine
             switch (mode)
             {
                 case ForceMode.Force: velocity += force * (Time.fixedDeltaTime / mass); break;
-                case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
-                case ForceMode.Impulse: velocity += force / mass; break;
                 default: velocity += force; break;
             }
         }

@@ -4,8 +4,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Rendering
 {
-    public enum BlendMode { Zero, One, DstColor, SrcColor, OneMinusDstColor, SrcAlpha, OneMinusSrcColor, DstAlpha, OneMinusDstAlpha, SrcAlphaSaturate, OneMinusSrcAlpha }
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum BlendMode { SrcAlpha = 5, OneMinusSrcAlpha = 10 }
+    public enum ShadowCastingMode { Off, On }
 }
 
 namespace UnityEngine
@@ -87,7 +87,7 @@ namespace UnityEngine
         public int height { get; internal set; }
     }
 
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
     public class RenderTexture : Texture
     {
@@ -221,7 +221,7 @@ namespace UnityEngine
 
     public class SpriteRenderer : Renderer { public Color color { get; set; } = Color.white; }
 
-    public enum LightType { Spot, Directional, Point, Area }
+    public enum LightType { Spot = 0, Point = 2 }
 
     public class Light : Behaviour
     {

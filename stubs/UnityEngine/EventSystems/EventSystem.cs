@@ -24,7 +24,7 @@ namespace UnityEngine.EventSystems
         public BaseEventData(EventSystem eventSystem) { }
     }
 
-    public enum PointerButton { Left, Right, Middle }
+    public enum PointerButton { Left }
 
     public class PointerEventData : BaseEventData
     {
@@ -32,7 +32,6 @@ namespace UnityEngine.EventSystems
 
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
         public PointerButton button { get; set; }
     }
 

@@ -3,7 +3,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay }
 
     [RequireComponent(typeof(RectTransform))]
     public class Canvas : Behaviour
@@ -58,8 +58,8 @@ namespace UnityEngine.UI
 
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-        public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
+        public enum ScaleMode { ScaleWithScreenSize = 1 }
+        public enum ScreenMatchMode { MatchWidthOrHeight }
 
         public ScaleMode uiScaleMode { get; set; }
         public ScreenMatchMode screenMatchMode { get; set; }

@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public enum CanvasUpdate { Prelayout, Layout, PostLayout, PreRender, LatePreRender }
+    public enum CanvasUpdate { }
 
     // Geometry is never built here: the vertex types only carry the overridable members' signatures.
     public struct UIVertex { }
@@ -81,7 +81,7 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum Type { Filled = 3 }
 
         [SerializeField] Sprite m_Sprite;
         public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
@@ -153,7 +153,7 @@ namespace UnityEngine.UI
 
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperCenter = 1, MiddleLeft = 3, MiddleCenter = 4 }
     public enum HorizontalWrapMode { Wrap, Overflow }
 
     public class CanvasRenderer : Component

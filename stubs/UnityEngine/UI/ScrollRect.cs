@@ -184,7 +184,7 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class ContentSizeFitter : UIBehaviour
     {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
+        public enum FitMode { PreferredSize = 2 }
 
         public FitMode horizontalFit { get; set; }
         public FitMode verticalFit { get; set; }

@@ -16,7 +16,7 @@ namespace UnityEngine.UI
 
     public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+        public enum Transition { ColorTint = 1 }
 
         protected enum SelectionState { Normal, Highlighted, Pressed, Disabled }
 
