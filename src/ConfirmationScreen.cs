@@ -16,35 +16,8 @@ public class ConfirmationScreen : MonoBehaviour {
 		host.name = "Canvas: ConfirmationScreen";
 		ConfirmationScreen screen = host.AddComponent<ConfirmationScreen>();
 
-		Canvas canvas = host.AddComponent<Canvas>();
-		canvas.renderMode = RenderMode.ScreenSpaceOverlay;
-		canvas.sortingOrder = 10000;
-		host.AddComponent<GraphicRaycaster>();
-
-		CanvasScaler scaler = host.AddComponent<CanvasScaler>();
-		scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
-		scaler.referenceResolution = new Vector2(2560, 1440);
-
 		// The background only blocks taps on what is behind it.
-		Image background = new GameObject().AddComponent<Image>();
-		background.transform.SetParent(canvas.transform, false);
-		background.name = "Background";
-		background.rectTransform.anchorMin = Vector2.zero;
-		background.rectTransform.anchorMax = Vector2.one;
-		background.rectTransform.sizeDelta = Vector2.zero;
-		background.color = new Color(0, 4f / 255f, 50f / 255f, 0.7019608f);
-
-		Text text = new GameObject().AddComponent<Text>();
-		text.transform.SetParent(canvas.transform, false);
-		text.name = "Message";
-		text.text = message;
-		text.font = Resources.Load<Font>("Fonts/BladiTwoCondensed4F-Bold");
-		text.fontSize = 64;
-		text.color = new Color(184f / 255f, 246f / 255f, 1f);
-		text.alignment = TextAnchor.MiddleCenter;
-		text.horizontalOverflow = HorizontalWrapMode.Wrap;
-		text.rectTransform.sizeDelta = new Vector2(1400f, 400f);
-		text.rectTransform.anchoredPosition = new Vector2(0f, 150f);
+		InfoText.buildOverlay(host, message, 64, new Vector2(1400f, 400f), new Vector2(0f, 150f));
 
 		screen.createButton("ConfirmButton", new Vector2(-200f, -200f), new Color(90f / 255f, 1f, 90f / 255f), onConfirm);
 		screen.createButton("CancelButton", new Vector2(200f, -200f), new Color(1f, 60f / 255f, 60f / 255f), onCancel);

@@ -39,37 +39,9 @@ public class InfoText : MonoBehaviour {
 		host.name = "Canvas: InfoText";
 		InfoText infoText = host.AddComponent<InfoText>();
 
-		Canvas canvas = host.AddComponent<Canvas>();
-		canvas.renderMode = RenderMode.ScreenSpaceOverlay;
-		// Above the ForceMeterInfo overlay.
-		canvas.sortingOrder = 10000;
-		host.AddComponent<GraphicRaycaster>();
-
-		CanvasScaler scaler = host.AddComponent<CanvasScaler>();
-		scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
-		scaler.referenceResolution = new Vector2(2560, 1440);
-
 		// The tinted background is the close button, so a tap anywhere closes the tip.
-		Image background = new GameObject().AddComponent<Image>();
-		background.transform.SetParent(canvas.transform, false);
-		background.name = "Background";
-		background.rectTransform.anchorMin = Vector2.zero;
-		background.rectTransform.anchorMax = Vector2.one;
-		background.rectTransform.sizeDelta = Vector2.zero;
-		background.color = new Color(0, 4f / 255f, 50f / 255f, 0.7019608f);
-		Button closeButton = background.gameObject.AddComponent<Button>();
+		Button closeButton = buildOverlay(host, LocalizationManager.Instance.Translate(localizationKey), 48, new Vector2(1400f, 600f), Vector2.zero).gameObject.AddComponent<Button>();
 		closeButton.onClick.AddListener(infoText.close);
-
-		Text text = new GameObject().AddComponent<Text>();
-		text.transform.SetParent(canvas.transform, false);
-		text.name = "Message";
-		text.text = LocalizationManager.Instance.Translate(localizationKey);
-		text.font = Resources.Load<Font>("Fonts/BladiTwoCondensed4F-Bold");
-		text.fontSize = 48;
-		text.color = new Color(184f / 255f, 246f / 255f, 1f);
-		text.alignment = TextAnchor.MiddleCenter;
-		text.horizontalOverflow = HorizontalWrapMode.Wrap;
-		text.rectTransform.sizeDelta = new Vector2(1400f, 600f);
 
 		showing++;
 
@@ -78,6 +50,40 @@ public class InfoText : MonoBehaviour {
 		}
 
 		return infoText;
+	}
+
+	// The overlays built in code (this tip, ConfirmationScreen): a screen-space canvas above the rest
+	// (above the ForceMeterInfo overlay), a tinted background over the whole screen and the message.
+	internal static Image buildOverlay(GameObject host, string message, int fontSize, Vector2 textSize, Vector2 textPosition) {
+		Canvas canvas = host.AddComponent<Canvas>();
+		canvas.renderMode = RenderMode.ScreenSpaceOverlay;
+		canvas.sortingOrder = 10000;
+		host.AddComponent<GraphicRaycaster>();
+
+		CanvasScaler scaler = host.AddComponent<CanvasScaler>();
+		scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
+		scaler.referenceResolution = new Vector2(2560, 1440);
+
+		Image background = new GameObject().AddComponent<Image>();
+		background.transform.SetParent(canvas.transform, false);
+		background.name = "Background";
+		background.rectTransform.anchorMin = Vector2.zero;
+		background.rectTransform.anchorMax = Vector2.one;
+		background.rectTransform.sizeDelta = Vector2.zero;
+		background.color = new Color(0, 4f / 255f, 50f / 255f, 0.7019608f);
+
+		Text text = new GameObject().AddComponent<Text>();
+		text.transform.SetParent(canvas.transform, false);
+		text.name = "Message";
+		text.text = message;
+		text.font = Resources.Load<Font>("Fonts/BladiTwoCondensed4F-Bold");
+		text.fontSize = fontSize;
+		text.color = new Color(184f / 255f, 246f / 255f, 1f);
+		text.alignment = TextAnchor.MiddleCenter;
+		text.horizontalOverflow = HorizontalWrapMode.Wrap;
+		text.rectTransform.sizeDelta = textSize;
+		text.rectTransform.anchoredPosition = textPosition;
+		return background;
 	}
 
 	public void close() {
