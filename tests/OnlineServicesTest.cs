@@ -1,128 +1,12 @@
-using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
-using System.Threading;
-using Servers;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
-// Jobs 5, 30, 31, 33 (sign-in, parental gate then legal page): the game's own config, sign-in and gallery code against the servers and sign-in stand-ins.
+// Jobs 5 and 33 (remote config, sign-in, parental gate then legal page): the game's own config and sign-in code
+// against the servers and sign-in stand-ins. The gallery's calls are in GalleryTest and PublishTest.
 [Collection("Engine")]
-public class OnlineServicesTest : IDisposable
+public class OnlineServicesTest : MediaScene
 {
-	readonly GameServerStandIn m_server = new GameServerStandIn();
-	readonly string m_dataPath = Path.Combine(Path.GetTempPath(), "online-test-" + Guid.NewGuid().ToString("N"));
-
-	public OnlineServicesTest()
-	{
-		EngineHost.Reset();
-		EngineHost.PersistentDataPath = m_dataPath;
-		m_server.Start();
-		WWW.ServerUrl = m_server.Url;
-		LEGOSDKFacade.SignInUser = "Ann|pub-7|SID=c00kie|sess-42";
-	}
-
-	public void Dispose()
-	{
-		WWW.ServerUrl = null;
-		LEGOSDKFacade.SignInUser = null;
-		LEGOSDKFacade.ParentalGateAnswer = null;
-		m_server.Stop();
-		EngineHost.Reset();
-		if (Directory.Exists(m_dataPath)) Directory.Delete(m_dataPath, true);
-	}
-
-	/// <summary>Steps frames until the condition holds; the servers answer in real time.</summary>
-	static void Until(Func<bool> condition)
-	{
-		Stopwatch clock = Stopwatch.StartNew();
-		while (!condition())
-		{
-			Assert.True(clock.Elapsed.TotalSeconds < 20, "timed out");
-			EngineHost.Step();
-			Thread.Sleep(1);
-		}
-	}
-
-	/// <summary>The scene's sign-in object: the callback handler and LegoIDLogin with the fields they read.</summary>
-	static LegoIDLogin StartSignIn()
-	{
-		GameObject go = new GameObject("LegoIDLogin");
-		go.SetActive(false);
-		Text debugLog = new GameObject("DebugLog").AddComponent<Text>();
-		go.AddComponent<LEGOIDCallback>().debugLog = debugLog;
-		LegoIDLogin login = go.AddComponent<LegoIDLogin>();
-		login.debugLog = debugLog;
-		login.loginPopup = new GameObject("LoginPopup");
-		login.loginPopupBackground = new GameObject("LoginPopupBackground");
-		go.SetActive(true);
-		return login;
-	}
-
-	static ConfigManager StartConfig()
-	{
-		return new GameObject("ConfigManager").AddComponent<ConfigManager>();
-	}
-
-	static LegoIDLogin SignIn()
-	{
-		LegoIDLogin login = StartSignIn();
-		StartConfig();
-		Until(() => LEGOSDKFacade.Instance.IsSetUp);
-		bool signedIn = false;
-		login.OnLogin += () => signedIn = true;
-		login.login();
-		Until(() => signedIn);
-		return login;
-	}
-
-	static LegoApi StartApi()
-	{
-		GameObject go = new GameObject("LegoApi");
-		go.SetActive(false);
-		LegoApi api = go.AddComponent<LegoApi>();
-		api.loadingCanvas = new GameObject("Loading");
-		api.errorCanvas = new GameObject("Error");
-		api.droidBackgroundError = new GameObject("ErrorBackground").AddComponent<DroidBackground>();
-		go.SetActive(true);
-		return api;
-	}
-
-	static void Publish(LegoApi api, string title, string description)
-	{
-		File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "ship.png"), new Texture2D(2, 2).EncodeToPNG());
-		bool published = false;
-		LegoApi.OnPublishCompleteEvent done = () => published = true;
-		api.OnPublishComplete += done;
-		api.publishPhoto("/ship.png", title, description);
-		Until(() => published);
-		api.OnPublishComplete -= done;
-	}
-
-	static List<GalleryItem> Albums(LegoApi api)
-	{
-		List<GalleryItem> albums = null;
-		LegoApi.OnGetAlbumsEvent got = items => albums = new List<GalleryItem>(items);
-		api.OnGetAlbums += got;
-		api.getAlbums();
-		Until(() => albums != null);
-		api.OnGetAlbums -= got;
-		return albums;
-	}
-
-	static List<GalleryItem> MyAlbums(LegoApi api)
-	{
-		List<GalleryItem> albums = null;
-		LegoApi.OnGetMyAlbumsEvent got = items => albums = new List<GalleryItem>(items);
-		api.OnGetMyAlbums += got;
-		api.getMyAlbums();
-		Until(() => albums != null);
-		api.OnGetMyAlbums -= got;
-		return albums;
-	}
-
 	[Fact]
 	public void ConfigFromTheServerStoresItsEndpoints()
 	{
@@ -135,7 +19,7 @@ public class OnlineServicesTest : IDisposable
 		go.SetActive(true);
 		Until(() => loaded);
 
-		string url = m_server.Url;
+		string url = Server.Url;
 		Assert.Equal(url + "/api/v1", config.getGalleryUrl());
 		Assert.Equal(url + "/v3", config.getLikeUrl());
 		Assert.Equal(url + "/api/v2", config.getCommentsUrl());
@@ -149,7 +33,8 @@ public class OnlineServicesTest : IDisposable
 	[Fact]
 	public void SignInStoresUserCookieAndSessionAndSignOutClearsThem()
 	{
-		LegoIDLogin login = SignIn();
+		LegoIDLogin login = StartServices();
+		SignIn(login);
 		Assert.True(login.isLoggedIn());
 		Assert.Equal("Ann", login.getUserName());
 		Assert.Equal("pub-7", login.getUserId());
@@ -169,7 +54,7 @@ public class OnlineServicesTest : IDisposable
 	[Fact]
 	public void LegalPageOpensOnlyAfterTheParentalGateIsPassed()
 	{
-		LegoIDLogin login = StartSignIn();
+		LegoIDLogin login = StartServices();
 		LEGOSDKFacade.ParentalGateAnswer = "0";
 		login.showTerms();
 		EngineHost.Run(5);
@@ -179,63 +64,5 @@ public class OnlineServicesTest : IDisposable
 		login.showTerms();
 		Until(() => LEGOSDKFacade.Instance.PresentedPage != null);
 		Assert.Equal("TermsOfUse LEGO_enUS", LEGOSDKFacade.Instance.PresentedPage);
-	}
-
-	[Fact]
-	public void PublishedPhotoIsListedInTheAlbums()
-	{
-		SignIn();
-		LegoApi api = StartApi();
-		Publish(api, "Red Five", "Fast and red");
-
-		GalleryItem album = Assert.Single(Albums(api));
-		Assert.Equal("Red Five", album.title);
-		Assert.Equal("Fast and red", album.description);
-		Assert.Equal("pub-7", album.author);
-		Assert.False(api.errorCanvas.activeSelf);
-	}
-
-	[Fact]
-	public void LikeRaisesTheCountAndCommentIsListed()
-	{
-		SignIn();
-		LegoApi api = StartApi();
-		bool liked = false, commented = false;
-		api.OnPostedLike += () => liked = true;
-		api.OnPostedComment += () => commented = true;
-		api.postLike("video-1", "Video");
-		api.postComment("video-1", "Great flight");
-		Until(() => liked && commented);
-
-		int likes = -1;
-		List<CommentItem> comments = null;
-		api.OnGetLikes += n => likes = n;
-		api.OnGetComments += items => comments = items;
-		api.getLikes("video-1");
-		api.getComments("video-1");
-		Until(() => likes >= 0 && comments != null);
-		Assert.Equal(1, likes);
-		Assert.Equal("Great flight", Assert.Single(comments).comment);
-	}
-
-	[Fact]
-	public void RejectedAlbumIsOnlyInMyAlbumsUntilDeleted()
-	{
-		SignIn();
-		LegoApi api = StartApi();
-		Publish(api, "Red Five", "Fast and red");
-		string id = Assert.Single(MyAlbums(api)).id;
-
-		m_server.Moderate(id, "Rejected", "Not a ship");
-		Assert.Empty(Albums(api));
-		GalleryItem mine = Assert.Single(MyAlbums(api));
-		Assert.Equal("Rejected", mine.moderationStatus);
-		Assert.Equal("Not a ship", mine.reason);
-
-		bool deleted = false;
-		api.OnDeleteAlbum += () => deleted = true;
-		api.deleteAlbum(id);
-		Until(() => deleted);
-		Assert.Empty(MyAlbums(api));
 	}
 }
