@@ -103,6 +103,7 @@ namespace UnityEngine
                 {
                     ForEachRunning(b => CallMessage(b, "FixedUpdate"));
                     ResumeCoroutines(Coroutine.Wait.Fixed);
+                    Physics.SendTriggers();
                 }
                 finally { Time.inFixedStep = false; }
             }
@@ -203,13 +204,13 @@ namespace UnityEngine
         }
 
         /// <summary>Sends an engine message to the running scripts of an active object (and of its active children).</summary>
-        internal static void SendToObject(GameObject go, string message)
+        internal static void SendToObject(GameObject go, string message, object arg = null)
         {
             if (go.isAsset || !go.activeInHierarchy) return;
             foreach (var c in go.components.ToArray())
             {
                 var b = c as MonoBehaviour;
-                if (b != null && b.enabledState && !b.destroyed) CallMessage(b, message);
+                if (b != null && b.enabledState && !b.destroyed) CallMessage(b, message, arg);
             }
         }
         internal static void SendToTree(GameObject go, string message)

@@ -1,5 +1,7 @@
-// Stand-in for the game engine (UnityEngine): physics as plain state; rays are cast against the colliders' shapes (boxes in their own space, spheres), nothing is simulated. The engine is a host and is not rebuilt.
+// Stand-in for the game engine (UnityEngine): physics as plain state; rays are cast against the colliders' shapes (boxes in their own space, spheres), nothing is simulated
+// but trigger contacts (overlapping world boxes) are sent. The engine is a host and is not rebuilt.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -77,7 +79,22 @@ namespace UnityEngine
     public abstract class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
+        [SerializeField] bool m_IsTrigger;
+        public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
+
+        // The body the collider moves with: a Rigidbody on its object or the nearest parent.
+        internal Rigidbody Body
+        {
+            get
+            {
+                for (var t = transform; t != null; t = t.parent)
+                {
+                    var rb = t.GetComponent<Rigidbody>();
+                    if (rb != null) return rb;
+                }
+                return null;
+            }
+        }
 
         public abstract Bounds bounds { get; }
 
@@ -180,7 +197,7 @@ namespace UnityEngine
     public static class Physics
     {
         static readonly Vector3 DefaultGravity = new Vector3(0f, -9.81f, 0f);
-        static Physics() { EngineHost.Resetting += () => gravity = DefaultGravity; }
+        static Physics() { EngineHost.Resetting += () => { gravity = DefaultGravity; touching.Clear(); }; }
         public static Vector3 gravity { get; set; } = DefaultGravity;
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Raycast(ray, out hitInfo, float.PositiveInfinity); }
@@ -202,6 +219,33 @@ namespace UnityEngine
                 }
             }
             return found;
+        }
+
+        // After each fixed step: two enabled colliders whose world boxes overlap, one a trigger and one on a body (not
+        // the same body), send OnTriggerEnter(other) to the scripts of both objects once per contact.
+        static HashSet<long> touching = new HashSet<long>();
+        internal static void SendTriggers()
+        {
+            var colliders = Object.FindObjectsOfType<Collider>();
+            var now = new HashSet<long>();
+            var enters = new List<Collider[]>();
+            for (int i = 0; i < colliders.Length; i++)
+                for (int j = i + 1; j < colliders.Length; j++)
+                {
+                    Collider a = colliders[i], b = colliders[j];
+                    if (!a.enabled || !b.enabled || (!a.isTrigger && !b.isTrigger)) continue;
+                    Rigidbody ra = a.Body, rb = b.Body;
+                    if ((ra == null && rb == null) || ra == rb || !a.bounds.Intersects(b.bounds)) continue;
+                    long key = ((long)Math.Min(a.id, b.id) << 32) | (uint)Math.Max(a.id, b.id);
+                    now.Add(key);
+                    if (!touching.Contains(key)) enters.Add(new[] { a, b });
+                }
+            touching = now;
+            foreach (var pair in enters)
+            {
+                if (!pair[0].destroyed && !pair[1].destroyed) EngineHost.SendToObject(pair[0].gameObject, "OnTriggerEnter", pair[1]);
+                if (!pair[0].destroyed && !pair[1].destroyed) EngineHost.SendToObject(pair[1].gameObject, "OnTriggerEnter", pair[0]);
+            }
         }
 
         internal static Bounds WorldBox(Transform t, Vector3 center, Vector3 size)
