@@ -44,15 +44,7 @@ public class TunnelScene
 	public static TunnelScene Build(int staticObstacles, int shootObstacles)
 	{
 		var s = new TunnelScene();
-		var sounds = new GameObject("SoundManager");
-		foreach (var e in new[] { SoundEvent.TUNNELTEST_WALL_FALL_DOWN, SoundEvent.TUNNELTEST_LASER_HIT_WALL })
-		{
-			var source = new GameObject(e.ToString());
-			source.transform.SetParent(sounds.transform);
-			source.AddComponent<SoundEventSource>().soundEvent = e;
-			new GameObject("clip").AddComponent<AudioSource>().transform.SetParent(source.transform);
-		}
-		sounds.AddComponent<SoundManager>();
+		Sounds();
 
 		s.game = GameStateManager.instance;
 		s.game.specificationsManager.currentShip = ModelSpecification.FromJson(SHIP);
@@ -138,6 +130,20 @@ public class TunnelScene
 		return s;
 	}
 
+	/// <summary>The scene's sound manager, with the sounds whose sources the tunnel scripts use.</summary>
+	public static void Sounds()
+	{
+		var sounds = new GameObject("SoundManager");
+		foreach (var e in new[] { SoundEvent.TUNNELTEST_WALL_FALL_DOWN, SoundEvent.TUNNELTEST_LASER_HIT_WALL })
+		{
+			var source = new GameObject(e.ToString());
+			source.transform.SetParent(sounds.transform);
+			source.AddComponent<SoundEventSource>().soundEvent = e;
+			new GameObject("clip").AddComponent<AudioSource>().transform.SetParent(source.transform);
+		}
+		sounds.AddComponent<SoundManager>();
+	}
+
 	/// <summary>The obstacle of the next segment ahead of the ship that holds one.</summary>
 	public TunnelObstacle NextObstacle()
 	{
@@ -152,6 +158,15 @@ public class TunnelScene
 		Input.SetKey(key, true);
 		EngineHost.Step();
 		Input.SetKey(key, false);
+		EngineHost.Step();
+	}
+
+	/// <summary>A finger put down and lifted on the spot.</summary>
+	public static void TapScreen()
+	{
+		Input.SetTouches(new Touch { phase = TouchPhase.Began, position = new Vector2(500f, 500f) });
+		EngineHost.Step();
+		Input.SetTouches(new Touch { phase = TouchPhase.Ended, position = new Vector2(500f, 500f) });
 		EngineHost.Step();
 	}
 

@@ -37,3 +37,52 @@ public class TunnelTest
 		Assert.Contains(AnalyticsManager.EVENT_TEST_TUNNEL_COMPLETE, names);
 	}
 }
+[Collection("Engine")]
+public class TunnelFlightTest
+{
+	[Fact]
+	public void ASwipeSteersThePastAWall()
+	{
+		TunnelScene.Reset();
+		var s = TunnelScene.Build(3, 0);
+		Assert.True(EngineHost.RunUntil(() => s.controller.started, 400));
+		var wall = s.NextObstacle();
+		Assert.Equal(TunnelObstacle.Type.Manouver, wall.type);
+		Assert.True(EngineHost.RunUntil(() => wall.transform.position.z < 25f, 600));
+		TunnelScene.Swipe(new Vector2(-300f, 20f));
+		Assert.True(EngineHost.RunUntil(() => wall.transform.position.z < 0f, 120));
+		Assert.True(s.movement.transform.position.x < -3f);
+		Assert.True(EngineHost.RunUntil(() => wall.transform.position.z < -10f, 120));
+		Assert.False(s.ship.hasCrashed);
+		Assert.Equal(0, TunnelHighScoreModel.currentModel.amountOfCrashes);
+
+		EngineHost.Run(90);
+		TunnelScene.Tap(KeyCode.D);
+		EngineHost.Run(20);
+		Assert.True(s.movement.transform.position.x > 3f);
+	}
+
+	[Fact]
+	public void TapsShootTheLaserWallDown()
+	{
+		TunnelScene.Reset();
+		var s = TunnelScene.Build(0, 2);
+		Assert.True(EngineHost.RunUntil(() => s.controller.started, 400));
+		var wall = s.NextObstacle();
+		Assert.Equal(TunnelObstacle.Type.Shoot, wall.type);
+		Assert.True(EngineHost.RunUntil(() => s.segments.hitPointBar.gameObject.activeSelf && s.segments.hitPointBar.progress == 1f, 600));
+		for (int i = 0; i < 14; i++) TunnelScene.TapScreen();
+		EngineHost.Run(5);
+		Assert.False(wall.isDestroyed);
+		Assert.Equal(1f / 15f, s.segments.hitPointBar.progress, 3);
+		TunnelScene.TapScreen();
+		EngineHost.Run(5);
+		Assert.True(wall.isDestroyed);
+		Assert.Equal(15, TunnelHighScoreModel.currentModel.amountOfShotsFired);
+		Assert.False(wall.GetComponentInChildren<BoxCollider>(true).gameObject.activeSelf);
+
+		Assert.True(EngineHost.RunUntil(() => wall.transform.position.z < -10f, 600));
+		Assert.False(s.ship.hasCrashed);
+		Assert.Equal(2, TunnelHighScoreModel.currentModel.targetShootDown);
+	}
+}
