@@ -1,0 +1,99 @@
+using System.Linq;
+using System.Reflection;
+using Analytics;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+// Job 21: the hangar's pilot picker lists the characters that have missions, R2D2 first and always unlocked; a locked
+// pilot refuses the tap, an unlocked one becomes the tunnel's pilot and the ship leaves for the tunnel.
+[Collection("Engine")]
+public class PilotPickerTest
+{
+	[Fact]
+	public void APickedPilotIsHandedToTheTunnel()
+	{
+		var s = HangarScene.Begin(HangarScene.NewDataPath("pilot-picker-test"));
+		foreach (var type in new[] { typeof(CharactersManager), typeof(MissionsManager) })
+			type.GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		s.game.setDroidAssebled(true);
+		s.game.setCreatedShip(true);
+		s.game.setVisitTunnelTest(true);
+		s.game.setVisitMissionBay(true);
+		s.game.specificationsManager.addUserModelSpecification(ModelSpecification.FromJson(HangarScene.SHIP));
+		var rey = CharactersManager.Instance.characterForID(LegoCharacterID.Rey);
+		CharactersManager.Instance.unlockCharacter(rey);
+		s.Open();
+		var picker = AddPicker(s.selectPilot);
+		int events = Flurry.Events.Count;
+
+		s.hangar.TunnelClicked();
+		EngineHost.Run(60);
+		var active = CharactersManager.Instance.allActiveCharacters();
+		Assert.Contains(rey, active);
+		Assert.Equal(LegoCharacterID.R2D2, picker._characters[0].characterID);
+		Assert.Equal(rey, picker._characters[1]);
+		Assert.Equal(active.Count + (active.Any(c => c.characterID == LegoCharacterID.R2D2) ? 0 : 1), picker._characters.Count);
+		var items = picker.GetComponentsInChildren<CharacterPickerItem>();
+		Assert.Equal(picker._characters.Count, items.Length);
+		Assert.Equal("normal", items[1].itemFrame.sprite.name);
+		Assert.Equal("empty", items[2].itemFrame.sprite.name);
+		Assert.False(items[2].itemPortrait.enabled);
+		Assert.Equal(1f, items[1].itemPortrait.color.a, 2);
+
+		items[2].GetComponent<CharacterPickerItemDown>().OnPointerClick(new PointerEventData(EventSystem.current));
+		Assert.Null(s.game.tunnelCharacter);
+		Assert.True(s.selectPilot.gameObject.activeSelf);
+		var pick = items[1].GetComponent<CharacterPickerItemDown>();
+		pick.OnPointerDown(new PointerEventData(EventSystem.current));
+		Assert.Equal("selected", items[1].itemFrame.sprite.name);
+		pick.OnPointerUp(new PointerEventData(EventSystem.current));
+		pick.OnPointerClick(new PointerEventData(EventSystem.current));
+		Assert.Same(rey, s.game.tunnelCharacter);
+		Assert.False(s.selectPilot.gameObject.activeSelf);
+		var pilotEvent = Flurry.Events.Skip(events).Single(e => e.Name == AnalyticsManager.EVENT_TEST_TUNNEL_PILOT);
+		Assert.Equal("Rey", pilotEvent.Parameters[AnalyticsManager.PARAM_PILOT_ID]);
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "Tunnel" && !s.game.IsCurrentlyLoading, 600));
+	}
+
+	[Fact]
+	public void LockedPilotsComeLastAndTheLatestUnlockedBeforeThem()
+	{
+		EngineHost.Reset();
+		var older = new LegoCharacter(LegoCharacterID.Finn, "", "", "", "Good");
+		var newer = new LegoCharacter(LegoCharacterID.Rey, "", "", "", "Good");
+		var locked = new LegoCharacter(LegoCharacterID.Jawa, "", "", "", "Scum");
+		older.unlockCharacterAt(new System.DateTime(2016, 1, 2));
+		newer.unlockCharacterAt(new System.DateTime(2016, 1, 5));
+		newer.unlockCharacterAt(new System.DateTime(2016, 1, 1));
+		var list = new System.Collections.Generic.List<LegoCharacter> { locked, older, newer };
+		list.Sort();
+		list.Reverse();
+		Assert.Equal(new[] { older, newer, locked }, list);
+		Assert.Equal(new System.DateTime(2016, 1, 5), newer.unlockedAt);
+	}
+
+	// The picker inside the pilot screen, with its item template (frame, portrait, pointer forwarding, click sound).
+	static CharacterPicker AddPicker(SelectPilot screen)
+	{
+		var go = new GameObject("CharacterPicker", typeof(RectTransform));
+		go.transform.SetParent(screen.transform, false);
+		var picker = go.AddComponent<CharacterPicker>();
+		var template = new GameObject("Pilot", typeof(RectTransform));
+		template.SetActive(false);
+		var item = template.AddComponent<CharacterPickerItem>();
+		item.itemFrame = new GameObject("Frame").AddComponent<Image>();
+		item.itemFrame.transform.SetParent(template.transform, false);
+		item.itemPortrait = new GameObject("Portrait").AddComponent<Image>();
+		item.itemPortrait.transform.SetParent(template.transform, false);
+		item.emptyFrameSprite = Resources.Load<Sprite>("empty");
+		item.normalFrameSprite = Resources.Load<Sprite>("normal");
+		item.selectedFrameSprite = Resources.Load<Sprite>("selected");
+		item.characterPicker = picker;
+		template.AddComponent<CharacterPickerItemDown>().characterPickerItem = item;
+		template.AddComponent<ButtonSound>();
+		picker._characterContainer = item;
+		return picker;
+	}
+}
