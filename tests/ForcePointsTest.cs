@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Job 22: force points gained elsewhere are saved, count up on the force meter into the next rank with the
+// badge animation; ranks follow the point thresholds.
+[Collection("Engine")]
+public class ForcePointsTest
+{
+	static void NewSession()
+	{
+		typeof(ForcePointsManager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+	}
+
+	[Fact]
+	public void NewPointsCountUpIntoTheNextRank()
+	{
+		EngineHost.Reset();
+		EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "force-meter-test-" + Guid.NewGuid().ToString("N"));
+		TunnelScene.Sounds();
+		NewSession();
+		ForcePointsManager.Instance.addForcePoints(5950);
+		NewSession();
+		ForcePointsManager.Instance.addForcePoints(100);
+		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Transitions/Screen Transition"));
+
+		var meter = new GameObject("ForceMeter", typeof(RectTransform)).AddComponent<ForceMeter>();
+		foreach (var field in typeof(ForceMeter).GetFields().Where(f => f.FieldType == typeof(Text) || f.FieldType == typeof(Image) || f.FieldType == typeof(RectTransform)))
+		{
+			var child = new GameObject(field.Name, typeof(RectTransform));
+			child.transform.SetParent(meter.transform, false);
+			field.SetValue(meter, field.FieldType == typeof(RectTransform) ? child.transform : (object)child.AddComponent(field.FieldType));
+		}
+		meter.levelupSound = meter.gameObject.AddComponent<AudioSource>();
+		EngineHost.Step();
+		Assert.Equal("5950", meter.forceNumber.text);
+		Assert.Equal(LocalizationManager.Instance.Translate("FORCELEVEL/PADAWAN").ToUpper(), meter.forceTitle.text);
+		Assert.Equal("force_badge_padawan_0_stars", meter.badgeIcon.sprite.name);
+		Assert.Equal(5950f / 6000f * 870f + 30f, meter.forceBarTransform.sizeDelta.x, 1);
+
+		Assert.True(EngineHost.RunUntil(() => meter.badgeCircle.gameObject.activeSelf, 200));
+		Assert.True(int.Parse(meter.forceNumber.text) >= 6000);
+		Assert.Equal("force_badge_padawan_1_stars", meter.badgeIcon.sprite.name);
+		Assert.True(EngineHost.RunUntil(() => meter.forceNumber.text == "6050", 200));
+		Assert.Equal(50f / 6000f * 870f + 30f, meter.forceBarTransform.sizeDelta.x, 1);
+		EngineHost.Run(60);
+		Assert.Equal(LocalizationManager.Instance.Translate("FORCELEVEL/PADAWAN1").ToUpper(), meter.forceTitle.text);
+	}
+
+	[Fact]
+	public void RanksFollowThePointThresholds()
+	{
+		EngineHost.Reset();
+		EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "force-rank-test-" + Guid.NewGuid().ToString("N"));
+		NewSession();
+		var points = ForcePointsManager.Instance;
+		Assert.Equal(new[] { 1, 2, 5, 6, 15, 16, 16 }, new[] { 5999, 6000, 44999, 45000, 1999999, 2000000, int.MaxValue }.Select(p => points.forceLevelForPoints(p).level).ToArray());
+		Assert.Equal(4, points.nextForceLevel(points.getForceLevel(3)).level);
+		Assert.Equal(16, points.nextForceLevel(points.getForceLevel(16)).level);
+		Assert.Equal(2, points.nextForceLevel(null).level);
+		Assert.Equal(new[] { MissionsManager.ReplicaMissionNumbers.Start, MissionsManager.ReplicaMissionNumbers.Pirate, MissionsManager.ReplicaMissionNumbers.Tie, MissionsManager.ReplicaMissionNumbers.EscapePod },
+			points.replicaMissionsForLevel(points.getForceLevel(5)).ToArray());
+	}
+}
