@@ -57,7 +57,16 @@ public class TunnelScene
 		s.tutorial.upSwipeTransform = Child<RectTransform>(tutorial, "up");
 		s.tutorial.downSwipeTransform = Child<RectTransform>(tutorial, "down");
 		s.tutorial.tapTransform = Child<RectTransform>(tutorial, "tap");
-		foreach (Transform hand in tutorial.transform) hand.gameObject.SetActive(false);
+		var gestures = new[] { TunnelTutorialHand.Gesture.SwipeLeft, TunnelTutorialHand.Gesture.SwipeRight, TunnelTutorialHand.Gesture.SwipeUp, TunnelTutorialHand.Gesture.SwipeDown, TunnelTutorialHand.Gesture.Tap };
+		for (int i = 0; i < gestures.Length; i++)
+		{
+			var hand = tutorial.transform.GetChild(i).gameObject;
+			hand.AddComponent<CanvasGroup>();
+			var animation = hand.AddComponent<TunnelTutorialHand>();
+			animation.gesture = gestures[i];
+			animation.swipeImage = Child<Image>(hand, "swipe");
+			hand.SetActive(false);
+		}
 
 		var tunnel = new GameObject("Tunnel");
 		s.segments = tunnel.AddComponent<TunnelSegmentsController>();

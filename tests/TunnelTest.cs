@@ -12,6 +12,7 @@ public class TunnelTest
 	{
 		TunnelScene.Reset();
 		var s = TunnelScene.Build(6, 0);
+		s.game.tunnelCharacter = CharactersManager.Instance.characterForID(LegoCharacterID.R2D2);
 		int events = Flurry.Events.Count;
 		// The press is held all the way: after each crash it rebuilds the ship.
 		Input.SetKey(KeyCode.Space, true);
@@ -21,6 +22,13 @@ public class TunnelTest
 		Assert.Equal(0.2f, s.ship.speed, 3);
 		Assert.Equal(4, s.segments.spaceBetweenOstacles);
 
+		// The pilot tumbles out of the first crash.
+		Assert.True(EngineHost.RunUntil(() => s.ship.hasCrashed, 60 * 20));
+		EngineHost.Run(30);
+		var pilot = Object.FindObjectOfType<MinifigScript>();
+		Assert.Same(s.movement.transform.parent, pilot.transform.parent);
+		Assert.True(pilot.transform.localPosition.z < 0f);
+
 		Assert.True(EngineHost.RunUntil(() => s.controller.finished, 60 * 90));
 		var run = TunnelHighScoreModel.currentModel;
 		Assert.True(run.amountOfCrashes > 0);
@@ -29,6 +37,7 @@ public class TunnelTest
 		Assert.Equal(s.hud.timeTextLabel.text, s.finish.totalTimeLabel.text);
 		Assert.Equal(run.obstaclesPassed + "/6", s.finish.obstaclePassedLabel.text);
 		Assert.Equal(s.finish.totalTimeLabel.text, s.finish.highscoreTotalTimeLabel.text);
+		Assert.Equal("r2d2", s.finish.pilotImage.sprite.name);
 
 		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "Hangar", 600));
 		Assert.Equal(100 + 10 * run.amountOfCrashes, ForcePointsManager.Instance.totalForcePoints());
@@ -146,7 +155,10 @@ public class TunnelTest
 			PlayerPrefs.SetInt("tunnel_tutorial_" + key + "_passed", 1);
 		var s = TunnelScene.Build(5, 1);
 		Assert.True(EngineHost.RunUntil(() => s.tutorial.leftSwipeTransform.gameObject.activeSelf, 60 * 20));
-		EngineHost.Run(120);
+		var hand = new System.Collections.Generic.List<float>();
+		for (int i = 0; i < 120; i++, EngineHost.Step()) hand.Add(s.tutorial.leftSwipeTransform.localPosition.x);
+		Assert.Equal(-350f, hand.Min(), 0);
+		Assert.Equal(350f, hand.Max(), 0);
 		var wall = s.NextObstacle();
 		Assert.True(wall.transform.position.z > 10f);
 		var distance = s.segments.distance;
