@@ -21,6 +21,10 @@ public class TunnelTest
 		Assert.True(EngineHost.RunUntil(() => s.controller.started, 60));
 		Assert.Equal(0.2f, s.ship.speed, 3);
 		Assert.Equal(4, s.segments.spaceBetweenOstacles);
+		var flare = Object.FindObjectOfType<TunnelShipFlare>().GetComponent<ProFlare>();
+		Assert.Equal("Nozzle", flare.transform.parent.name);
+		Assert.True(flare.RaycastPhysics);
+		Assert.InRange(flare.GlobalScale, 70f, 85f);
 
 		// The pilot tumbles out of the first crash.
 		Assert.True(EngineHost.RunUntil(() => s.ship.hasCrashed, 60 * 20));
@@ -28,6 +32,7 @@ public class TunnelTest
 		var pilot = Object.FindObjectOfType<MinifigScript>();
 		Assert.Same(s.movement.transform.parent, pilot.transform.parent);
 		Assert.True(pilot.transform.localPosition.z < 0f);
+		Assert.Equal(0f, flare.GlobalScale);
 
 		Assert.True(EngineHost.RunUntil(() => s.controller.finished, 60 * 90));
 		var run = TunnelHighScoreModel.currentModel;
@@ -105,6 +110,7 @@ public class TunnelTest
 		Input.SetKey(KeyCode.Space, true);
 		EngineHost.Run(30);
 		Assert.True(s.ship.rebuildingProgress > 0.2f);
+		Assert.True(s.controller.forceHands.animatorController.GetBool("forceStart"));
 		Input.SetKey(KeyCode.Space, false);
 		EngineHost.Run(2);
 		Assert.Equal(0f, s.ship.rebuildingProgress);
