@@ -28,8 +28,16 @@ public class PilotPickerTest
 		var picker = AddPicker(s.selectPilot);
 		int events = Flurry.Events.Count;
 
+		// Back out of the pilot screen once, to the ship's buttons, and open it again.
 		s.hangar.TunnelClicked();
 		EngineHost.Run(60);
+		Assert.False(s.hangar._shipUIButtons[0].activeSelf);
+		s.selectPilot.Hide();
+		Assert.True(s.hangar._shipUIButtons[0].activeSelf);
+		Assert.True(EngineHost.RunUntil(() => !s.selectPilot.gameObject.activeSelf, 60));
+		s.hangar.TunnelClicked();
+		EngineHost.Run(60);
+		Assert.Equal(1f, s.selectPilot.GetComponent<CanvasGroup>().alpha, 2);
 		var active = CharactersManager.Instance.allActiveCharacters();
 		Assert.Contains(rey, active);
 		Assert.Equal(LegoCharacterID.R2D2, picker._characters[0].characterID);
