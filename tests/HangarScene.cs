@@ -9,7 +9,7 @@ public class HangarScene
     public const string SHIP = "{\"Core\":{\"Connectors\":{\"Connector_Engine\":{\"Connectors\":{},\"Model\":\"OB1_Engine\"}},\"Model\":\"OB1_Core\"}}";
 
     public GameStateManager game;
-    public Camera camera;
+    public Camera camera, background;
     public CameraSwipeController swipe;
     public Hangar hangar;
     public HangarDoor door;
@@ -75,6 +75,10 @@ public class HangarScene
         camera = cam.AddComponent<Camera>();
         swipe = cam.AddComponent<CameraSwipeController>();
         Make("EventSystem", r).AddComponent<UnityEngine.EventSystems.EventSystem>();
+        var back = Make("BackgroundCamera", r);
+        background = back.AddComponent<Camera>();
+        back.AddComponent<TrackMainCamera>();
+        back.AddComponent<CameraMatchFov>().src = camera;
 
         // The ship on its hatch, and the hangar door.
         var hatchGo = Make("Hatch", r);
@@ -136,6 +140,12 @@ public class HangarScene
         selectPilot = pilotGo.AddComponent<SelectPilot>();
         selectPilot.droidBackground = Ui<DroidBackground>("DroidBackground", canvas);
 
+        // The new-parts badge that follows the ship icon on screen.
+        var badge = Ui<HangarFollowObject>("NewPartsFollow", canvas);
+        badge.childObject = Ui<HangarNewPartsContainer>("NewParts", badge.transform);
+        badge.childObject.text = Ui<Text>("Count", badge.childObject.transform);
+        ship.followObject = badge;
+
         var meterGo = Ui<RectTransform>("ForceMeter", canvas).gameObject;
         var meter = meterGo.AddComponent<ForceMeter>();
         meter.forceNumber = Ui<Text>("Number", meter.transform);
@@ -187,7 +197,7 @@ public class HangarScene
         hangar._swipeController = swipe;
         hangar._cameras = new[] { camera };
         hangar.hangarTutorial = tutorial;
-        hangar.newPartsObject = Make("NewParts", mainUI.transform);
+        hangar.newPartsObject = badge.childObject.gameObject;
         selectPilot.hangar = hangar;
 
         shipUI.SetActive(false);

@@ -13,6 +13,7 @@ public class HangarTest : IDisposable
 
     public void Dispose()
     {
+        PartsManager.Instance.resetPartsProgress();
         EngineHost.Reset();
         if (Directory.Exists(m_dataPath)) Directory.Delete(m_dataPath, true);
     }
@@ -27,6 +28,8 @@ public class HangarTest : IDisposable
         s.game.setVisitMissionBay(tunnelVisited);
         PlayerPrefs.SetInt("KEY_MISSIONSBAY_COMPLETE_TUTORIAL", 1);
         s.game.specificationsManager.addUserModelSpecification(ModelSpecification.FromJson(HangarScene.SHIP));
+        PartsManager.Instance.resetPartsProgress();
+        PartsManager.Instance.unlockPart(PartsManager.Instance.partForName("OB1_Gun_02"));
         return s.Open();
     }
 
@@ -41,6 +44,10 @@ public class HangarTest : IDisposable
         var s = OpenHangar();
         Assert.Equal("OB1_Core", s.ship.segment.transform.GetChild(0).name);
         Assert.True(s.ship.shipIcon.GetComponent<Renderer>().enabled);
+        var badge = s.ship.followObject;
+        Assert.True(badge.childObject.gameObject.activeSelf);
+        Assert.Equal(PartsManager.Instance.getAllNewParts().Count.ToString(), badge.childObject.text.text);
+        Assert.Equal((Vector2)s.camera.WorldToViewportPoint(s.ship.shipIcon.transform.position), badge.rectTransform.anchorMin);
 
         var click = s.hatch.gameObject.AddComponent<HangarHatchClick>();
         click.hangar = s.hangar;
@@ -49,12 +56,15 @@ public class HangarTest : IDisposable
         Assert.True(s.hangar._shipUI.activeSelf);
         Assert.False(s.hangar._mainUI.activeSelf);
         Assert.False(s.ship.shipIcon.GetComponent<Renderer>().enabled);
+        Assert.False(badge.childObject.gameObject.activeSelf);
         Assert.InRange(s.camera.fieldOfView, 14.9f, 15.1f);
+        Assert.Equal(s.camera.fieldOfView, s.background.fieldOfView);
 
         s.hangar.ShipBackClicked();
         EngineHost.Run(60);
         Assert.True(s.hangar._mainUI.activeSelf);
         Assert.InRange(s.camera.fieldOfView, 26.3f, 26.5f);
+        Assert.True(badge.childObject.gameObject.activeSelf);
 
         s.hangar.GarageClicked();
         Assert.True(s.hatch.IsOpen.Value);
@@ -112,6 +122,21 @@ public class HangarTest : IDisposable
         HangarScene.CloseInfoTexts();
         Assert.False(s.door.IsOpen);
         Assert.True(s.door._upperDoor.gameObject.activeSelf);
+    }
+
+    // Back from the garage the hatch closes with the ship: both move 3.5 back along the axes the opening used, in 0.9 s.
+    [Fact]
+    public void BackFromTheGarageTheHatchClosesWithTheShip()
+    {
+        var s = OpenHangar(true, Scene.GARAGE);
+        Assert.True(s.hatch.Animating.Value);
+        Assert.False(s.hatch.IsOpen.Value);
+        Assert.InRange(s.hatch.transform.localPosition.y, 0f, 0.5f);
+        Assert.True(EngineHost.RunUntil(() => s.hatch.FullyClosed.Value, 120));
+        Assert.InRange(s.hatch.transform.localPosition.y, 3.4f, 3.6f);
+        Assert.InRange(s.hangar._ship.transform.localPosition.z, 3.4f, 3.6f);
+        EngineHost.Run(120);
+        Assert.InRange(s.swipe.rotation, -3.1f, -2.9f);
     }
 
     [Theory]
@@ -204,5 +229,37 @@ public class HangarTest : IDisposable
         s.door.ToggleDoors();
         Assert.False(s.door.IsOpen);
         Assert.True(s.door._upperDoor.gameObject.activeSelf);
+    }
+
+    // A drag turns the hangar camera (the background camera follows) and a flick carries on and settles; while the ship
+    // is zoomed in, drags are ignored and the camera holds the ship view.
+    [Fact]
+    public void ASwipeTurnsTheCameraUnlessTheShipIsZoomedIn()
+    {
+        var s = OpenHangar();
+        EngineHost.Run(10);
+        Assert.Equal(-3f, s.swipe.rotation, 3);
+        Func<float> drag = () =>
+        {
+            Input.SetMousePosition(new Vector3(800, 360, 0));
+            Input.SetMouseButton(0, true);
+            for (int x = 780; x >= 700; x -= 20) { EngineHost.Step(); Input.SetMousePosition(new Vector3(x, 360, 0)); }
+            EngineHost.Step();
+            Input.SetMouseButton(0, false);
+            EngineHost.Step();
+            return s.swipe.rotation;
+        };
+        var released = drag();
+        Assert.InRange(released, 5f, 15f); // 100 px at 720 px high: 104 * 7 / 60 degrees
+        EngineHost.Run(60);
+        Assert.True(s.swipe.rotation > released);
+        Assert.Equal(s.swipe.rotation, s.camera.transform.eulerAngles.y, 2);
+        Assert.Equal(s.camera.transform.rotation, s.background.transform.rotation);
+
+        s.hangar.HatchClicked();
+        EngineHost.Run(60);
+        drag();
+        EngineHost.Run(60);
+        Assert.Equal(-12f, s.swipe.rotation, 0);
     }
 }
