@@ -9,8 +9,10 @@ using Xunit;
 // Job 22: force points gained elsewhere are saved, count up on the force meter into the next rank with the
 // badge animation; ranks follow the point thresholds.
 [Collection("Engine")]
-public class ForcePointsTest
+public class ForcePointsTest : IDisposable
 {
+	public void Dispose() { TunnelScene.Clean(); }
+
 	static void NewSession()
 	{
 		typeof(ForcePointsManager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
@@ -20,7 +22,7 @@ public class ForcePointsTest
 	public void NewPointsCountUpIntoTheNextRank()
 	{
 		EngineHost.Reset();
-		EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "force-meter-test-" + Guid.NewGuid().ToString("N"));
+		EngineHost.PersistentDataPath = TunnelScene.DataPath = Path.Combine(Path.GetTempPath(), "force-meter-test-" + Guid.NewGuid().ToString("N"));
 		TunnelScene.Sounds();
 		NewSession();
 		ForcePointsManager.Instance.addForcePoints(5950);
@@ -55,7 +57,7 @@ public class ForcePointsTest
 	public void RanksFollowThePointThresholds()
 	{
 		EngineHost.Reset();
-		EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "force-rank-test-" + Guid.NewGuid().ToString("N"));
+		EngineHost.PersistentDataPath = TunnelScene.DataPath = Path.Combine(Path.GetTempPath(), "force-rank-test-" + Guid.NewGuid().ToString("N"));
 		NewSession();
 		var points = ForcePointsManager.Instance;
 		Assert.Equal(new[] { 1, 2, 5, 6, 15, 16, 16 }, new[] { 5999, 6000, 44999, 45000, 1999999, 2000000, int.MaxValue }.Select(p => points.forceLevelForPoints(p).level).ToArray());

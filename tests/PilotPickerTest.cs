@@ -9,12 +9,14 @@ using Xunit;
 // Job 21: the hangar's pilot picker lists the characters that have missions, R2D2 first and always unlocked; a locked
 // pilot refuses the tap, an unlocked one becomes the tunnel's pilot and the ship leaves for the tunnel.
 [Collection("Engine")]
-public class PilotPickerTest
+public class PilotPickerTest : System.IDisposable
 {
+	public void Dispose() { TunnelScene.Clean(); }
+
 	[Fact]
 	public void APickedPilotIsHandedToTheTunnel()
 	{
-		var s = HangarScene.Begin(HangarScene.NewDataPath("pilot-picker-test"));
+		var s = HangarScene.Begin(TunnelScene.DataPath = HangarScene.NewDataPath("pilot-picker-test"));
 		foreach (var type in new[] { typeof(CharactersManager), typeof(MissionsManager) })
 			type.GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		s.game.setDroidAssebled(true);

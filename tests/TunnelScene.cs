@@ -22,12 +22,21 @@ public class TunnelScene
 	public TunnelFinishHUDController finish;
 	public TunnelTutorial tutorial;
 
+	public static string DataPath;
+
+	/// <summary>Leaves the engine empty and removes the test's save folder.</summary>
+	public static void Clean()
+	{
+		EngineHost.Reset();
+		if (DataPath != null && Directory.Exists(DataPath)) Directory.Delete(DataPath, true);
+	}
+
 	/// <summary>A fresh engine and save folder, the tutorial's gestures learnt or not, and the game come from the
 	/// hangar into the tunnel level.</summary>
 	public static GameStateManager Reset(bool tutorialLearnt = true)
 	{
 		EngineHost.Reset();
-		EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "tunnel-test-" + Guid.NewGuid().ToString("N"));
+		EngineHost.PersistentDataPath = DataPath = Path.Combine(Path.GetTempPath(), "tunnel-test-" + Guid.NewGuid().ToString("N"));
 		typeof(ForcePointsManager).GetField("_instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
 		if (tutorialLearnt)
 			foreach (var key in new[] { "left_swipe", "right_swipe", "up_swipe", "down_swipe", "tap" })

@@ -5,8 +5,10 @@ using Xunit;
 
 // Job 19: the tunnel test flight, from the countdown to the finish.
 [Collection("Engine")]
-public class TunnelTest
+public class TunnelTest : System.IDisposable
 {
+	public void Dispose() { TunnelScene.Clean(); }
+
 	[Fact]
 	public void AFlightRunsFromTheCountdownToTheFinish()
 	{
