@@ -3,7 +3,8 @@ using Analytics;
 using UnityEngine;
 using Xunit;
 
-// Job 19: the tunnel test flight, from the countdown to the finish.
+// Job 19: the tunnel test flight, from the countdown to the finish: steering, shooting, crash and rebuild, abort,
+// gesture tutorial, highscore; job 20: the tuning panel. The scene is built by TunnelScene.
 [Collection("Engine")]
 public class TunnelTest : System.IDisposable
 {
@@ -54,7 +55,7 @@ public class TunnelTest : System.IDisposable
 	}
 
 	[Fact]
-	public void ASwipeSteersThePastAWall()
+	public void ASwipeSteersTheShipPastAWall()
 	{
 		TunnelScene.Reset();
 		var s = TunnelScene.Build(3, 0);
