@@ -22,6 +22,7 @@ public class TunnelTest : System.IDisposable
 		EngineHost.Run(200);
 		Assert.False(s.controller.started);
 		Assert.True(EngineHost.RunUntil(() => s.controller.started, 60));
+		Assert.True(s.hud.countdownImages.All(i => i.gameObject.activeSelf));
 		Assert.Equal(0.2f, s.ship.speed, 3);
 		Assert.Equal(4, s.segments.spaceBetweenOstacles);
 		var flare = Object.FindObjectOfType<TunnelShipFlare>().GetComponent<ProFlare>();
@@ -47,8 +48,11 @@ public class TunnelTest : System.IDisposable
 		Assert.Equal(s.finish.totalTimeLabel.text, s.finish.highscoreTotalTimeLabel.text);
 		Assert.Equal("r2d2", s.finish.pilotImage.sprite.name);
 
+		// The record label grows and fades for two seconds; then the points are given and the hangar loads.
+		Assert.True(EngineHost.RunUntil(() => ForcePointsManager.Instance.totalForcePoints() == 100 + 10 * run.amountOfCrashes, 200));
+		Assert.Equal(2f, s.hud.newRecordLabel.transform.localScale.x, 2);
+		Assert.Equal(0f, s.hud.newRecordLabel.color.a, 2);
 		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "Hangar", 600));
-		Assert.Equal(100 + 10 * run.amountOfCrashes, ForcePointsManager.Instance.totalForcePoints());
 		var names = Flurry.Events.Skip(events).Select(e => e.Name).ToList();
 		Assert.Equal(run.amountOfCrashes, names.Count(n => n == AnalyticsManager.EVENT_TEST_TUNNEL_REBUILD));
 		Assert.Contains(AnalyticsManager.EVENT_TEST_TUNNEL_COMPLETE, names);
