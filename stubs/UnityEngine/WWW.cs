@@ -20,6 +20,7 @@ namespace UnityEngine
         string _error;
         Dictionary<string, string> _responseHeaders = new Dictionary<string, string>();
         HttpWebRequest _request;
+        readonly int _startFrame = Time.frameCount;
 
         public string url { get; private set; }
 
@@ -131,8 +132,9 @@ namespace UnityEngine
         }
 
         public bool isDone { get { return _done; } }
-        // Engine frames are not paced by the clock here, so a coroutine waiting on the request gives it up to 0.1 s per frame.
-        public override bool keepWaiting { get { return !_done && !_finished.WaitOne(100, false); } }
+        // Engine frames are not paced by the clock here, so a coroutine waiting on the request gives it up to 0.1 s per frame;
+        // as in the engine, a request never ends the frame it was sent in (a routine yielding it goes on next frame at the earliest).
+        public override bool keepWaiting { get { return Time.frameCount == _startFrame || (!_done && !_finished.WaitOne(100, false)); } }
 
         public string error { get { lock (_lock) return _done ? _error : null; } }
         public byte[] bytes { get { lock (_lock) return _done ? _bytes : new byte[0]; } }
