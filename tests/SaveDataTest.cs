@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 using Xunit;
 
@@ -149,5 +151,17 @@ public class SaveDataTest : IDisposable
 		Assert.Single(stored);
 		Assert.Equal(ships.userModelSpecifications[0].ToJson(), stored[0].ToJson());
 		Assert.Equal(new List<string> { "Tie_Gun", "Tie_Core" }, stored[0].Core.allPartsList());
+	}
+
+	[Serializable] class Other { public int x = 5; }
+
+	[Fact]
+	public void ASaveFileHoldingAnythingButTheJsonTextIsRefused()
+	{
+		Restart();
+		using (FileStream file = File.Create(Application.persistentDataPath + "/ForcePointsManagerForcePoint"))
+			new BinaryFormatter().Serialize(file, new Other());
+		Assert.Throws<SerializationException>(() => ForcePointsManager.Instance);
+		Restart();
 	}
 }
