@@ -1,0 +1,154 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Servers;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Job 5: the remote config against the servers stand-in: kill switch and minimum-version screen, the cache time
+// of the config, and the language sheet it names.
+[Collection("Engine")]
+public class ConfigTest : IDisposable
+{
+	readonly string m_serverData = Path.Combine(Path.GetTempPath(), "config-server-" + Guid.NewGuid().ToString("N"));
+	readonly GameServerStandIn m_server;
+	readonly string m_dataPath;
+	ConfigManager m_config;
+	int m_loaded;
+
+	public ConfigTest()
+	{
+		Directory.CreateDirectory(Path.Combine(m_serverData, "files"));
+		string source = GameServerStandIn.DefaultDataFolder();
+		File.Copy(Path.Combine(source, "config.json"), Path.Combine(m_serverData, "config.json"));
+		File.Copy(Path.Combine(Path.Combine(source, "files"), "languages.csv"), Path.Combine(Path.Combine(m_serverData, "files"), "languages.csv"));
+		m_server = new GameServerStandIn(m_serverData);
+		m_server.Start();
+		m_dataPath = CoreScene.NewGame();
+		WWW.ServerUrl = m_server.Url;
+	}
+
+	public void Dispose()
+	{
+		WWW.ServerUrl = null;
+		m_server.Stop();
+		CoreScene.Delete(m_dataPath);
+		Directory.Delete(m_serverData, true);
+	}
+
+	static void Until(Func<bool> condition)
+	{
+		Stopwatch clock = Stopwatch.StartNew();
+		while (!condition())
+		{
+			Assert.True(clock.Elapsed.TotalSeconds < 20, "timed out");
+			EngineHost.Step();
+			Thread.Sleep(1);
+		}
+	}
+
+	void ServerSays(string killswitch, string minimumVersion)
+	{
+		string file = Path.Combine(m_serverData, "config.json");
+		string text = File.ReadAllText(file);
+		text = System.Text.RegularExpressions.Regex.Replace(text, "\"killswitch\": \"[^\"]*\"", "\"killswitch\": \"" + killswitch + "\"");
+		text = System.Text.RegularExpressions.Regex.Replace(text, "\"minimumversion\": \"[^\"]*\"", "\"minimumversion\": \"" + minimumVersion + "\"");
+		File.WriteAllText(file, text);
+	}
+
+	/// <summary>The first scene's config object with its kill-switch screen; waits for the first load to end.</summary>
+	GameObject StartConfig()
+	{
+		GameObject screen = new GameObject("KillSwitch");
+		GameObject go = new GameObject("ConfigManager");
+		go.SetActive(false);
+		m_config = go.AddComponent<ConfigManager>();
+		m_config.killswitchScreen = screen;
+		m_config.killswitchTitle = new GameObject("Title").AddComponent<Text>();
+		m_config.killswitchText = new GameObject("Text").AddComponent<Text>();
+		m_config.OnConfigLoaded += () => m_loaded++;
+		go.SetActive(true);
+		return screen;
+	}
+
+	void Reload()
+	{
+		int before = m_loaded;
+		m_config.killswitchScreen.SetActive(false);
+		m_config.loadConfigFileFromServer();
+		Until(() => m_loaded > before || m_config.killswitchScreen.activeSelf);
+	}
+
+	[Fact]
+	public void KillSwitchAndOutdatedVersionShowTheBlockingScreen()
+	{
+		ServerSays("0", "1.0.0.3");
+		GameObject screen = StartConfig();
+		Assert.False(screen.activeSelf);
+		Until(() => m_loaded == 1);
+		Reload(); // the version of the game, 1.0.0.24, is the least one asked
+		ServerSays("0", "1.0.0.24");
+		Reload();
+		Assert.Equal(3, m_loaded);
+		Assert.False(screen.activeSelf);
+
+		ServerSays("1", "1.0.0.24");
+		Reload();
+		Assert.True(screen.activeSelf);
+		Assert.Equal("Notice", m_config.killswitchTitle.text);
+		Assert.Equal("This app is switched off.", m_config.killswitchText.text);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Equal(0f, AudioListener.volume);
+
+		ServerSays("1", "1.0.1");
+		Reload();
+		Assert.Equal("Please update this app.", m_config.killswitchText.text);
+		Assert.Equal(3, m_loaded);
+
+		// The next start shows the stored screen at once, before the server is asked again.
+		CoreScene.Restart(m_dataPath);
+		m_loaded = 0;
+		screen = StartConfig();
+		Assert.True(screen.activeSelf);
+		Assert.Equal("Please update this app.", m_config.killswitchText.text);
+	}
+
+	[Fact]
+	public void AFreshConfigIsNotAskedAgainUntilItsMaxAgeHasPassed()
+	{
+		StartConfig();
+		Until(() => m_loaded == 1);
+		ServerSays("1", "1.0.0.0");
+		EngineHost.Pause(true);
+		EngineHost.Pause(false);
+		Assert.Equal(2, m_loaded);
+		Assert.False(m_config.killswitchScreen.activeSelf);
+
+		long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
+		PlayerPrefs.SetString("KEY_UPDATE_TIMESTAMP", (now - 61).ToString());
+		EngineHost.Pause(true);
+		EngineHost.Pause(false);
+		Until(() => m_config.killswitchScreen.activeSelf);
+	}
+
+	[Fact]
+	public void TheLanguageSheetIsImportedAndFetchedAgainOnlyWhenForced()
+	{
+		StartConfig();
+		Until(() => LocalizationManager.Instance.translationKeyExists("SETTINGS/SOUND"));
+		Assert.Equal("Sound", LocalizationManager.Instance.Translate("SETTINGS/SOUND"));
+
+		// A sheet sent as plain UTF-8 is taken when the UTF-16 reading fails.
+		File.WriteAllText(Path.Combine(Path.Combine(m_serverData, "files"), "languages.csv"),
+			"Key;Type;Desc;English [en];German [de]\nSETTINGS/SOUND;Text;;Audio;Ton\n", new UTF8Encoding(false));
+		Reload();
+		EngineHost.Run(30);
+		Assert.Equal("Sound", LocalizationManager.Instance.Translate("SETTINGS/SOUND"));
+
+		m_config.loadConfigFileFromServer(true);
+		Until(() => LocalizationManager.Instance.Translate("SETTINGS/SOUND") == "Audio");
+	}
+}
