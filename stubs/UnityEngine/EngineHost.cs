@@ -129,8 +129,14 @@ namespace UnityEngine
             }
             return condition();
         }
-        /// <summary>Sends OnApplicationPause(paused) to the running behaviours.</summary>
-        public static void Pause(bool paused) { ForEachAwake(b => CallMessage(b, "OnApplicationPause", paused)); }
+        /// <summary>The app goes to the background (or comes back), as on a device: focus is lost before the pause
+        /// (OnApplicationFocus(false), OnApplicationPause(true)) and regained after it.</summary>
+        public static void Pause(bool paused)
+        {
+            if (paused) ForEachAwake(b => CallMessage(b, "OnApplicationFocus", false));
+            ForEachAwake(b => CallMessage(b, "OnApplicationPause", paused));
+            if (!paused) ForEachAwake(b => CallMessage(b, "OnApplicationFocus", true));
+        }
         internal static void Quit() { ForEachAwake(b => CallMessage(b, "OnApplicationQuit")); }
 
         // ---- lifecycle ----
