@@ -24,6 +24,7 @@ public class SettingsTest : IDisposable
     public void Dispose()
     {
         WWW.ServerUrl = null;
+        LEGOSDKFacade.ParentalGateAnswer = null;
         m_server.Stop();
         EngineHost.Reset();
         if (Directory.Exists(m_dataPath)) Directory.Delete(m_dataPath, true);
@@ -138,5 +139,93 @@ public class SettingsTest : IDisposable
         Assert.Equal("de", LocalizationManager.Instance.getCurrentLanguage());
         Assert.False(settings.languageDropdown.gameObject.activeSelf);
         Assert.Equal("SPRACHE : DEUTSCH", settings.languageText.text);
+    }
+
+    /// <summary>A fresh game on the test's folder with its services and the objects the hangar holds.</summary>
+    GameStateManager StartGame()
+    {
+        CoreScene.Restart(m_dataPath);
+        StartServices();
+        GameStateManager state = CoreScene.StartGameState();
+        Application.LoadLevel("Hangar");
+        EngineHost.Step();
+        new GameObject("SoundManager").AddComponent<SoundManager>();
+        return state;
+    }
+
+    [Fact]
+    public void TheVibrationChoiceIsKeptAndResetProgressStartsTheGameAnew()
+    {
+        GameStateManager state = StartGame();
+        state.setDroidAssebled(true);
+        ForcePointsManager.Instance.addForcePoints(300);
+        PartsManager.Instance.unlockAllParts();
+        state.specificationsManager.addUserModelSpecification(new ModelSpecification { Core = new ModelSegmentSpecification { Model = "OB1_Core" } });
+        var settings = OpenSettings();
+        Assert.False(settings.vibrateButton.gameObject.activeSelf); // no vibrator on this device
+        Assert.True(settings.vibrationSwitch.on);
+        var vibrationOnLabel = settings.vibrationText.text;
+        Click(settings.vibrationSwitch);
+        Assert.False(ConfigManager.instance.isVibrationOn());
+        Assert.NotEqual(vibrationOnLabel, settings.vibrationText.text);
+
+        settings.resetProgress();
+        EngineHost.Step();
+        Assert.True(state == null);
+        Assert.True(settings == null);
+        Assert.True(ConfigManager.instance.isVibrationOn());
+        Assert.Equal(0, ForcePointsManager.Instance.totalForcePoints());
+
+        CoreScene.Restart(m_dataPath);
+        state = CoreScene.StartGameState();
+        Assert.False(state.isDroidAssembled());
+        Assert.Empty(state.specificationsManager.userModelSpecifications);
+        Assert.True(PartsManager.Instance.isPartLocked("EscapePod_Engine_04"));
+        Assert.Equal(0, ForcePointsManager.Instance.totalForcePoints());
+    }
+
+    [Fact]
+    public void UnlockAllPartsAndCompleteAllMissionsReloadTheHangar()
+    {
+        GameStateManager state = StartGame();
+        var settings = OpenSettings();
+        Assert.True(PartsManager.Instance.isPartLocked("EscapePod_Engine_04"));
+        settings.unlockAllParts();
+        Assert.False(PartsManager.Instance.isPartLocked("EscapePod_Engine_04"));
+        Assert.True(EngineHost.RunUntil(() => !state.IsCurrentlyLoading, 300));
+        Assert.Equal("Hangar", Application.loadedLevelName);
+        Assert.Equal(Scene.HANGAR, state.getParentScene());
+        Assert.True(settings == null);
+
+        new GameObject("SoundManager").AddComponent<SoundManager>();
+        settings = OpenSettings();
+        settings.completeAllMissions();
+        int points = 0;
+        foreach (Mission mission in MissionsManager.Instance.allMissions())
+        {
+            Assert.True(mission.completed && mission.unlocked && mission.givenReward);
+            Assert.NotNull(mission.legoCharacter.unlockedAt);
+            points += mission.rewardForce;
+        }
+        Assert.Equal(points, ForcePointsManager.Instance.totalForcePoints());
+        Assert.True(state.hasVisitMissionBay());
+        Assert.True(EngineHost.RunUntil(() => !state.IsCurrentlyLoading, 300));
+        Assert.Equal("Hangar", Application.loadedLevelName);
+    }
+
+    [Fact]
+    public void LegalPagesOpenInTheGameLanguageAfterTheParentalGate()
+    {
+        StartGame();
+        Assert.True(LocalizationManager.Instance.importCSVData("Key;English [en-US];German [de]\nSETTINGS/SOUND;Sound;Ton\n"));
+        LocalizationManager.Instance.setCurrentLanguage("de");
+        var settings = OpenSettings();
+        LEGOSDKFacade.ParentalGateAnswer = "1";
+        settings.showPolicy();
+        Assert.True(EngineHost.RunUntil(() => LEGOSDKFacade.Instance.PresentedPage == "PrivacyPolicy LEGO_deDE", 10));
+        settings.showCookies();
+        Assert.True(EngineHost.RunUntil(() => LEGOSDKFacade.Instance.PresentedPage == "CookiePolicy LEGO_deDE", 10));
+        settings.showTerms();
+        Assert.True(EngineHost.RunUntil(() => LEGOSDKFacade.Instance.PresentedPage == "TermsOfUse LEGO_deDE", 10));
     }
 }
