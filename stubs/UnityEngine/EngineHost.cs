@@ -10,6 +10,17 @@ namespace UnityEngine
 {
     public static class EngineHost
     {
+        // The engine's types are named by assembly-qualified names ("UnityEngine.Camera, UnityEngine"); here they live in
+        // this stand-in's assembly, which answers for the engine's assemblies.
+        static EngineHost()
+        {
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+            {
+                string name = new AssemblyName(e.Name).Name;
+                return name == "UnityEngine" || name == "UnityEngine.UI" ? typeof(EngineHost).Assembly : null;
+            };
+        }
+
         static string persistentDataPath, assetsPath;
         /// <summary>Folder of Application.persistentDataPath (env GAME_PERSISTENT_DATA_PATH, else a temp folder).</summary>
         public static string PersistentDataPath
