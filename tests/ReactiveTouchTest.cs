@@ -50,4 +50,27 @@ public class ReactiveTouchTest
 		// The mean distance of the fingers from their centre grew from 50 to 100 pixels.
 		Assert.Equal(50f, pinch.Value);
 	}
+
+	[Fact]
+	public void TheLowPassFilterFollowsTheDragSpeedAndSettlesAfterRelease()
+	{
+		var touch = MakeScene();
+		var filter = new GameObject("Filter").AddComponent<ReactiveTouchLowPassFilter>();
+		filter.reactiveTouch = touch;
+		EngineHost.Step();
+
+		Input.SetMousePosition(new Vector3(100, 100, 0));
+		Input.SetMouseButton(0, true);
+		for (int i = 1; i <= 60; i++)
+		{
+			Input.SetMousePosition(new Vector3(100 + 6 * i, 100, 0)); // 360 pixels a second
+			EngineHost.Step();
+		}
+		Assert.InRange(filter.Vector.Value.x, 33f, 39f); // a tenth of the speed
+		Assert.InRange(filter.Vector.Value.y, -0.5f, 0.5f);
+
+		Input.SetMouseButton(0, false);
+		EngineHost.Run(60);
+		Assert.True(filter.Magnitude.Value < 0.1f);
+	}
 }
