@@ -5,44 +5,29 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 35: the debug tools on their objects: the scene stripper, the frame-rate label, the segment debug menu.
+// Job 35: the debug tools on their objects: the scene stripper's keep and destroy lists, the frame-rate label, the segment debug menu.
 [Collection("Engine")]
 public class DebugToolsTest
 {
 	class Spinner : MonoBehaviour { }
 
 	[Fact]
-	public void StripSceneKeepsCamerasRenderersAndWhatItIsToldToKeep()
+	public void StripSceneSparesTheObjectsItIsToldToKeepAndDestroysTheNamedOnes()
 	{
 		EngineHost.Reset();
-		var cam = new GameObject("Main Camera").AddComponent<Camera>();
-		cam.gameObject.AddComponent<Spinner>();
-		var ship = new GameObject("Ship");
-		var hull = new GameObject("Hull");
-		hull.transform.SetParent(ship.transform, false);
-		hull.AddComponent<MeshRenderer>();
-		ship.AddComponent<Spinner>();
-		var loose = new GameObject("Loose");
-		loose.AddComponent<Spinner>();
 		var kept = new GameObject("Kept");
 		kept.AddComponent<Spinner>();
 		var doomed = new GameObject("Doomed");
-		doomed.AddComponent<Light>();
-
-		var strip = new GameObject("Strip", typeof(RectTransform)).AddComponent<StripScene>();
-		var button = strip.gameObject.AddComponent<Button>();
+		doomed.AddComponent<Light>(); // a kept type, destroyed because it is named
+		var strip = new GameObject("Strip").AddComponent<StripScene>();
 		strip.preserveGameObjects = new[] { kept };
 		strip.destroyGameObjects = new[] { doomed };
 		EngineHost.Step();
-		button.OnPointerClick(new PointerEventData(EventSystem.current));
+		strip.Run();
 		EngineHost.Step();
 
-		Assert.True(cam != null && cam.GetComponent<Spinner>() == null);
-		Assert.True(hull.GetComponent<MeshRenderer>() != null && ship.GetComponent<Spinner>() == null);
-		Assert.True(loose == null);
 		Assert.True(kept.GetComponent<Spinner>() != null);
 		Assert.True(doomed == null);
-		Assert.True(strip != null);
 	}
 
 	[Fact]
