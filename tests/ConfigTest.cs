@@ -117,10 +117,14 @@ public class ConfigTest : IDisposable
 	}
 
 	[Fact]
-	public void AFreshConfigIsNotAskedAgainUntilItsMaxAgeHasPassed()
+	public void OneConfigLivesOnAndAFreshConfigIsNotAskedAgainUntilItsMaxAgeHasPassed()
 	{
 		StartConfig();
 		Until(() => m_loaded == 1);
+		var copy = new GameObject("ConfigManager").AddComponent<ConfigManager>(); // a scene holding another copy
+		EngineHost.Step();
+		Assert.True(copy == null);
+		Assert.Same(m_config, ConfigManager.instance);
 		ServerSays("1", "1.0.0.0");
 		EngineHost.Pause(true);
 		EngineHost.Pause(false);
