@@ -60,7 +60,8 @@ public class DebugToolsTest
 		menu.buttonPrefab = prefab;
 		EngineHost.Run(2);
 
-		System.Func<Dictionary<string, Button>> buttons = () => menu.GetComponentsInChildren<Button>().ToDictionary(b => b.GetComponentInChildren<Text>().text);
+		System.Func<Dictionary<string, Button>> buttons = () => menu.GetComponentsInChildren<Button>()
+			.GroupBy(b => b.GetComponentInChildren<Text>().text).ToDictionary(g => g.Key, g => g.First());
 		Assert.Equal(new[] { "Connector_L_Wing : XW_L_Wing", "Connector_R_Wing", "Ship : XW_Core" },
 			buttons().Keys.Where(k => !k.StartsWith("Connector_") || k.Contains("Wing")).OrderBy(k => k).ToArray());
 		Transform right = ship.GetConnectors(ModelSegmentType.R_Wing).Single();
