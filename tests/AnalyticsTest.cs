@@ -48,10 +48,12 @@ public class AnalyticsTest
         EngineHost.Pause(false);
         Application.LoadLevel("Wheel"); // not a timed section
         EngineHost.Step();
+        Application.LoadLevel("PhotoBooth");
+        EngineHost.Step();
 
         var seen = new List<string>();
         foreach (var e in Flurry.Events) seen.Add(e.Kind + " " + e.Name);
-        Assert.Equal(new[] { "Log start-application", "Begin missions-bay", "Log mission-builder", "End missions-bay", "Begin missions-bay", "End missions-bay" }, seen);
+        Assert.Equal(new[] { "Log start-application", "Begin missions-bay", "Log mission-builder", "End missions-bay", "Begin missions-bay", "End missions-bay", "Begin photobooth" }, seen);
         var builder = Flurry.Events[2].Parameters;
         Assert.Equal("missions-bay", builder[AnalyticsManager.PARAM_KEY_CURRENT_SCENE]);
         Assert.Equal("34", builder[AnalyticsManager.PARAM_KEY_CURRENT_MISSION_ID]);
