@@ -77,4 +77,70 @@ public class MissionsOverviewTest : IDisposable
 		Assert.Equal(Scene.MISSIONSBRIEFING, GameStateManager.instance.getPreviousScene());
 		Assert.Same(mission, GameStateManager.instance.currentMission);
 	}
+
+	[Fact]
+	public void TheLogListsAPilotsMissionsAndReplaysOne()
+	{
+		MissionsScene.Begin(m_dataPath, "MissionsLog", Scene.HANGAR);
+		var ackbar = CharactersManager.Instance.characterForID(LegoCharacterID.AdmiralAckbar);
+		var played = MissionsManager.Instance.missionsForCharacter(ackbar);
+		MissionsManager.Instance.unlockMission(played[1]);
+		CharactersManager.Instance.unlockCharacter(ackbar);
+
+		var canvas = MissionsScene.Ui<Canvas>("Canvas");
+		canvas.GetComponent<RectTransform>().sizeDelta = new Vector2(2048, 1536);
+		var log = MissionsScene.Make("MissionsLog").AddComponent<MissionsLog>();
+		log.closeLogButton = MissionsScene.Ui<Button>("Close", canvas.transform);
+		log.titleText = MissionsScene.Ui<Text>("Title", canvas.transform);
+		log.noMissionsText = MissionsScene.Ui<Text>("NoMissions", canvas.transform);
+		var picker = MissionsScene.Ui<CharacterPicker>("CharacterSelect", canvas.transform);
+		picker.usedInMissionsLog = true;
+		picker.missionsLog = log;
+		var pilot = MissionsScene.Ui<CharacterPickerItem>("Pilot", canvas.transform);
+		pilot.itemFrame = MissionsScene.Ui<Image>("Frame", pilot.transform);
+		pilot.itemPortrait = MissionsScene.Ui<Image>("Portrait", pilot.transform);
+		pilot.characterPicker = picker;
+		pilot.gameObject.SetActive(false);
+		picker._characterContainer = pilot;
+		log.characterSelect = picker.gameObject;
+		var details = MissionsScene.Make("Details").AddComponent<MissionsLogDetails>();
+		details.missionsLog = log;
+		details.spawnPoint = MissionsScene.Make("Spawn", new Vector3(0, 0, 10));
+		details.minifigSpinner = MissionsScene.Make("Spinner").AddComponent<MinifigSpinner>();
+		details.missionLogList = MissionsScene.Ui<MissionsLogDetailsList>("List", canvas.transform);
+		foreach (var enabled in new[] { true, false })
+		{
+			var item = MissionsScene.Ui<MissionsLogDetailsListItem>(enabled ? "Enabled" : "Disabled", canvas.transform);
+			item.missionTitle = MissionsScene.Ui<Text>("Title", item.transform);
+			item.missionsLogDetails = details;
+			item.gameObject.SetActive(false);
+			if (enabled) details.missionLogList.enabledItem = item; else details.missionLogList.disabledItem = item;
+		}
+		log.missionsLogDetails = details;
+		EngineHost.Step();
+		Assert.True(picker.gameObject.activeSelf);
+		Assert.False(log.noMissionsText.gameObject.activeSelf);
+
+		// Every pilot with missions is shown, only the unlocked one with his portrait; locked ones cannot be picked.
+		var pilots = picker.GetComponentsInChildren<CharacterPickerItem>();
+		Assert.Equal(25, pilots.Length);
+		var unlocked = pilots.Single(x => x.itemPortrait.enabled);
+		pilots.First(x => x != unlocked).itemSelected();
+		Assert.True(picker.gameObject.activeSelf);
+		unlocked.itemSelected();
+		Assert.False(picker.gameObject.activeSelf);
+		Assert.NotNull(details.spawnPoint.GetComponentInChildren<MinifigScript>());
+		var rows = details.missionLogList.GetComponentsInChildren<MissionsLogDetailsListItem>();
+		Assert.Equal(played.Count, rows.Length);
+		Assert.Equal(new[] { "Disabled", "Enabled" }, rows.Take(2).Select(x => x.name.Replace("(Clone)", "")).ToArray());
+		Assert.EndsWith(played[1].missionNumber.ToString(), rows[1].missionTitle.text);
+		Assert.Equal(-220f, rows[1].GetComponent<RectTransform>().anchoredPosition3D.y);
+
+		Flurry.Events.Clear();
+		rows[1].selectedMission();
+		Assert.Equal("missions-log-replay", Flurry.Events.Last().Name);
+		Assert.Equal(played[1].missionNumber.ToString(), Flurry.Events.Last().Parameters[AnalyticsManager.PARAM_MISSION_ID]);
+		Assert.True(EngineHost.RunUntil(() => MissionsScene.Loaded("MissionsBriefing"), 300));
+		Assert.Same(played[1], GameStateManager.instance.currentMission);
+	}
 }
