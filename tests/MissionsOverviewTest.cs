@@ -14,19 +14,6 @@ public class MissionsOverviewTest : IDisposable
 
 	public void Dispose() { MissionsScene.Delete(m_dataPath); }
 
-	static MissionsOverviewController OpenOverview(out Camera camera)
-	{
-		camera = MissionsScene.MainCamera();
-		var overview = MissionsScene.Make("MissionsOverview").AddComponent<MissionsOverviewController>();
-		overview.spawnPoints = new[] { -3f, 0f, 3f }.Select(x => MissionsScene.Make("Spawn", new Vector3(x, -1, 10))).ToArray();
-		overview.shipContainer = MissionsScene.ShipContainer(new Vector3(0, 4, 20));
-		overview.cameraSwipeController = camera.gameObject.AddComponent<CameraSwipeController>();
-		foreach (var field in typeof(MissionsOverviewController).GetFields().Where(f => f.FieldType == typeof(Text)))
-			field.SetValue(overview, MissionsScene.Ui<Text>(field.Name));
-		EngineHost.Step();
-		return overview;
-	}
-
 	static MissionsBriefingController OpenBriefing()
 	{
 		var briefing = MissionsScene.Make("MissionsBriefing").AddComponent<MissionsBriefingController>();
@@ -45,7 +32,7 @@ public class MissionsOverviewTest : IDisposable
 	{
 		MissionsScene.Begin(m_dataPath, "MissionsOverview", Scene.HANGAR);
 		Camera camera;
-		var overview = OpenOverview(out camera);
+		var overview = MissionsScene.OpenOverview(out camera);
 		// A new player is offered the first replica of the force level alone, its ship hovering.
 		Assert.Equal("34", overview.currentMission1.text);
 		Assert.Equal("", overview.currentMission2.text);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -83,5 +84,19 @@ public static class MissionsScene
 		EngineHost.Step();
 		Input.SetMouseButton(0, false);
 		EngineHost.Step();
+	}
+
+	/// <summary>The mission bay: the camera, spawn points for three figures, the hovering ship and the counters.</summary>
+	public static MissionsOverviewController OpenOverview(out Camera camera)
+	{
+		camera = MainCamera();
+		var overview = Make("MissionsOverview").AddComponent<MissionsOverviewController>();
+		overview.spawnPoints = new[] { -3f, 0f, 3f }.Select(x => Make("Spawn", new Vector3(x, -1, 10))).ToArray();
+		overview.shipContainer = ShipContainer(new Vector3(0, 4, 20));
+		overview.cameraSwipeController = camera.gameObject.AddComponent<CameraSwipeController>();
+		foreach (var field in typeof(MissionsOverviewController).GetFields().Where(f => f.FieldType == typeof(Text)))
+			field.SetValue(overview, Ui<Text>(field.Name));
+		EngineHost.Step();
+		return overview;
 	}
 }
