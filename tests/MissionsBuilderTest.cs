@@ -1,0 +1,135 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Job 25: the builder in mission mode. Coming from the briefing with a mission, the goals are shown and checked against
+// every change of the ship: Complete appears when all are met and completes the mission. A replica is built in steps
+// (wings, engines, blasters, flaps), each part of the step labelled as missing, wrong or right, and is accomplished when
+// the ship matches the target.
+[Collection("Engine")]
+public class MissionsBuilderTest : IDisposable
+{
+	readonly string m_dataPath = MissionsScene.NewDataPath("missions-builder-test");
+
+	public void Dispose() { MissionsScene.Delete(m_dataPath); }
+
+	static T Inactive<T>(string name) where T : Component
+	{
+		var go = MissionsScene.Ui<RectTransform>(name).gameObject;
+		go.SetActive(false);
+		return go.AddComponent<T>();
+	}
+
+	/// <summary>The builder's mission objects; the painting and part pickers are there but closed.</summary>
+	public static MissionsBuilderController OpenBuilder()
+	{
+		MissionsScene.MainCamera();
+		var ship = MissionsScene.Make("Ship", new Vector3(0, 0, 10)).AddComponent<ModelSegment>();
+		var sprite = new GameObject("connector sprite");
+		sprite.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+		ship.spriteSettings = new SpriteSettings {
+			prefab = sprite,
+			connectorTextures = new[] { ModelSegmentType.Engine, ModelSegmentType.Gun, ModelSegmentType.Flap, ModelSegmentType.L_Wing, ModelSegmentType.R_Wing }
+				.Select(t => new ModelTypeSprite { type = t }).ToArray()
+		};
+
+		var ui = MissionsScene.Ui<Canvas>("MissionsUI").gameObject.AddComponent<MissionsBuilderUI>();
+		ui.completedButton = MissionsScene.Ui<Button>("Complete", ui.transform);
+		ui.restartMissionButton = MissionsScene.Ui<Button>("Restart", ui.transform);
+		ui.trashCanButton = MissionsScene.Ui<LowPassRectTweener>("TrashCan", ui.transform);
+		var replica = MissionsScene.Ui<MissionsBuilderUIReplica>("Replica", ui.transform);
+		replica.canvas = ui.GetComponent<Canvas>();
+		replica.stateTitle = MissionsScene.Ui<Text>("StateTitle", replica.transform);
+		replica.stateProgress = MissionsScene.Ui<Text>("StateProgress", replica.transform);
+		replica.replicaButtonImage = MissionsScene.Ui<Image>("ReplicaButton", replica.transform);
+		replica.progressBarImage = MissionsScene.Ui<RawImage>("Progress", replica.transform);
+		replica.progressBarBackground = MissionsScene.Ui<RawImage>("ProgressBackground", replica.transform);
+		replica.coloringButtonGO = MissionsScene.Ui<Button>("Coloring", ui.transform).gameObject;
+		replica.labelsParentObject = MissionsScene.Ui<CanvasGroup>("Labels", replica.transform).gameObject;
+		replica.replicaPreviewVignette = MissionsScene.Ui<RawImage>("Vignette", replica.transform);
+		replica.replicaPreviewVignette.gameObject.AddComponent<CanvasGroup>();
+		replica.replicaPreviewGameObject = MissionsScene.Ui<RectTransform>("Preview", replica.transform).gameObject;
+		replica.missionsBuilderUI = ui;
+		replica.connectorSelection = MissionsScene.Make("ConnectorSelection").AddComponent<ConnectorSelection>();
+		replica.notVingetteUIObjects = new[] { MissionsScene.Ui<CanvasGroup>("BuilderUI").gameObject };
+		ui.missionsUIReplica = replica;
+
+		var briefing = MissionsScene.Ui<MissionsBuilderBriefing>("Briefing");
+		briefing.objectivesTitle = MissionsScene.Ui<Text>("Objectives", briefing.transform);
+		briefing.freebuildMessageText = MissionsScene.Ui<Text>("Freebuild", briefing.transform);
+		briefing.backButton = MissionsScene.Ui<Button>("Back", briefing.transform).gameObject;
+		briefing.continueButton = MissionsScene.Ui<Button>("Continue", briefing.transform).gameObject;
+		var bricks = MissionsScene.Ui<MissionsBuilderBriefingBricks>("Bricks", briefing.transform);
+		bricks.missionsBuilderBriefing = briefing;
+		bricks.colorCriteriaText = MissionsScene.Ui<Text>("ColorCriteria", bricks.transform);
+		bricks.brick1 = MissionsScene.Ui<Image>("Brick1", bricks.transform);
+		bricks.brick2 = MissionsScene.Ui<Image>("Brick2", bricks.transform);
+		bricks.brick3 = MissionsScene.Ui<Image>("Brick3", bricks.transform);
+		bricks.brick4 = MissionsScene.Ui<Image>("Brick4", bricks.transform);
+		briefing.briefingBricks = bricks;
+
+		var painting = Inactive<PaintingModeController>("Painting");
+		painting.m_colorPicker = Inactive<PaintingColorPicker>("ColorPicker");
+
+		var controller = MissionsScene.Make("MissionsBuilder").AddComponent<MissionsBuilderController>();
+		controller.missionsUI = ui.GetComponent<Canvas>();
+		controller.paintingUI = MissionsScene.Ui<Canvas>("PaintingUI");
+		controller.builderUI = MissionsScene.Ui<Canvas>("BuilderUI");
+		controller.corePickerUI = MissionsScene.Ui<Canvas>("CorePickerUI");
+		controller.missionsBriefing = briefing;
+		controller.Ship = ship;
+		controller.missionsBuilderUI = ui;
+		controller.blueprintPicker = Inactive<BlueprintPicker>("BlueprintPicker");
+		controller.colorController = painting;
+		controller.minifigSpawnPoint = MissionsScene.Make("Spawn", new Vector3(-4, 0, 10));
+		EngineHost.Step();
+		return controller;
+	}
+
+	/// <summary>A part picked for a connector and held with the force until it attaches (the force flips the
+	/// connector's Attached, as ForceController does once its power is full).</summary>
+	public static void Attach(ModelSegment ship, Transform connector, string part)
+	{
+		ship.SetConnectorPrefab(connector, part);
+		EngineHost.Step();
+		connector.GetComponent<ConnectorContainer>().Attached.Value = true;
+		EngineHost.Run(3);
+	}
+
+	[Fact]
+	public void CompleteAppearsOnceTheShipMeetsTheGoalsAndCompletesTheMission()
+	{
+		var game = MissionsScene.Begin(m_dataPath, "Builder", Scene.HANGAR, Scene.MISSIONSOVERVIEW, Scene.MISSIONSBRIEFING);
+		// Mission 24: a black ship with a steering of at least 6.
+		var mission = MissionsManager.Instance.missionForMissionNumber(24);
+		game.currentMission = mission;
+		var builder = OpenBuilder();
+		Assert.False(builder.missionsUI.enabled || builder.builderUI.enabled);
+		Assert.NotNull(builder.minifigSpawnPoint.GetComponentInChildren<MinifigScript>());
+		Assert.Same(mission, builder.CurrentMission.Value);
+		builder.briefingContinueSelected();
+		Assert.True(builder.missionsUI.enabled);
+		Assert.True(builder.builderUI.enabled);
+		Assert.True(builder.corePickerUI.enabled);
+
+		// The player's black ship with the plain wings: steering 1 + 2 + 2.
+		builder.Ship.LoadSpecification("{\"Core\":{\"Connectors\":{\"Connector_L_Wing\":{\"Connectors\":{},\"Model\":\"Tie_L_Wing\"},\"Connector_R_Wing\":{\"Connectors\":{},\"Model\":\"Tie_R_Wing\"}},\"Model\":\"Tie_Core\","
+			+ "\"Palette\":[{\"MaterialName\":\"Mat 1\",\"OriginalColor\":{\"r\":124,\"g\":124,\"b\":124,\"a\":255},\"SavedColor\":{\"r\":16,\"g\":16,\"b\":16,\"a\":255}}]}}");
+		EngineHost.Run(5);
+		Assert.False(builder.missionsBuilderUI.completedButton.gameObject.activeSelf);
+		var bars = builder.missionsBuilderUI.GetComponentsInChildren<PowerBar>();
+		Assert.Single(bars);
+		Assert.Equal(0.5f, bars[0].power, 3);
+
+		Attach(builder.Ship, builder.Ship.GetConnectors(ModelSegmentType.L_Wing).Single(), "Tie_L_Wing_03");
+		Assert.True(builder.missionsBuilderUI.completedButton.gameObject.activeSelf);
+		Assert.Equal(0.6f, bars[0].power, 3);
+
+		builder.completeMissionSelected();
+		Assert.True(mission.completed);
+		Assert.Contains("Tie_L_Wing_03", mission.completedSpecification.Core.allPartsList());
+		Assert.True(EngineHost.RunUntil(() => MissionsScene.Loaded("MissionsCompleted"), 300));
+	}
+}
