@@ -132,4 +132,77 @@ public class MissionsBuilderTest : IDisposable
 		Assert.Contains("Tie_L_Wing_03", mission.completedSpecification.Core.allPartsList());
 		Assert.True(EngineHost.RunUntil(() => MissionsScene.Loaded("MissionsCompleted"), 300));
 	}
+
+	// The replica's labels of the current step: text and state (right, wrong or open) by their colours.
+	static string[] Labels(MissionsBuilderUIReplica replica)
+	{
+		return replica.labelsParentObject.GetComponentsInChildren<RequirementLabel>().Select(x =>
+		{
+			var icon = x.transform.Find("Icon").GetComponent<Image>().color;
+			var text = x.transform.Find("Text").GetComponent<Text>();
+			return text.text.Replace("!!!MISSIONBAY/", "") + ":" + (icon.g > 0.9f && icon.r < 0.5f ? "right" : text.color == Color.white ? "open" : "wrong");
+		}).ToArray();
+	}
+
+	static string Step(MissionsBuilderUIReplica replica)
+	{
+		return (replica.stateTitle.text + " " + replica.stateProgress.text).Replace("!!!MISSIONBAY/", "");
+	}
+
+	[Fact]
+	public void AReplicaIsBuiltStepByStepFromWingsToFlaps()
+	{
+		var game = MissionsScene.Begin(m_dataPath, "Builder", Scene.HANGAR, Scene.MISSIONSOVERVIEW, Scene.MISSIONSBRIEFING);
+		game.currentMission = MissionsManager.Instance.missionForMissionNumber(1); // the OB1 starfighter
+		var builder = OpenBuilder();
+		var ship = builder.Ship;
+		var replica = builder.missionsBuilderUI.missionsUIReplica;
+		EngineHost.Run(5);
+		// Only the core of the target is given.
+		Assert.Equal(new[] { "OB1_Core" }, ship.SaveSpecification(false).Core.allPartsList().ToArray());
+		Assert.Equal("WINGS STEP 1/4", Step(replica));
+		Assert.Equal(new[] { "LEFTWING:open", "RIGHTWING:open" }, Labels(replica));
+
+		// An engine first changes nothing: the wings come first. A wrong wing is marked.
+		Attach(ship, ship.GetConnectors(ModelSegmentType.Engine).First(), "OB1_Engine");
+		Attach(ship, ship.GetConnectors(ModelSegmentType.L_Wing).Single(), "OB1_L_Wing_02");
+		Assert.Equal("WINGS STEP 1/4", Step(replica));
+		Assert.Equal(new[] { "LEFTWING:wrong", "RIGHTWING:open" }, Labels(replica));
+		Attach(ship, ship.GetConnectors(ModelSegmentType.L_Wing).Single(), "OB1_L_Wing");
+		Attach(ship, ship.GetConnectors(ModelSegmentType.R_Wing).Single(), "OB1_R_Wing");
+		EngineHost.Run(150);
+		Assert.Equal("ENGINES STEP 2/4", Step(replica));
+		Assert.Equal(new[] { "ENGINE 1:right", "ENGINE 2:open" }, Labels(replica));
+		Assert.Equal(0.25f, replica.Progress, 3);
+
+		// The preview shows the target while toggled on, then gives the player's ship back.
+		var button = replica.replicaButtonImage.gameObject.AddComponent<ReplicaPreviwButtonHeldDown>();
+		button.missionsReplica = replica;
+		foreach (var up in new[] { false, true })
+		{
+			button.OnPointerDown(null);
+			button.OnPointerUp(null);
+			EngineHost.Run(3);
+			Assert.Equal(up ? 4 : 13, ship.SaveSpecification(false).Core.allPartsList().Count);
+			Assert.Equal(!up, replica.replicaPreviewShowing.Value);
+		}
+
+		Attach(ship, ship.Connectors.Single(x => x.name == "Connector_Engine 1"), "OB1_Engine");
+		EngineHost.Run(150);
+		Assert.Equal("BLASTERS STEP 3/4", Step(replica));
+		var wings = ship.Connectors.Where(x => x.name.Contains("Wing")).Select(ModelSegment.GetCurrentSegment).ToList();
+		foreach (var gun in ship.Connectors.Where(x => x.name.StartsWith("Connector_Gun")).ToList())
+			Attach(ship, gun, "Tie_Gun");
+		foreach (var gun in wings.SelectMany(x => x.Connectors).Where(x => x.name.StartsWith("Connector_Gun")).ToList())
+			Attach(ship, gun, "OB1_Gun");
+		EngineHost.Run(150);
+		Assert.Equal("FLAPS STEP 4/4", Step(replica));
+		Assert.False(builder.missionsBuilderUI.completedButton.gameObject.activeSelf);
+		foreach (var flap in wings.SelectMany(x => x.Connectors).Where(x => x.name.StartsWith("Connector_Flap")).ToList())
+			Attach(ship, flap, "OB1_Flap");
+		EngineHost.Run(60);
+		Assert.True(replica.replicaCompleted);
+		Assert.Equal("ACCOMPLISHED", replica.stateTitle.text.Replace("!!!MISSIONBAY/", ""));
+		Assert.True(builder.missionsBuilderUI.completedButton.gameObject.activeSelf);
+	}
 }
