@@ -205,4 +205,40 @@ public class MissionsBuilderTest : IDisposable
 		Assert.Equal("ACCOMPLISHED", replica.stateTitle.text.Replace("!!!MISSIONBAY/", ""));
 		Assert.True(builder.missionsBuilderUI.completedButton.gameObject.activeSelf);
 	}
+
+	static string Palette(params int[] rgb)
+	{
+		return "[" + string.Join(",", rgb.Select((c, i) => "{\"MaterialName\":\"Mat " + (i + 1) + "\",\"OriginalColor\":{\"r\":124,\"g\":124,\"b\":124,\"a\":255},\"SavedColor\":{\"r\":"
+			+ (c >> 16) + ",\"g\":" + ((c >> 8) & 255) + ",\"b\":" + (c & 255) + ",\"a\":255}}").ToArray()) + "]";
+	}
+
+	static bool Completes(MissionsBuilderController builder, int guns, bool engine, string corePalette, string gunPalette = "[]")
+	{
+		var parts = Enumerable.Range(0, guns).Select(i => "\"Connector_Gun" + (i > 0 ? " " + i : "") + "\":{\"Connectors\":{},\"Model\":\"Tie_Gun\",\"Palette\":" + gunPalette + "}").ToList();
+		if (engine) parts.Add("\"Connector_Engine\":{\"Connectors\":{},\"Model\":\"OB1_Engine\"}");
+		builder.Ship.LoadSpecification("{\"Core\":{\"Connectors\":{" + string.Join(",", parts.ToArray()) + "},\"Model\":\"OB1_Core\",\"Palette\":" + corePalette + "}}");
+		EngineHost.Run(5);
+		return builder.missionsBuilderUI.completedButton.gameObject.activeSelf;
+	}
+
+	[Fact]
+	public void GoalsAreLowerOrUpperLimitsAndAColourAmongTheFirstThreeOfTheShip()
+	{
+		var game = MissionsScene.Begin(m_dataPath, "Builder", Scene.HANGAR, Scene.MISSIONSOVERVIEW, Scene.MISSIONSBRIEFING);
+		// Fire power at least 6, size at most 6 (a negative target), no steering or speed goal, something red.
+		game.currentMission = new Mission(50, Mission.Eras.Era1, Mission.MissionTypes.CharactersWithoutShip_ConstraintBased,
+			CharactersManager.Instance.characterForID(LegoCharacterID.Rey), "MISSION/DIALOGUE1", "MISSION/REWARD1", Mission.Difficulty.Easy,
+			colorCriteria1: BrickColorCategory.Red, firePowerThreshold: 6, firePowerMaxValue: 10, sizeThreshold: -6, sizeMaxValue: 10);
+		var builder = OpenBuilder();
+		const int red = 0xB5241D, black = 0x101010, white = 0xFFFFFF, grey = 0x7C7C7C;
+
+		Assert.True(Completes(builder, 2, false, Palette(red))); // fire power 3 + 3, size 4 + 1 + 1
+		Assert.Equal(2, builder.missionsBuilderUI.GetComponentsInChildren<PowerBar>().Length);
+		Assert.False(Completes(builder, 1, false, Palette(red)));
+		Assert.False(Completes(builder, 2, true, Palette(red))); // size 7
+		Assert.False(Completes(builder, 2, false, Palette(black, white, grey, red)));
+		Assert.True(Completes(builder, 2, false, Palette(black, white, red)));
+		// The parts' colours come before the core's.
+		Assert.True(Completes(builder, 2, false, Palette(black, white, grey), Palette(red)));
+	}
 }
