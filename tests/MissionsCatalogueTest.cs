@@ -77,4 +77,21 @@ public class MissionsCatalogueTest : IDisposable
 		ForcePointsManager.Instance.addForcePoints(6000);
 		Assert.Equal(32, missions.getMissionsForMissionsOverview().Single().missionNumber);
 	}
+
+	[Fact]
+	public void EveryMissionShipLoadsWithAllItsParts()
+	{
+		MissionsScene.Begin(m_dataPath, "MissionsOverview");
+		var ships = MissionsManager.Instance.allMissions().Where(x => x.startSpecification != null).ToList();
+		Assert.Equal(25, ships.Count);
+		foreach (var mission in ships)
+		{
+			var bay = MissionsScene.ShipContainer(Vector3.zero);
+			bay.spawnShip(mission.startSpecification, 30f);
+			EngineHost.Step();
+			var loaded = bay.GetComponent<ModelSegment>().SaveSpecification(false).Core.allPartsList();
+			Assert.Equal(mission.startSpecification.Core.allPartsList().OrderBy(x => x), loaded.OrderBy(x => x));
+			UnityEngine.Object.Destroy(bay.gameObject);
+		}
+	}
 }
