@@ -59,7 +59,9 @@ public class MissionsBuilderTest : IDisposable
 		var briefing = MissionsScene.Ui<MissionsBuilderBriefing>("Briefing");
 		briefing.objectivesTitle = MissionsScene.Ui<Text>("Objectives", briefing.transform);
 		briefing.freebuildMessageText = MissionsScene.Ui<Text>("Freebuild", briefing.transform);
+		briefing.gameObject.AddComponent<CanvasGroup>();
 		briefing.backButton = MissionsScene.Ui<Button>("Back", briefing.transform).gameObject;
+		briefing.backButton.AddComponent<Animator>();
 		briefing.continueButton = MissionsScene.Ui<Button>("Continue", briefing.transform).gameObject;
 		var bricks = MissionsScene.Ui<MissionsBuilderBriefingBricks>("Bricks", briefing.transform);
 		bricks.missionsBuilderBriefing = briefing;
@@ -240,5 +242,40 @@ public class MissionsBuilderTest : IDisposable
 		Assert.True(Completes(builder, 2, false, Palette(black, white, red)));
 		// The parts' colours come before the core's.
 		Assert.True(Completes(builder, 2, false, Palette(black, white, grey), Palette(red)));
+	}
+
+	static void Answer(string button)
+	{
+		var screen = UnityEngine.Object.FindObjectOfType<ConfirmationScreen>();
+		screen.GetComponentsInChildren<Button>().Single(x => x.name == button).onClick.Invoke();
+		EngineHost.Step();
+	}
+
+	[Fact]
+	public void LeavingOrRestartingAMissionIsConfirmedFirst()
+	{
+		var game = MissionsScene.Begin(m_dataPath, "Builder", Scene.HANGAR, Scene.MISSIONSOVERVIEW, Scene.MISSIONSBRIEFING);
+		game.currentMission = MissionsManager.Instance.missionForMissionNumber(24);
+		var builder = OpenBuilder();
+		builder.briefingContinueSelected();
+
+		builder.backToMissionBriefingSelected();
+		Answer("CancelButton");
+		Assert.Equal("Builder", Application.loadedLevelName);
+		Assert.True(builder.missionsBriefing.backButton.activeSelf);
+
+		Analytics.Flurry.Events.Clear();
+		builder.backButtonSelected();
+		Answer("ConfirmButton");
+		Assert.Equal("mission-abort", Analytics.Flurry.Events.Last().Name);
+		Assert.True(EngineHost.RunUntil(() => MissionsScene.Loaded("MissionsOverview"), 300));
+		Assert.False(game.currentMission.completed);
+
+		// Restarting goes back to the briefing.
+		game = MissionsScene.Begin(m_dataPath, "Builder", Scene.HANGAR, Scene.MISSIONSOVERVIEW, Scene.MISSIONSBRIEFING);
+		game.currentMission = MissionsManager.Instance.missionForMissionNumber(24);
+		OpenBuilder().backToMissionBriefingSelected();
+		Answer("ConfirmButton");
+		Assert.True(EngineHost.RunUntil(() => MissionsScene.Loaded("MissionsBriefing"), 300));
 	}
 }
