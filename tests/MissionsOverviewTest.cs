@@ -130,4 +130,20 @@ public class MissionsOverviewTest : IDisposable
 		Assert.True(EngineHost.RunUntil(() => MissionsScene.Loaded("MissionsBriefing"), 300));
 		Assert.Same(played[1], GameStateManager.instance.currentMission);
 	}
+
+	[Fact]
+	public void WithEveryMissionDoneTheBaySaysSoInTwoMessages()
+	{
+		MissionsScene.Begin(m_dataPath, "MissionsOverview", Scene.HANGAR);
+		MissionsManager.Instance.allMissions().ForEach(x => MissionsManager.Instance.completedMission(x, null));
+		Camera camera;
+		var overview = MissionsScene.OpenOverview(out camera);
+		Assert.Equal(new[] { "10", "17", "21" }, new[] { overview.era1Completed.text, overview.era2Completed.text, overview.era3Completed.text });
+		Assert.Empty(UnityEngine.Object.FindObjectsOfType<MinifigScript>());
+		var message = UnityEngine.Object.FindObjectOfType<InfoText>();
+		Assert.Equal(LocalizationManager.Instance.Translate("MISSIONBAY/ALLMISSIONSCOMPLETE1"), message.GetComponentInChildren<Text>().text);
+		message.GetComponentInChildren<Button>().onClick.Invoke();
+		EngineHost.Run(60);
+		Assert.Equal(LocalizationManager.Instance.Translate("MISSIONBAY/ALLMISSIONSCOMPLETE2"), UnityEngine.Object.FindObjectOfType<InfoText>().GetComponentInChildren<Text>().text);
+	}
 }
