@@ -224,7 +224,7 @@ public class MissionsBuilderTest : IDisposable
 	}
 
 	[Fact]
-	public void GoalsAreLowerOrUpperLimitsAndAColourAmongTheFirstThreeOfTheShip()
+	public void GoalsAreLowerOrUpperLimitsAndAColourAmongTheFirstThreeOfTheShipAndAFreeBuildNeedsAShip()
 	{
 		var game = MissionsScene.Begin(m_dataPath, "Builder", Scene.HANGAR, Scene.MISSIONSOVERVIEW, Scene.MISSIONSBRIEFING);
 		// Fire power at least 6, size at most 6 (a negative target), no steering or speed goal, something red.
@@ -242,6 +242,14 @@ public class MissionsBuilderTest : IDisposable
 		Assert.True(Completes(builder, 2, false, Palette(black, white, red)));
 		// The parts' colours come before the core's.
 		Assert.True(Completes(builder, 2, false, Palette(black, white, grey), Palette(red)));
+
+		// A free build has no goals but a ship.
+		game = MissionsScene.Begin(m_dataPath, "Builder", Scene.HANGAR, Scene.MISSIONSOVERVIEW, Scene.MISSIONSBRIEFING);
+		game.currentMission = MissionsManager.Instance.missionForMissionNumber(5);
+		builder = OpenBuilder();
+		Assert.True(builder.missionsBriefing.freebuildMessageText.gameObject.activeSelf);
+		Assert.Empty(builder.missionsBuilderUI.GetComponentsInChildren<PowerBar>());
+		Assert.True(Completes(builder, 0, false, "[]"));
 	}
 
 	static void Answer(string button)
