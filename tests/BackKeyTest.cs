@@ -3,7 +3,8 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 34 (back key): Escape presses the close button of the screen shown last, and only buttons on a visible canvas.
+// Job 34 (back key): Escape presses the close button of the screen shown last, and only buttons on a visible canvas;
+// buttons that allow it are pressed together; Android's back presses its target button or quits.
 [Collection("Engine")]
 public class BackKeyTest
 {
@@ -58,5 +59,48 @@ public class BackKeyTest
         PressBack();
         Assert.Equal(1, firstClicks);
         Assert.Equal(1, secondClicks);
+    }
+
+    [Fact]
+    public void ButtonsThatAllowItArePressedTogether()
+    {
+        EngineHost.Reset();
+        var first = CloseButton("First Screen");
+        var second = CloseButton("Second Screen");
+        Show(first);
+        Show(second);
+        first.GetComponent<ButtonKeyCode>().m_allowTriggerMultiple = true;
+        second.GetComponent<ButtonKeyCode>().m_allowTriggerMultiple = true;
+        int clicks = 0;
+        first.onClick.AddListener(() => clicks++);
+        second.onClick.AddListener(() => clicks++);
+
+        PressBack();
+        Assert.Equal(2, clicks);
+    }
+
+    [Fact]
+    public void AndroidBackPressesItsTargetOrQuits()
+    {
+        EngineHost.Reset();
+        new GameObject("Canvas").AddComponent<Canvas>();
+        int closed = 0, events = 0;
+        var close = new GameObject("Close", typeof(RectTransform)).AddComponent<Button>();
+        close.onClick.AddListener(() => closed++);
+        var back = new GameObject("Back").AddComponent<AndroidBackExit>();
+        back.targetButton = close;
+        back.pressEvents = new Button.ButtonClickedEvent();
+        back.pressEvents.AddListener(() => events++);
+        EngineHost.Step();
+
+        PressBack();
+        Assert.Equal(1, closed);
+        Assert.Equal(1, events);
+        Assert.False(EngineHost.QuitRequested);
+
+        back.targetButton = null;
+        PressBack();
+        Assert.Equal(2, events);
+        Assert.True(EngineHost.QuitRequested);
     }
 }
