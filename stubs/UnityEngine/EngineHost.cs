@@ -103,6 +103,7 @@ namespace UnityEngine
                 {
                     ForEachRunning(b => CallMessage(b, "FixedUpdate"));
                     ResumeCoroutines(Coroutine.Wait.Fixed);
+                    Physics.SendTriggers();
                 }
                 finally { Time.inFixedStep = false; }
             }
@@ -129,8 +130,14 @@ namespace UnityEngine
             }
             return condition();
         }
-        /// <summary>Sends OnApplicationPause(paused) to the running behaviours.</summary>
-        public static void Pause(bool paused) { ForEachAwake(b => CallMessage(b, "OnApplicationPause", paused)); }
+        /// <summary>The app goes to the background (or comes back), as on a device: focus is lost before the pause
+        /// (OnApplicationFocus(false), OnApplicationPause(true)) and regained after it.</summary>
+        public static void Pause(bool paused)
+        {
+            if (paused) ForEachAwake(b => CallMessage(b, "OnApplicationFocus", false));
+            ForEachAwake(b => CallMessage(b, "OnApplicationPause", paused));
+            if (!paused) ForEachAwake(b => CallMessage(b, "OnApplicationFocus", true));
+        }
         internal static void Quit() { ForEachAwake(b => CallMessage(b, "OnApplicationQuit")); }
 
         // ---- lifecycle ----
@@ -203,13 +210,13 @@ namespace UnityEngine
         }
 
         /// <summary>Sends an engine message to the running scripts of an active object (and of its active children).</summary>
-        internal static void SendToObject(GameObject go, string message)
+        internal static void SendToObject(GameObject go, string message, object arg = null)
         {
             if (go.isAsset || !go.activeInHierarchy) return;
             foreach (var c in go.components.ToArray())
             {
                 var b = c as MonoBehaviour;
-                if (b != null && b.enabledState && !b.destroyed) CallMessage(b, message);
+                if (b != null && b.enabledState && !b.destroyed) CallMessage(b, message, arg);
             }
         }
         internal static void SendToTree(GameObject go, string message)
