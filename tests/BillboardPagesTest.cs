@@ -9,7 +9,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 27 beyond the first tap (BillboardTest): a list of promotions longer than a page is downloaded page by page
+// Job 27 (promotion billboard): a tap on the billboard downloads a list of promotions longer than a page page by page
 // (NextPage) from the servers (stand-in) into the slider, whose pictures load around the current page; info, close back
 // to the bay, and a later tap reopens the slider without a new download. A failed download shows the error screen.
 [Collection("Engine")]
