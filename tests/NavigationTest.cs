@@ -6,7 +6,8 @@ using Xunit;
 
 // Job 1: scene navigation with history. A delayed load waits, refuses a second request, goes through "Empty" with the
 // default screen transition and time paused, and restores time; the history is popped by BACK in order; a load asked
-// for during a load is dropped; BACK with no history and a scene without a name are refused and leave navigation usable.
+// for during a load is dropped; BACK with no history and a scene without a name are refused and leave navigation usable;
+// the scene's objects do not survive a load, the manager does.
 [Collection("Engine")]
 public class NavigationTest
 {
@@ -93,8 +94,15 @@ public class NavigationTest
 		Assert.Equal(1f, Time.timeScale);
 		Assert.Equal(Scene.NONE, manager.getParentScene());
 
+		// Without a transition time stops at once; the scene's own objects go with it, the manager survives the load.
+		Assert.Same(manager, GameStateManager.instance);
+		var sceneObject = new GameObject("Hangar object");
 		manager.loadScene(Scene.GARAGE, GameStateManager.LoadingScreenMode.None, useTransition: false);
+		Assert.True(manager.IsCurrentlyLoading);
+		Assert.Equal(0f, Time.timeScale);
 		Assert.True(Settle(manager));
 		Assert.Equal(Scene.GARAGE, manager.getCurrentScene());
+		Assert.True(sceneObject == null);
+		Assert.False(manager == null);
 	}
 }

@@ -55,6 +55,10 @@ public class OnlineServicesTest : MediaScene
 	public void LegalPageOpensOnlyAfterTheParentalGateIsPassed()
 	{
 		LegoIDLogin login = StartServices();
+		// The gate failed (no answer), then answered wrongly.
+		login.showTerms();
+		EngineHost.Run(5);
+		Assert.Null(LEGOSDKFacade.Instance.PresentedPage);
 		LEGOSDKFacade.ParentalGateAnswer = "0";
 		login.showTerms();
 		EngineHost.Run(5);

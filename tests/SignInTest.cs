@@ -4,10 +4,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 33 (sign-in and legal pages) through the settings button: a cancelled sign-in changes nothing, a sign-in without
-// a cookie fails, a full one turns the label to log out, the next press logs out; the settings' legal-page buttons
-// open the page in the game's language only after the parental gate. Then the sign-in gates of the gallery: "my
-// uploads", a like and a comment asked for while logged out wait for the sign-in and then go through.
+// Job 33 (sign-in) through the settings button: a cancelled sign-in changes nothing, a sign-in without a cookie fails,
+// a full one turns the label to log out, the next press logs out (the legal pages are in SettingsTest). Then the
+// sign-in gates of the gallery: "my uploads", a like and a comment asked for while logged out wait for the sign-in
+// and then go through.
 [Collection("Engine")]
 public class SignInTest : MediaScene
 {
@@ -18,7 +18,7 @@ public class SignInTest : MediaScene
 	}
 
 	[Fact]
-	public void TheSettingsButtonSignsInAndOutAndLegalPagesWaitForTheGate()
+	public void TheSettingsButtonSignsInAndOut()
 	{
 		LegoIDLogin login = StartServices();
 		// The servers' language sheet names English with the code the game's language maps use.
@@ -46,20 +46,6 @@ public class SignInTest : MediaScene
 		button.onClick.Invoke();
 		Assert.False(login.isLoggedIn());
 		Until(() => label.text == "LOG IN");
-
-		GameObject panel = new GameObject("Settings");
-		panel.SetActive(false);
-		Settings settings = panel.AddComponent<Settings>();
-		settings.showPolicy();
-		EngineHost.Run(5);
-		Assert.Null(LEGOSDKFacade.Instance.PresentedPage);
-		LEGOSDKFacade.ParentalGateAnswer = "1";
-		settings.showCookies();
-		Until(() => LEGOSDKFacade.Instance.PresentedPage != null);
-		Assert.Equal("CookiePolicy LEGO_enUS", LEGOSDKFacade.Instance.PresentedPage);
-		LocalizationManager.Instance.setCurrentLanguage("de");
-		settings.showPolicy();
-		Until(() => LEGOSDKFacade.Instance.PresentedPage == "PrivacyPolicy LEGO_deDE");
 	}
 
 	[Fact]
