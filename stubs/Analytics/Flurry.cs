@@ -48,14 +48,11 @@ namespace Analytics
         /// <summary>Every event received, in order (one list for the process: the game keeps its service
         /// object for good, so an engine reset does not part its events from the ones the host reads).</summary>
         public static readonly List<Event> Events = new List<Event>();
-        public Enum Level;
-        public bool SessionStarted;
 
-        public void SetLogLevel(Enum level) { Level = level; }
+        public void SetLogLevel(Enum level) { }
 
         public void StartSession(string iOSApiKey, string androidApiKey)
         {
-            SessionStarted = true;
             Debug.Log("Analytics: session started");
         }
 

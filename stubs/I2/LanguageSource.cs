@@ -15,8 +15,6 @@ namespace I2.Loc
     class TermData
     {
         public string Term;
-        public string TermType = "Text";
-        public string Description = string.Empty;
         public List<string> Languages = new List<string>();
     }
 
@@ -81,14 +79,13 @@ namespace I2.Loc
             if (rows.Count == 0) return "CSV file is empty";
 
             List<string> header = rows[0];
-            int typeColumn = -1, descColumn = -1;
             var languageColumns = new List<KeyValuePair<int, LanguageData>>();
             for (int c = 1; c < header.Count; c++)
             {
                 string h = header[c].Trim();
-                if (h.Equals("Type", StringComparison.OrdinalIgnoreCase)) typeColumn = c;
-                else if (h.Equals("Desc", StringComparison.OrdinalIgnoreCase) || h.Equals("Description", StringComparison.OrdinalIgnoreCase)) descColumn = c;
-                else if (h.Length > 0) languageColumns.Add(new KeyValuePair<int, LanguageData>(c, ParseLanguage(h)));
+                // The type and description columns hold no language.
+                if (h.Equals("Type", StringComparison.OrdinalIgnoreCase) || h.Equals("Desc", StringComparison.OrdinalIgnoreCase) || h.Equals("Description", StringComparison.OrdinalIgnoreCase)) continue;
+                if (h.Length > 0) languageColumns.Add(new KeyValuePair<int, LanguageData>(c, ParseLanguage(h)));
             }
             if (languageColumns.Count == 0) return "Bad Spreadsheet Format: the header names no language";
 
@@ -132,8 +129,6 @@ namespace I2.Loc
                     mTerms.Add(term);
                     termsByName[key] = term;
                 }
-                if (typeColumn >= 0 && typeColumn < row.Count && row[typeColumn].Length > 0) term.TermType = row[typeColumn].Trim();
-                if (descColumn >= 0 && descColumn < row.Count) term.Description = row[descColumn];
                 while (term.Languages.Count < mLanguages.Count) term.Languages.Add(string.Empty);
                 for (int i = 0; i < languageColumns.Count; i++)
                 {
