@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -9,19 +8,16 @@ using Xunit;
 [Collection("Engine")]
 public class PartsManagerTest : IDisposable
 {
-	readonly string m_dataPath = Path.Combine(Path.GetTempPath(), "parts-test-" + Guid.NewGuid().ToString("N"));
+	readonly string m_dataPath = CoreScene.NewGame();
 
 	public PartsManagerTest()
 	{
-		EngineHost.Reset();
-		EngineHost.PersistentDataPath = m_dataPath;
-		new GameObject("GameStateManager").AddComponent<GameStateManager>();
-		Restart();
+		CoreScene.StartGameState();
 	}
 
 	public void Dispose()
 	{
-		if (Directory.Exists(m_dataPath)) Directory.Delete(m_dataPath, true);
+		CoreScene.Delete(m_dataPath);
 	}
 
 	// A new run of the program: the singleton is built again from the saved file.

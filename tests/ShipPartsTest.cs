@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -10,18 +9,16 @@ using Xunit;
 [Collection("Engine")]
 public class ShipPartsTest : IDisposable
 {
-	readonly string m_dataPath = Path.Combine(Path.GetTempPath(), "ship-parts-test-" + Guid.NewGuid().ToString("N"));
+	readonly string m_dataPath = CoreScene.NewGame();
 
 	public ShipPartsTest()
 	{
-		EngineHost.Reset();
-		EngineHost.PersistentDataPath = m_dataPath;
-		new GameObject("GameStateManager").AddComponent<GameStateManager>();
+		CoreScene.StartGameState();
 	}
 
 	public void Dispose()
 	{
-		if (Directory.Exists(m_dataPath)) Directory.Delete(m_dataPath, true);
+		CoreScene.Delete(m_dataPath);
 	}
 
 	[Fact]
