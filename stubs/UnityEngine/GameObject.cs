@@ -79,7 +79,7 @@ namespace UnityEngine
                 return m_transform;
             }
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var rt in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+                foreach (var rt in new[] { rc.m_Type0, rc.m_Type1 })
                     if (rt != null && GetComponent(rt) == null) AddComponent(rt);
             var c = (Component)CreateComponentInstance(type);
             c.m_go = this;
