@@ -9,18 +9,11 @@ using Xunit;
 [Collection("Engine")]
 public class PhotoBoothTest : IDisposable
 {
-    readonly string m_dataPath = Path.Combine(Path.GetTempPath(), "photobooth-test-" + Guid.NewGuid().ToString("N"));
-
-    public PhotoBoothTest()
-    {
-        EngineHost.Reset();
-        EngineHost.PersistentDataPath = m_dataPath;
-    }
+    readonly string m_dataPath = CoreScene.NewGame();
 
     public void Dispose()
     {
-        EngineHost.Reset();
-        if (Directory.Exists(m_dataPath)) Directory.Delete(m_dataPath, true);
+        CoreScene.Delete(m_dataPath);
     }
 
     static T Ui<T>(string name) where T : Component
