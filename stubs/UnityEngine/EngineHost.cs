@@ -102,7 +102,6 @@ namespace UnityEngine
                 try
                 {
                     ForEachRunning(b => CallMessage(b, "FixedUpdate"));
-                    ResumeCoroutines(Coroutine.Wait.Fixed);
                     Physics.SendTriggers();
                 }
                 finally { Time.inFixedStep = false; }
@@ -356,7 +355,6 @@ namespace UnityEngine
                     return;
                 }
                 if (y is WaitForEndOfFrame) { co.wait = Coroutine.Wait.EndOfFrame; return; }
-                if (y is WaitForFixedUpdate) { co.wait = Coroutine.Wait.Fixed; return; }
                 if (y is Coroutine)
                 {
                     var other = (Coroutine)y;
@@ -407,7 +405,6 @@ namespace UnityEngine
                     case Coroutine.Wait.Seconds: go = phase == Coroutine.Wait.Frame && Time.frameCount >= c.resumeFrame && Time.time >= c.resumeTime; break;
                     case Coroutine.Wait.Poll: go = phase == Coroutine.Wait.Frame && Time.frameCount >= c.resumeFrame && c.ready(); break;
                     case Coroutine.Wait.EndOfFrame: go = phase == Coroutine.Wait.EndOfFrame; break;
-                    case Coroutine.Wait.Fixed: go = phase == Coroutine.Wait.Fixed; break;
                     case Coroutine.Wait.Other: go = phase == Coroutine.Wait.Frame && c.other.done && !c.other.stopped; break;
                 }
                 if (go) Advance(c);

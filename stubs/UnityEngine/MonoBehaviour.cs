@@ -38,7 +38,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -50,7 +49,7 @@ namespace UnityEngine
 
     public sealed class Coroutine : YieldInstruction
     {
-        internal enum Wait { None, Frame, Seconds, EndOfFrame, Fixed, Other, Poll }
+        internal enum Wait { None, Frame, Seconds, EndOfFrame, Other, Poll }
         internal MonoBehaviour owner;
         internal IEnumerator routine;
         internal string methodName;
