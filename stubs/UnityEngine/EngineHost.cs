@@ -463,13 +463,15 @@ namespace UnityEngine
                         var b = c as MonoBehaviour;
                         if (b != null && b.awoken) CallMessage(b, "OnDestroy");
                     }
-                if (go.transform.m_parent != null) go.transform.m_parent.m_children.Remove(go.transform);
+                var parent = go.transform.m_parent;
+                if (parent != null) parent.m_children.Remove(go.transform);
                 go.transform.m_parent = null;
                 foreach (var g in tree)
                 {
                     foreach (var c in g.components) Forget(c);
                     Forget(g);
                 }
+                if (parent != null && !parent.gameObject.destroyed) SendToObject(parent.gameObject, "OnTransformChildrenChanged");
                 return;
             }
             var comp = o as Component;

@@ -1,0 +1,98 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Job 18: the garage lists the saved ships (a page and a 3D preview each), shows the selected one's stats,
+// deletes one and selects one for the hangar.
+[Collection("Engine")]
+public class GarageTest : IDisposable
+{
+	readonly string m_dataPath = BuilderScene.Start();
+	public void Dispose() { BuilderScene.End(m_dataPath); }
+
+	const string XWING = "{\"Core\":{\"Model\":\"XW_Core\",\"Connectors\":{\"Connector_L_Wing\":{\"Model\":\"XW_L_Wing\",\"Connectors\":{}}}}}";
+	const string TIE = "{\"Core\":{\"Model\":\"Tie_Core\",\"Connectors\":{}}}";
+
+	static GarageHUD MakeGarage()
+	{
+		var hud = new GameObject("HUD").AddComponent<GarageHUD>();
+		hud.gameObject.AddComponent<CanvasGroup>();
+		var delete = new GameObject("DeleteHUD").AddComponent<GarageDeleteHUD>();
+		delete.gameObject.AddComponent<CanvasGroup>();
+		delete.main = hud;
+		hud._deleteHud = delete;
+		var bars = BuilderScene.Rect("Bars", Vector2.one);
+		hud._speedBar = PowerBar.InstantiateBar(10, "", null, bars, PowerBar.DisplayMode.ValueDisplay, false);
+		hud._maneuverBar = PowerBar.InstantiateBar(10, "", null, bars, PowerBar.DisplayMode.ValueDisplay, false);
+		hud._firePowerBar = PowerBar.InstantiateBar(10, "", null, bars, PowerBar.DisplayMode.ValueDisplay, false);
+		hud._sizeBar = PowerBar.InstantiateBar(10, "", null, bars, PowerBar.DisplayMode.ValueDisplay, false);
+		ScrollRect scroll;
+		hud._snapScrollList = BuilderScene.SnapList(out scroll);
+		hud._scrollRect = scroll;
+		hud._shipContainer = scroll.content.gameObject.AddComponent<GarageShipContainer>();
+		hud._shipContainer.mainHud = hud;
+		var page = BuilderScene.Rect("Page", Vector2.one);
+		page.gameObject.AddComponent<Image>();
+		page.gameObject.AddComponent<Button>();
+		hud._shipContainer.shipContainerPrefab = page.gameObject;
+		// The 3D row: its first child is the pose the previews copy, not a ship.
+		var row = new GameObject("Ships");
+		var pose = new GameObject("Pose");
+		pose.transform.SetParent(row.transform, false);
+		pose.transform.rotation = Quaternion.Euler(10f, 30f, 5f);
+		hud._ship3DContainer = row.AddComponent<Garage3DShipContainer>();
+		hud._ship3DContainer.obj = new GameObject("Ship template");
+		hud._shipsContainer = row;
+		hud._deleteButton = BuilderScene.Button("Delete", BuilderScene.Rect("Delete holder", Vector2.one));
+		hud._leftArrow = BuilderScene.Button("Left");
+		hud._rightArrow = BuilderScene.Button("Right");
+		return hud;
+	}
+
+	[Fact]
+	public void SavedShipsAreListedDeletedAndSelected()
+	{
+		var ships = GameStateManager.instance.specificationsManager;
+		ships.addUserModelSpecification(ModelSpecification.FromJson(XWING));
+		ships.addUserModelSpecification(ModelSpecification.FromJson(TIE));
+		ships.addUserModelSpecification(ModelSpecification.FromJson(XWING));
+		ships.currentShip = ships.userModelSpecifications[1];
+
+		var hud = MakeGarage();
+		EngineHost.Run(10);
+
+		Assert.Equal(3, hud._shipContainer.transform.childCount);
+		Assert.Equal(new[] { "Tie_Core", "XW_Core" }, hud._ship3DContainer.ships.Select(x => x.GetComponent<ModelSegment>().CurrentPrefab).Distinct().OrderBy(x => x).ToArray());
+		Assert.Equal(1, hud._snapScrollList.CurrentItemIndex.Value);
+		// Tie_Core alone: firepower 0, maneuver 1, speed 1, size 4, over 20.
+		Assert.Equal(0.05f, hud._speedBar.power, 3);
+		Assert.Equal(0f, hud._firePowerBar.power, 3);
+		Assert.True(hud._leftArrow.gameObject.activeSelf && hud._rightArrow.gameObject.activeSelf);
+
+		hud.RightClicked();
+		EngineHost.Run(120);
+		Assert.Equal(2, hud._snapScrollList.CurrentItemIndex.Value);
+		// XW_Core + XW_L_Wing: maneuver 1 + 2.
+		Assert.Equal(0.15f, hud._maneuverBar.power, 3);
+		Assert.False(hud._rightArrow.gameObject.activeSelf);
+
+		hud.DeleteClicked();
+		Assert.Equal(2, hud._deleteHud.indexToRemove);
+		EngineHost.Run(30);
+		Assert.Equal(1f, hud._deleteHud.GetComponent<CanvasGroup>().alpha);
+		hud._deleteHud.Delete(true, ships.userModelSpecifications[1]);
+		EngineHost.Run(60);
+		Assert.Equal(2, ships.userModelSpecifications.Count);
+		Assert.Equal(2, hud._ship3DContainer.ships.Count);
+		Assert.Equal(1, hud._snapScrollList.CurrentItemIndex.Value);
+		Assert.False(hud._deleteHud.gameObject.activeSelf);
+		Assert.Equal(2, new StoredSpecificationsManager().userModelSpecifications.Count);
+
+		// Tapping the centred page takes that ship to the hangar.
+		hud._shipContainer.transform.GetChild(1).GetComponent<Button>().onClick.Invoke();
+		Assert.Same(ships.userModelSpecifications[1], ships.currentShip);
+		Assert.True(GameStateManager.instance.IsCurrentlyLoading);
+	}
+}
