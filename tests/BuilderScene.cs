@@ -8,7 +8,8 @@ using UnityEngine.UI;
 // small UI pieces built the way the scenes have them.
 public static class BuilderScene
 {
-	public static string Start()
+	/// <summary>A fresh run that has come to the builder's scene along the given scenes (without transitions).</summary>
+	public static string Start(params Scene[] path)
 	{
 		EngineHost.Reset();
 		var dataPath = Path.Combine(Path.GetTempPath(), "builder-test-" + Guid.NewGuid().ToString("N"));
@@ -17,8 +18,26 @@ public static class BuilderScene
 		foreach (var type in new[] { typeof(PartsManager), typeof(ColorSchemeManager), typeof(ForcePointsManager) })
 			foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
 				if (field.FieldType == type) field.SetValue(null, null);
-		new GameObject("GameStateManager").AddComponent<GameStateManager>();
-		new GameObject("SoundManager").AddComponent<SoundManager>();
+		var game = new GameObject("GameStateManager").AddComponent<GameStateManager>();
+		foreach (var scene in path)
+		{
+			game.loadScene(scene, GameStateManager.LoadingScreenMode.None, useTransition: false);
+			EngineHost.RunUntil(() => !game.IsCurrentlyLoading, 100);
+		}
+		// The sound manager holds a source for every sound event, as the scenes' prefab does.
+		var sounds = new GameObject("SoundManager");
+		foreach (SoundEvent e in Enum.GetValues(typeof(SoundEvent)))
+		{
+			var source = new GameObject(e.ToString());
+			source.transform.SetParent(sounds.transform, false);
+			source.AddComponent<AudioSource>();
+			source.AddComponent<SoundEventSource>().soundEvent = e;
+		}
+		sounds.AddComponent<SoundManager>();
+		// The config manager's settings without its start (that fetches the remote config).
+		var config = new GameObject("ConfigManager");
+		config.SetActive(false);
+		ConfigManager.instance = config.AddComponent<ConfigManager>();
 		return dataPath;
 	}
 
@@ -50,5 +69,74 @@ public static class BuilderScene
 		var list = view.gameObject.AddComponent<SnapScrollList>();
 		list.Vertical.Value = false;
 		return list;
+	}
+
+	/// <summary>The core picker and what it drives: the model root "Core", the zoom transition between picker
+	/// and builder, a force controller without connectors, the brick physics and the rotation.</summary>
+	public static UICoreList CorePicker(Camera camera)
+	{
+		var canvas = new GameObject("Canvas", typeof(RectTransform)).AddComponent<Canvas>();
+		var model = new GameObject("Core").AddComponent<ModelSegment>();
+		var transition = new GameObject("Transition").AddComponent<CoreSelectionTransition>();
+		var force = ForceWithoutConnectors();
+		var physics = new GameObject("Physics").AddComponent<ModelPhysics>();
+		physics.cores = transition;
+		physics.force = force;
+		physics.rootSegment = model;
+		physics.detachedContainer = new GameObject("Detached").transform;
+		physics.m_camera = camera;
+		var rotation = model.gameObject.AddComponent<TouchGlobeRotation>();
+		rotation.m_camera = camera;
+
+		transition.modelRoot = model;
+		transition.rotation = rotation;
+		transition.force = force;
+		transition.physics = physics;
+		transition.pickerCanvas = canvas;
+		transition.shipTransform = model.transform;
+		transition.shipTransformTarget = new GameObject("Ship target").transform;
+		transition.shadowCaster = new GameObject("Shadow").transform;
+		transition.m_backgroundCamera = camera;
+		transition.m_transparentCoreCamera = new GameObject("Transparent cores").AddComponent<Camera>();
+		transition.viewportRelativePositioning = new GameObject("Anchor").AddComponent<ViewportRelativePositioning>();
+
+		ScrollRect scroll;
+		var list = SnapList(out scroll);
+		list.transform.SetParent(canvas.transform, false);
+		var coreList = list.gameObject.AddComponent<UICoreList>();
+		coreList.m_camera = camera;
+		coreList.snapScrollList = list;
+		coreList.transition = transition;
+		coreList.modelRoot = model;
+		coreList.scrollContainer = scroll;
+		coreList.scrollContents = scroll.content.gameObject.AddComponent<HorizontalLayoutGroup>();
+		scroll.content.gameObject.AddComponent<ContentSizeFitter>().horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
+		var item = Rect("Core item", new Vector2(100, 50));
+		Rect("Name", Vector2.one, item).gameObject.AddComponent<Text>();
+		Button("Pick", item);
+		Rect("Locked", Vector2.one, item).gameObject.AddComponent<Image>();
+		coreList.coreItemPrefab = item;
+		coreList.coreContainer = new GameObject("Cores").transform;
+		coreList.coreWrapperPrefab = new GameObject("Core wrapper").transform;
+		coreList.m_indicatorNew = new GameObject("New").AddComponent<CanvasGroup>();
+		coreList.m_indicatorText = new GameObject("Count").AddComponent<TMPro.TextMeshProUGUI>();
+		coreList._leftArrow = Button("Left");
+		coreList._rightArrow = Button("Right");
+		coreList.editor = new GameObject("Editor");
+		coreList.editor.SetActive(false);
+		coreList.schemeEditor = new GameObject("Scheme editor");
+		coreList.schemeEditor.SetActive(false);
+		transition.coreList = coreList;
+		return coreList;
+	}
+
+	/// <summary>A force controller with its vignette and progress bar but no connector input: only its fake force runs.</summary>
+	public static ForceController ForceWithoutConnectors()
+	{
+		var force = new GameObject("Force").AddComponent<ForceController>();
+		force.vignette = new GameObject("Vignette").AddComponent<RawImage>();
+		force.vignette.material = new Material((Shader)null);
+		force.progressBarTransform = new GameObject("Progress").transform;
+		return force;
 	}
 }

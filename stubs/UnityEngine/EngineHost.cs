@@ -223,6 +223,7 @@ namespace UnityEngine
         static readonly HashSet<Renderer> visible = new HashSet<Renderer>();
         static void Render()
         {
+            UI.HorizontalOrVerticalLayoutGroup.RebuildAll();
             var cams = Camera.allCameras;
             Array.Sort(cams, (a, b) => a.depth.CompareTo(b.depth));
             foreach (var cam in cams) SendToObject(cam.gameObject, "OnPreCull");

@@ -164,6 +164,23 @@ namespace UnityEngine.UI
             }
         }
 
+        // The engine's layout pass before the canvases render: every active group places its children
+        // along its axis, and a size fitter on it takes the group's size.
+        internal static void RebuildAll()
+        {
+            foreach (var group in FindObjectsOfType<HorizontalOrVerticalLayoutGroup>())
+            {
+                if (!group.isActiveAndEnabled) continue;
+                group.Calculate(group.Axis);
+                var fitter = group.GetComponent<ContentSizeFitter>();
+                if (fitter != null && fitter.enabled)
+                {
+                    if (group.Axis == 0) fitter.SetLayoutHorizontal(); else fitter.SetLayoutVertical();
+                }
+                group.Place(group.Axis);
+            }
+        }
+
         public virtual void CalculateLayoutInputHorizontal() { Calculate(0); }
         public virtual void CalculateLayoutInputVertical() { Calculate(1); }
         public virtual void SetLayoutHorizontal() { Place(0); }
