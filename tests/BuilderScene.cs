@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -24,6 +25,7 @@ public static class BuilderScene
 			game.loadScene(scene, GameStateManager.LoadingScreenMode.None, useTransition: false);
 			EngineHost.RunUntil(() => !game.IsCurrentlyLoading, 100);
 		}
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 		// The sound manager holds a source for every sound event, as the scenes' prefab does.
 		var sounds = new GameObject("SoundManager");
 		foreach (SoundEvent e in Enum.GetValues(typeof(SoundEvent)))
@@ -31,6 +33,9 @@ public static class BuilderScene
 			var source = new GameObject(e.ToString());
 			source.transform.SetParent(sounds.transform, false);
 			source.AddComponent<AudioSource>();
+			var variant = new GameObject("Variant");
+			variant.transform.SetParent(source.transform, false);
+			variant.AddComponent<AudioSource>();
 			source.AddComponent<SoundEventSource>().soundEvent = e;
 		}
 		sounds.AddComponent<SoundManager>();
@@ -138,5 +143,68 @@ public static class BuilderScene
 		force.vignette.material = new Material((Shader)null);
 		force.progressBarTransform = new GameObject("Progress").transform;
 		return force;
+	}
+
+	/// <summary>The builder's parts tools on the core picker's scene: connector icons on the model, the connector
+	/// selection, the blueprint list, and the force wired to them (painting stays closed).</summary>
+	public static BlueprintPicker Parts(UICoreList cores)
+	{
+		var model = cores.modelRoot;
+		var types = new[] { ModelSegmentType.Engine, ModelSegmentType.Gun, ModelSegmentType.Flap, ModelSegmentType.L_Wing, ModelSegmentType.R_Wing };
+		var icon = new GameObject("Connector icon");
+		icon.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+		icon.GetComponent<MeshRenderer>().sharedMaterial.SetVector("ScreenSize", Vector4.one * 0.03f); // the icon's size on screen
+		model.spriteSettings = new SpriteSettings { prefab = icon, connectorTextures = types.Select(t => new ModelTypeSprite { type = t }).ToArray() };
+
+		var paintingObject = new GameObject("Painting");
+		paintingObject.SetActive(false);
+		var painting = paintingObject.AddComponent<PaintingModeController>();
+		painting.m_colorPicker = paintingObject.AddComponent<PaintingColorPicker>();
+
+		ScrollRect scroll;
+		var list = SnapList(out scroll);
+		scroll.content.gameObject.AddComponent<HorizontalLayoutGroup>();
+		scroll.content.gameObject.AddComponent<ContentSizeFitter>().horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
+		var picker = list.gameObject.AddComponent<BlueprintPicker>();
+		var item = Rect("Blueprint", new Vector2(100, 50));
+		item.gameObject.SetActive(false);
+		item.gameObject.AddComponent<Button>();
+		var blueprint = item.gameObject.AddComponent<BlueprintItem>();
+		blueprint.m_picker = picker;
+		blueprint.m_image = Rect("Image", Vector2.one, item).gameObject.AddComponent<Image>();
+		blueprint.m_text = Rect("Name", Vector2.one, item).gameObject.AddComponent<Text>();
+		blueprint.m_newIndicator = Rect("New", Vector2.one, item).gameObject.AddComponent<Image>();
+		blueprint.m_lockedIndicator = Rect("Locked", Vector2.one, item).gameObject.AddComponent<Image>();
+
+		var selection = new GameObject("Selection").AddComponent<ConnectorSelection>();
+		var force = cores.transition.force;
+		selection.modelRoot = model;
+		selection.touchHandler = cores.transition.rotation;
+		selection.force = force;
+		selection.paintingController = painting;
+		selection.blueprintPicker = picker;
+		selection.m_camera = cores.m_camera;
+		picker.m_rootSegment = model;
+		picker.m_list = list;
+		picker.m_itemPrefab = item.gameObject;
+		picker.m_selection = selection;
+		picker.m_camera = cores.m_camera;
+		force.m_camera = cores.m_camera;
+		force.touchRotation = cores.transition.rotation;
+		force.connectorSelection = selection;
+		force.physics = cores.transition.physics;
+		force.coreSelectionTransition = cores.transition;
+		force.paintingController = painting;
+		return picker;
+	}
+
+	/// <summary>A finger (the mouse) pressed and lifted at a point of the screen.</summary>
+	public static void Tap(Vector3 position)
+	{
+		Input.SetMousePosition(position);
+		Input.SetMouseButton(0, true);
+		EngineHost.Run(3);
+		Input.SetMouseButton(0, false);
+		EngineHost.Run(3);
 	}
 }

@@ -1,0 +1,45 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Job 14: a tapped connector opens the blueprints of its type and the first unlocked part hangs detached in
+// front of it; holding the force on the background attaches it (+10 force points); the saved ship has it.
+[Collection("Engine")]
+public class BuilderPartsTest : IDisposable
+{
+	readonly string m_dataPath = BuilderScene.Start();
+	public void Dispose() { BuilderScene.End(m_dataPath); }
+
+	[Fact]
+	public void APartIsPickedAttachedByForceAndSaved()
+	{
+		var camera = new GameObject("Main Camera").AddComponent<Camera>();
+		camera.tag = "MainCamera";
+		camera.transform.position = new Vector3(0f, 0f, -10f);
+		var cores = BuilderScene.CorePicker(camera);
+		var picker = BuilderScene.Parts(cores);
+		var model = cores.modelRoot;
+		model.LoadSpecification("{\"Core\":{\"Model\":\"XW_Core\",\"Connectors\":{}}}");
+		Assert.True(EngineHost.RunUntil(() => cores.transition.BuilderActive.Value, 600));
+		int points = ForcePointsManager.Instance.totalForcePoints();
+
+		var connector = model.GetConnectors(ModelSegmentType.L_Wing).Single();
+		BuilderScene.Tap(camera.WorldToScreenPoint(connector.position));
+		Assert.True(ModelSegment.GetContainer(connector).Selected.Value);
+		Assert.True(EngineHost.RunUntil(() => ModelSegment.GetCurrentPrefab(connector) != null, 600));
+		Assert.True(picker.Visible.Value);
+		Assert.Contains("XW_L_Wing_03", picker.Prefabs.Value); // listed, locked
+		Assert.True(picker.IsLocked("XW_L_Wing_03"));
+		Assert.False(picker.IsLocked(ModelSegment.GetCurrentPrefab(connector)));
+		Assert.False(ModelSegment.IsAttached(connector));
+
+		Input.SetMousePosition(new Vector3(600f, 400f, 0f));
+		Input.SetMouseButton(0, true);
+		Assert.True(EngineHost.RunUntil(() => ModelSegment.IsAttached(connector), 600));
+		Input.SetMouseButton(0, false);
+		EngineHost.Run(60);
+		Assert.Equal(points + 10, ForcePointsManager.Instance.totalForcePoints());
+		Assert.Contains(ModelSegment.GetCurrentPrefab(connector), model.SaveSpecification().allPartsDictionary().Values.Select(x => x.fileName));
+	}
+}
