@@ -90,6 +90,8 @@ public static class BuilderScene
 		physics.rootSegment = model;
 		physics.detachedContainer = new GameObject("Detached").transform;
 		physics.m_camera = camera;
+		var brick = new[] { Resources.Load<AudioClip>("Sounds/brick") };
+		physics.soundFxCollideAudioClips = physics.soundFxDecomposeAudioClips = physics.soundFxDetachAudioClips = brick;
 		var rotation = model.gameObject.AddComponent<TouchGlobeRotation>();
 		rotation.m_camera = camera;
 
@@ -206,5 +208,24 @@ public static class BuilderScene
 		EngineHost.Run(3);
 		Input.SetMouseButton(0, false);
 		EngineHost.Run(3);
+	}
+
+	/// <summary>A tap on a connector's icon, a swipe of the blueprint list to the part (when named), then the force
+	/// held on the background until the part is attached there.</summary>
+	public static bool AttachByForce(BlueprintPicker picker, Transform connector, string part = null)
+	{
+		Tap(picker.m_camera.WorldToScreenPoint(connector.position));
+		if (!EngineHost.RunUntil(() => ModelSegment.GetCurrentPrefab(connector) != null, 600)) return false;
+		if (part != null)
+		{
+			picker.m_list.Snap(picker.Prefabs.Value.IndexOf(part));
+			if (!EngineHost.RunUntil(() => ModelSegment.GetCurrentPrefab(connector) == part, 600)) return false;
+		}
+		Input.SetMousePosition(new Vector3(600f, 400f, 0f));
+		Input.SetMouseButton(0, true);
+		bool attached = EngineHost.RunUntil(() => ModelSegment.IsAttached(connector), 600);
+		Input.SetMouseButton(0, false);
+		EngineHost.Run(30);
+		return attached;
 	}
 }
