@@ -16,9 +16,7 @@ public static class BuilderScene
 		var dataPath = Path.Combine(Path.GetTempPath(), "builder-test-" + Guid.NewGuid().ToString("N"));
 		EngineHost.PersistentDataPath = dataPath;
 		// Singletons survive a reset; a new run of the game builds them again from the save folder.
-		foreach (var type in new[] { typeof(PartsManager), typeof(ColorSchemeManager), typeof(ForcePointsManager) })
-			foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
-				if (field.FieldType == type) field.SetValue(null, null);
+		Restart(typeof(PartsManager), typeof(ColorSchemeManager), typeof(ForcePointsManager));
 		var game = new GameObject("GameStateManager").AddComponent<GameStateManager>();
 		foreach (var scene in path)
 		{
@@ -44,6 +42,14 @@ public static class BuilderScene
 		config.SetActive(false);
 		ConfigManager.instance = config.AddComponent<ConfigManager>();
 		return dataPath;
+	}
+
+	/// <summary>A new run of the game for these singletons: they are built again from the save folder.</summary>
+	public static void Restart(params Type[] managers)
+	{
+		foreach (var type in managers)
+			foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
+				if (field.FieldType == type) field.SetValue(null, null);
 	}
 
 	public static void End(string dataPath)
@@ -161,7 +167,9 @@ public static class BuilderScene
 		var paintingObject = new GameObject("Painting");
 		paintingObject.SetActive(false);
 		var painting = paintingObject.AddComponent<PaintingModeController>();
-		painting.m_colorPicker = paintingObject.AddComponent<PaintingColorPicker>();
+		var colorPickerObject = new GameObject("Color picker", typeof(RectTransform));
+		colorPickerObject.SetActive(false);
+		painting.m_colorPicker = colorPickerObject.AddComponent<PaintingColorPicker>();
 
 		ScrollRect scroll;
 		var list = SnapList(out scroll);
@@ -227,5 +235,68 @@ public static class BuilderScene
 		Input.SetMouseButton(0, false);
 		EngineHost.Run(30);
 		return attached;
+	}
+
+	static RawImage Raw(string name, Transform parent) { return Rect(name, new Vector2(10, 10), parent).gameObject.AddComponent<RawImage>(); }
+
+	/// <summary>Opens the painting tools of the parts scene: the scheme list, the colour wheel with its four
+	/// quadrants, the colour list and the delete-by-force button, all in a canvas.</summary>
+	public static PaintingModeController Painting(BlueprintPicker picker)
+	{
+		var painting = picker.m_selection.paintingController;
+		var colors = painting.m_colorPicker;
+		var canvas = new GameObject("Paint canvas", typeof(RectTransform)).AddComponent<Canvas>();
+		colors.transform.SetParent(canvas.transform, false);
+		painting.m_modelRoot = picker.m_rootSegment;
+		painting.m_blueprintPicker = picker;
+		painting.m_backgroundPressButton = Button("Background");
+		painting.m_paintButton = new GameObject("Paint");
+		painting.m_buildingButton = new GameObject("Build");
+
+		var wheelHolder = Rect("Wheel holder", new Vector2(200, 200), colors.transform);
+		var wheel = Rect("Wheel", new Vector2(200, 200), wheelHolder).gameObject.AddComponent<SnapWheel>();
+		wheel.gameObject.AddComponent<Button>();
+		wheel.m_target = Rect("Target", new Vector2(200, 200), wheel.transform);
+		colors.m_wheel = wheel;
+		colors.m_sectors = Enumerable.Range(0, 4).Select(i => Raw("Quadrant " + i, wheel.m_target)).ToArray();
+		colors.m_pickerWheelBackground = Raw("Wheel background", wheel.transform);
+		colors.m_pickerWheelGradient = Raw("Wheel gradient", wheel.transform);
+		colors.m_pickerWheelBackgroundScale = new[] { colors.m_pickerWheelBackground.transform };
+
+		ScrollRect scroll;
+		colors.m_colorList = SnapList(out scroll);
+		colors.m_colorList.transform.SetParent(colors.transform, false);
+		scroll.content.gameObject.AddComponent<HorizontalLayoutGroup>();
+		scroll.content.gameObject.AddComponent<ContentSizeFitter>().horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
+		var colorItem = Rect("Color", new Vector2(100, 50)).gameObject.AddComponent<PaintingColorPickerItem>();
+		colorItem.gameObject.SetActive(false);
+		colorItem.m_colorPicker = colors;
+		colorItem.m_background = Rect("Background", Vector2.one, colorItem.transform);
+		colorItem.m_colorImage = Rect("Image", Vector2.one, colorItem.transform).gameObject.AddComponent<Image>();
+		colorItem.m_activeGlowImage = Rect("Glow", Vector2.one, colorItem.transform).gameObject.AddComponent<Image>();
+		colorItem.m_button = colorItem.gameObject.AddComponent<Button>();
+		colors.m_colorListItemPrefab = colorItem;
+
+		colors.m_schemeList = SnapList(out scroll);
+		colors.m_schemeList.transform.SetParent(colors.transform, false);
+		scroll.content.gameObject.AddComponent<HorizontalLayoutGroup>();
+		scroll.content.gameObject.AddComponent<ContentSizeFitter>().horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
+		var schemeItem = Rect("Scheme", new Vector2(100, 50)).gameObject.AddComponent<PaintingSchemeItem>();
+		schemeItem.gameObject.SetActive(false);
+		schemeItem.m_colorPicker = colors;
+		schemeItem.m_background = Raw("Background", schemeItem.transform);
+		schemeItem.m_button = schemeItem.gameObject.AddComponent<Button>();
+		schemeItem.m_wheelObject = Rect("Wheel", Vector2.one, schemeItem.transform).gameObject;
+		schemeItem.m_addObject = Rect("Add", Vector2.one, schemeItem.transform).gameObject;
+		schemeItem.m_sectors = Enumerable.Range(0, 4).Select(i => Raw("Sector " + i, schemeItem.m_wheelObject.transform)).ToArray();
+		colors.m_schemeListItemPrefab = schemeItem;
+
+		colors.m_schemeHighlight = Raw("Highlight", colors.transform);
+		colors.m_cloneButton = new GameObject("Clone");
+		colors.m_forceDeleteButton = Button("Delete scheme", colors.transform);
+		colors.m_forceController = picker.m_selection.force;
+		painting.gameObject.SetActive(true);
+		colors.gameObject.SetActive(true);
+		return painting;
 	}
 }
