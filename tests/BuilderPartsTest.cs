@@ -4,7 +4,8 @@ using UnityEngine;
 using Xunit;
 
 // Job 14: a tapped connector opens the blueprints of its type and the first unlocked part hangs detached in
-// front of it; holding the force on the background attaches it (+10 force points); the saved ship has it.
+// front of it; holding the force on the background attaches it (+10 force points); the saved ship has it;
+// holding the delete button breaks the ship apart and reopens the core picker.
 [Collection("Engine")]
 public class BuilderPartsTest : IDisposable
 {
@@ -20,6 +21,7 @@ public class BuilderPartsTest : IDisposable
 		var cores = BuilderScene.CorePicker(camera);
 		var picker = BuilderScene.Parts(cores);
 		var model = cores.modelRoot;
+		EngineHost.Step(); // the scene has started when the ship arrives
 		model.LoadSpecification("{\"Core\":{\"Model\":\"XW_Core\",\"Connectors\":{}}}");
 		Assert.True(EngineHost.RunUntil(() => cores.transition.BuilderActive.Value, 600));
 		int points = ForcePointsManager.Instance.totalForcePoints();
@@ -41,5 +43,15 @@ public class BuilderPartsTest : IDisposable
 		EngineHost.Run(60);
 		Assert.Equal(points + 10, ForcePointsManager.Instance.totalForcePoints());
 		Assert.Contains(ModelSegment.GetCurrentPrefab(connector), model.SaveSpecification().allPartsDictionary().Values.Select(x => x.fileName));
+
+		// Holding the delete button breaks the whole ship into bricks and the core picker opens.
+		var force = cores.transition.force;
+		Input.SetMouseButton(0, true); // the finger on the button
+		BuilderScene.Press(force.deleteButton, true);
+		Assert.True(EngineHost.RunUntil(() => force.power.Value >= 1f, 600));
+		BuilderScene.Press(force.deleteButton, false);
+		Input.SetMouseButton(0, false);
+		Assert.True(EngineHost.RunUntil(() => model.Model.Value == null, 300));
+		Assert.True(EngineHost.RunUntil(() => cores.transition.PickerActive.Value, 3000));
 	}
 }

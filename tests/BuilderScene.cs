@@ -87,7 +87,14 @@ public static class BuilderScene
 	public static UICoreList CorePicker(Camera camera)
 	{
 		var canvas = new GameObject("Canvas", typeof(RectTransform)).AddComponent<Canvas>();
-		var model = new GameObject("Core").AddComponent<ModelSegment>();
+		// The ship's root sits on its own connector container (the one the delete button aims at).
+		var ship = new GameObject("Ship").transform;
+		var rootContainer = new GameObject("Core").AddComponent<ConnectorContainer>();
+		rootContainer.transform.SetParent(ship, false);
+		rootContainer.selectable = true;
+		var model = rootContainer.gameObject.AddComponent<ModelSegment>();
+		rootContainer.parentSegment = model;
+		model.gameObject.AddComponent<ModelSegmentMeshColliderTracker>(); // colliders on the bricks
 		var transition = new GameObject("Transition").AddComponent<CoreSelectionTransition>();
 		var force = ForceWithoutConnectors();
 		var physics = new GameObject("Physics").AddComponent<ModelPhysics>();
@@ -106,7 +113,7 @@ public static class BuilderScene
 		transition.force = force;
 		transition.physics = physics;
 		transition.pickerCanvas = canvas;
-		transition.shipTransform = model.transform;
+		transition.shipTransform = ship;
 		transition.shipTransformTarget = new GameObject("Ship target").transform;
 		transition.shadowCaster = new GameObject("Shadow").transform;
 		transition.m_backgroundCamera = camera;
@@ -205,6 +212,7 @@ public static class BuilderScene
 		force.physics = cores.transition.physics;
 		force.coreSelectionTransition = cores.transition;
 		force.paintingController = painting;
+		force.deleteButton = Button("Delete ship");
 		return picker;
 	}
 
@@ -298,5 +306,13 @@ public static class BuilderScene
 		painting.gameObject.SetActive(true);
 		colors.gameObject.SetActive(true);
 		return painting;
+	}
+
+	/// <summary>A finger put down on (true) or lifted from (false) a UI element.</summary>
+	public static void Press(Component target, bool down)
+	{
+		var pointer = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
+		if (down) UnityEngine.EventSystems.ExecuteEvents.Execute<UnityEngine.EventSystems.IPointerDownHandler>(target.gameObject, pointer, (h, d) => h.OnPointerDown((UnityEngine.EventSystems.PointerEventData)d));
+		else UnityEngine.EventSystems.ExecuteEvents.Execute<UnityEngine.EventSystems.IPointerUpHandler>(target.gameObject, pointer, (h, d) => h.OnPointerUp((UnityEngine.EventSystems.PointerEventData)d));
 	}
 }

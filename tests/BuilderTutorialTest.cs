@@ -56,6 +56,7 @@ public class BuilderTutorialTest : IDisposable
 		creative.statsTweener = new GameObject("Stats tween", typeof(RectTransform)).AddComponent<LowPassRectTweener>();
 		creative.statsController = stats;
 
+		EngineHost.Step(); // the scene has started when the ship arrives
 		model.LoadSpecification("{\"Core\":{\"Model\":\"XW_Core\",\"Connectors\":{}}}");
 		Assert.True(EngineHost.RunUntil(() => cores.transition.BuilderActive.Value, 600));
 		EngineHost.Run(60);
