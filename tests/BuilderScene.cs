@@ -96,7 +96,7 @@ public static class BuilderScene
 		rootContainer.parentSegment = model;
 		model.gameObject.AddComponent<ModelSegmentMeshColliderTracker>(); // colliders on the bricks
 		var transition = new GameObject("Transition").AddComponent<CoreSelectionTransition>();
-		var force = ForceWithoutConnectors();
+		var force = ForceWithoutConnectors(camera);
 		var physics = new GameObject("Physics").AddComponent<ModelPhysics>();
 		physics.cores = transition;
 		physics.force = force;
@@ -150,10 +150,11 @@ public static class BuilderScene
 		return coreList;
 	}
 
-	/// <summary>A force controller with its vignette and progress bar but no connector input: only its fake force runs.</summary>
-	public static ForceController ForceWithoutConnectors()
+	/// <summary>A force controller on the main camera, as the scenes have it, with its vignette and progress bar
+	/// but no connector input: only its fake force runs.</summary>
+	public static ForceController ForceWithoutConnectors(Camera camera)
 	{
-		var force = new GameObject("Force").AddComponent<ForceController>();
+		var force = camera.gameObject.AddComponent<ForceController>();
 		force.vignette = new GameObject("Vignette").AddComponent<RawImage>();
 		force.vignette.material = new Material((Shader)null);
 		force.progressBarTransform = new GameObject("Progress").transform;

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 
 // Job 18: the garage lists the saved ships (a page and a 3D preview each), shows the selected one's stats,
-// deletes one and selects one for the hangar.
+// deletes one (by the dialog or by holding the force button) and selects one for the hangar.
 [Collection("Engine")]
 public class GarageTest : IDisposable
 {
@@ -22,6 +22,7 @@ public class GarageTest : IDisposable
 		var delete = new GameObject("DeleteHUD").AddComponent<GarageDeleteHUD>();
 		delete.gameObject.AddComponent<CanvasGroup>();
 		delete.main = hud;
+		delete.gameObject.SetActive(false); // shown by the delete button
 		hud._deleteHud = delete;
 		var bars = BuilderScene.Rect("Bars", Vector2.one);
 		hud._speedBar = PowerBar.InstantiateBar(10, "", null, bars, PowerBar.DisplayMode.ValueDisplay, false);
@@ -44,6 +45,8 @@ public class GarageTest : IDisposable
 		pose.transform.rotation = Quaternion.Euler(10f, 30f, 5f);
 		hud._ship3DContainer = row.AddComponent<Garage3DShipContainer>();
 		hud._ship3DContainer.obj = new GameObject("Ship template");
+		hud._ship3DContainer.m_fadeMaterial = new Material((Shader)null);
+		hud._ship3DContainer.m_glowMaterial = new Material((Shader)null);
 		hud._shipsContainer = row;
 		hud._deleteButton = BuilderScene.Button("Delete", BuilderScene.Rect("Delete holder", Vector2.one));
 		hud._leftArrow = BuilderScene.Button("Left");
@@ -94,5 +97,39 @@ public class GarageTest : IDisposable
 		hud._shipContainer.transform.GetChild(1).GetComponent<Button>().onClick.Invoke();
 		Assert.Same(ships.userModelSpecifications[1], ships.currentShip);
 		Assert.True(GameStateManager.instance.IsCurrentlyLoading);
+	}
+
+	[Fact]
+	public void HoldingTheForceButtonBreaksUpAndDeletesTheCentredShip()
+	{
+		var ships = GameStateManager.instance.specificationsManager;
+		foreach (var json in new[] { XWING, TIE, XWING })
+			ships.addUserModelSpecification(ModelSpecification.FromJson(json));
+		ships.currentShip = ships.userModelSpecifications[1];
+		var tie = ships.currentShip;
+		var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+		var hud = MakeGarage();
+		var delete = hud.gameObject.AddComponent<GarageForceDelete>();
+		delete.m_garageHUD = hud;
+		delete.m_shakeTransform = new GameObject("Shake").transform;
+		delete.m_forceController = BuilderScene.ForceWithoutConnectors(camera);
+		delete.m_forceDeleteButton = BuilderScene.Button("Force delete");
+		delete.m_forceDeleteButton.gameObject.AddComponent<Animator>();
+		delete.m_shipContainer = hud._shipsContainer.transform;
+		delete.m_shipList = hud._snapScrollList;
+		EngineHost.Run(10);
+		Assert.Equal(1, hud._snapScrollList.CurrentItemIndex.Value);
+
+		BuilderScene.Press(delete.m_forceDeleteButton, true);
+		Assert.True(EngineHost.RunUntil(() => delete.m_forceController.fakePower.Value >= 1f, 600));
+		Assert.False(hud._ship3DContainer.ships[1].activeSelf);
+		BuilderScene.Press(delete.m_forceDeleteButton, false);
+		Assert.True(EngineHost.RunUntil(() => ships.userModelSpecifications.Count == 2, 300));
+		Assert.DoesNotContain(tie, ships.userModelSpecifications);
+		Assert.Same(ships.userModelSpecifications[0], ships.currentShip);
+		EngineHost.Run(60);
+		Assert.Equal(2, hud._ship3DContainer.ships.Count);
+		Assert.Same(hud._shipContainer.transform.GetChild(0), hud._snapScrollList.CurrentItemTransform.Value); // the first ship centred
+		Assert.Equal(2, new StoredSpecificationsManager().userModelSpecifications.Count);
 	}
 }
