@@ -17,6 +17,7 @@ public class GarageTest : IDisposable
 
 	static GarageHUD MakeGarage()
 	{
+		if (Camera.main == null) new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
 		var hud = new GameObject("HUD").AddComponent<GarageHUD>();
 		hud.gameObject.AddComponent<CanvasGroup>();
 		var delete = new GameObject("DeleteHUD").AddComponent<GarageDeleteHUD>();
@@ -107,8 +108,8 @@ public class GarageTest : IDisposable
 			ships.addUserModelSpecification(ModelSpecification.FromJson(json));
 		ships.currentShip = ships.userModelSpecifications[1];
 		var tie = ships.currentShip;
-		var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
 		var hud = MakeGarage();
+		var camera = Camera.main;
 		var delete = hud.gameObject.AddComponent<GarageForceDelete>();
 		delete.m_garageHUD = hud;
 		delete.m_shakeTransform = new GameObject("Shake").transform;
