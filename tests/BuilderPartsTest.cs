@@ -36,7 +36,7 @@ public class BuilderPartsTest : IDisposable
 		Assert.False(picker.IsLocked(ModelSegment.GetCurrentPrefab(connector)));
 		Assert.False(ModelSegment.IsAttached(connector));
 
-		Input.SetMousePosition(new Vector3(600f, 400f, 0f));
+		Input.SetMousePosition(new Vector3(1200f, 650f, 0f)); // on the background, away from the ship
 		Input.SetMouseButton(0, true);
 		Assert.True(EngineHost.RunUntil(() => ModelSegment.IsAttached(connector), 600));
 		Input.SetMouseButton(0, false);

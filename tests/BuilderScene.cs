@@ -238,7 +238,7 @@ public static class BuilderScene
 			picker.m_list.Snap(picker.Prefabs.Value.IndexOf(part));
 			if (!EngineHost.RunUntil(() => ModelSegment.GetCurrentPrefab(connector) == part, 600)) return false;
 		}
-		Input.SetMousePosition(new Vector3(600f, 400f, 0f));
+		Input.SetMousePosition(new Vector3(1200f, 650f, 0f)); // on the background, away from the ship
 		Input.SetMouseButton(0, true);
 		bool attached = EngineHost.RunUntil(() => ModelSegment.IsAttached(connector), 600);
 		Input.SetMouseButton(0, false);

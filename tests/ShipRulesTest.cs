@@ -46,7 +46,7 @@ public class ShipRulesTest : IDisposable
 	public void PaletteTakesConfiguredMaterialsFirstThenPlainOnes()
 	{
 		var core = UnityEngine.Object.Instantiate(ModelSegment.LoadPrefab(ModelSegment.PREFAB_ASSET_PATH_DEFAULT, "XW_Core"));
-		var renderer = core.GetComponent<MeshRenderer>();
+		var renderer = core.GetComponentInChildren<MeshRenderer>();
 		var materials = renderer.sharedMaterials.Select(x => new Material(x)).ToArray(); // Mat 1, 2, 3, 13
 		materials[0].color = new Color(1f, 0f, 0f, 0.5f); // see-through: not a paintable material
 		renderer.sharedMaterials = materials;
