@@ -229,6 +229,7 @@ namespace UnityEngine
         static readonly HashSet<Renderer> visible = new HashSet<Renderer>();
         static void Render()
         {
+            UI.HorizontalOrVerticalLayoutGroup.RebuildAll();
             var cams = Camera.allCameras;
             Array.Sort(cams, (a, b) => a.depth.CompareTo(b.depth));
             foreach (var cam in cams) SendToObject(cam.gameObject, "OnPreCull");
@@ -467,13 +468,15 @@ namespace UnityEngine
                         var b = c as MonoBehaviour;
                         if (b != null && b.awoken) CallMessage(b, "OnDestroy");
                     }
-                if (go.transform.m_parent != null) go.transform.m_parent.m_children.Remove(go.transform);
+                var parent = go.transform.m_parent;
+                if (parent != null) parent.m_children.Remove(go.transform);
                 go.transform.m_parent = null;
                 foreach (var g in tree)
                 {
                     foreach (var c in g.components) Forget(c);
                     Forget(g);
                 }
+                if (parent != null && !parent.gameObject.destroyed) SendToObject(parent.gameObject, "OnTransformChildrenChanged");
                 return;
             }
             var comp = o as Component;
