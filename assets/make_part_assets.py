@@ -3,7 +3,8 @@
 
 Run from the repository root: python3 assets/make_part_assets.py
 - assets/Resources/Data/Parts.csv: the parts catalogue PartsManager reads (stats are placeholders);
-- assets/Resources/Models/Lego/Buildable/Craft/<part>: part prefabs with only what the code looks up;
+- assets/Resources/Models/Lego/Buildable/Craft/<part>: part prefabs with only what the code looks up
+  (bricks: a mesh child per material);
 - assets/Resources/Prefabs/Blueprints/<Type>BlueprintSprites: blank blueprint sprites named after the parts;
 - assets/Resources/Prefabs/ColorSchemeConfig: no per-part material lists.
 """
@@ -86,11 +87,13 @@ def write_prefabs(names, connectors, materials, out='assets/Resources/Models/Leg
             children.append({'name': 'Nozzle', 'position': {'x': 0, 'y': 0, 'z': -0.5}})
         if t == 'Gun':
             children.append({'name': 'Muzzle', 'position': {'x': 0, 'y': 0, 'z': 0.5}})
-        write_json('%s/%s.json' % (out, n), {
-            'name': n,
-            'components': [{'type': 'MeshFilter', 'fields': {'m_Mesh': {'subMeshCount': len(mats)}}},
-                           {'type': 'MeshRenderer', 'fields': {'m_Materials': ['res:Materials/' + m for m in mats]}}],
-            'children': children})
+        # The part is built of bricks: a child mesh per material, each a brick the collider tracker boxes and
+        # the break-apart (ModelPhysics) pops off; the part's root holds no mesh.
+        bricks = [{'name': 'Brick %d' % (i + 1),
+                   'components': [{'type': 'MeshFilter', 'fields': {'m_Mesh': {'subMeshCount': 1}}},
+                                  {'type': 'MeshRenderer', 'fields': {'m_Materials': ['res:Materials/' + m]}}]}
+                  for i, m in enumerate(mats)]
+        write_json('%s/%s.json' % (out, n), {'name': n, 'children': bricks + children})
 
 
 def write_blueprints(names, out='assets/Resources/Prefabs/Blueprints'):

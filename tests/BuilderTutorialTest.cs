@@ -76,6 +76,7 @@ public class BuilderTutorialTest : IDisposable
 		Assert.True(BuilderScene.AttachByForce(picker, left, "XW_L_Wing"));
 
 		Assert.True(EngineHost.RunUntil(() => ModelSegment.GetContainer(right).selectable, 300));
+		EngineHost.Run(120); // the tutorial turns the ship (a second later) so the connector is in view, not behind the wing
 		Assert.True(BuilderScene.AttachByForce(picker, right, "XW_R_Wing"));
 		Assert.True(EngineHost.RunUntil(() => speed.gameObject.activeSelf, 300));
 		EngineHost.Run(30);

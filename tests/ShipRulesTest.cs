@@ -46,11 +46,10 @@ public class ShipRulesTest : IDisposable
 	public void PaletteTakesConfiguredMaterialsFirstThenPlainOnes()
 	{
 		var core = UnityEngine.Object.Instantiate(ModelSegment.LoadPrefab(ModelSegment.PREFAB_ASSET_PATH_DEFAULT, "XW_Core"));
-		var renderer = core.GetComponentInChildren<MeshRenderer>();
-		var materials = renderer.sharedMaterials.Select(x => new Material(x)).ToArray(); // Mat 1, 2, 3, 13
-		materials[0].color = new Color(1f, 0f, 0f, 0.5f); // see-through: not a paintable material
-		renderer.sharedMaterials = materials;
-		var renderers = new[] { renderer };
+		var renderers = core.GetComponentsInChildren<MeshRenderer>(); // its bricks: Mat 1, 2, 3, 13
+		var material = new Material(renderers[0].sharedMaterial);
+		material.color = new Color(1f, 0f, 0f, 0.5f); // see-through: not a paintable material
+		renderers[0].sharedMaterial = material;
 
 		Func<ModelSegmentColorScheme.PaletteEntry[], string[]> names = x => x.Select(y => y.MaterialName).ToArray();
 		Assert.Equal(new[] { "Mat 2", "Mat 3", "Mat 13" }, names(ModelSegmentColorScheme.ExtractPalette(renderers)));
