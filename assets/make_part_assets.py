@@ -88,8 +88,9 @@ def write_prefabs(names, connectors, materials, out='assets/Resources/Models/Leg
         if t == 'Gun':
             children.append({'name': 'Muzzle', 'position': {'x': 0, 'y': 0, 'z': 0.5}})
         # The part is built of bricks: a child mesh per material, each a brick the collider tracker boxes and
-        # the break-apart (ModelPhysics) pops off; the part's root holds no mesh.
-        bricks = [{'name': 'Brick %d' % (i + 1),
+        # the break-apart (ModelPhysics, GarageForceDelete) pops off; the part's root holds no mesh. The bricks
+        # sit side by side, 0.1 apart along x, so each is pushed its own way.
+        bricks = [{'name': 'Brick %d' % (i + 1), 'position': {'x': round(0.1 * i - 0.05 * (len(mats) - 1), 2), 'y': 0, 'z': 0},
                    'components': [{'type': 'MeshFilter', 'fields': {'m_Mesh': {'subMeshCount': 1}}},
                                   {'type': 'MeshRenderer', 'fields': {'m_Materials': ['res:Materials/' + m]}}]}
                   for i, m in enumerate(mats)]
