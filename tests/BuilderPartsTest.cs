@@ -46,12 +46,18 @@ public class BuilderPartsTest : IDisposable
 
 		// Holding the delete button breaks the whole ship into bricks and the core picker opens.
 		var force = cores.transition.force;
+		var physics = cores.transition.physics;
+		int bricks = model.GetComponentsInChildren<MeshFilter>().Length;
 		Input.SetMouseButton(0, true); // the finger on the button
 		BuilderScene.Press(force.deleteButton, true);
 		Assert.True(EngineHost.RunUntil(() => force.power.Value >= 1f, 600));
 		BuilderScene.Press(force.deleteButton, false);
 		Input.SetMouseButton(0, false);
 		Assert.True(EngineHost.RunUntil(() => model.Model.Value == null, 300));
+		var popped = physics.detachedContainer.GetComponentsInChildren<ModelPhysics.DetachedBrick>();
+		Assert.Equal(bricks, popped.Length); // every brick popped off on its own body
+		Assert.All(popped, x => Assert.True(x.body.velocity.magnitude > 1f));
 		Assert.True(EngineHost.RunUntil(() => cores.transition.PickerActive.Value, 3000));
+		Assert.Equal(0, physics.detachedContainer.childCount); // the bricks are cleared as the picker opens
 	}
 }

@@ -124,6 +124,11 @@ public class GarageTest : IDisposable
 		BuilderScene.Press(delete.m_forceDeleteButton, true);
 		Assert.True(EngineHost.RunUntil(() => delete.m_forceController.fakePower.Value >= 1f, 600));
 		Assert.False(hud._ship3DContainer.ships[1].activeSelf);
+		// A copy of the hidden ship breaks into its bricks, each on its own body, pushed outward.
+		var pieces = UnityEngine.Object.FindObjectsOfType<ConstantForce>();
+		Assert.Equal(hud._ship3DContainer.ships[1].GetComponentsInChildren<MeshFilter>(true).Length, pieces.Length);
+		EngineHost.Run(30);
+		Assert.All(pieces, x => Assert.True(x.GetComponent<Rigidbody>() != null && x.force.magnitude > 0f));
 		BuilderScene.Press(delete.m_forceDeleteButton, false);
 		Assert.True(EngineHost.RunUntil(() => ships.userModelSpecifications.Count == 2, 300));
 		Assert.DoesNotContain(tie, ships.userModelSpecifications);
