@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using Analytics;
 using UnityEngine;
 using Xunit;
@@ -13,7 +12,7 @@ public class AnalyticsTest
     {
         EngineHost.Reset();
         // A fresh start of the game: its analytics singleton is made anew.
-        typeof(AnalyticsManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        CoreScene.Forget(typeof(AnalyticsManager));
         Flurry.Events.Clear();
 
         AnalyticsManager.Init();

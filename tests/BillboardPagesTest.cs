@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Analytics;
@@ -15,8 +14,8 @@ using Xunit;
 [Collection("Engine")]
 public class BillboardPagesTest : IDisposable
 {
-	readonly string m_dataPath = MissionsScene.NewDataPath("billboard-test");
-	readonly string m_serverData = MissionsScene.NewDataPath("billboard-server");
+	readonly string m_dataPath = CoreScene.NewDataPath("billboard-test");
+	readonly string m_serverData = CoreScene.NewDataPath("billboard-server");
 	readonly GameServerStandIn m_server;
 
 	public BillboardPagesTest()
@@ -35,20 +34,8 @@ public class BillboardPagesTest : IDisposable
 	{
 		WWW.ServerUrl = null;
 		m_server.Stop();
-		MissionsScene.Delete(m_dataPath);
+		CoreScene.Delete(m_dataPath);
 		Directory.Delete(m_serverData, true);
-	}
-
-	// Frames until the condition holds; the servers answer in real time.
-	static void Until(Func<bool> condition)
-	{
-		var clock = Stopwatch.StartNew();
-		while (!condition())
-		{
-			Assert.True(clock.Elapsed.TotalSeconds < 20, "timed out");
-			EngineHost.Step();
-			System.Threading.Thread.Sleep(1);
-		}
 	}
 
 	static Button UiButton(string name, Transform parent)
@@ -115,7 +102,7 @@ public class BillboardPagesTest : IDisposable
 		MissionsScene.Tap(camera.WorldToScreenPoint(billboard.transform.position));
 		Assert.Equal("missions-billboard", Flurry.Events.Single().Name);
 		Assert.True(billboard.loadingCanvas.activeSelf);
-		Until(() => !billboard.loadingCanvas.activeSelf);
+		CoreScene.Until(() => !billboard.loadingCanvas.activeSelf);
 		Assert.False(billboard.errorCanvas.activeSelf);
 		Assert.True(ui.GetComponent<Canvas>().enabled && ui.slider.activeSelf);
 		Assert.False(overview.enabled || overview.cameraSwipeController.enabled);
@@ -124,13 +111,13 @@ public class BillboardPagesTest : IDisposable
 		Assert.Equal(new Vector2(2560, 0), pages[1].GetComponent<RectTransform>().anchoredPosition);
 
 		// The first page's picture, then those within the buffer of 3 around it.
-		Until(() => Loaded(ui).Take(3).All(x => x));
+		CoreScene.Until(() => Loaded(ui).Take(3).All(x => x));
 		Assert.Equal(new[] { true, true, true, false }, Loaded(ui).Take(4).ToArray());
 		Assert.False(ui.leftButton.image.enabled);
 		Assert.True(ui.rightButton.image.enabled);
 		ui.rightArrowSelected();
 		ui.rightArrowSelected();
-		Until(() => Loaded(ui)[4]);
+		CoreScene.Until(() => Loaded(ui)[4]);
 		Assert.True(ui.leftButton.image.enabled);
 		EngineHost.Run(40);
 		Assert.Equal(-2 * 2560f, ui.scrollRect.content.anchoredPosition.x, 1);
@@ -161,7 +148,7 @@ public class BillboardPagesTest : IDisposable
 		m_server.Stop();
 
 		MissionsScene.Tap(camera.WorldToScreenPoint(billboard.transform.position));
-		Until(() => billboard.errorCanvas.activeSelf);
+		CoreScene.Until(() => billboard.errorCanvas.activeSelf);
 		Assert.False(billboard.loadingCanvas.activeSelf);
 		Assert.False(overview.billboardUI.GetComponent<Canvas>().enabled);
 		Assert.True(overview.enabled);

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -13,7 +12,7 @@ public static class BuilderScene
 	public static string Start(params Scene[] path)
 	{
 		EngineHost.Reset();
-		var dataPath = Path.Combine(Path.GetTempPath(), "builder-test-" + Guid.NewGuid().ToString("N"));
+		var dataPath = CoreScene.NewDataPath("builder-test");
 		EngineHost.PersistentDataPath = dataPath;
 		// Singletons survive a reset; a new run of the game builds them again from the save folder.
 		Restart(typeof(PartsManager), typeof(ColorSchemeManager), typeof(ForcePointsManager));
@@ -47,9 +46,7 @@ public static class BuilderScene
 	/// <summary>A new run of the game for these singletons: they are built again from the save folder.</summary>
 	public static void Restart(params Type[] managers)
 	{
-		foreach (var type in managers)
-			foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
-				if (field.FieldType == type) field.SetValue(null, null);
+		CoreScene.Forget(managers);
 	}
 
 	public static void End(string dataPath)

@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Text;
-using System.Threading;
 using Servers;
 using UnityEngine;
 using UnityEngine.UI;
@@ -13,7 +11,7 @@ using Xunit;
 [Collection("Engine")]
 public class ConfigTest : IDisposable
 {
-	readonly string m_serverData = Path.Combine(Path.GetTempPath(), "config-server-" + Guid.NewGuid().ToString("N"));
+	readonly string m_serverData = CoreScene.NewDataPath("config-server");
 	readonly GameServerStandIn m_server;
 	readonly string m_dataPath;
 	ConfigManager m_config;
@@ -37,17 +35,6 @@ public class ConfigTest : IDisposable
 		m_server.Stop();
 		CoreScene.Delete(m_dataPath);
 		Directory.Delete(m_serverData, true);
-	}
-
-	static void Until(Func<bool> condition)
-	{
-		Stopwatch clock = Stopwatch.StartNew();
-		while (!condition())
-		{
-			Assert.True(clock.Elapsed.TotalSeconds < 20, "timed out");
-			EngineHost.Step();
-			Thread.Sleep(1);
-		}
 	}
 
 	void ServerSays(string killswitch, string minimumVersion)
@@ -79,7 +66,7 @@ public class ConfigTest : IDisposable
 		int before = m_loaded;
 		m_config.killswitchScreen.SetActive(false);
 		m_config.loadConfigFileFromServer();
-		Until(() => m_loaded > before || m_config.killswitchScreen.activeSelf);
+		CoreScene.Until(() => m_loaded > before || m_config.killswitchScreen.activeSelf);
 	}
 
 	[Fact]
@@ -88,7 +75,7 @@ public class ConfigTest : IDisposable
 		ServerSays("0", "1.0.0.3");
 		GameObject screen = StartConfig();
 		Assert.False(screen.activeSelf);
-		Until(() => m_loaded == 1);
+		CoreScene.Until(() => m_loaded == 1);
 		Reload(); // the version of the game, 1.0.0.24, is the least one asked
 		ServerSays("0", "1.0.0.24");
 		Reload();
@@ -120,7 +107,7 @@ public class ConfigTest : IDisposable
 	public void OneConfigLivesOnAndAFreshConfigIsNotAskedAgainUntilItsMaxAgeHasPassed()
 	{
 		StartConfig();
-		Until(() => m_loaded == 1);
+		CoreScene.Until(() => m_loaded == 1);
 		var copy = new GameObject("ConfigManager").AddComponent<ConfigManager>(); // a scene holding another copy
 		EngineHost.Step();
 		Assert.True(copy == null);
@@ -135,14 +122,14 @@ public class ConfigTest : IDisposable
 		PlayerPrefs.SetString("KEY_UPDATE_TIMESTAMP", (now - 61).ToString());
 		EngineHost.Pause(true);
 		EngineHost.Pause(false);
-		Until(() => m_config.killswitchScreen.activeSelf);
+		CoreScene.Until(() => m_config.killswitchScreen.activeSelf);
 	}
 
 	[Fact]
 	public void TheLanguageSheetIsImportedAndFetchedAgainOnlyWhenForced()
 	{
 		StartConfig();
-		Until(() => LocalizationManager.Instance.translationKeyExists("SETTINGS/SOUND"));
+		CoreScene.Until(() => LocalizationManager.Instance.translationKeyExists("SETTINGS/SOUND"));
 		Assert.Equal("Sound", LocalizationManager.Instance.Translate("SETTINGS/SOUND"));
 
 		// A sheet sent as plain UTF-8 is taken when the UTF-16 reading fails.
@@ -153,6 +140,6 @@ public class ConfigTest : IDisposable
 		Assert.Equal("Sound", LocalizationManager.Instance.Translate("SETTINGS/SOUND"));
 
 		m_config.loadConfigFileFromServer(true);
-		Until(() => LocalizationManager.Instance.Translate("SETTINGS/SOUND") == "Audio");
+		CoreScene.Until(() => LocalizationManager.Instance.Translate("SETTINGS/SOUND") == "Audio");
 	}
 }

@@ -1,9 +1,13 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
+using Xunit;
 
-/// <summary>Helpers of the core job tests: a fresh game on its own data folder, and a restart on the same folder.</summary>
+/// <summary>Helpers every scene's tests share: a fresh game on its own data folder, a restart on the same folder,
+/// singletons forgotten as a new run of the game would, and frames stepped until a condition holds.</summary>
 static class CoreScene
 {
 	// The game's singletons live in statics that outlive an engine reset; a restart of the game makes them again.
@@ -14,9 +18,14 @@ static class CoreScene
 		typeof(PhotoManager), typeof(ColorSchemeManager),
 	};
 
+	public static string NewDataPath(string name)
+	{
+		return Path.Combine(Path.GetTempPath(), name + "-" + Guid.NewGuid().ToString("N"));
+	}
+
 	public static string NewGame()
 	{
-		string path = Path.Combine(Path.GetTempPath(), "core-test-" + Guid.NewGuid().ToString("N"));
+		string path = NewDataPath("core-test");
 		Restart(path);
 		return path;
 	}
@@ -25,7 +34,13 @@ static class CoreScene
 	{
 		EngineHost.Reset();
 		EngineHost.PersistentDataPath = dataPath;
-		foreach (Type t in Singletons)
+		Forget(Singletons);
+	}
+
+	/// <summary>A new run of the game for these singletons: they are built again from the data folder.</summary>
+	public static void Forget(params Type[] singletons)
+	{
+		foreach (Type t in singletons)
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
 				if (f.FieldType == t) f.SetValue(null, null);
 	}
@@ -39,5 +54,17 @@ static class CoreScene
 	public static GameStateManager StartGameState()
 	{
 		return new GameObject("GameStateManager").AddComponent<GameStateManager>();
+	}
+
+	/// <summary>Steps frames until the condition holds; the servers answer in real time.</summary>
+	public static void Until(Func<bool> condition)
+	{
+		Stopwatch clock = Stopwatch.StartNew();
+		while (!condition())
+		{
+			Assert.True(clock.Elapsed.TotalSeconds < 20, "timed out");
+			EngineHost.Step();
+			Thread.Sleep(1);
+		}
 	}
 }

@@ -11,7 +11,7 @@ using Xunit;
 [Collection("Engine")]
 public class DroidTest : IDisposable
 {
-    readonly string m_dataPath = HangarScene.NewDataPath("droid-test");
+    readonly string m_dataPath = CoreScene.NewDataPath("droid-test");
 
     readonly GameServerStandIn m_server = new GameServerStandIn();
 
@@ -20,8 +20,7 @@ public class DroidTest : IDisposable
         WWW.ServerUrl = null;
         m_server.Stop();
         Input.SetMouseButton(0, false);
-        EngineHost.Reset();
-        if (Directory.Exists(m_dataPath)) Directory.Delete(m_dataPath, true);
+        CoreScene.Delete(m_dataPath);
     }
 
     static DroidAssembly Assembly()

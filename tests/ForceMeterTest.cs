@@ -9,7 +9,7 @@ using Xunit;
 [Collection("Engine")]
 public class ForceMeterTest : IDisposable
 {
-    readonly string m_dataPath = Path.Combine(Path.GetTempPath(), "forcemeter-test-" + Guid.NewGuid().ToString("N"));
+    readonly string m_dataPath = CoreScene.NewDataPath("forcemeter-test");
 
     public ForceMeterTest()
     {
@@ -19,8 +19,7 @@ public class ForceMeterTest : IDisposable
 
     public void Dispose()
     {
-        EngineHost.Reset();
-        if (Directory.Exists(m_dataPath)) Directory.Delete(m_dataPath, true);
+        CoreScene.Delete(m_dataPath);
     }
 
     static T Ui<T>(string name) where T : Component

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -13,20 +12,15 @@ public class ForcePointsTest : IDisposable
 {
 	public void Dispose() { TunnelScene.Clean(); }
 
-	static void NewSession()
-	{
-		typeof(ForcePointsManager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-	}
-
 	[Fact]
 	public void NewPointsCountUpIntoTheNextRank()
 	{
 		EngineHost.Reset();
-		EngineHost.PersistentDataPath = TunnelScene.DataPath = Path.Combine(Path.GetTempPath(), "force-meter-test-" + Guid.NewGuid().ToString("N"));
+		EngineHost.PersistentDataPath = TunnelScene.DataPath = CoreScene.NewDataPath("force-meter-test");
 		TunnelScene.Sounds();
-		NewSession();
+		CoreScene.Forget(typeof(ForcePointsManager));
 		ForcePointsManager.Instance.addForcePoints(5950);
-		NewSession();
+		CoreScene.Forget(typeof(ForcePointsManager));
 		ForcePointsManager.Instance.addForcePoints(100);
 		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Transitions/Screen Transition"));
 
@@ -57,8 +51,8 @@ public class ForcePointsTest : IDisposable
 	public void RanksFollowThePointThresholds()
 	{
 		EngineHost.Reset();
-		EngineHost.PersistentDataPath = TunnelScene.DataPath = Path.Combine(Path.GetTempPath(), "force-rank-test-" + Guid.NewGuid().ToString("N"));
-		NewSession();
+		EngineHost.PersistentDataPath = TunnelScene.DataPath = CoreScene.NewDataPath("force-rank-test");
+		CoreScene.Forget(typeof(ForcePointsManager));
 		var points = ForcePointsManager.Instance;
 		Assert.Equal(new[] { 1, 2, 5, 6, 15, 16, 16 }, new[] { 5999, 6000, 44999, 45000, 1999999, 2000000, int.MaxValue }.Select(p => points.forceLevelForPoints(p).level).ToArray());
 		Assert.Equal(4, points.nextForceLevel(points.getForceLevel(3)).level);

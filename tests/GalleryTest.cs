@@ -20,7 +20,7 @@ public class GalleryTest : MediaScene
 		LegoApi.OnPublishCompleteEvent done = () => published = true;
 		api.OnPublishComplete += done;
 		api.publishPhoto("/ship.png", title, title + " flies");
-		Until(() => published);
+		CoreScene.Until(() => published);
 		api.OnPublishComplete -= done;
 		// The servers stand-in dates albums to the second: the next one is newer.
 		Thread.Sleep(1100);
@@ -55,20 +55,20 @@ public class GalleryTest : MediaScene
 		bool liked = false;
 		LegoApi.instance.OnPostedLike += () => liked = true;
 		LegoApi.instance.postLike(IdOf("Old"), "Album");
-		Until(() => liked);
+		CoreScene.Until(() => liked);
 
 		Gallery gallery = OpenGallery();
-		Until(() => Loaded(gallery, 2));
+		CoreScene.Until(() => Loaded(gallery, 2));
 		Assert.Equal(new[] { "New", "Old" }, Titles(gallery));
 		Assert.Equal("1", Thumbs(gallery)[1].likeButton.textLikes.text);
 		Assert.Equal("RECENT", gallery.dropdown.label.text);
 
 		Pick(gallery.dropdown, 1);
-		Until(() => Loaded(gallery, 2) && Titles(gallery)[0] == "Old");
+		CoreScene.Until(() => Loaded(gallery, 2) && Titles(gallery)[0] == "Old");
 		Assert.Equal(new[] { "Old", "New" }, Titles(gallery));
 
 		Pick(gallery.dropdown, 2);
-		Until(() => Loaded(gallery, 3));
+		CoreScene.Until(() => Loaded(gallery, 3));
 		Assert.Equal(new[] { "Old", "New", "Bad" }, Titles(gallery));
 		GalleryThumb bad = Thumbs(gallery)[2];
 		Assert.True(bad.rejectedDisplay.activeSelf);
@@ -83,7 +83,7 @@ public class GalleryTest : MediaScene
 		LegoApi.OnGetMyAlbumsEvent got = items => found = items.Find(i => i.title == title);
 		LegoApi.instance.OnGetMyAlbums += got;
 		LegoApi.instance.getMyAlbums();
-		Until(() => found != null);
+		CoreScene.Until(() => found != null);
 		LegoApi.instance.OnGetMyAlbums -= got;
 		return found.id;
 	}
@@ -97,7 +97,7 @@ public class GalleryTest : MediaScene
 		Server.Moderate(IdOf(Publish("Bad")), "Rejected", "Not a ship");
 		PlayerPrefs.SetInt(Gallery.KEY_SHOW_MYUPLOADS, 1);
 		Gallery gallery = OpenGallery();
-		Until(() => Loaded(gallery, 2));
+		CoreScene.Until(() => Loaded(gallery, 2));
 
 		GalleryThumb bad = Thumbs(gallery)[1];
 		bad.clickThumb();
@@ -108,7 +108,7 @@ public class GalleryTest : MediaScene
 		Assert.True(gallery.btnDeleteRejected.activeSelf);
 		gallery.showDeleteConfirmation();
 		gallery.deleteRejectedImage();
-		Until(() => !gallery.detailView.activeSelf);
+		CoreScene.Until(() => !gallery.detailView.activeSelf);
 		EngineHost.Step();
 		Assert.Equal(new[] { "Good" }, Titles(gallery));
 
@@ -123,7 +123,7 @@ public class GalleryTest : MediaScene
 
 		GalleryComments comments = gallery.galleryComments;
 		comments.showComments();
-		Until(() => comments.commentsCanvas.activeSelf);
+		CoreScene.Until(() => comments.commentsCanvas.activeSelf);
 		Assert.Equal(0, comments.commentContainer.childCount);
 		comments.showPostComments();
 		comments.updateCommentField();
@@ -131,14 +131,14 @@ public class GalleryTest : MediaScene
 		comments.inputComment.text = "Nice wings";
 		comments.updateCommentField();
 		comments.submitComment();
-		Until(() => comments.commentPostedText.activeSelf);
+		CoreScene.Until(() => comments.commentPostedText.activeSelf);
 		Assert.Equal("", comments.inputComment.text);
 		comments.showComments();
-		Until(() => comments.commentContainer.childCount == 1);
+		CoreScene.Until(() => comments.commentContainer.childCount == 1);
 		Assert.Equal("Nice wings", comments.commentContainer.GetComponentInChildren<GalleryComment>().textComment.text);
 
 		gallery.detailLikeButton.GetComponent<Button>().onClick.Invoke();
-		Until(() => gallery.detailLikeButton.likes == 1);
+		CoreScene.Until(() => gallery.detailLikeButton.likes == 1);
 		Assert.Equal("1", gallery.detailLikeButton.textLikes.text);
 	}
 	[Fact]
@@ -152,13 +152,13 @@ public class GalleryTest : MediaScene
 		PlayerPrefs.SetInt(Gallery.KEY_SHOW_MYUPLOADS, 1);
 		Gallery gallery = OpenGallery();
 		EngineHost.Step();
-		Until(() => !LegoApi.instance.loadingCanvas.activeSelf);
+		CoreScene.Until(() => !LegoApi.instance.loadingCanvas.activeSelf);
 		Assert.Empty(Thumbs(gallery));
 		Assert.False(LegoApi.instance.errorCanvas.activeSelf);
 
 		Server.Stop();
 		Pick(gallery.dropdown, 0);
-		Until(() => LegoApi.instance.errorCanvas.activeSelf);
+		CoreScene.Until(() => LegoApi.instance.errorCanvas.activeSelf);
 		Assert.False(LegoApi.instance.loadingCanvas.activeSelf);
 		Assert.True(LegoApi.instance.droidBackgroundError.gameObject.activeSelf);
 		Assert.Empty(Thumbs(gallery));

@@ -206,11 +206,6 @@ public class HangarScene
         return this;
     }
 
-    public static string NewDataPath(string name)
-    {
-        return Path.Combine(Path.GetTempPath(), name + "-" + System.Guid.NewGuid().ToString("N"));
-    }
-
     // The messages of the open info texts (InfoText builds its overlay in code), and a key's message.
     public static string[] Messages()
     {

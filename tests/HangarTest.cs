@@ -9,13 +9,12 @@ using Xunit;
 [Collection("Engine")]
 public class HangarTest : IDisposable
 {
-    readonly string m_dataPath = HangarScene.NewDataPath("hangar-test");
+    readonly string m_dataPath = CoreScene.NewDataPath("hangar-test");
 
     public void Dispose()
     {
         PartsManager.Instance.resetPartsProgress();
-        EngineHost.Reset();
-        if (Directory.Exists(m_dataPath)) Directory.Delete(m_dataPath, true);
+        CoreScene.Delete(m_dataPath);
     }
 
     // A player with one saved ship, past the whole tutorial unless the tunnel test is still to visit.

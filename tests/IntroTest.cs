@@ -13,7 +13,7 @@ public class IntroTest
 	static Intro StartIntro(bool droidAssembled = false)
 	{
 		EngineHost.Reset();
-		EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "IntroTest-" + System.Guid.NewGuid().ToString("N"));
+		EngineHost.PersistentDataPath = CoreScene.NewDataPath("IntroTest");
 		PlayerPrefs.SetInt("is_droid_assembled", droidAssembled ? 1 : 0);
 		Application.internetReachability = NetworkReachability.NotReachable;
 		Application.LoadLevel("Intro");

@@ -11,7 +11,7 @@ public class LocalisationExampleTest
     [Fact]
     public void ExampleSwitchesLanguageAndFillsTheScore()
     {
-        EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "loc-example-" + Guid.NewGuid().ToString("N"));
+        EngineHost.PersistentDataPath = CoreScene.NewDataPath("loc-example");
         EngineHost.Reset();
         LocalizationManager.Instance.importCSVData("Key;English [en-US];Swedish [sv]\nHUD/SCORE;Score {PLAYER_SCORE};Poäng {PLAYER_SCORE}\n");
 

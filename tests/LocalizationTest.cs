@@ -21,7 +21,7 @@ public class LocalizationTest
     [Fact]
     public void ImportedTermsFollowTheChosenLanguageAcrossARestart()
     {
-        string data = Path.Combine(Path.GetTempPath(), "loc-test-" + Guid.NewGuid().ToString("N"));
+        string data = CoreScene.NewDataPath("loc-test");
         Start(data);
         var loc = LocalizationManager.Instance;
         Assert.True(loc.importCSVData(Csv));

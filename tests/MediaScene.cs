@@ -1,7 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using Servers;
 using UnityEngine;
 using UnityEngine.UI;
@@ -14,14 +12,14 @@ using Xunit;
 public class MediaScene : IDisposable
 {
 	public readonly GameServerStandIn Server = new GameServerStandIn();
-	public readonly string DataPath = Path.Combine(Path.GetTempPath(), "media-test-" + Guid.NewGuid().ToString("N"));
+	public readonly string DataPath = CoreScene.NewDataPath("media-test");
 
 	public MediaScene()
 	{
 		EngineHost.Reset();
 		EngineHost.PersistentDataPath = DataPath;
 		// The photo list is a lazy singleton read from the data folder: a new folder needs a new list.
-		typeof(PhotoManager).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+		CoreScene.Forget(typeof(PhotoManager));
 		Server.Start();
 		WWW.ServerUrl = Server.Url;
 		LEGOSDKFacade.SignInUser = "Ann|pub-7|SID=c00kie|sess-42";
@@ -33,20 +31,7 @@ public class MediaScene : IDisposable
 		LEGOSDKFacade.SignInUser = null;
 		LEGOSDKFacade.ParentalGateAnswer = null;
 		Server.Stop();
-		EngineHost.Reset();
-		if (Directory.Exists(DataPath)) Directory.Delete(DataPath, true);
-	}
-
-	/// <summary>Steps frames until the condition holds; the servers answer in real time.</summary>
-	public static void Until(Func<bool> condition)
-	{
-		Stopwatch clock = Stopwatch.StartNew();
-		while (!condition())
-		{
-			Assert.True(clock.Elapsed.TotalSeconds < 20, "timed out");
-			EngineHost.Step();
-			Thread.Sleep(1);
-		}
+		CoreScene.Delete(DataPath);
 	}
 
 	public static T Ui<T>(string name, Transform parent = null) where T : Component
@@ -80,7 +65,7 @@ public class MediaScene : IDisposable
 		go.SetActive(true);
 		new GameObject("ConfigManager").AddComponent<ConfigManager>();
 		// Set up once the config has come; the language sheet it names follows.
-		Until(() => LEGOSDKFacade.Instance.IsSetUp && I2.Loc.LocalizationManager.GetAllLanguages().Count > 0);
+		CoreScene.Until(() => LEGOSDKFacade.Instance.IsSetUp && I2.Loc.LocalizationManager.GetAllLanguages().Count > 0);
 		return login;
 	}
 
@@ -90,7 +75,7 @@ public class MediaScene : IDisposable
 		LegoIDLogin.OnLoginEvent done = () => signedIn = true;
 		login.OnLogin += done;
 		login.login();
-		Until(() => signedIn);
+		CoreScene.Until(() => signedIn);
 		login.OnLogin -= done;
 	}
 
@@ -118,7 +103,7 @@ public class MediaScene : IDisposable
 	/// <summary>Waits until the navigation has loaded the scene (through "Empty").</summary>
 	public static void LoadedLevel(string level)
 	{
-		Until(() => Application.loadedLevelName == level && !GameStateManager.instance.IsCurrentlyLoading);
+		CoreScene.Until(() => Application.loadedLevelName == level && !GameStateManager.instance.IsCurrentlyLoading);
 	}
 	/// <summary>A prefab: kept under an inactive holder so only its copies come to life.</summary>
 	public static T Prefab<T>(string name) where T : Component

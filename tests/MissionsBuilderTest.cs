@@ -11,9 +11,9 @@ using Xunit;
 [Collection("Engine")]
 public class MissionsBuilderTest : IDisposable
 {
-	readonly string m_dataPath = MissionsScene.NewDataPath("missions-builder-test");
+	readonly string m_dataPath = CoreScene.NewDataPath("missions-builder-test");
 
-	public void Dispose() { MissionsScene.Delete(m_dataPath); }
+	public void Dispose() { CoreScene.Delete(m_dataPath); }
 
 	static T Inactive<T>(string name) where T : Component
 	{

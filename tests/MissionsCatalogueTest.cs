@@ -11,9 +11,9 @@ using Xunit;
 [Collection("Engine")]
 public class MissionsCatalogueTest : IDisposable
 {
-	readonly string m_dataPath = MissionsScene.NewDataPath("missions-catalogue-test");
+	readonly string m_dataPath = CoreScene.NewDataPath("missions-catalogue-test");
 
-	public void Dispose() { MissionsScene.Delete(m_dataPath); }
+	public void Dispose() { CoreScene.Delete(m_dataPath); }
 
 	[Fact]
 	public void CompletingMissionsRewardsThemAndMovesTheOfferOn()

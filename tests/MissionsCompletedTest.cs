@@ -11,9 +11,9 @@ using Xunit;
 public class MissionsCompletedTest : IDisposable
 {
 	const string SHIP = "{\"Core\":{\"Connectors\":{\"Connector_Engine\":{\"Connectors\":{},\"Model\":\"XW_Engine\"}},\"Model\":\"XW_Core\"}}";
-	readonly string m_dataPath = MissionsScene.NewDataPath("missions-completed-test");
+	readonly string m_dataPath = CoreScene.NewDataPath("missions-completed-test");
 
-	public void Dispose() { MissionsScene.Delete(m_dataPath); }
+	public void Dispose() { CoreScene.Delete(m_dataPath); }
 
 	static MissionsRewardBadge BadgePrefab()
 	{

@@ -10,9 +10,9 @@ using Xunit;
 [Collection("Engine")]
 public class MissionsOverviewTest : IDisposable
 {
-	readonly string m_dataPath = MissionsScene.NewDataPath("missions-overview-test");
+	readonly string m_dataPath = CoreScene.NewDataPath("missions-overview-test");
 
-	public void Dispose() { MissionsScene.Delete(m_dataPath); }
+	public void Dispose() { CoreScene.Delete(m_dataPath); }
 
 	static MissionsBriefingController OpenBriefing()
 	{

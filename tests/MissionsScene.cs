@@ -15,9 +15,7 @@ public static class MissionsScene
 	{
 		EngineHost.Reset();
 		EngineHost.PersistentDataPath = dataPath;
-		foreach (var type in new[] { typeof(ForcePointsManager), typeof(CharactersManager), typeof(MissionsManager), typeof(PartsManager) })
-			foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
-				if (field.FieldType == type) field.SetValue(null, null);
+		CoreScene.Forget(typeof(ForcePointsManager), typeof(CharactersManager), typeof(MissionsManager), typeof(PartsManager));
 		typeof(MissionsOverviewController).GetField("missions", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		Application.LoadLevel(level);
 		EngineHost.Step();
@@ -28,17 +26,6 @@ public static class MissionsScene
 		go.SetActive(true);
 		new GameObject("SoundManager").AddComponent<SoundManager>();
 		return game;
-	}
-
-	public static string NewDataPath(string name)
-	{
-		return Path.Combine(Path.GetTempPath(), name + "-" + Guid.NewGuid().ToString("N"));
-	}
-
-	public static void Delete(string dataPath)
-	{
-		EngineHost.Reset();
-		if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
 	}
 
 	public static bool Loaded(string level)

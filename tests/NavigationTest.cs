@@ -16,7 +16,7 @@ public class NavigationTest
 	GameStateManager StartIn(string level)
 	{
 		EngineHost.Reset();
-		EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "NavigationTest-" + Guid.NewGuid().ToString("N"));
+		EngineHost.PersistentDataPath = CoreScene.NewDataPath("NavigationTest");
 		Application.LoadLevel(level);
 		EngineHost.Step();
 		new GameObject("SoundManager").AddComponent<SoundManager>();

@@ -17,7 +17,7 @@ public class OnlineServicesTest : MediaScene
 		bool loaded = false;
 		config.OnConfigLoaded += () => loaded = true;
 		go.SetActive(true);
-		Until(() => loaded);
+		CoreScene.Until(() => loaded);
 
 		string url = Server.Url;
 		Assert.Equal(url + "/api/v1", config.getGalleryUrl());
@@ -47,7 +47,7 @@ public class OnlineServicesTest : MediaScene
 		Assert.False(login.isLoggedIn());
 		Assert.Equal("", login.getCookie());
 		Assert.Equal("", login.getSessionId());
-		Until(() => states.Count > 0);
+		CoreScene.Until(() => states.Count > 0);
 		Assert.Equal(new[] { false }, states.ToArray());
 	}
 
@@ -66,7 +66,7 @@ public class OnlineServicesTest : MediaScene
 
 		LEGOSDKFacade.ParentalGateAnswer = "1";
 		login.showTerms();
-		Until(() => LEGOSDKFacade.Instance.PresentedPage != null);
+		CoreScene.Until(() => LEGOSDKFacade.Instance.PresentedPage != null);
 		Assert.Equal("TermsOfUse LEGO_enUS", LEGOSDKFacade.Instance.PresentedPage);
 	}
 }

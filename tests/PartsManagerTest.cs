@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -23,7 +22,7 @@ public class PartsManagerTest : IDisposable
 	// A new run of the program: the singleton is built again from the saved file.
 	static PartsManager Restart()
 	{
-		typeof(PartsManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		CoreScene.Forget(typeof(PartsManager));
 		return PartsManager.Instance;
 	}
 

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using Analytics;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -16,9 +15,8 @@ public class PilotPickerTest : System.IDisposable
 	[Fact]
 	public void APickedPilotIsHandedToTheTunnel()
 	{
-		var s = HangarScene.Begin(TunnelScene.DataPath = HangarScene.NewDataPath("pilot-picker-test"));
-		foreach (var type in new[] { typeof(CharactersManager), typeof(MissionsManager) })
-			type.GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		var s = HangarScene.Begin(TunnelScene.DataPath = CoreScene.NewDataPath("pilot-picker-test"));
+		CoreScene.Forget(typeof(CharactersManager), typeof(MissionsManager));
 		s.game.setDroidAssebled(true);
 		s.game.setCreatedShip(true);
 		s.game.setVisitTunnelTest(true);

@@ -84,7 +84,7 @@ public class PublishTest : MediaScene
 		Assert.Equal(points + 100, ForcePointsManager.Instance.getAcquiredPoints());
 
 		Gallery gallery = OpenGallery();
-		Until(() => Thumbs(gallery).Length == 1 && Thumbs(gallery)[0].thumbNail.enabled);
+		CoreScene.Until(() => Thumbs(gallery).Length == 1 && Thumbs(gallery)[0].thumbNail.enabled);
 		GalleryThumb mine = Thumbs(gallery)[0];
 		Assert.Equal("Red Five", mine.textTitle.text);
 		Assert.Equal(64, mine.thumbNail.texture.width);
@@ -104,7 +104,7 @@ public class PublishTest : MediaScene
 		publish.descriptionEntry.text = "Fast and red";
 		Server.Stop();
 		publish.submit();
-		Until(() => LegoApi.instance.errorCanvas.activeSelf);
+		CoreScene.Until(() => LegoApi.instance.errorCanvas.activeSelf);
 		EngineHost.Run(60);
 		Assert.Equal(points, ForcePointsManager.Instance.getAcquiredPoints());
 		Assert.False(GameStateManager.instance.IsCurrentlyLoading);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
@@ -17,7 +16,7 @@ public class SaveDataTest : IDisposable
 	public SaveDataTest()
 	{
 		EngineHost.Reset();
-		m_dataPath = Path.Combine(Path.GetTempPath(), "save-data-test-" + Guid.NewGuid().ToString("N"));
+		m_dataPath = CoreScene.NewDataPath("save-data-test");
 		EngineHost.PersistentDataPath = m_dataPath;
 	}
 
@@ -29,9 +28,7 @@ public class SaveDataTest : IDisposable
 	/// <summary>A new start of the game: the managers' singletons are made again and read their files.</summary>
 	static void Restart()
 	{
-		foreach (var type in new[] { typeof(PhotoManager), typeof(ForcePointsManager), typeof(CharactersManager), typeof(MissionsManager), typeof(PartsManager), typeof(ColorSchemeManager) })
-			foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
-				if (field.FieldType == type) field.SetValue(null, null);
+		CoreScene.Forget(typeof(PhotoManager), typeof(ForcePointsManager), typeof(CharactersManager), typeof(MissionsManager), typeof(PartsManager), typeof(ColorSchemeManager));
 	}
 
 	/// <summary>The scene object the managers play their sounds through.</summary>

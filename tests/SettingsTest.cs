@@ -11,7 +11,7 @@ using Xunit;
 public class SettingsTest : IDisposable
 {
     readonly GameServerStandIn m_server = new GameServerStandIn();
-    readonly string m_dataPath = Path.Combine(Path.GetTempPath(), "settings-test-" + Guid.NewGuid().ToString("N"));
+    readonly string m_dataPath = CoreScene.NewDataPath("settings-test");
 
     public SettingsTest()
     {
@@ -26,8 +26,7 @@ public class SettingsTest : IDisposable
         WWW.ServerUrl = null;
         LEGOSDKFacade.ParentalGateAnswer = null;
         m_server.Stop();
-        EngineHost.Reset();
-        if (Directory.Exists(m_dataPath)) Directory.Delete(m_dataPath, true);
+        CoreScene.Delete(m_dataPath);
     }
 
     static RectTransform Rect(string name, float width = 100, float height = 40, Transform parent = null)

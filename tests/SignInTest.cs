@@ -35,17 +35,17 @@ public class SignInTest : MediaScene
 		LEGOSDKFacade.SignInUser = "Ann|pub-7";
 		Flurry.Events.Clear();
 		button.onClick.Invoke();
-		Until(() => LastSignInResult() == "false");
+		CoreScene.Until(() => LastSignInResult() == "false");
 		Assert.False(login.isLoggedIn());
 
 		LEGOSDKFacade.SignInUser = "Ann|pub-7|SID=c00kie|sess-42";
 		button.onClick.Invoke();
-		Until(() => login.isLoggedIn());
+		CoreScene.Until(() => login.isLoggedIn());
 		Assert.Equal("LOG OUT ANN", label.text);
 		Assert.Equal("true", LastSignInResult());
 		button.onClick.Invoke();
 		Assert.False(login.isLoggedIn());
-		Until(() => label.text == "LOG IN");
+		CoreScene.Until(() => label.text == "LOG IN");
 	}
 
 	[Fact]
@@ -58,16 +58,16 @@ public class SignInTest : MediaScene
 		bool published = false;
 		api.OnPublishComplete += () => published = true;
 		api.publishPhoto("/ship.png", "Mine", "My ship");
-		Until(() => published);
+		CoreScene.Until(() => published);
 		login.logout();
 
 		Gallery gallery = OpenGallery();
-		Until(() => Thumbs(gallery).Length == 1 && !LegoApi.instance.loadingCanvas.activeSelf);
+		CoreScene.Until(() => Thumbs(gallery).Length == 1 && !LegoApi.instance.loadingCanvas.activeSelf);
 		GalleryThumb thumb = Thumbs(gallery)[0];
 		thumb.likeButton.GetComponent<Button>().onClick.Invoke();
 		thumb.clickThumb();
 		gallery.galleryComments.showComments();
-		Until(() => gallery.galleryComments.commentsCanvas.activeSelf);
+		CoreScene.Until(() => gallery.galleryComments.commentsCanvas.activeSelf);
 		gallery.galleryComments.inputComment.text = "First!";
 		gallery.galleryComments.submitComment();
 		gallery.selectCategory("MY UPLOADS");
@@ -77,9 +77,9 @@ public class SignInTest : MediaScene
 		Assert.False(gallery.galleryComments.commentPostedText.activeSelf);
 
 		SignIn(login);
-		Until(() => thumb.likeButton.likes == 1 && gallery.galleryComments.commentPostedText.activeSelf);
+		CoreScene.Until(() => thumb.likeButton.likes == 1 && gallery.galleryComments.commentPostedText.activeSelf);
 		// "My uploads" adds the user's albums and hides the public list.
-		Until(() => Thumbs(gallery).Length == 1 && Thumbs(gallery)[0] != thumb);
+		CoreScene.Until(() => Thumbs(gallery).Length == 1 && Thumbs(gallery)[0] != thumb);
 		Assert.Equal("Mine", Thumbs(gallery)[0].textTitle.text);
 	}
 }

@@ -14,7 +14,7 @@ public class StartTest
 	public void StartTapsThroughTheIntroToTheHangar()
 	{
 		EngineHost.Reset();
-		EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "StartTest-" + System.Guid.NewGuid().ToString("N"));
+		EngineHost.PersistentDataPath = CoreScene.NewDataPath("StartTest");
 		int events = Flurry.Events.Count;
 		var lines = new List<string>();
 

@@ -27,8 +27,8 @@ public class TunnelScene
 	/// <summary>Leaves the engine empty and removes the test's save folder.</summary>
 	public static void Clean()
 	{
-		EngineHost.Reset();
-		if (DataPath != null && Directory.Exists(DataPath)) Directory.Delete(DataPath, true);
+		if (DataPath != null) CoreScene.Delete(DataPath);
+		else EngineHost.Reset();
 	}
 
 	/// <summary>A fresh engine and save folder, the tutorial's gestures learnt or not, and the game come from the
@@ -36,8 +36,8 @@ public class TunnelScene
 	public static GameStateManager Reset(bool tutorialLearnt = true)
 	{
 		EngineHost.Reset();
-		EngineHost.PersistentDataPath = DataPath = Path.Combine(Path.GetTempPath(), "tunnel-test-" + Guid.NewGuid().ToString("N"));
-		typeof(ForcePointsManager).GetField("_instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+		EngineHost.PersistentDataPath = DataPath = CoreScene.NewDataPath("tunnel-test");
+		CoreScene.Forget(typeof(ForcePointsManager));
 		if (tutorialLearnt)
 			foreach (var key in new[] { "left_swipe", "right_swipe", "up_swipe", "down_swipe", "tap" })
 				PlayerPrefs.SetInt("tunnel_tutorial_" + key + "_passed", 1);

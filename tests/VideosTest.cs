@@ -62,7 +62,7 @@ public class VideosTest : MediaScene
 		SignIn(StartServices());
 		VideoLoader loader = OpenVideos();
 		Videos videos = loader.videos;
-		Until(() => Thumbs(loader).Length == 3 && Array.TrueForAll(Thumbs(loader), t => t.imageThumb.texture != null));
+		CoreScene.Until(() => Thumbs(loader).Length == 3 && Array.TrueForAll(Thumbs(loader), t => t.imageThumb.texture != null));
 		Assert.Equal(new[] { "SHIPS", "DROIDS" }, loader.categorySelect.items);
 		Assert.False(loader.loadingView.activeSelf);
 		Assert.Contains("Droid at work", Array.ConvertAll(Thumbs(loader), t => t.textDescription.text));
@@ -75,7 +75,7 @@ public class VideosTest : MediaScene
 
 		droid.playVideo();
 		Assert.True(videos.videoLoading.activeSelf);
-		Until(() => videos.mediaPlayer.isMoviePlaying());
+		CoreScene.Until(() => videos.mediaPlayer.isMoviePlaying());
 		Assert.True(videos.videoUI.activeSelf);
 		Assert.EndsWith("/files/video-3.mp4", videos.mediaPlayer.m_strFileName);
 		EngineHost.Run(40);
@@ -94,13 +94,13 @@ public class VideosTest : MediaScene
 		Assert.True(videos.mediaPlayer.isMoviePlaying());
 
 		videos.likeButton.GetComponent<Button>().onClick.Invoke();
-		Until(() => videos.likeButton.likes == 1);
+		CoreScene.Until(() => videos.likeButton.likes == 1);
 
 		EngineHost.Run(30, 0.2f);
 		Assert.True(videos.mediaPlayer.isEnded());
 		Assert.Same(videos.texPlay, videos.btnPlay.image.sprite);
 		videos.clickPlayButton();
-		Until(() => videos.mediaPlayer.isMoviePlaying());
+		CoreScene.Until(() => videos.mediaPlayer.isMoviePlaying());
 		Assert.Equal(0, videos.mediaPlayer.GetSeekPosition() / 1000);
 
 		videos.stopMovie();
@@ -114,7 +114,7 @@ public class VideosTest : MediaScene
 		Server.Stop();
 		VideoLoader loader = OpenVideos();
 		EngineHost.Step();
-		Until(() => !loader.loadingView.activeSelf);
+		CoreScene.Until(() => !loader.loadingView.activeSelf);
 		Assert.True(loader.errorView.activeSelf);
 		Assert.Empty(Thumbs(loader));
 		loader.closeErrorView();
