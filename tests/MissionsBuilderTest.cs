@@ -252,11 +252,18 @@ public class MissionsBuilderTest : IDisposable
 		Assert.True(Completes(builder, 0, false, "[]"));
 	}
 
+	// A hurried player: the answer tapped twice and then the other button, all before the overlay goes; only the
+	// first answer counts.
 	static void Answer(string button)
 	{
 		var screen = UnityEngine.Object.FindObjectOfType<ConfirmationScreen>();
-		screen.GetComponentsInChildren<Button>().Single(x => x.name == button).onClick.Invoke();
+		var buttons = screen.GetComponentsInChildren<Button>();
+		var chosen = buttons.Single(x => x.name == button);
+		chosen.onClick.Invoke();
+		chosen.onClick.Invoke();
+		buttons.Single(x => x != chosen).onClick.Invoke();
 		EngineHost.Step();
+		Assert.True(screen == null);
 	}
 
 	[Fact]
@@ -267,15 +274,17 @@ public class MissionsBuilderTest : IDisposable
 		var builder = OpenBuilder();
 		builder.briefingContinueSelected();
 
+		Analytics.Flurry.Events.Clear();
 		builder.backToMissionBriefingSelected();
 		Answer("CancelButton");
 		Assert.Equal("Builder", Application.loadedLevelName);
 		Assert.True(builder.missionsBriefing.backButton.activeSelf);
+		Assert.DoesNotContain(Analytics.Flurry.Events, e => e.Name == "mission-abort");
 
-		Analytics.Flurry.Events.Clear();
 		builder.backButtonSelected();
 		Answer("ConfirmButton");
 		Assert.Equal("mission-abort", Analytics.Flurry.Events.Last().Name);
+		Assert.Single(Analytics.Flurry.Events, e => e.Name == "mission-abort");
 		Assert.True(EngineHost.RunUntil(() => MissionsScene.Loaded("MissionsOverview"), 300));
 		Assert.False(game.currentMission.completed);
 

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using Xunit;
 
 // The project's own UI components: a power bar's pieces against its threshold, an info text that blocks
-// behaviours while open, a confirmation that runs the chosen answer.
+// behaviours while open.
 [Collection("Engine")]
 public class UiComponentsTest
 {
@@ -65,19 +65,5 @@ public class UiComponentsTest
 		Assert.Equal(shown, InfoText.showing);
 		EngineHost.Step();
 		Assert.True(info == null);
-	}
-
-	[Fact]
-	public void ConfirmationRunsOnlyTheChosenCallbackOnce()
-	{
-		string ran = null;
-		var screen = ConfirmationScreen.showConfirmation("EXIT?", () => ran += "confirm", () => ran += "cancel");
-		var cancel = screen.transform.Find("CancelButton").GetComponent<Button>();
-		cancel.onClick.Invoke();
-		cancel.onClick.Invoke();
-		screen.transform.Find("ConfirmButton").GetComponent<Button>().onClick.Invoke();
-		Assert.Equal("cancel", ran);
-		EngineHost.Step();
-		Assert.True(screen == null);
 	}
 }
