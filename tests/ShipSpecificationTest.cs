@@ -2,6 +2,8 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
+// A ship's specification: loaded into a ModelSegment (nested parts, palettes, only the named connectors filled) it
+// saves back the same; a part hanging unattached counts only where unattached parts are asked for; connector sprites.
 [Collection("Engine")]
 public class ShipSpecificationTest
 {
@@ -36,7 +38,15 @@ public class ShipSpecificationTest
 		AssertSame(expected, root.SaveSpecification().Core);
 		// Only the connectors the specification names are filled.
 		Assert.Equal(6, root.Connectors.Count);
-		Assert.True(ModelSegment.IsEmpty(root.Connectors.First(x => x.name == "Connector_R_Wing")));
+		var rightWing = root.Connectors.First(x => x.name == "Connector_R_Wing");
+		Assert.True(ModelSegment.IsEmpty(rightWing));
+
+		// A part put on a free connector hangs there unattached: the saved ship leaves it out, the live stats count it.
+		root.SetConnectorPrefab(rightWing, "OB1_R_Wing");
+		EngineHost.Step();
+		Assert.Equal(ModelSegmentType.R_Wing, ModelSegment.GetCurrentSegment(rightWing).type.Value);
+		AssertSame(expected, root.SaveSpecification().Core);
+		Assert.Equal("OB1_R_Wing", root.SaveSpecification(attachedOnly: false).Core.Connectors["Connector_R_Wing"].Model);
 	}
 
 	[Fact]
