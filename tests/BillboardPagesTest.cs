@@ -21,21 +21,15 @@ public class BillboardPagesTest : IDisposable
 	public BillboardPagesTest()
 	{
 		// The servers' promotions: twelve pages, more than one page of the list.
-		Directory.CreateDirectory(Path.Combine(m_serverData, "files"));
-		File.Copy(Path.Combine(Path.Combine(GameServerStandIn.DefaultDataFolder(), "files"), "promotion.png"), Path.Combine(Path.Combine(m_serverData, "files"), "promotion.png"));
+		m_server = CoreScene.StartServer(m_serverData, Path.Combine("files", "promotion.png"));
 		File.WriteAllText(Path.Combine(m_serverData, "promotions.json"), "{\"Content\":[" + string.Join(",", Enumerable.Range(1, 12)
 			.Select(i => "{\"Title\":\"Set " + i + "\",\"PrimaryImageUri\":\"{server}/files/promotion.png\"}").ToArray()) + "]}");
-		m_server = new GameServerStandIn(m_serverData);
-		m_server.Start();
-		WWW.ServerUrl = m_server.Url;
 	}
 
 	public void Dispose()
 	{
-		WWW.ServerUrl = null;
-		m_server.Stop();
+		CoreScene.StopServer(m_server, m_serverData);
 		CoreScene.Delete(m_dataPath);
-		Directory.Delete(m_serverData, true);
 	}
 
 	static Button UiButton(string name, Transform parent)

@@ -16,7 +16,7 @@ public static class BuilderScene
 		EngineHost.PersistentDataPath = dataPath;
 		// Singletons survive a reset; a new run of the game builds them again from the save folder.
 		Restart(typeof(PartsManager), typeof(ColorSchemeManager), typeof(ForcePointsManager));
-		var game = new GameObject("GameStateManager").AddComponent<GameStateManager>();
+		var game = CoreScene.StartGameState();
 		foreach (var scene in path)
 		{
 			game.loadScene(scene, GameStateManager.LoadingScreenMode.None, useTransition: false);

@@ -19,22 +19,14 @@ public class ConfigTest : IDisposable
 
 	public ConfigTest()
 	{
-		Directory.CreateDirectory(Path.Combine(m_serverData, "files"));
-		string source = GameServerStandIn.DefaultDataFolder();
-		File.Copy(Path.Combine(source, "config.json"), Path.Combine(m_serverData, "config.json"));
-		File.Copy(Path.Combine(Path.Combine(source, "files"), "languages.csv"), Path.Combine(Path.Combine(m_serverData, "files"), "languages.csv"));
-		m_server = new GameServerStandIn(m_serverData);
-		m_server.Start();
+		m_server = CoreScene.StartServer(m_serverData, "config.json", Path.Combine("files", "languages.csv"));
 		m_dataPath = CoreScene.NewGame();
-		WWW.ServerUrl = m_server.Url;
 	}
 
 	public void Dispose()
 	{
-		WWW.ServerUrl = null;
-		m_server.Stop();
+		CoreScene.StopServer(m_server, m_serverData);
 		CoreScene.Delete(m_dataPath);
-		Directory.Delete(m_serverData, true);
 	}
 
 	void ServerSays(string killswitch, string minimumVersion)

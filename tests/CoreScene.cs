@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using Servers;
 using UnityEngine;
 using Xunit;
 
@@ -51,9 +52,51 @@ static class CoreScene
 		if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
 	}
 
-	public static GameStateManager StartGameState()
+	/// <summary>The game's navigation as the first scene holds it, the history leading here given as debugPath.</summary>
+	public static GameStateManager StartGameState(params Scene[] history)
 	{
-		return new GameObject("GameStateManager").AddComponent<GameStateManager>();
+		GameObject go = new GameObject("GameStateManager");
+		go.SetActive(false);
+		GameStateManager game = go.AddComponent<GameStateManager>();
+		game.debugPath = history;
+		go.SetActive(true);
+		return game;
+	}
+
+	/// <summary>The services that outlive the scenes: the sign-in object (its log and popup) and the config manager.</summary>
+	public static LegoIDLogin SignInServices()
+	{
+		GameObject go = new GameObject("LegoIDLogin");
+		go.SetActive(false);
+		UnityEngine.UI.Text debugLog = new GameObject("DebugLog").AddComponent<UnityEngine.UI.Text>();
+		go.AddComponent<LEGOIDCallback>().debugLog = debugLog;
+		LegoIDLogin login = go.AddComponent<LegoIDLogin>();
+		login.debugLog = debugLog;
+		login.loginPopup = new GameObject("LoginPopup");
+		login.loginPopupBackground = new GameObject("LoginPopupBackground");
+		go.SetActive(true);
+		new GameObject("ConfigManager").AddComponent<ConfigManager>();
+		return login;
+	}
+
+	/// <summary>The servers stand-in on a data folder of its own holding copies of the given files of the default one
+	/// (paths under it), which a test may change; the engine's requests go to it.</summary>
+	public static GameServerStandIn StartServer(string serverData, params string[] files)
+	{
+		Directory.CreateDirectory(Path.Combine(serverData, "files"));
+		foreach (string file in files)
+			File.Copy(Path.Combine(GameServerStandIn.DefaultDataFolder(), file), Path.Combine(serverData, file));
+		GameServerStandIn server = new GameServerStandIn(serverData);
+		server.Start();
+		WWW.ServerUrl = server.Url;
+		return server;
+	}
+
+	public static void StopServer(GameServerStandIn server, string serverData)
+	{
+		WWW.ServerUrl = null;
+		server.Stop();
+		Directory.Delete(serverData, true);
 	}
 
 	/// <summary>Steps frames until the condition holds; the servers answer in real time.</summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Servers;
 using UnityEngine;
 using Xunit;
@@ -123,16 +122,7 @@ public class DroidTest : IDisposable
         // The services the settings use outlive the scenes before.
         m_server.Start();
         WWW.ServerUrl = m_server.Url;
-        var services = new GameObject("LegoIDLogin");
-        services.SetActive(false);
-        var debugLog = new GameObject("DebugLog").AddComponent<UnityEngine.UI.Text>();
-        services.AddComponent<LEGOIDCallback>().debugLog = debugLog;
-        var login = services.AddComponent<LegoIDLogin>();
-        login.debugLog = debugLog;
-        login.loginPopup = new GameObject("LoginPopup");
-        login.loginPopupBackground = new GameObject("LoginPopupBackground");
-        services.SetActive(true);
-        new GameObject("ConfigManager").AddComponent<ConfigManager>();
+        CoreScene.SignInServices();
         InfoText.showing = 0; // a static count: no tip is open in a fresh game
 
         var s = OpenAssembled();

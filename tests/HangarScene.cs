@@ -1,4 +1,3 @@
-using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -30,11 +29,7 @@ public class HangarScene
         Application.LoadLevel("Hangar");
         EngineHost.Step();
         var s = new HangarScene();
-        var go = new GameObject("GameStateManager");
-        go.SetActive(false);
-        s.game = go.AddComponent<GameStateManager>();
-        s.game.debugPath = history;
-        go.SetActive(true);
+        s.game = CoreScene.StartGameState(history);
         var sound = new GameObject("SoundManager");
         sound.SetActive(false);
         foreach (var e in new[] { SoundEvent.DROID_MOVE_LOOP, SoundEvent.DROID_HEADTURN_LOOP })

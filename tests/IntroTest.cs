@@ -1,4 +1,3 @@
-using System.IO;
 using Analytics;
 using UnityEngine;
 using Xunit;

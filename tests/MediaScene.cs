@@ -52,18 +52,9 @@ public class MediaScene : IDisposable
 	public LegoIDLogin StartServices()
 	{
 		new GameObject("SoundManager").AddComponent<SoundManager>();
-		new GameObject("GameStateManager").AddComponent<GameStateManager>();
-		GameObject go = new GameObject("LegoIDLogin");
-		go.SetActive(false);
-		Text debugLog = new GameObject("DebugLog").AddComponent<Text>();
-		go.AddComponent<LEGOIDCallback>().debugLog = debugLog;
-		LegoIDLogin login = go.AddComponent<LegoIDLogin>();
-		login.debugLog = debugLog;
-		login.loginPopup = new GameObject("LoginPopup");
-		login.loginPopupBackground = new GameObject("LoginPopupBackground");
+		CoreScene.StartGameState();
+		LegoIDLogin login = CoreScene.SignInServices();
 		login.droidBackground = Ui<DroidBackground>("LoginDroid");
-		go.SetActive(true);
-		new GameObject("ConfigManager").AddComponent<ConfigManager>();
 		// Set up once the config has come; the language sheet it names follows.
 		CoreScene.Until(() => LEGOSDKFacade.Instance.IsSetUp && I2.Loc.LocalizationManager.GetAllLanguages().Count > 0);
 		return login;

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -19,11 +17,7 @@ public static class MissionsScene
 		typeof(MissionsOverviewController).GetField("missions", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		Application.LoadLevel(level);
 		EngineHost.Step();
-		var go = new GameObject("GameStateManager");
-		go.SetActive(false);
-		var game = go.AddComponent<GameStateManager>();
-		game.debugPath = history;
-		go.SetActive(true);
+		var game = CoreScene.StartGameState(history);
 		new GameObject("SoundManager").AddComponent<SoundManager>();
 		return game;
 	}

@@ -20,7 +20,7 @@ public class NavigationTest
 		Application.LoadLevel(level);
 		EngineHost.Step();
 		new GameObject("SoundManager").AddComponent<SoundManager>();
-		return new GameObject("GameStateManager").AddComponent<GameStateManager>();
+		return CoreScene.StartGameState();
 	}
 
 	/// <summary>Steps frames until the manager has finished loading, noting each level loaded.</summary>

@@ -100,7 +100,7 @@ public class PhotoBoothTest : IDisposable
     public void TheCurrentShipIsShownWithEffectsAndAnAcceptedPictureGivesPoints()
     {
         new GameObject("SoundManager").AddComponent<SoundManager>();
-        var game = new GameObject("GameStateManager").AddComponent<GameStateManager>();
+        var game = CoreScene.StartGameState();
         game.specificationsManager.addUserModelSpecification(ModelSpecification.FromJson("{\"Core\":{\"Connectors\":{"
             + "\"Connector_Engine\":{\"Connectors\":{},\"Model\":\"EscapePod_Engine\",\"Palette\":[]}},"
             + "\"Model\":\"EscapePod_Core\",\"Palette\":[]},\"rotation\":{\"x\":0,\"y\":0,\"z\":0,\"w\":1}}"));

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Servers;
 using UnityEngine;
 using UnityEngine.UI;
@@ -47,21 +46,6 @@ public class SettingsTest : IDisposable
         return sw;
     }
 
-    // The scene's services: sign-in (its label and button) and the config manager.
-    static void StartServices()
-    {
-        var go = new GameObject("LegoIDLogin");
-        go.SetActive(false);
-        var debugLog = new GameObject("DebugLog").AddComponent<Text>();
-        go.AddComponent<LEGOIDCallback>().debugLog = debugLog;
-        var login = go.AddComponent<LegoIDLogin>();
-        login.debugLog = debugLog;
-        login.loginPopup = new GameObject("LoginPopup");
-        login.loginPopupBackground = new GameObject("LoginPopupBackground");
-        go.SetActive(true);
-        new GameObject("ConfigManager").AddComponent<ConfigManager>();
-    }
-
     static Settings OpenSettings()
     {
         var settings = new GameObject("Settings", typeof(RectTransform)).AddComponent<Settings>();
@@ -92,7 +76,7 @@ public class SettingsTest : IDisposable
     [Fact]
     public void TheSoundSwitchMutesTheGameAndTheNextSessionStaysMuted()
     {
-        StartServices();
+        CoreScene.SignInServices();
         var settings = OpenSettings();
         Assert.True(settings.soundSwitch.on);
         Assert.Equal(1f, AudioListener.volume);
@@ -106,7 +90,7 @@ public class SettingsTest : IDisposable
         EngineHost.Reset();
         EngineHost.PersistentDataPath = m_dataPath;
         Assert.Equal(1f, AudioListener.volume);
-        StartServices();
+        CoreScene.SignInServices();
         Assert.Equal(0f, AudioListener.volume);
         settings = OpenSettings();
         Assert.False(settings.soundSwitch.on);
@@ -122,7 +106,7 @@ public class SettingsTest : IDisposable
             "LANGUAGES/EN;Text;;English;Englisch\r\n" +
             "LANGUAGES/DE;Text;;German;Deutsch\r\n"));
         LocalizationManager.Instance.setCurrentLanguage("en-us");
-        StartServices();
+        CoreScene.SignInServices();
         var settings = OpenSettings();
         Assert.Equal("LANGUAGE : ENGLISH", settings.languageText.text);
         var container = settings.languageDropdownContainer;
@@ -144,7 +128,7 @@ public class SettingsTest : IDisposable
     GameStateManager StartGame()
     {
         CoreScene.Restart(m_dataPath);
-        StartServices();
+        CoreScene.SignInServices();
         GameStateManager state = CoreScene.StartGameState();
         Application.LoadLevel("Hangar");
         EngineHost.Step();

@@ -1,4 +1,3 @@
-using System;
 using Analytics;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using Analytics;
 using UnityEngine;
 using Xunit;

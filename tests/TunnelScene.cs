@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -43,7 +41,7 @@ public class TunnelScene
 				PlayerPrefs.SetInt("tunnel_tutorial_" + key + "_passed", 1);
 		Application.LoadLevel("Hangar");
 		EngineHost.Step();
-		var game = new GameObject("GameStateManager").AddComponent<GameStateManager>();
+		var game = CoreScene.StartGameState();
 		game.loadScene(Scene.TUNNEL, GameStateManager.LoadingScreenMode.None, useTransition: false);
 		EngineHost.RunUntil(() => !game.IsCurrentlyLoading, 100);
 		return game;
