@@ -6,8 +6,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 5: the remote config against the servers stand-in: kill switch and minimum-version screen, the cache time
-// of the config, and the language sheet it names.
+// Job 5: the remote config against the servers stand-in: the endpoints it stores, kill switch and minimum-version
+// screen, the cache time of the config, and the language sheet it names.
 [Collection("Engine")]
 public class ConfigTest : IDisposable
 {
@@ -96,10 +96,20 @@ public class ConfigTest : IDisposable
 	}
 
 	[Fact]
-	public void OneConfigLivesOnAndAFreshConfigIsNotAskedAgainUntilItsMaxAgeHasPassed()
+	public void TheConfigStoresItsEndpointsLivesOnAndIsNotAskedAgainUntilItsMaxAgeHasPassed()
 	{
 		StartConfig();
 		CoreScene.Until(() => m_loaded == 1);
+		string url = m_server.Url;
+		Assert.Equal(url + "/api/v1", m_config.getGalleryUrl());
+		Assert.Equal(url + "/v3", m_config.getLikeUrl());
+		Assert.Equal(url + "/api/v2", m_config.getCommentsUrl());
+		Assert.Equal(url + "/services/contentpromotionapi", m_config.getVideoListUrl());
+		Assert.Equal(url + "/mediaplayer/api/video.json", m_config.getVideoDetailUrl());
+		Assert.Equal(url + "/account/apiconfigservice", m_config.getLegoIDEndpointConfiguration());
+		Assert.Equal("builder-app", m_config.getSystem());
+		Assert.Equal("builder", m_config.getLegoIDExperience());
+
 		var copy = new GameObject("ConfigManager").AddComponent<ConfigManager>(); // a scene holding another copy
 		EngineHost.Step();
 		Assert.True(copy == null);

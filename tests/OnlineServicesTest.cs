@@ -2,34 +2,11 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Jobs 5 and 33 (remote config, sign-in, parental gate then legal page): the game's own config and sign-in code
-// against the servers and sign-in stand-ins. The gallery's calls are in GalleryTest and PublishTest.
+// Job 33 (sign-in, parental gate then legal page): the game's own sign-in code against the servers and sign-in
+// stand-ins. The config is in ConfigTest; the gallery's calls are in GalleryTest and PublishTest.
 [Collection("Engine")]
 public class OnlineServicesTest : MediaScene
 {
-	[Fact]
-	public void ConfigFromTheServerStoresItsEndpoints()
-	{
-		// Subscribed before Awake starts the load: an answer may come within that frame.
-		GameObject go = new GameObject("ConfigManager");
-		go.SetActive(false);
-		ConfigManager config = go.AddComponent<ConfigManager>();
-		bool loaded = false;
-		config.OnConfigLoaded += () => loaded = true;
-		go.SetActive(true);
-		CoreScene.Until(() => loaded);
-
-		string url = Server.Url;
-		Assert.Equal(url + "/api/v1", config.getGalleryUrl());
-		Assert.Equal(url + "/v3", config.getLikeUrl());
-		Assert.Equal(url + "/api/v2", config.getCommentsUrl());
-		Assert.Equal(url + "/services/contentpromotionapi", config.getVideoListUrl());
-		Assert.Equal(url + "/mediaplayer/api/video.json", config.getVideoDetailUrl());
-		Assert.Equal(url + "/account/apiconfigservice", config.getLegoIDEndpointConfiguration());
-		Assert.Equal("builder-app", config.getSystem());
-		Assert.Equal("builder", config.getLegoIDExperience());
-	}
-
 	[Fact]
 	public void SignInStoresUserCookieAndSessionAndSignOutClearsThem()
 	{
