@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Analytics;
@@ -15,40 +14,22 @@ using Xunit;
 [Collection("Engine")]
 public class BillboardPagesTest : IDisposable
 {
-	readonly string m_dataPath = MissionsScene.NewDataPath("billboard-test");
-	readonly string m_serverData = MissionsScene.NewDataPath("billboard-server");
+	readonly string m_dataPath = CoreScene.NewDataPath("billboard-test");
+	readonly string m_serverData = CoreScene.NewDataPath("billboard-server");
 	readonly GameServerStandIn m_server;
 
 	public BillboardPagesTest()
 	{
 		// The servers' promotions: twelve pages, more than one page of the list.
-		Directory.CreateDirectory(Path.Combine(m_serverData, "files"));
-		File.Copy(Path.Combine(Path.Combine(GameServerStandIn.DefaultDataFolder(), "files"), "promotion.png"), Path.Combine(Path.Combine(m_serverData, "files"), "promotion.png"));
+		m_server = CoreScene.StartServer(m_serverData, Path.Combine("files", "promotion.png"));
 		File.WriteAllText(Path.Combine(m_serverData, "promotions.json"), "{\"Content\":[" + string.Join(",", Enumerable.Range(1, 12)
 			.Select(i => "{\"Title\":\"Set " + i + "\",\"PrimaryImageUri\":\"{server}/files/promotion.png\"}").ToArray()) + "]}");
-		m_server = new GameServerStandIn(m_serverData);
-		m_server.Start();
-		WWW.ServerUrl = m_server.Url;
 	}
 
 	public void Dispose()
 	{
-		WWW.ServerUrl = null;
-		m_server.Stop();
-		MissionsScene.Delete(m_dataPath);
-		Directory.Delete(m_serverData, true);
-	}
-
-	// Frames until the condition holds; the servers answer in real time.
-	static void Until(Func<bool> condition)
-	{
-		var clock = Stopwatch.StartNew();
-		while (!condition())
-		{
-			Assert.True(clock.Elapsed.TotalSeconds < 20, "timed out");
-			EngineHost.Step();
-			System.Threading.Thread.Sleep(1);
-		}
+		CoreScene.StopServer(m_server, m_serverData);
+		CoreScene.Delete(m_dataPath);
 	}
 
 	static Button UiButton(string name, Transform parent)
@@ -115,7 +96,7 @@ public class BillboardPagesTest : IDisposable
 		MissionsScene.Tap(camera.WorldToScreenPoint(billboard.transform.position));
 		Assert.Equal("missions-billboard", Flurry.Events.Single().Name);
 		Assert.True(billboard.loadingCanvas.activeSelf);
-		Until(() => !billboard.loadingCanvas.activeSelf);
+		CoreScene.Until(() => !billboard.loadingCanvas.activeSelf);
 		Assert.False(billboard.errorCanvas.activeSelf);
 		Assert.True(ui.GetComponent<Canvas>().enabled && ui.slider.activeSelf);
 		Assert.False(overview.enabled || overview.cameraSwipeController.enabled);
@@ -124,13 +105,13 @@ public class BillboardPagesTest : IDisposable
 		Assert.Equal(new Vector2(2560, 0), pages[1].GetComponent<RectTransform>().anchoredPosition);
 
 		// The first page's picture, then those within the buffer of 3 around it.
-		Until(() => Loaded(ui).Take(3).All(x => x));
+		CoreScene.Until(() => Loaded(ui).Take(3).All(x => x));
 		Assert.Equal(new[] { true, true, true, false }, Loaded(ui).Take(4).ToArray());
 		Assert.False(ui.leftButton.image.enabled);
 		Assert.True(ui.rightButton.image.enabled);
 		ui.rightArrowSelected();
 		ui.rightArrowSelected();
-		Until(() => Loaded(ui)[4]);
+		CoreScene.Until(() => Loaded(ui)[4]);
 		Assert.True(ui.leftButton.image.enabled);
 		EngineHost.Run(40);
 		Assert.Equal(-2 * 2560f, ui.scrollRect.content.anchoredPosition.x, 1);
@@ -161,7 +142,7 @@ public class BillboardPagesTest : IDisposable
 		m_server.Stop();
 
 		MissionsScene.Tap(camera.WorldToScreenPoint(billboard.transform.position));
-		Until(() => billboard.errorCanvas.activeSelf);
+		CoreScene.Until(() => billboard.errorCanvas.activeSelf);
 		Assert.False(billboard.loadingCanvas.activeSelf);
 		Assert.False(overview.billboardUI.GetComponent<Canvas>().enabled);
 		Assert.True(overview.enabled);

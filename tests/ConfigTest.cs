@@ -1,19 +1,17 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Text;
-using System.Threading;
 using Servers;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 5: the remote config against the servers stand-in: kill switch and minimum-version screen, the cache time
-// of the config, and the language sheet it names.
+// Job 5: the remote config against the servers stand-in: the endpoints it stores, kill switch and minimum-version
+// screen, the cache time of the config, and the language sheet it names.
 [Collection("Engine")]
 public class ConfigTest : IDisposable
 {
-	readonly string m_serverData = Path.Combine(Path.GetTempPath(), "config-server-" + Guid.NewGuid().ToString("N"));
+	readonly string m_serverData = CoreScene.NewDataPath("config-server");
 	readonly GameServerStandIn m_server;
 	readonly string m_dataPath;
 	ConfigManager m_config;
@@ -21,33 +19,14 @@ public class ConfigTest : IDisposable
 
 	public ConfigTest()
 	{
-		Directory.CreateDirectory(Path.Combine(m_serverData, "files"));
-		string source = GameServerStandIn.DefaultDataFolder();
-		File.Copy(Path.Combine(source, "config.json"), Path.Combine(m_serverData, "config.json"));
-		File.Copy(Path.Combine(Path.Combine(source, "files"), "languages.csv"), Path.Combine(Path.Combine(m_serverData, "files"), "languages.csv"));
-		m_server = new GameServerStandIn(m_serverData);
-		m_server.Start();
+		m_server = CoreScene.StartServer(m_serverData, "config.json", Path.Combine("files", "languages.csv"));
 		m_dataPath = CoreScene.NewGame();
-		WWW.ServerUrl = m_server.Url;
 	}
 
 	public void Dispose()
 	{
-		WWW.ServerUrl = null;
-		m_server.Stop();
+		CoreScene.StopServer(m_server, m_serverData);
 		CoreScene.Delete(m_dataPath);
-		Directory.Delete(m_serverData, true);
-	}
-
-	static void Until(Func<bool> condition)
-	{
-		Stopwatch clock = Stopwatch.StartNew();
-		while (!condition())
-		{
-			Assert.True(clock.Elapsed.TotalSeconds < 20, "timed out");
-			EngineHost.Step();
-			Thread.Sleep(1);
-		}
 	}
 
 	void ServerSays(string killswitch, string minimumVersion)
@@ -79,7 +58,7 @@ public class ConfigTest : IDisposable
 		int before = m_loaded;
 		m_config.killswitchScreen.SetActive(false);
 		m_config.loadConfigFileFromServer();
-		Until(() => m_loaded > before || m_config.killswitchScreen.activeSelf);
+		CoreScene.Until(() => m_loaded > before || m_config.killswitchScreen.activeSelf);
 	}
 
 	[Fact]
@@ -88,7 +67,7 @@ public class ConfigTest : IDisposable
 		ServerSays("0", "1.0.0.3");
 		GameObject screen = StartConfig();
 		Assert.False(screen.activeSelf);
-		Until(() => m_loaded == 1);
+		CoreScene.Until(() => m_loaded == 1);
 		Reload(); // the version of the game, 1.0.0.24, is the least one asked
 		ServerSays("0", "1.0.0.24");
 		Reload();
@@ -117,10 +96,20 @@ public class ConfigTest : IDisposable
 	}
 
 	[Fact]
-	public void OneConfigLivesOnAndAFreshConfigIsNotAskedAgainUntilItsMaxAgeHasPassed()
+	public void TheConfigStoresItsEndpointsLivesOnAndIsNotAskedAgainUntilItsMaxAgeHasPassed()
 	{
 		StartConfig();
-		Until(() => m_loaded == 1);
+		CoreScene.Until(() => m_loaded == 1);
+		string url = m_server.Url;
+		Assert.Equal(url + "/api/v1", m_config.getGalleryUrl());
+		Assert.Equal(url + "/v3", m_config.getLikeUrl());
+		Assert.Equal(url + "/api/v2", m_config.getCommentsUrl());
+		Assert.Equal(url + "/services/contentpromotionapi", m_config.getVideoListUrl());
+		Assert.Equal(url + "/mediaplayer/api/video.json", m_config.getVideoDetailUrl());
+		Assert.Equal(url + "/account/apiconfigservice", m_config.getLegoIDEndpointConfiguration());
+		Assert.Equal("builder-app", m_config.getSystem());
+		Assert.Equal("builder", m_config.getLegoIDExperience());
+
 		var copy = new GameObject("ConfigManager").AddComponent<ConfigManager>(); // a scene holding another copy
 		EngineHost.Step();
 		Assert.True(copy == null);
@@ -135,14 +124,14 @@ public class ConfigTest : IDisposable
 		PlayerPrefs.SetString("KEY_UPDATE_TIMESTAMP", (now - 61).ToString());
 		EngineHost.Pause(true);
 		EngineHost.Pause(false);
-		Until(() => m_config.killswitchScreen.activeSelf);
+		CoreScene.Until(() => m_config.killswitchScreen.activeSelf);
 	}
 
 	[Fact]
 	public void TheLanguageSheetIsImportedAndFetchedAgainOnlyWhenForced()
 	{
 		StartConfig();
-		Until(() => LocalizationManager.Instance.translationKeyExists("SETTINGS/SOUND"));
+		CoreScene.Until(() => LocalizationManager.Instance.translationKeyExists("SETTINGS/SOUND"));
 		Assert.Equal("Sound", LocalizationManager.Instance.Translate("SETTINGS/SOUND"));
 
 		// A sheet sent as plain UTF-8 is taken when the UTF-16 reading fails.
@@ -153,6 +142,6 @@ public class ConfigTest : IDisposable
 		Assert.Equal("Sound", LocalizationManager.Instance.Translate("SETTINGS/SOUND"));
 
 		m_config.loadConfigFileFromServer(true);
-		Until(() => LocalizationManager.Instance.Translate("SETTINGS/SOUND") == "Audio");
+		CoreScene.Until(() => LocalizationManager.Instance.Translate("SETTINGS/SOUND") == "Audio");
 	}
 }

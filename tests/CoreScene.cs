@@ -1,9 +1,14 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Threading;
+using Servers;
 using UnityEngine;
+using Xunit;
 
-/// <summary>Helpers of the core job tests: a fresh game on its own data folder, and a restart on the same folder.</summary>
+/// <summary>Helpers every scene's tests share: a fresh game on its own data folder, a restart on the same folder,
+/// singletons forgotten as a new run of the game would, and frames stepped until a condition holds.</summary>
 static class CoreScene
 {
 	// The game's singletons live in statics that outlive an engine reset; a restart of the game makes them again.
@@ -14,9 +19,14 @@ static class CoreScene
 		typeof(PhotoManager), typeof(ColorSchemeManager),
 	};
 
+	public static string NewDataPath(string name)
+	{
+		return Path.Combine(Path.GetTempPath(), name + "-" + Guid.NewGuid().ToString("N"));
+	}
+
 	public static string NewGame()
 	{
-		string path = Path.Combine(Path.GetTempPath(), "core-test-" + Guid.NewGuid().ToString("N"));
+		string path = NewDataPath("core-test");
 		Restart(path);
 		return path;
 	}
@@ -25,7 +35,13 @@ static class CoreScene
 	{
 		EngineHost.Reset();
 		EngineHost.PersistentDataPath = dataPath;
-		foreach (Type t in Singletons)
+		Forget(Singletons);
+	}
+
+	/// <summary>A new run of the game for these singletons: they are built again from the data folder.</summary>
+	public static void Forget(params Type[] singletons)
+	{
+		foreach (Type t in singletons)
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
 				if (f.FieldType == t) f.SetValue(null, null);
 	}
@@ -36,8 +52,62 @@ static class CoreScene
 		if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
 	}
 
-	public static GameStateManager StartGameState()
+	/// <summary>The game's navigation as the first scene holds it, the history leading here given as debugPath.</summary>
+	public static GameStateManager StartGameState(params Scene[] history)
 	{
-		return new GameObject("GameStateManager").AddComponent<GameStateManager>();
+		GameObject go = new GameObject("GameStateManager");
+		go.SetActive(false);
+		GameStateManager game = go.AddComponent<GameStateManager>();
+		game.debugPath = history;
+		go.SetActive(true);
+		return game;
+	}
+
+	/// <summary>The services that outlive the scenes: the sign-in object (its log and popup) and the config manager.</summary>
+	public static LegoIDLogin SignInServices()
+	{
+		GameObject go = new GameObject("LegoIDLogin");
+		go.SetActive(false);
+		UnityEngine.UI.Text debugLog = new GameObject("DebugLog").AddComponent<UnityEngine.UI.Text>();
+		go.AddComponent<LEGOIDCallback>().debugLog = debugLog;
+		LegoIDLogin login = go.AddComponent<LegoIDLogin>();
+		login.debugLog = debugLog;
+		login.loginPopup = new GameObject("LoginPopup");
+		login.loginPopupBackground = new GameObject("LoginPopupBackground");
+		go.SetActive(true);
+		new GameObject("ConfigManager").AddComponent<ConfigManager>();
+		return login;
+	}
+
+	/// <summary>The servers stand-in on a data folder of its own holding copies of the given files of the default one
+	/// (paths under it), which a test may change; the engine's requests go to it.</summary>
+	public static GameServerStandIn StartServer(string serverData, params string[] files)
+	{
+		Directory.CreateDirectory(Path.Combine(serverData, "files"));
+		foreach (string file in files)
+			File.Copy(Path.Combine(GameServerStandIn.DefaultDataFolder(), file), Path.Combine(serverData, file));
+		GameServerStandIn server = new GameServerStandIn(serverData);
+		server.Start();
+		WWW.ServerUrl = server.Url;
+		return server;
+	}
+
+	public static void StopServer(GameServerStandIn server, string serverData)
+	{
+		WWW.ServerUrl = null;
+		server.Stop();
+		Directory.Delete(serverData, true);
+	}
+
+	/// <summary>Steps frames until the condition holds; the servers answer in real time.</summary>
+	public static void Until(Func<bool> condition)
+	{
+		Stopwatch clock = Stopwatch.StartNew();
+		while (!condition())
+		{
+			Assert.True(clock.Elapsed.TotalSeconds < 20, "timed out");
+			EngineHost.Step();
+			Thread.Sleep(1);
+		}
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Servers;
 using UnityEngine;
 using Xunit;
@@ -11,7 +10,7 @@ using Xunit;
 [Collection("Engine")]
 public class DroidTest : IDisposable
 {
-    readonly string m_dataPath = HangarScene.NewDataPath("droid-test");
+    readonly string m_dataPath = CoreScene.NewDataPath("droid-test");
 
     readonly GameServerStandIn m_server = new GameServerStandIn();
 
@@ -20,8 +19,7 @@ public class DroidTest : IDisposable
         WWW.ServerUrl = null;
         m_server.Stop();
         Input.SetMouseButton(0, false);
-        EngineHost.Reset();
-        if (Directory.Exists(m_dataPath)) Directory.Delete(m_dataPath, true);
+        CoreScene.Delete(m_dataPath);
     }
 
     static DroidAssembly Assembly()
@@ -124,16 +122,7 @@ public class DroidTest : IDisposable
         // The services the settings use outlive the scenes before.
         m_server.Start();
         WWW.ServerUrl = m_server.Url;
-        var services = new GameObject("LegoIDLogin");
-        services.SetActive(false);
-        var debugLog = new GameObject("DebugLog").AddComponent<UnityEngine.UI.Text>();
-        services.AddComponent<LEGOIDCallback>().debugLog = debugLog;
-        var login = services.AddComponent<LegoIDLogin>();
-        login.debugLog = debugLog;
-        login.loginPopup = new GameObject("LoginPopup");
-        login.loginPopupBackground = new GameObject("LoginPopupBackground");
-        services.SetActive(true);
-        new GameObject("ConfigManager").AddComponent<ConfigManager>();
+        CoreScene.SignInServices();
         InfoText.showing = 0; // a static count: no tip is open in a fresh game
 
         var s = OpenAssembled();

@@ -1,4 +1,3 @@
-using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -30,11 +29,7 @@ public class HangarScene
         Application.LoadLevel("Hangar");
         EngineHost.Step();
         var s = new HangarScene();
-        var go = new GameObject("GameStateManager");
-        go.SetActive(false);
-        s.game = go.AddComponent<GameStateManager>();
-        s.game.debugPath = history;
-        go.SetActive(true);
+        s.game = CoreScene.StartGameState(history);
         var sound = new GameObject("SoundManager");
         sound.SetActive(false);
         foreach (var e in new[] { SoundEvent.DROID_MOVE_LOOP, SoundEvent.DROID_HEADTURN_LOOP })
@@ -204,11 +199,6 @@ public class HangarScene
         root.SetActive(true);
         EngineHost.Step();
         return this;
-    }
-
-    public static string NewDataPath(string name)
-    {
-        return Path.Combine(Path.GetTempPath(), name + "-" + System.Guid.NewGuid().ToString("N"));
     }
 
     // The messages of the open info texts (InfoText builds its overlay in code), and a key's message.

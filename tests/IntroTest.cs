@@ -1,4 +1,3 @@
-using System.IO;
 using Analytics;
 using UnityEngine;
 using Xunit;
@@ -13,7 +12,7 @@ public class IntroTest
 	static Intro StartIntro(bool droidAssembled = false)
 	{
 		EngineHost.Reset();
-		EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "IntroTest-" + System.Guid.NewGuid().ToString("N"));
+		EngineHost.PersistentDataPath = CoreScene.NewDataPath("IntroTest");
 		PlayerPrefs.SetInt("is_droid_assembled", droidAssembled ? 1 : 0);
 		Application.internetReachability = NetworkReachability.NotReachable;
 		Application.LoadLevel("Intro");

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -11,7 +9,7 @@ public class LocalisationExampleTest
     [Fact]
     public void ExampleSwitchesLanguageAndFillsTheScore()
     {
-        EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "loc-example-" + Guid.NewGuid().ToString("N"));
+        EngineHost.PersistentDataPath = CoreScene.NewDataPath("loc-example");
         EngineHost.Reset();
         LocalizationManager.Instance.importCSVData("Key;English [en-US];Swedish [sv]\nHUD/SCORE;Score {PLAYER_SCORE};Poäng {PLAYER_SCORE}\n");
 

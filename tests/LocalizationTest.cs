@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -21,7 +20,7 @@ public class LocalizationTest
     [Fact]
     public void ImportedTermsFollowTheChosenLanguageAcrossARestart()
     {
-        string data = Path.Combine(Path.GetTempPath(), "loc-test-" + Guid.NewGuid().ToString("N"));
+        string data = CoreScene.NewDataPath("loc-test");
         Start(data);
         var loc = LocalizationManager.Instance;
         Assert.True(loc.importCSVData(Csv));

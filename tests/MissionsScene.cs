@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -15,30 +13,13 @@ public static class MissionsScene
 	{
 		EngineHost.Reset();
 		EngineHost.PersistentDataPath = dataPath;
-		foreach (var type in new[] { typeof(ForcePointsManager), typeof(CharactersManager), typeof(MissionsManager), typeof(PartsManager) })
-			foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
-				if (field.FieldType == type) field.SetValue(null, null);
+		CoreScene.Forget(typeof(ForcePointsManager), typeof(CharactersManager), typeof(MissionsManager), typeof(PartsManager));
 		typeof(MissionsOverviewController).GetField("missions", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		Application.LoadLevel(level);
 		EngineHost.Step();
-		var go = new GameObject("GameStateManager");
-		go.SetActive(false);
-		var game = go.AddComponent<GameStateManager>();
-		game.debugPath = history;
-		go.SetActive(true);
+		var game = CoreScene.StartGameState(history);
 		new GameObject("SoundManager").AddComponent<SoundManager>();
 		return game;
-	}
-
-	public static string NewDataPath(string name)
-	{
-		return Path.Combine(Path.GetTempPath(), name + "-" + Guid.NewGuid().ToString("N"));
-	}
-
-	public static void Delete(string dataPath)
-	{
-		EngineHost.Reset();
-		if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
 	}
 
 	public static bool Loaded(string level)

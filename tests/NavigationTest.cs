@@ -16,11 +16,11 @@ public class NavigationTest
 	GameStateManager StartIn(string level)
 	{
 		EngineHost.Reset();
-		EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "NavigationTest-" + Guid.NewGuid().ToString("N"));
+		EngineHost.PersistentDataPath = CoreScene.NewDataPath("NavigationTest");
 		Application.LoadLevel(level);
 		EngineHost.Step();
 		new GameObject("SoundManager").AddComponent<SoundManager>();
-		return new GameObject("GameStateManager").AddComponent<GameStateManager>();
+		return CoreScene.StartGameState();
 	}
 
 	/// <summary>Steps frames until the manager has finished loading, noting each level loaded.</summary>

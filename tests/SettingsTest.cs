@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Servers;
 using UnityEngine;
 using UnityEngine.UI;
@@ -11,7 +10,7 @@ using Xunit;
 public class SettingsTest : IDisposable
 {
     readonly GameServerStandIn m_server = new GameServerStandIn();
-    readonly string m_dataPath = Path.Combine(Path.GetTempPath(), "settings-test-" + Guid.NewGuid().ToString("N"));
+    readonly string m_dataPath = CoreScene.NewDataPath("settings-test");
 
     public SettingsTest()
     {
@@ -26,8 +25,7 @@ public class SettingsTest : IDisposable
         WWW.ServerUrl = null;
         LEGOSDKFacade.ParentalGateAnswer = null;
         m_server.Stop();
-        EngineHost.Reset();
-        if (Directory.Exists(m_dataPath)) Directory.Delete(m_dataPath, true);
+        CoreScene.Delete(m_dataPath);
     }
 
     static RectTransform Rect(string name, float width = 100, float height = 40, Transform parent = null)
@@ -46,21 +44,6 @@ public class SettingsTest : IDisposable
         sw.selectedBackground = Rect("On", 0, 40, root);
         sw.notSelected = Rect("Off", 0, 40, root);
         return sw;
-    }
-
-    // The scene's services: sign-in (its label and button) and the config manager.
-    static void StartServices()
-    {
-        var go = new GameObject("LegoIDLogin");
-        go.SetActive(false);
-        var debugLog = new GameObject("DebugLog").AddComponent<Text>();
-        go.AddComponent<LEGOIDCallback>().debugLog = debugLog;
-        var login = go.AddComponent<LegoIDLogin>();
-        login.debugLog = debugLog;
-        login.loginPopup = new GameObject("LoginPopup");
-        login.loginPopupBackground = new GameObject("LoginPopupBackground");
-        go.SetActive(true);
-        new GameObject("ConfigManager").AddComponent<ConfigManager>();
     }
 
     static Settings OpenSettings()
@@ -93,7 +76,7 @@ public class SettingsTest : IDisposable
     [Fact]
     public void TheSoundSwitchMutesTheGameAndTheNextSessionStaysMuted()
     {
-        StartServices();
+        CoreScene.SignInServices();
         var settings = OpenSettings();
         Assert.True(settings.soundSwitch.on);
         Assert.Equal(1f, AudioListener.volume);
@@ -107,7 +90,7 @@ public class SettingsTest : IDisposable
         EngineHost.Reset();
         EngineHost.PersistentDataPath = m_dataPath;
         Assert.Equal(1f, AudioListener.volume);
-        StartServices();
+        CoreScene.SignInServices();
         Assert.Equal(0f, AudioListener.volume);
         settings = OpenSettings();
         Assert.False(settings.soundSwitch.on);
@@ -123,7 +106,7 @@ public class SettingsTest : IDisposable
             "LANGUAGES/EN;Text;;English;Englisch\r\n" +
             "LANGUAGES/DE;Text;;German;Deutsch\r\n"));
         LocalizationManager.Instance.setCurrentLanguage("en-us");
-        StartServices();
+        CoreScene.SignInServices();
         var settings = OpenSettings();
         Assert.Equal("LANGUAGE : ENGLISH", settings.languageText.text);
         var container = settings.languageDropdownContainer;
@@ -145,7 +128,7 @@ public class SettingsTest : IDisposable
     GameStateManager StartGame()
     {
         CoreScene.Restart(m_dataPath);
-        StartServices();
+        CoreScene.SignInServices();
         GameStateManager state = CoreScene.StartGameState();
         Application.LoadLevel("Hangar");
         EngineHost.Step();

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using Analytics;
 using UnityEngine;
 using Xunit;
@@ -14,7 +13,7 @@ public class StartTest
 	public void StartTapsThroughTheIntroToTheHangar()
 	{
 		EngineHost.Reset();
-		EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "StartTest-" + System.Guid.NewGuid().ToString("N"));
+		EngineHost.PersistentDataPath = CoreScene.NewDataPath("StartTest");
 		int events = Flurry.Events.Count;
 		var lines = new List<string>();
 
