@@ -1,5 +1,6 @@
 using System.IO;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -118,5 +119,24 @@ public class PhotosTest : MediaScene
 		Assert.Empty(Thumbs(photos));
 		Assert.True(photos.noPhotos.activeSelf);
 		Assert.False(photos.btnBar.activeSelf);
+	}
+	[Fact]
+	public void TheThumbsStayInPlaceFromTheStartWhileDraggedThrough()
+	{
+		StartServices();
+		AddPhoto("older.png", 20, 20);
+		AddPhoto("newer.png", 20, 20);
+		RectTransform content = OpenPhotos().thumbContentHolder;
+		GameObject scroll = content.parent.gameObject;
+		// The delayed snap 0.1 s after the start, then a drag to the left and its release.
+		PointerEventData pointer = new PointerEventData(EventSystem.current) { delta = new Vector2(-100, 0) };
+		for (int frame = 0; frame < 60; frame++)
+		{
+			if (frame == 20) ExecuteEvents.Execute<IBeginDragHandler>(scroll, pointer, (h, d) => h.OnBeginDrag((PointerEventData)d));
+			if (frame >= 20 && frame < 30) ExecuteEvents.Execute<IDragHandler>(scroll, pointer, (h, d) => h.OnDrag((PointerEventData)d));
+			if (frame == 30) ExecuteEvents.Execute<IEndDragHandler>(scroll, pointer, (h, d) => h.OnEndDrag((PointerEventData)d));
+			EngineHost.Step();
+			Assert.False(float.IsNaN(content.anchoredPosition.x), "NaN at frame " + frame);
+		}
 	}
 }

@@ -9,13 +9,13 @@ namespace UniRx
     public enum FrameCountType { Update, FixedUpdate, EndOfFrame }
 
     // A component made on first use. It sends the frame ticks (Update, FixedUpdate, end of frame) and runs the
-    // timed actions on scaled engine time. Destroying it drops what was waiting on it; the next use makes a new one.
+    // timed actions on scaled engine time in coroutines it starts, so they run after the frame's Updates, as in the
+    // plug-in. Destroying it drops what was waiting on it; the next use makes a new one.
     public sealed class MainThreadDispatcher : MonoBehaviour
     {
         static MainThreadDispatcher instance;
 
         readonly List<Action>[] ticks = { new List<Action>(), new List<Action>(), new List<Action>() };
-        readonly List<KeyValuePair<float, Action>> timed = new List<KeyValuePair<float, Action>>();
         internal readonly Subject<bool> applicationPause = new Subject<bool>();
         internal readonly Subject<bool> applicationFocus = new Subject<bool>();
         internal readonly Subject<Unit> applicationQuit = new Subject<Unit>();
@@ -45,16 +45,7 @@ namespace UniRx
             }
         }
 
-        void Update()
-        {
-            var now = Time.time;
-            foreach (var t in timed.ToArray())
-            {
-                if (t.Key > now || !timed.Remove(t)) continue;
-                Run(t.Value);
-            }
-            Tick(FrameCountType.Update);
-        }
+        void Update() { Tick(FrameCountType.Update); }
 
         void FixedUpdate() { Tick(FrameCountType.FixedUpdate); }
 
@@ -83,13 +74,19 @@ namespace UniRx
             return Disposable.Create(() => list.Remove(action));
         }
 
-        // Calls `action` once, at the first Update at or after `delay` seconds of scaled engine time from now.
+        // Calls `action` once, in the coroutine phase of the first later frame at or after `delay` seconds of scaled
+        // engine time from now.
         internal static IDisposable Schedule(TimeSpan delay, Action action)
         {
             var d = Instance;
-            var entry = new KeyValuePair<float, Action>(Time.time + (float)delay.TotalSeconds, action);
-            d.timed.Add(entry);
-            return Disposable.Create(() => d.timed.Remove(entry));
+            var co = d.StartCoroutine(After((float)delay.TotalSeconds, action));
+            return Disposable.Create(() => d.StopCoroutine(co));
+        }
+
+        static IEnumerator After(float seconds, Action action)
+        {
+            yield return new WaitForSeconds(seconds);
+            Run(action);
         }
 
         // Calls `action` every `period` seconds of scaled engine time until disposed.
