@@ -160,9 +160,9 @@ public class Photos : MonoBehaviour
 	public int CurrentIndexThumbs
 	{
 		get {
-			// This maps scroll position 0..1 to an index. For example, 4 photos at position 0.6
-			// give round(2.4) = 2, and position 1.0 gives 4, which is clamped to 3.
-			return Mathf.Clamp(Mathf.RoundToInt(scrollRectThumbs.horizontalNormalizedPosition * photoList.Count), 0, photoList.Count - 1);
+			// This maps scroll position 0..1 to an index; the pages sit at i / (Count - 1). For example,
+			// 4 photos at position 0.6 give round(1.8) = 2, and position 1.0 gives 3.
+			return Mathf.Clamp(Mathf.RoundToInt(scrollRectThumbs.horizontalNormalizedPosition * (photoList.Count - 1)), 0, photoList.Count - 1);
 		}
 	}
 

@@ -67,6 +67,11 @@ public class PhotosTest : MediaScene
 		Assert.True(photos.btnBar.activeSelf);
 		Assert.False(photos.noPhotos.activeSelf);
 
+		// The pages sit at 0, 0.5 and 1: halfway is the middle photo.
+		photos.scrollRectThumbs.horizontalNormalizedPosition = 0.5f;
+		EngineHost.Step();
+		Assert.Equal(1, photos.CurrentIndexThumbs);
+
 		// Scrolled to the end: the oldest photo is the current one and the window of textures around it is loaded.
 		photos.scrollRectThumbs.horizontalNormalizedPosition = 1;
 		EngineHost.Step();
