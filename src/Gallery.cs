@@ -122,8 +122,8 @@ public class Gallery : MonoBehaviour
 
 	private void OnGetMyAlbums(List<GalleryItem> galleryItems)
     {
-    	// Unsubscribed after the first result, so a later getMyAlbums call is not added to the
-    	// gallery twice.
+    	// Unsubscribed after each result, so a getMyAlbums call from elsewhere is not added to the
+    	// gallery; this class's getMyAlbums subscribes again.
     	legoApi.OnGetMyAlbums -= OnGetMyAlbums;
         addItemsToGallery(galleryItems);
         this.gotMyAlbums = true;
@@ -138,6 +138,7 @@ public class Gallery : MonoBehaviour
 		    GameObject go = contentHolder.GetChild(i).gameObject;
 			Destroy(go);
 		}
+		this.gotMyAlbums = false;
 
         addItemsToGallery(galleryItems);
 		repositionThumbs();
@@ -176,8 +177,8 @@ public class Gallery : MonoBehaviour
 	{
 		// Compared by string, so the last item's label must be unique within the dropdown.
 		bool showModeratedItems = dropdown.items[dropdown.items.Length - 1].Equals(selectedItem);
-		// My albums are fetched once and kept; after that, choosing the category only filters the
-		// thumbs already loaded.
+		// My albums are fetched once and kept until another category's fetch destroys the thumbs;
+		// until then, choosing the category only filters the thumbs already loaded.
 		if (showModeratedItems && !this.gotMyAlbums)
 		{
 			if (LegoIDLogin.instance.isLoggedIn()){
@@ -216,6 +217,8 @@ public class Gallery : MonoBehaviour
     private void getMyAlbums()
     {
         LegoIDLogin.instance.OnLogin -= getMyAlbums;
+        legoApi.OnGetMyAlbums -= OnGetMyAlbums;
+        legoApi.OnGetMyAlbums += OnGetMyAlbums;
     	legoApi.getMyAlbums();
         hideAllItems();
     }

@@ -74,6 +74,12 @@ public class GalleryTest : MediaScene
 		Assert.True(bad.rejectedDisplay.activeSelf);
 		Assert.False(bad.likeButton.gameObject.activeSelf);
 		Assert.False(gallery.dropdownFaded.activeSelf);
+
+		// Recent again clears the thumbs: my albums are fetched anew the next time.
+		Pick(gallery.dropdown, 0);
+		CoreScene.Until(() => Loaded(gallery, 2));
+		Pick(gallery.dropdown, 2);
+		CoreScene.Until(() => Loaded(gallery, 3));
 	}
 
 	/// <summary>The id of the user's album with this title.</summary>
