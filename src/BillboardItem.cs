@@ -24,6 +24,8 @@ public class BillboardItem : MonoBehaviour
 		name = "BillboardItem: " + dataItem.itemIndex;
 
 		this.dataItem = dataItem;
+		topTitle.text = bottomTitle.text = dataItem.itemTitle;
+		text.text = dataItem.itemText;
 		GetComponent<RectTransform> ().localScale = Vector3.one;
 		// Width 2560 matches the page step used by BillboardUI when scrolling, so pages sit edge
 		// to edge.

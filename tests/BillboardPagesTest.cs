@@ -119,6 +119,9 @@ public class BillboardPagesTest : IDisposable
 		ui.infoButtonSelected();
 		Assert.True(ui.backButton.gameObject.activeSelf && !ui.leftButton.gameObject.activeSelf);
 		Assert.True(pages[2].text.gameObject.activeSelf);
+		Assert.Equal("Set 3", pages[2].topTitle.text);
+		Assert.Equal("Set 3", pages[2].bottomTitle.text);
+		Assert.NotEmpty(pages[2].text.text);
 		ui.backButonSelected();
 		Assert.False(pages[2].text.gameObject.activeSelf);
 
