@@ -75,6 +75,7 @@ public class InfoText : MonoBehaviour {
 		Text text = new GameObject().AddComponent<Text>();
 		text.transform.SetParent(canvas.transform, false);
 		text.name = "Message";
+		text.raycastTarget = false;
 		text.text = message;
 		text.font = Resources.Load<Font>("Fonts/BladiTwoCondensed4F-Bold");
 		text.fontSize = fontSize;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -58,7 +59,10 @@ public class UiComponentsTest
 		Assert.False(enabledOne.enabled);
 		Assert.Equal(shown + 1, InfoText.showing);
 
-		info.GetComponentInChildren<Button>().onClick.Invoke();
+		// A tap on the message, in the screen's centre, reaches the tinted background that closes the tip.
+		var hits = new System.Collections.Generic.List<RaycastResult>();
+		new GameObject("EventSystem").AddComponent<EventSystem>().RaycastAll(new PointerEventData(null) { position = new Vector2(640, 360) }, hits);
+		ExecuteEvents.Execute<IPointerClickHandler>(hits[0].gameObject, null, (h, d) => h.OnPointerClick(new PointerEventData(null)));
 		Assert.Equal(1, closed);
 		Assert.True(enabledOne.enabled);
 		Assert.False(disabledOne.enabled);

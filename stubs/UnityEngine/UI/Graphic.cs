@@ -19,11 +19,12 @@ namespace UnityEngine.UI
     {
         [SerializeField] Color m_Color = Color.white;
         [SerializeField] Material m_Material;
-        // Set off in a prefab for art that lies over the screen without taking touches (a vignette, a progress ring).
+        // Set off (in a prefab or in code) for art that lies over the screen without taking touches (a vignette, a progress ring, a tip's message).
         [SerializeField] bool m_RaycastTarget = true;
         CanvasRenderer _canvasRenderer;
 
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
+        public bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
 
         public virtual Material material
         {
