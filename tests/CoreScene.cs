@@ -99,6 +99,17 @@ static class CoreScene
 		Directory.Delete(serverData, true);
 	}
 
+	/// <summary>What the action logs as errors, warnings and exceptions (the engine loop logs what it swallows).</summary>
+	public static string Errors(Action action)
+	{
+		TextWriter was = Console.Error;
+		var errors = new StringWriter();
+		Console.SetError(errors);
+		try { action(); }
+		finally { Console.SetError(was); }
+		return errors.ToString();
+	}
+
 	/// <summary>Steps frames until the condition holds; the servers answer in real time.</summary>
 	public static void Until(Func<bool> condition)
 	{

@@ -98,6 +98,10 @@ public class TunnelScene
 		ship.AddComponent<Rigidbody>().isKinematic = true;
 		s.ship = ship.AddComponent<TunnelShip>();
 		s.ship.modelSegment = Child<ModelSegment>(ship, "Model");
+		var glow = s.ship.modelSegment.gameObject.AddComponent<ModelSegmentGlowTracker>();
+		glow.modelRoot = s.ship.modelSegment;
+		glow.glowMaterial = new Material((Shader)null);
+		glow.fadeMaterial = new Material((Shader)null);
 		s.ship.bullet = Prefab<TunnelShipBullet>("Bullet");
 		s.ship.flarePrefab = Prefab<TunnelShipFlare>("Flare");
 		var input = new GameObject("Input").AddComponent<TunnelInputController>();

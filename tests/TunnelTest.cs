@@ -17,28 +17,33 @@ public class TunnelTest : System.IDisposable
 		var s = TunnelScene.Build(6, 0);
 		s.game.tunnelCharacter = CharactersManager.Instance.characterForID(LegoCharacterID.R2D2);
 		int events = Flurry.Events.Count;
-		// The press is held all the way: after each crash it rebuilds the ship.
+		// The press is held all the way: after each crash it rebuilds the ship. No frame throws.
 		Input.SetKey(KeyCode.Space, true);
-		EngineHost.Run(200);
-		Assert.False(s.controller.started);
-		Assert.True(EngineHost.RunUntil(() => s.controller.started, 60));
-		Assert.True(s.hud.countdownImages.All(i => i.gameObject.activeSelf));
-		Assert.Equal(0.2f, s.ship.speed, 3);
-		Assert.Equal(4, s.segments.spaceBetweenOstacles);
-		var flare = Object.FindObjectOfType<TunnelShipFlare>().GetComponent<ProFlare>();
-		Assert.Equal("Nozzle", flare.transform.parent.name);
-		Assert.True(flare.RaycastPhysics);
-		Assert.InRange(flare.GlobalScale, 70f, 85f);
+		string errors = CoreScene.Errors(() =>
+		{
+			EngineHost.Run(200);
+			Assert.False(s.controller.started);
+			Assert.True(EngineHost.RunUntil(() => s.controller.started, 60));
+			Assert.True(s.hud.countdownImages.All(i => i.gameObject.activeSelf));
+			Assert.Equal(0.2f, s.ship.speed, 3);
+			Assert.Equal(4, s.segments.spaceBetweenOstacles);
+			var flare = Object.FindObjectOfType<TunnelShipFlare>().GetComponent<ProFlare>();
+			Assert.Equal("Nozzle", flare.transform.parent.name);
+			Assert.True(flare.RaycastPhysics);
+			Assert.InRange(flare.GlobalScale, 70f, 85f);
 
-		// The pilot tumbles out of the first crash.
-		Assert.True(EngineHost.RunUntil(() => s.ship.hasCrashed, 60 * 20));
-		EngineHost.Run(30);
-		var pilot = Object.FindObjectOfType<MinifigScript>();
-		Assert.Same(s.movement.transform.parent, pilot.transform.parent);
-		Assert.True(pilot.transform.localPosition.z < 0f);
-		Assert.Equal(0f, flare.GlobalScale);
+			// The first crash blows the ship's bricks loose and the pilot tumbles out.
+			Assert.True(EngineHost.RunUntil(() => s.ship.hasCrashed, 60 * 20));
+			Assert.NotEmpty(s.ship.GetComponentsInChildren<TunnelShipBrick>());
+			EngineHost.Run(30);
+			var pilot = Object.FindObjectOfType<MinifigScript>();
+			Assert.Same(s.movement.transform.parent, pilot.transform.parent);
+			Assert.True(pilot.transform.localPosition.z < 0f);
+			Assert.Equal(0f, flare.GlobalScale);
 
-		Assert.True(EngineHost.RunUntil(() => s.controller.finished, 60 * 90));
+			Assert.True(EngineHost.RunUntil(() => s.controller.finished, 60 * 90));
+		});
+		Assert.DoesNotContain("Exception: ", errors);
 		var run = TunnelHighScoreModel.currentModel;
 		Assert.True(run.amountOfCrashes > 0);
 		Assert.Equal(6 - run.amountOfCrashes, run.obstaclesPassed);
