@@ -75,10 +75,12 @@ public class DroidTest : IDisposable
         Assert.True(EngineHost.RunUntil(() => s.droid.droidContainer.position != standing, 900));
     }
 
-    // A player past the first run and the whole hangar tutorial.
-    HangarScene OpenAssembled()
+    // A player past the first run and the whole hangar tutorial; the services that outlive the scenes (sign-in, config)
+    // are built after the engine's reset when asked for.
+    HangarScene OpenAssembled(bool services = false)
     {
         var s = HangarScene.Begin(m_dataPath);
+        if (services) CoreScene.SignInServices();
         s.game.setDroidAssebled(true);
         s.game.setCreatedShip(true);
         s.game.setVisitTunnelTest(true);
@@ -119,13 +121,11 @@ public class DroidTest : IDisposable
     [Fact]
     public void ATapOnTheDroidOpensItsMenuAndTheSettingsOpenFromIt()
     {
-        // The services the settings use outlive the scenes before.
         m_server.Start();
         WWW.ServerUrl = m_server.Url;
-        CoreScene.SignInServices();
         InfoText.showing = 0; // a static count: no tip is open in a fresh game
 
-        var s = OpenAssembled();
+        var s = OpenAssembled(services: true);
         EngineHost.Run(30);
         Input.SetMousePosition(s.camera.WorldToScreenPoint(s.menu.droidHitArea.position));
         Input.SetMouseButton(0, true);

@@ -16,6 +16,7 @@ public class HangarScene
     public HangarShip ship;
     public HangarTutorial tutorial;
     public SelectPilot selectPilot;
+    public CharacterPicker picker;
     public Droid droid;
     public DroidMenu menu;
     public DroidManager droidManager;
@@ -108,7 +109,8 @@ public class HangarScene
         waypointB.connectedWaypoints = new[] { new WaypointTarget { path = new[] { spline }, waypoint = waypointA } };
         droid.startWaypoint = waypointA;
 
-        // UI: main buttons, ship info buttons, the tutorial's arrows, the pilot picker, the force meter.
+        // UI: main buttons, ship info buttons, the tutorial's arrows, the pilot screen with its picker (an item template:
+        // frame, portrait, pointer forwarding, click sound), the force meter.
         var canvas = Ui<Canvas>("Canvas", r).transform;
         var mainUI = Make("MainUI", canvas);
         var shipUI = Make("ShipUI", canvas);
@@ -134,6 +136,19 @@ public class HangarScene
         pilotGo.SetActive(false);
         selectPilot = pilotGo.AddComponent<SelectPilot>();
         selectPilot.droidBackground = Ui<DroidBackground>("DroidBackground", canvas);
+        picker = Ui<CharacterPicker>("CharacterPicker", pilotGo.transform);
+        var template = new GameObject("Pilot", typeof(RectTransform));
+        template.SetActive(false);
+        var item = template.AddComponent<CharacterPickerItem>();
+        item.itemFrame = Ui<Image>("Frame", template.transform);
+        item.itemPortrait = Ui<Image>("Portrait", template.transform);
+        item.emptyFrameSprite = Resources.Load<Sprite>("empty");
+        item.normalFrameSprite = Resources.Load<Sprite>("normal");
+        item.selectedFrameSprite = Resources.Load<Sprite>("selected");
+        item.characterPicker = picker;
+        template.AddComponent<CharacterPickerItemDown>().characterPickerItem = item;
+        template.AddComponent<ButtonSound>();
+        picker._characterContainer = item;
 
         // The new-parts badge that follows the ship icon on screen.
         var badge = Ui<HangarFollowObject>("NewPartsFollow", canvas);
@@ -194,6 +209,7 @@ public class HangarScene
         hangar.hangarTutorial = tutorial;
         hangar.newPartsObject = badge.childObject.gameObject;
         selectPilot.hangar = hangar;
+        hatchGo.AddComponent<HangarHatchClick>().hangar = hangar;
 
         shipUI.SetActive(false);
         root.SetActive(true);

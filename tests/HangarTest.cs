@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 // The hangar hub: the current ship stands on the hatch; the hatch zooms to it, its buttons lead to the garage (through the
@@ -47,9 +48,7 @@ public class HangarTest : IDisposable
         Assert.Equal(PartsManager.Instance.getAllNewParts().Count.ToString(), badge.childObject.text.text);
         Assert.Equal((Vector2)s.camera.WorldToViewportPoint(s.ship.shipIcon.transform.position), badge.rectTransform.anchorMin);
 
-        var click = s.hatch.gameObject.AddComponent<HangarHatchClick>();
-        click.hangar = s.hangar;
-        click.MouseUp();
+        s.hatch.GetComponent<HangarHatchClick>().MouseUp();
         EngineHost.Run(60);
         Assert.True(s.hangar._shipUI.activeSelf);
         Assert.False(s.hangar._mainUI.activeSelf);
@@ -86,8 +85,10 @@ public class HangarTest : IDisposable
         Assert.True(s.selectPilot.gameObject.activeSelf);
         Assert.True(s.selectPilot.droidBackground.gameObject.activeSelf);
 
-        // The pilot picker calls back once a character is chosen.
-        s.hangar.CharacterSelected();
+        // The player taps the first pilot (R2D2, always unlocked).
+        EngineHost.Step();
+        s.picker.GetComponentInChildren<CharacterPickerItemDown>().OnPointerClick(new PointerEventData(EventSystem.current));
+        Assert.Equal(LegoCharacterID.R2D2, s.game.tunnelCharacter.characterID);
         Assert.False(s.door._upperDoor.gameObject.activeSelf);
         Assert.False(s.hangar._mainUI.activeSelf);
         Assert.Equal(1, PlayerPrefs.GetInt("has_visit_tunneltest"));

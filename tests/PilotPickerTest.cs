@@ -2,7 +2,6 @@ using System.Linq;
 using Analytics;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.UI;
 using Xunit;
 
 // Job 21: the hangar's pilot picker lists the characters that have missions, R2D2 first and always unlocked; a locked
@@ -25,7 +24,7 @@ public class PilotPickerTest : System.IDisposable
 		var rey = CharactersManager.Instance.characterForID(LegoCharacterID.Rey);
 		CharactersManager.Instance.unlockCharacter(rey);
 		s.Open();
-		var picker = AddPicker(s.selectPilot);
+		var picker = s.picker;
 		int events = Flurry.Events.Count;
 
 		// Back out of the pilot screen once, to the ship's buttons, and open it again.
@@ -80,28 +79,5 @@ public class PilotPickerTest : System.IDisposable
 		list.Reverse();
 		Assert.Equal(new[] { older, newer, locked }, list);
 		Assert.Equal(new System.DateTime(2016, 1, 5), newer.unlockedAt);
-	}
-
-	// The picker inside the pilot screen, with its item template (frame, portrait, pointer forwarding, click sound).
-	static CharacterPicker AddPicker(SelectPilot screen)
-	{
-		var go = new GameObject("CharacterPicker", typeof(RectTransform));
-		go.transform.SetParent(screen.transform, false);
-		var picker = go.AddComponent<CharacterPicker>();
-		var template = new GameObject("Pilot", typeof(RectTransform));
-		template.SetActive(false);
-		var item = template.AddComponent<CharacterPickerItem>();
-		item.itemFrame = new GameObject("Frame").AddComponent<Image>();
-		item.itemFrame.transform.SetParent(template.transform, false);
-		item.itemPortrait = new GameObject("Portrait").AddComponent<Image>();
-		item.itemPortrait.transform.SetParent(template.transform, false);
-		item.emptyFrameSprite = Resources.Load<Sprite>("empty");
-		item.normalFrameSprite = Resources.Load<Sprite>("normal");
-		item.selectedFrameSprite = Resources.Load<Sprite>("selected");
-		item.characterPicker = picker;
-		template.AddComponent<CharacterPickerItemDown>().characterPickerItem = item;
-		template.AddComponent<ButtonSound>();
-		picker._characterContainer = item;
-		return picker;
 	}
 }
