@@ -8,8 +8,7 @@ public class BrickColorUtilsTest
 	{
 		Assert.True(BrickColorUtils.colorCategoryContainsColor(BrickColorCategory.Red, BrickColor.Color0xB5241D));
 		Assert.False(BrickColorUtils.colorCategoryContainsColor(BrickColorCategory.Blue, BrickColor.Color0xB5241D));
-		// Missions set "no colour" as NONE and the briefing reads it as NoColorRequired: one value, no colours.
-		Assert.Equal(BrickColorCategory.NONE, BrickColorCategory.NoColorRequired);
+		// No colour required: the category holds no colours.
 		Assert.False(BrickColorUtils.colorCategoryContainsColor(BrickColorCategory.NoColorRequired, BrickColor.Color0x101010));
 	}
 

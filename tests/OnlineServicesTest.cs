@@ -1,33 +1,11 @@
-using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Job 33 (sign-in, parental gate then legal page): the game's own sign-in code against the servers and sign-in
-// stand-ins. The config is in ConfigTest; the gallery's calls are in GalleryTest and PublishTest.
+// Job 33 (parental gate then legal page): the game's own sign-in code against the servers and sign-in stand-ins. The
+// sign-in is in SignInTest, the config in ConfigTest; the gallery's calls are in GalleryTest and PublishTest.
 [Collection("Engine")]
 public class OnlineServicesTest : MediaScene
 {
-	[Fact]
-	public void SignInStoresUserCookieAndSessionAndSignOutClearsThem()
-	{
-		LegoIDLogin login = StartServices();
-		SignIn(login);
-		Assert.True(login.isLoggedIn());
-		Assert.Equal("Ann", login.getUserName());
-		Assert.Equal("pub-7", login.getUserId());
-		Assert.Equal("SID=c00kie", login.getCookie());
-		Assert.Equal("sess-42", login.getSessionId());
-
-		var states = new List<bool>();
-		login.LoginStateUpdated += state => states.Add(state);
-		login.logout();
-		Assert.False(login.isLoggedIn());
-		Assert.Equal("", login.getCookie());
-		Assert.Equal("", login.getSessionId());
-		CoreScene.Until(() => states.Count > 0);
-		Assert.Equal(new[] { false }, states.ToArray());
-	}
-
 	[Fact]
 	public void LegalPageOpensOnlyAfterTheParentalGateIsPassed()
 	{

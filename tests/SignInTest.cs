@@ -44,6 +44,8 @@ public class SignInTest : MediaScene
 		Assert.Equal("true", LastSignInResult());
 		button.onClick.Invoke();
 		Assert.False(login.isLoggedIn());
+		Assert.Equal("", login.getCookie());
+		Assert.Equal("", login.getSessionId());
 		CoreScene.Until(() => label.text == "LOG IN");
 	}
 

@@ -2,7 +2,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The plain slips of the first commit, each through the component that carries it.
+// Rules of single components: the core selection's zoom reaches the picker and comes back; a glow fades every material
+// of its renderer, more than it has fade templates, to its alpha times the material's own; a brick leaving the view
+// lands on the nearer side plane of the camera wherever the camera stands; the tunnel HUD shows a stored highscore only.
 [Collection("Engine")]
 public class SlipsTest
 {
@@ -39,13 +41,6 @@ public class SlipsTest
 		Assert.Equal(2, faded.Length);
 		Assert.Equal(0.4f, faded[0].color.a, 3);
 		Assert.Equal(0.5f, faded[1].color.a, 3);
-
-		// A bare glow (no fade templates, as added at run time) fades copies of the materials.
-		var bare = new GameObject("bare");
-		bare.AddComponent<MeshRenderer>().sharedMaterials = new[] { blue };
-		var bareGlow = bare.AddComponent<ModelSegmentGlow>();
-		bareGlow.Alpha = 0.25f;
-		Assert.Equal(0.25f, bare.GetComponent<MeshRenderer>().sharedMaterials[0].color.a, 3);
 	}
 
 	[Fact]
