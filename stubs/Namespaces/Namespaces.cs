@@ -4,7 +4,6 @@ namespace Battlehub.RTEditor { public static class RTEditorPlaceholder { } }
 namespace PopupDialog { public static class PopupDialogPlaceholder { } }
 namespace FullInspector { public static class FullInspectorPlaceholder { } }
 namespace Common.Game { public static class CommonGamePlaceholder { } }
-namespace Assets { public static class AssetsPlaceholder { } }
 namespace Assets.Scripts.GameSteps { public static class GameStepsPlaceholder { } }
 namespace LegoApiRequests { public static class RequestsPlaceholder { } }
 namespace BezierSolution { public static class BezierSolutionPlaceholder { } }

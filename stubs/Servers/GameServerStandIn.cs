@@ -17,7 +17,7 @@ namespace Servers
 
 		class Album
 		{
-			public string Id, UserId, Culture, Title, Description, Status, Reason;
+			public string Id, UserId, Title, Description, Status, Reason;
 			public List<string> Experiences = new List<string>(), SystemTags = new List<string>();
 			public byte[] Image;
 			public bool Finished;
@@ -278,7 +278,6 @@ namespace Servers
 				Id = Guid.NewGuid().ToString("N"), UserId = userId, Created = DateTime.UtcNow, Status = "PendingModeration"
 			};
 			string v;
-			if (form.TryGetValue("Culture", out v)) album.Culture = v;
 			if (form.TryGetValue("Experiences[]", out v)) album.Experiences.Add(v);
 			if (form.TryGetValue("SystemTags[]", out v)) album.SystemTags.Add(Uri.UnescapeDataString(v));
 			albums.Add(album);

@@ -19,19 +19,10 @@ namespace UnityEngine.SocialPlatforms
 
 namespace UnityEngine.Networking.Types
 {
-    public enum NetworkID : ulong { Invalid = ulong.MaxValue }
+    public enum NetworkID : ulong { }
 }
 
 namespace UnityEngine.SceneManagement
 {
     public static class SceneManager { }
 }
-
-namespace UnityEngine.UI
-{
-    // The uGUI widgets are written by the other engine stand-in files; this keeps the namespace for `using` alone.
-    internal static class NamespacePlaceholder { }
-}
-namespace UnityEngine.Events { internal static class NamespacePlaceholder { } }
-namespace UnityEngine.EventSystems { internal static class NamespacePlaceholder { } }
-namespace UnityEngine.Audio { internal static class NamespacePlaceholder { } }

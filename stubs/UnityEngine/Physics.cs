@@ -20,7 +20,6 @@ namespace UnityEngine
 
     public struct ContactPoint
     {
-        public Vector3 point;
         public Vector3 normal;
     }
 
