@@ -11,7 +11,15 @@ public static class IntroScene
 	{
 		new GameObject("GameStateManager").AddComponent<GameStateManager>();
 
-		new GameObject("ConfigManager").AddComponent<ConfigManager>();
+		var config = new GameObject("ConfigManager");
+		config.SetActive(false);
+		ConfigManager configManager = config.AddComponent<ConfigManager>();
+		// The kill-switch screen (also the minimum-version message), hidden by ConfigManager when it wakes.
+		configManager.killswitchScreen = new GameObject("KillSwitchScreen");
+		configManager.killswitchScreen.transform.SetParent(config.transform);
+		configManager.killswitchTitle = Child<Text>(configManager.killswitchScreen, "Title");
+		configManager.killswitchText = Child<Text>(configManager.killswitchScreen, "Text");
+		config.SetActive(true);
 
 		var signIn = new GameObject("LegoIDLogin");
 		signIn.SetActive(false);
@@ -23,6 +31,7 @@ public static class IntroScene
 		login.loginPopup.transform.SetParent(signIn.transform);
 		login.loginPopupBackground = new GameObject("LoginPopupBackground");
 		login.loginPopupBackground.transform.SetParent(signIn.transform);
+		login.droidBackground = Child<DroidBackground>(login.loginPopupBackground, "DroidBackground"); // adds its CanvasGroup
 		signIn.SetActive(true);
 
 		var sound = new GameObject("SoundManager");
@@ -63,7 +72,9 @@ public static class IntroScene
 	{
 		var go = new GameObject(soundEvent.ToString());
 		go.transform.SetParent(manager.transform);
-		go.AddComponent<AudioSource>().playOnAwake = ambient;
+		AudioSource audio = go.AddComponent<AudioSource>();
+		audio.playOnAwake = ambient;
+		audio.clip = AudioClip.Create(soundEvent.ToString(), 60 * 44100, 1, 44100, false); // blank: a minute, no samples
 		SoundEventSource source = go.AddComponent<SoundEventSource>();
 		source.soundEvent = soundEvent;
 		source.isAmbient = ambient;

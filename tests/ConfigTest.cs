@@ -3,7 +3,6 @@ using System.IO;
 using System.Text;
 using Servers;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 // Job 5: the remote config against the servers stand-in: the endpoints it stores, kill switch and minimum-version
@@ -38,19 +37,14 @@ public class ConfigTest : IDisposable
 		File.WriteAllText(file, text);
 	}
 
-	/// <summary>The first scene's config object with its kill-switch screen; waits for the first load to end.</summary>
+	/// <summary>The first scene as the start builds it, with the config object and its kill-switch screen; counts the
+	/// config loads from here on.</summary>
 	GameObject StartConfig()
 	{
-		GameObject screen = new GameObject("KillSwitch");
-		GameObject go = new GameObject("ConfigManager");
-		go.SetActive(false);
-		m_config = go.AddComponent<ConfigManager>();
-		m_config.killswitchScreen = screen;
-		m_config.killswitchTitle = new GameObject("Title").AddComponent<Text>();
-		m_config.killswitchText = new GameObject("Text").AddComponent<Text>();
+		CoreScene.FirstScene();
+		m_config = ConfigManager.instance;
 		m_config.OnConfigLoaded += () => m_loaded++;
-		go.SetActive(true);
-		return screen;
+		return m_config.killswitchScreen;
 	}
 
 	void Reload()

@@ -52,6 +52,13 @@ static class CoreScene
 		if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
 	}
 
+	/// <summary>The first scene as the start builds it (IntroScene.Build) with the intro itself over: the services it
+	/// holds stay.</summary>
+	public static void FirstScene()
+	{
+		UnityEngine.Object.DestroyImmediate(IntroScene.Build().gameObject);
+	}
+
 	/// <summary>The game's navigation as the first scene holds it, the history leading here given as debugPath.</summary>
 	public static GameStateManager StartGameState(params Scene[] history)
 	{

@@ -50,7 +50,9 @@ public class SignInTest : MediaScene
 	[Fact]
 	public void GalleryActionsAskedForLoggedOutWaitForTheSignIn()
 	{
-		LegoIDLogin login = StartServices();
+		CoreScene.FirstScene(); // the sign-in popup the start builds
+		LegoIDLogin login = LegoIDLogin.instance;
+		CoreScene.Until(() => LEGOSDKFacade.Instance.IsSetUp);
 		SignIn(login);
 		LegoApi api = StartApi();
 		System.IO.File.WriteAllBytes(DataPath + "/ship.png", new Texture2D(4, 2).EncodeToPNG());

@@ -6,6 +6,12 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         public float length { get; internal set; }
+
+        /// <summary>A clip of the given length; no samples are kept.</summary>
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+        {
+            return new AudioClip { name = name, length = lengthSamples / (float)frequency };
+        }
     }
 
     public class AudioSource : Behaviour
