@@ -138,4 +138,23 @@ public class ConfigTest : IDisposable
 		m_config.loadConfigFileFromServer(true);
 		CoreScene.Until(() => LocalizationManager.Instance.Translate("SETTINGS/SOUND") == "Audio");
 	}
+
+	[Fact]
+	public void TheShippedLanguagesNameTheLocaleAndOutliveARestart()
+	{
+		StartConfig();
+		Assert.Equal("en-us", LocalizationManager.Instance.getCurrentLanguageISOCode()); // the first config request's locale
+		CoreScene.Until(() => LocalizationManager.Instance.translationKeyExists("SETTINGS/SOUND"));
+		LocalizationManager.Instance.setCurrentLanguage("de");
+
+		// The next start asks for the config again (its max-age has passed), not for the sheet it already has.
+		long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
+		PlayerPrefs.SetString("KEY_UPDATE_TIMESTAMP", (now - 61).ToString());
+		CoreScene.Restart(m_dataPath);
+		m_loaded = 0;
+		StartConfig();
+		CoreScene.Until(() => m_loaded == 1);
+		Assert.Equal(17, I2.Loc.LocalizationManager.GetAllLanguages().Count);
+		Assert.Equal("de-de", LocalizationManager.Instance.getCurrentLanguageISOCode());
+	}
 }

@@ -20,7 +20,7 @@ public class SignInTest : MediaScene
 	public void TheSettingsButtonSignsInAndOut()
 	{
 		LegoIDLogin login = StartServices();
-		// The servers' language sheet names English with the code the game's language maps use.
+		// The shipped languages name English with the code the game's language maps use.
 		Assert.Equal("en-us", LocalizationManager.Instance.getCurrentLanguageISOCode());
 		Button button = UiButton("LegoIDButton");
 		Text label = Ui<Text>("Label", button.transform);
