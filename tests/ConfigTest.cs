@@ -124,16 +124,17 @@ public class ConfigTest : IDisposable
 	[Fact]
 	public void TheLanguageSheetIsImportedAndFetchedAgainOnlyWhenForced()
 	{
+		// The server's sheet (UTF-16) says otherwise than the shipped terms.
+		string sheet = Path.Combine(Path.Combine(m_serverData, "files"), "languages.csv");
+		File.WriteAllBytes(sheet, Encoding.Unicode.GetBytes("Key;Type;Desc;English [en];German [de]\nSETTINGS/SOUND;Text;;Sounds;Ton\n"));
 		StartConfig();
-		CoreScene.Until(() => LocalizationManager.Instance.translationKeyExists("SETTINGS/SOUND"));
-		Assert.Equal("Sound", LocalizationManager.Instance.Translate("SETTINGS/SOUND"));
+		CoreScene.Until(() => LocalizationManager.Instance.Translate("SETTINGS/SOUND") == "Sounds");
 
 		// A sheet sent as plain UTF-8 is taken when the UTF-16 reading fails.
-		File.WriteAllText(Path.Combine(Path.Combine(m_serverData, "files"), "languages.csv"),
-			"Key;Type;Desc;English [en];German [de]\nSETTINGS/SOUND;Text;;Audio;Ton\n", new UTF8Encoding(false));
+		File.WriteAllText(sheet, "Key;Type;Desc;English [en];German [de]\nSETTINGS/SOUND;Text;;Audio;Ton\n", new UTF8Encoding(false));
 		Reload();
 		EngineHost.Run(30);
-		Assert.Equal("Sound", LocalizationManager.Instance.Translate("SETTINGS/SOUND"));
+		Assert.Equal("Sounds", LocalizationManager.Instance.Translate("SETTINGS/SOUND"));
 
 		m_config.loadConfigFileFromServer(true);
 		CoreScene.Until(() => LocalizationManager.Instance.Translate("SETTINGS/SOUND") == "Audio");
@@ -144,7 +145,7 @@ public class ConfigTest : IDisposable
 	{
 		StartConfig();
 		Assert.Equal("en-us", LocalizationManager.Instance.getCurrentLanguageISOCode()); // the first config request's locale
-		CoreScene.Until(() => LocalizationManager.Instance.translationKeyExists("SETTINGS/SOUND"));
+		CoreScene.Until(() => m_loaded == 1);
 		LocalizationManager.Instance.setCurrentLanguage("de");
 
 		// The next start asks for the config again (its max-age has passed), not for the sheet it already has.
@@ -156,5 +157,6 @@ public class ConfigTest : IDisposable
 		CoreScene.Until(() => m_loaded == 1);
 		Assert.Equal(17, I2.Loc.LocalizationManager.GetAllLanguages().Count);
 		Assert.Equal("de-de", LocalizationManager.Instance.getCurrentLanguageISOCode());
+		Assert.Equal("Ton", LocalizationManager.Instance.Translate("SETTINGS/SOUND"));
 	}
 }

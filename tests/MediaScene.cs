@@ -56,7 +56,7 @@ public class MediaScene : IDisposable
 		LegoIDLogin login = CoreScene.SignInServices();
 		login.droidBackground = Ui<DroidBackground>("LoginDroid");
 		// Set up once the config has come; the language sheet it names follows.
-		CoreScene.Until(() => LEGOSDKFacade.Instance.IsSetUp && LocalizationManager.Instance.translationKeyExists("SETTINGS/LOGIN"));
+		CoreScene.Until(() => LEGOSDKFacade.Instance.IsSetUp && I2.Loc.LocalizationManager.GetAllLanguages().Count > 0);
 		return login;
 	}
 
