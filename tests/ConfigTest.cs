@@ -3,7 +3,6 @@ using System.IO;
 using System.Text;
 using Servers;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 // Job 5: the remote config against the servers stand-in: the endpoints it stores, kill switch and minimum-version
@@ -38,19 +37,14 @@ public class ConfigTest : IDisposable
 		File.WriteAllText(file, text);
 	}
 
-	/// <summary>The first scene's config object with its kill-switch screen; waits for the first load to end.</summary>
+	/// <summary>The first scene as the start builds it, with the config object and its kill-switch screen; counts the
+	/// config loads from here on.</summary>
 	GameObject StartConfig()
 	{
-		GameObject screen = new GameObject("KillSwitch");
-		GameObject go = new GameObject("ConfigManager");
-		go.SetActive(false);
-		m_config = go.AddComponent<ConfigManager>();
-		m_config.killswitchScreen = screen;
-		m_config.killswitchTitle = new GameObject("Title").AddComponent<Text>();
-		m_config.killswitchText = new GameObject("Text").AddComponent<Text>();
+		CoreScene.FirstScene();
+		m_config = ConfigManager.instance;
 		m_config.OnConfigLoaded += () => m_loaded++;
-		go.SetActive(true);
-		return screen;
+		return m_config.killswitchScreen;
 	}
 
 	void Reload()
@@ -130,18 +124,39 @@ public class ConfigTest : IDisposable
 	[Fact]
 	public void TheLanguageSheetIsImportedAndFetchedAgainOnlyWhenForced()
 	{
+		// The server's sheet (UTF-16) says otherwise than the shipped terms.
+		string sheet = Path.Combine(Path.Combine(m_serverData, "files"), "languages.csv");
+		File.WriteAllBytes(sheet, Encoding.Unicode.GetBytes("Key;Type;Desc;English [en];German [de]\nSETTINGS/SOUND;Text;;Sounds;Ton\n"));
 		StartConfig();
-		CoreScene.Until(() => LocalizationManager.Instance.translationKeyExists("SETTINGS/SOUND"));
-		Assert.Equal("Sound", LocalizationManager.Instance.Translate("SETTINGS/SOUND"));
+		CoreScene.Until(() => LocalizationManager.Instance.Translate("SETTINGS/SOUND") == "Sounds");
 
 		// A sheet sent as plain UTF-8 is taken when the UTF-16 reading fails.
-		File.WriteAllText(Path.Combine(Path.Combine(m_serverData, "files"), "languages.csv"),
-			"Key;Type;Desc;English [en];German [de]\nSETTINGS/SOUND;Text;;Audio;Ton\n", new UTF8Encoding(false));
+		File.WriteAllText(sheet, "Key;Type;Desc;English [en];German [de]\nSETTINGS/SOUND;Text;;Audio;Ton\n", new UTF8Encoding(false));
 		Reload();
 		EngineHost.Run(30);
-		Assert.Equal("Sound", LocalizationManager.Instance.Translate("SETTINGS/SOUND"));
+		Assert.Equal("Sounds", LocalizationManager.Instance.Translate("SETTINGS/SOUND"));
 
 		m_config.loadConfigFileFromServer(true);
 		CoreScene.Until(() => LocalizationManager.Instance.Translate("SETTINGS/SOUND") == "Audio");
+	}
+
+	[Fact]
+	public void TheShippedLanguagesNameTheLocaleAndOutliveARestart()
+	{
+		StartConfig();
+		Assert.Equal("en-us", LocalizationManager.Instance.getCurrentLanguageISOCode()); // the first config request's locale
+		CoreScene.Until(() => m_loaded == 1);
+		LocalizationManager.Instance.setCurrentLanguage("de");
+
+		// The next start asks for the config again (its max-age has passed), not for the sheet it already has.
+		long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
+		PlayerPrefs.SetString("KEY_UPDATE_TIMESTAMP", (now - 61).ToString());
+		CoreScene.Restart(m_dataPath);
+		m_loaded = 0;
+		StartConfig();
+		CoreScene.Until(() => m_loaded == 1);
+		Assert.Equal(17, I2.Loc.LocalizationManager.GetAllLanguages().Count);
+		Assert.Equal("de-de", LocalizationManager.Instance.getCurrentLanguageISOCode());
+		Assert.Equal("Ton", LocalizationManager.Instance.Translate("SETTINGS/SOUND"));
 	}
 }

@@ -20,7 +20,7 @@ public class SignInTest : MediaScene
 	public void TheSettingsButtonSignsInAndOut()
 	{
 		LegoIDLogin login = StartServices();
-		// The servers' language sheet names English with the code the game's language maps use.
+		// The shipped languages name English with the code the game's language maps use.
 		Assert.Equal("en-us", LocalizationManager.Instance.getCurrentLanguageISOCode());
 		Button button = UiButton("LegoIDButton");
 		Text label = Ui<Text>("Label", button.transform);
@@ -52,7 +52,9 @@ public class SignInTest : MediaScene
 	[Fact]
 	public void GalleryActionsAskedForLoggedOutWaitForTheSignIn()
 	{
-		LegoIDLogin login = StartServices();
+		CoreScene.FirstScene(); // the sign-in popup the start builds
+		LegoIDLogin login = LegoIDLogin.instance;
+		CoreScene.Until(() => LEGOSDKFacade.Instance.IsSetUp);
 		SignIn(login);
 		LegoApi api = StartApi();
 		System.IO.File.WriteAllBytes(DataPath + "/ship.png", new Texture2D(4, 2).EncodeToPNG());
