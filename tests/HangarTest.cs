@@ -78,7 +78,12 @@ public class HangarTest : IDisposable
     {
         var s = OpenHangar(tunnelVisited: false);
         Assert.Equal(new[] { HangarScene.Message("TUTORIALNEW/TUNNELTEST") }, HangarScene.Messages());
-        HangarScene.CloseInfoTexts();
+        // A tap on the tip's message, in the screen's centre, reaches the tinted background that closes it.
+        var hits = new System.Collections.Generic.List<RaycastResult>();
+        EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = new Vector2(Screen.width / 2f, Screen.height / 2f) }, hits);
+        ExecuteEvents.Execute<IPointerClickHandler>(hits[0].gameObject, null, (h, d) => h.OnPointerClick(new PointerEventData(EventSystem.current)));
+        EngineHost.Step();
+        Assert.Empty(HangarScene.Messages());
         Assert.True(s.tutorial.tunneltestShipArrow.activeSelf);
 
         s.hangar.TunnelClicked();
