@@ -5,7 +5,7 @@ using Xunit;
 
 // Job 14: a tapped connector opens the blueprints of its type and the first unlocked part hangs detached in
 // front of it; holding the force on the background attaches it (+10 force points); the saved ship has it;
-// holding the delete button breaks the ship apart and reopens the core picker.
+// holding the delete button breaks the ship apart and reopens the core picker. No hold logs an exception.
 [Collection("Engine")]
 public class BuilderPartsTest : IDisposable
 {
@@ -36,11 +36,7 @@ public class BuilderPartsTest : IDisposable
 		Assert.False(picker.IsLocked(ModelSegment.GetCurrentPrefab(connector)));
 		Assert.False(ModelSegment.IsAttached(connector));
 
-		Input.SetMousePosition(new Vector3(1200f, 650f, 0f)); // on the background, away from the ship
-		Input.SetMouseButton(0, true);
-		Assert.True(EngineHost.RunUntil(() => ModelSegment.IsAttached(connector), 600));
-		Input.SetMouseButton(0, false);
-		EngineHost.Run(60);
+		Assert.True(BuilderScene.Hold(new Vector3(1200f, 650f, 0f), () => ModelSegment.IsAttached(connector))); // on the background, away from the ship
 		Assert.Equal(points + 10, ForcePointsManager.Instance.totalForcePoints());
 		Assert.Contains(ModelSegment.GetCurrentPrefab(connector), model.SaveSpecification().allPartsDictionary().Values.Select(x => x.fileName));
 
@@ -50,7 +46,7 @@ public class BuilderPartsTest : IDisposable
 		int bricks = model.GetComponentsInChildren<MeshFilter>().Length;
 		Input.SetMouseButton(0, true); // the finger on the button
 		BuilderScene.Press(force.deleteButton, true);
-		Assert.True(EngineHost.RunUntil(() => force.power.Value >= 1f, 600));
+		Assert.DoesNotContain("Exception", CoreScene.Errors(() => Assert.True(EngineHost.RunUntil(() => force.power.Value >= 1f, 600))));
 		BuilderScene.Press(force.deleteButton, false);
 		Input.SetMouseButton(0, false);
 		Assert.True(EngineHost.RunUntil(() => model.Model.Value == null, 300));

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using Xunit;
 
 // What the builder and garage scenes hold in every test: a fresh save folder, the game's managers, and
 // small UI pieces built the way the scenes have them.
@@ -99,6 +100,8 @@ public static class BuilderScene
 		physics.force = force;
 		physics.rootSegment = model;
 		physics.detachedContainer = new GameObject("Detached").transform;
+		physics.floors = new[] { new GameObject("Floor").transform }; // the builder's floor, below the ship
+		physics.floors[0].position = Vector3.down * 2f;
 		physics.m_camera = camera;
 		var brick = new[] { Resources.Load<AudioClip>("Sounds/brick") };
 		physics.soundFxCollideAudioClips = physics.soundFxDecomposeAudioClips = physics.soundFxDetachAudioClips = brick;
@@ -235,12 +238,20 @@ public static class BuilderScene
 			picker.m_list.Snap(picker.Prefabs.Value.IndexOf(part));
 			if (!EngineHost.RunUntil(() => ModelSegment.GetCurrentPrefab(connector) == part, 600)) return false;
 		}
-		Input.SetMousePosition(new Vector3(1200f, 650f, 0f)); // on the background, away from the ship
+		return Hold(new Vector3(1200f, 650f, 0f), () => ModelSegment.IsAttached(connector)); // on the background, away from the ship
+	}
+
+	/// <summary>A finger held at a point of the screen until the condition holds (600 frames at most), then lifted;
+	/// no exception may be logged meanwhile (the engine logs those its loop catches).</summary>
+	public static bool Hold(Vector3 position, Func<bool> until)
+	{
+		Input.SetMousePosition(position);
 		Input.SetMouseButton(0, true);
-		bool attached = EngineHost.RunUntil(() => ModelSegment.IsAttached(connector), 600);
+		bool held = false;
+		Assert.DoesNotContain("Exception", CoreScene.Errors(() => held = EngineHost.RunUntil(until, 600)));
 		Input.SetMouseButton(0, false);
 		EngineHost.Run(30);
-		return attached;
+		return held;
 	}
 
 	static RawImage Raw(string name, Transform parent) { return Rect(name, new Vector2(10, 10), parent).gameObject.AddComponent<RawImage>(); }

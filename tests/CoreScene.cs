@@ -99,6 +99,17 @@ static class CoreScene
 		Directory.Delete(serverData, true);
 	}
 
+	/// <summary>What the engine logs as errors, warnings and exceptions (those its loop catches too) while the action runs.</summary>
+	public static string Errors(Action action)
+	{
+		TextWriter was = Console.Error;
+		StringWriter errors = new StringWriter();
+		Console.SetError(errors);
+		try { action(); }
+		finally { Console.SetError(was); }
+		return errors.ToString();
+	}
+
 	/// <summary>Steps frames until the condition holds; the servers answer in real time.</summary>
 	public static void Until(Func<bool> condition)
 	{

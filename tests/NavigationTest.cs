@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -31,16 +29,6 @@ public class NavigationTest
 			if (m_levels.Count == 0 || m_levels[m_levels.Count - 1] != Application.loadedLevelName) m_levels.Add(Application.loadedLevelName);
 			return !manager.IsCurrentlyLoading;
 		}, frames);
-	}
-
-	static string Errors(Action action)
-	{
-		TextWriter was = Console.Error;
-		var errors = new StringWriter();
-		Console.SetError(errors);
-		try { action(); }
-		finally { Console.SetError(was); }
-		return errors.ToString();
 	}
 
 	[Fact]
@@ -88,8 +76,8 @@ public class NavigationTest
 	public void BackWithoutHistoryAndANamelessSceneAreRefused()
 	{
 		GameStateManager manager = StartIn("Hangar");
-		Assert.Contains("no previous view to go back to", Errors(manager.back));
-		Assert.Contains("scene not found NONE", Errors(() => manager.loadScene(Scene.NONE)));
+		Assert.Contains("no previous view to go back to", CoreScene.Errors(manager.back));
+		Assert.Contains("scene not found NONE", CoreScene.Errors(() => manager.loadScene(Scene.NONE)));
 		Assert.False(manager.IsCurrentlyLoading);
 		Assert.Equal(1f, Time.timeScale);
 		Assert.Equal(Scene.NONE, manager.getParentScene());
