@@ -5,7 +5,8 @@ using Xunit;
 
 // Job 14: a tapped connector opens the blueprints of its type and the first unlocked part hangs detached in
 // front of it; holding the force on the background attaches it (+10 force points); the saved ship has it;
-// holding the delete button breaks the ship apart and reopens the core picker. No hold logs an exception.
+// holding the force on the part's brick takes it off again; holding the delete button breaks the ship apart and
+// reopens the core picker. No hold logs an exception.
 [Collection("Engine")]
 public class BuilderPartsTest : IDisposable
 {
@@ -38,7 +39,16 @@ public class BuilderPartsTest : IDisposable
 
 		Assert.True(BuilderScene.Hold(new Vector3(1200f, 650f, 0f), () => ModelSegment.IsAttached(connector))); // on the background, away from the ship
 		Assert.Equal(points + 10, ForcePointsManager.Instance.totalForcePoints());
-		Assert.Contains(ModelSegment.GetCurrentPrefab(connector), model.SaveSpecification().allPartsDictionary().Values.Select(x => x.fileName));
+		var wing = ModelSegment.GetCurrentPrefab(connector);
+		Assert.Contains(wing, model.SaveSpecification().allPartsDictionary().Values.Select(x => x.fileName));
+
+		// A second later, a finger put on the wing's brick and held there takes the wing off again (+10 force points).
+		EngineHost.Run(60);
+		var brick = ModelSegment.GetCurrentSegment(connector).Model.Value.Find("Brick 2");
+		Assert.True(BuilderScene.Hold(camera.WorldToScreenPoint(brick.position), () => !ModelSegment.IsAttached(connector)));
+		Assert.True(EngineHost.RunUntil(() => ModelSegment.IsEmpty(connector), 60));
+		Assert.Equal(points + 20, ForcePointsManager.Instance.totalForcePoints());
+		Assert.DoesNotContain(wing, model.SaveSpecification().allPartsDictionary().Values.Select(x => x.fileName));
 
 		// Holding the delete button breaks the whole ship into bricks and the core picker opens.
 		var force = cores.transition.force;
@@ -50,7 +60,7 @@ public class BuilderPartsTest : IDisposable
 		BuilderScene.Press(force.deleteButton, false);
 		Input.SetMouseButton(0, false);
 		Assert.True(EngineHost.RunUntil(() => model.Model.Value == null, 300));
-		var popped = physics.detachedContainer.GetComponentsInChildren<ModelPhysics.DetachedBrick>();
+		var popped = physics.detachedContainer.GetComponentsInChildren<ModelPhysics.DetachedBrick>().Where(x => x.type != ModelSegmentType.L_Wing).ToArray(); // not the wing's, popped before
 		Assert.Equal(bricks, popped.Length); // every brick popped off on its own body
 		Assert.All(popped, x => Assert.True(x.body.velocity.magnitude > 1f));
 		Assert.True(EngineHost.RunUntil(() => cores.transition.PickerActive.Value, 3000));

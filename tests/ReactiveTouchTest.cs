@@ -45,7 +45,7 @@ public class ReactiveTouchTest
 		EngineHost.Step();
 		Input.SetTouches(new Touch { position = new Vector2(50, 100), phase = TouchPhase.Moved },
 			new Touch { position = new Vector2(250, 100), phase = TouchPhase.Moved });
-		EngineHost.Run(2);
+		EngineHost.Run(3); // the pinch is sent a frame after the frame that saw it (DelayFrame(1) begun at its end)
 
 		// The mean distance of the fingers from their centre grew from 50 to 100 pixels.
 		Assert.Equal(50f, pinch.Value);

@@ -102,17 +102,18 @@ namespace UniRx
             return serial;
         }
 
-        // Counts frames of the given kind from now: Update ticks count from the next frame on; end-of-frame and
-        // fixed ticks count from the next one. `done` runs at the `frames`-th counted tick (the first tick for 0).
+        // Counts ticks of the given kind from now. End-of-frame and fixed: `done` runs at the `frames`-th tick (the
+        // first for 0). Update: at the `frames + 1`-th, as the plug-in's frame waits are coroutines stepped once per
+        // dispatcher Update from the first one on: a wait begun in a script's Update thus ends after that script's
+        // Update of the `frames`-th next frame, whether the dispatcher updates before or after the script.
         internal static IDisposable AfterFrames(int frames, FrameCountType type, Action done)
         {
-            var start = Time.frameCount;
+            var due = type == FrameCountType.Update ? frames + 1 : Math.Max(frames, 1);
             var counted = 0;
             var handle = new SingleAssignmentDisposable();
             handle.Disposable = OnTick(type, () =>
             {
-                if (type != FrameCountType.Update || Time.frameCount > start || frames == 0) counted++;
-                if (counted < Math.Max(frames, 1)) return;
+                if (++counted < due) return;
                 handle.Dispose();
                 done();
             });
