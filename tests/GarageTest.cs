@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -137,5 +138,23 @@ public class GarageTest : IDisposable
 		Assert.Equal(2, hud._ship3DContainer.ships.Count);
 		Assert.Same(hud._shipContainer.transform.GetChild(0), hud._snapScrollList.CurrentItemTransform.Value); // the first ship centred
 		Assert.Equal(2, new StoredSpecificationsManager().userModelSpecifications.Count);
+
+		// The player swipes to the other ship and taps it: it goes to the hangar. (A tap before any swipe finds the
+		// list's index stale: SnapScrollList keeps the index its centred page had among the old pages, as in the engine.)
+		var list = hud._snapScrollList.gameObject;
+		var pointer = new PointerEventData(EventSystem.current) { delta = new Vector2(-100f, 0f) };
+		ExecuteEvents.Execute<IPointerDownHandler>(list, pointer, (h, d) => h.OnPointerDown((PointerEventData)d));
+		ExecuteEvents.Execute<IBeginDragHandler>(list, pointer, (h, d) => h.OnBeginDrag((PointerEventData)d));
+		for (int i = 0; i < 13; i++)
+		{
+			ExecuteEvents.Execute<IDragHandler>(list, pointer, (h, d) => h.OnDrag((PointerEventData)d));
+			EngineHost.Step();
+		}
+		ExecuteEvents.Execute<IEndDragHandler>(list, pointer, (h, d) => h.OnEndDrag((PointerEventData)d));
+		EngineHost.Run(150); // the list settles on it
+		Assert.Equal(1, hud._snapScrollList.CurrentItemIndex.Value);
+		hud._shipContainer.transform.GetChild(1).GetComponent<Button>().onClick.Invoke();
+		Assert.Same(ships.userModelSpecifications[1], ships.currentShip);
+		Assert.True(GameStateManager.instance.IsCurrentlyLoading);
 	}
 }
