@@ -117,6 +117,16 @@ static class CoreScene
 		return errors.ToString();
 	}
 
+	/// <summary>A finger dragging on the target for some frames, moved by the pointer's delta each frame.</summary>
+	public static void Drag(GameObject target, UnityEngine.EventSystems.PointerEventData pointer, int frames)
+	{
+		for (int i = 0; i < frames; i++)
+		{
+			UnityEngine.EventSystems.ExecuteEvents.Execute<UnityEngine.EventSystems.IDragHandler>(target, pointer, (h, d) => h.OnDrag((UnityEngine.EventSystems.PointerEventData)d));
+			EngineHost.Step();
+		}
+	}
+
 	/// <summary>Steps frames until the condition holds; the servers answer in real time.</summary>
 	public static void Until(Func<bool> condition)
 	{

@@ -145,11 +145,7 @@ public class GarageTest : IDisposable
 		var pointer = new PointerEventData(EventSystem.current) { delta = new Vector2(-100f, 0f) };
 		ExecuteEvents.Execute<IPointerDownHandler>(list, pointer, (h, d) => h.OnPointerDown((PointerEventData)d));
 		ExecuteEvents.Execute<IBeginDragHandler>(list, pointer, (h, d) => h.OnBeginDrag((PointerEventData)d));
-		for (int i = 0; i < 13; i++)
-		{
-			ExecuteEvents.Execute<IDragHandler>(list, pointer, (h, d) => h.OnDrag((PointerEventData)d));
-			EngineHost.Step();
-		}
+		CoreScene.Drag(list, pointer, 13);
 		ExecuteEvents.Execute<IEndDragHandler>(list, pointer, (h, d) => h.OnEndDrag((PointerEventData)d));
 		EngineHost.Run(150); // the list settles on it
 		Assert.Equal(1, hud._snapScrollList.CurrentItemIndex.Value);

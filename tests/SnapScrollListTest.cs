@@ -62,18 +62,10 @@ public class SnapScrollListTest
         ExecuteEvents.Execute<IPointerDownHandler>(go, pointer, (h, d) => h.OnPointerDown((PointerEventData)d));
         ExecuteEvents.Execute<IBeginDragHandler>(go, pointer, (h, d) => h.OnBeginDrag((PointerEventData)d));
         // Dragged right by 130: item 3 comes nearest to the middle.
-        for (var i = 0; i < 13; i++)
-        {
-            pointer.delta = new Vector2(10, 0);
-            ExecuteEvents.Execute<IDragHandler>(go, pointer, (h, d) => h.OnDrag((PointerEventData)d));
-            EngineHost.Step();
-        }
+        pointer.delta = new Vector2(10, 0);
+        CoreScene.Drag(go, pointer, 13);
         pointer.delta = Vector2.zero;
-        for (var i = 0; i < 10; i++)
-        {
-            ExecuteEvents.Execute<IDragHandler>(go, pointer, (h, d) => h.OnDrag((PointerEventData)d));
-            EngineHost.Step();
-        }
+        CoreScene.Drag(go, pointer, 10);
         ExecuteEvents.Execute<IEndDragHandler>(go, pointer, (h, d) => h.OnEndDrag((PointerEventData)d));
         Assert.True(list.Snapping.Value);
 
