@@ -53,16 +53,16 @@ public class BlueprintItem : MonoBehaviour {
         m_text.text = prefab;
 
         m_newIndicator.gameObject.SetActive(
-          m_picker.IsNew(prefab) && GameStateManager.instance.currentMission == null);
+          Picker.IsNew(prefab) && GameStateManager.instance.currentMission == null);
 
-        var locked = m_picker.IsLocked(prefab);
+        var locked = Picker.IsLocked(prefab);
         m_lockedIndicator.enabled = locked;
         m_image.color = new Color(1f, 1f, 1f, locked ? 0.5f : 1f);
       }).AddTo(this);
 
     GetComponent<Button>().OnClickAsObservable()
       .Subscribe(x => {
-        if (m_picker.IsLocked(Prefab.Value)) {
+        if (Picker.IsLocked(Prefab.Value)) {
           SoundManager.instance.playSound(SoundEvent.GENERIC_LOCKED);
         }
       });
