@@ -231,7 +231,7 @@ public class BlueprintPicker : MonoBehaviour
                 _selectedConnector.Value = x;
                 string newPrefab;
                 var current = ModelSegment.GetCurrentPrefab(x);
-                if (ResetSelectedPrefab)
+                if (ResetSelectedPrefab && prefabs.Count > 0)
                 {
                     // With ResetSelectedPrefab the first part is taken even if locked, and only
                     // once. This indexes element 0, so it needs a non-empty list.
