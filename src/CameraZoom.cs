@@ -78,6 +78,11 @@ public class CameraZoom : MonoBehaviour
             _prevZoom = Zoom.Value;
             _prevPivot = Pivot.Value;
         }
+        else if (cameraOffsetTransform == null)
+        {
+            // The camera position is restored after each render, so the shift is reapplied every frame.
+            ApplyCameraOffset(Pivot.Value);
+        }
     }
 
     private void ApplyZoom(float zoom, Vector2 pivot)
