@@ -30,7 +30,11 @@ public class CharactersManager
 					// Matching goes through LegoCharacter.Equals, which compares characterID. Only
 					// the saved unlock date is taken over, so names and file names always come
 					// from the factory.
-					allCharacters.Find(x => x.Equals(storedCharacter)).unlockCharacterAt(storedCharacter.unlockedAt.Value);
+					LegoCharacter matchingCharacter = allCharacters.Find(x => x.Equals(storedCharacter));
+					if(matchingCharacter != null)
+					{
+						matchingCharacter.unlockCharacterAt(storedCharacter.unlockedAt.Value);
+					}
 				}
 			}
 		}
