@@ -145,9 +145,13 @@ public class ConfigManager : MonoBehaviour {
 		// The timestamp only advances on success, so a failed fetch is tried again at the next
 		// load.
 		if (string.IsNullOrEmpty(www.error)) {
-			parseResponseHeaders(www.responseHeaders);
-			parseJSON(www.text);
-			updateTimestampToCurrent();
+			try {
+				parseResponseHeaders(www.responseHeaders);
+				parseJSON(www.text);
+				updateTimestampToCurrent();
+			} catch (Exception e) {
+				Debug.LogWarning("couldn't parse config: " + e.Message);
+			}
 		} else {
 			Debug.LogWarning("couldn't load config url (VPN?)");
 		}
@@ -220,7 +224,7 @@ public class ConfigManager : MonoBehaviour {
 				
 			// Only the string "1" turns the switch on; any other value, or null, clears it, so the
 			// server can also turn it off again.
-			if (killswitchData != null && killswitchData.AsString.Equals("1")) {
+			if (killswitchData != null && killswitchData.IsString && killswitchData.AsString.Equals("1")) {
 				PlayerPrefs.SetInt(KEY_KILLSWITCH, 1);
 			} else {
 				PlayerPrefs.SetInt(KEY_KILLSWITCH, 0);

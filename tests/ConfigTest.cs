@@ -6,7 +6,8 @@ using UnityEngine;
 using Xunit;
 
 // Job 5: the remote config against the servers stand-in: the endpoints it stores, kill switch and minimum-version
-// screen, the cache time of the config, and the language sheet it names.
+// screen (a config that cannot be read keeps the stored switch), the cache time of the config, and the language sheet
+// it names.
 [Collection("Engine")]
 public class ConfigTest : IDisposable
 {
@@ -87,6 +88,23 @@ public class ConfigTest : IDisposable
 		screen = StartConfig();
 		Assert.True(screen.activeSelf);
 		Assert.Equal("Please update this app.", m_config.killswitchText.text);
+	}
+
+	[Fact]
+	public void AConfigThatCannotBeReadEndsTheLoadAndANullKillSwitchClearsTheSwitch()
+	{
+		ServerSays("1", "1.0.0.24");
+		GameObject screen = StartConfig();
+		CoreScene.Until(() => screen.activeSelf);
+		string file = Path.Combine(m_serverData, "config.json");
+		string text = File.ReadAllText(file);
+		File.WriteAllText(file, "not a config");
+		Reload();
+		Assert.True(screen.activeSelf); // the stored switch
+		File.WriteAllText(file, text.Replace("\"killswitch\": \"1\"", "\"killswitch\": null"));
+		Reload();
+		Assert.Equal(1, m_loaded);
+		Assert.False(screen.activeSelf);
 	}
 
 	[Fact]
