@@ -74,7 +74,7 @@ public class ConnectorSelection : MonoBehaviour
         get {
             if (_touchClick == null) {
                 _touchClick = touchHandler.Click
-                    .ToReadOnlyReactiveProperty<Vector2> ();
+                    .AsObservable ();
             }
             return _touchClick;
         }

@@ -252,6 +252,11 @@ namespace UniRx
             return source.Select(_ => Unit.Default);
         }
 
+        public static IObservable<T> AsObservable<T>(this IObservable<T> source)
+        {
+            return Create<T>(o => source.Subscribe(o));
+        }
+
         // Every inner sequence is subscribed; completes when the outer and all inners have completed.
         public static IObservable<TR> SelectMany<T, TR>(this IObservable<T> source, Func<T, IObservable<TR>> selector)
         {
