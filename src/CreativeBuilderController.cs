@@ -44,7 +44,7 @@ public class CreativeBuilderController : MonoBehaviour
                     showAtAll = l.Item1 ? 0f : 1f,
                     showBack = r && l.Item2 ? 0f : 1f,
                     showAccept = l.Item2 ? 0f : 1f,
-                    showStats = !r || !l.Item2 ? 0f : 1f
+                    showStats = !r || l.Item2 ? 0f : 1f
                 })
             .Subscribe(x=> {
                 // Adding the amounts and clamping to 0..1 combines the conditions like an OR: the
@@ -52,8 +52,9 @@ public class CreativeBuilderController : MonoBehaviour
                 // no picker open, a model present and the tutorial complete.
                 backTweener.globalAmount = Mathf.Clamp01 (x.showAtAll + x.showBack);
                 acceptTweener.globalAmount = Mathf.Clamp01 (x.showAtAll + x.showAccept);
-                // Stats get 0 only with tutorial complete, a model present and paint mode off;
-                // paint mode is read at the moment the combined stream emits.
+                // Stats get 0 with paint mode off during the tutorial, whose stages reveal the bars,
+                // and after it with a model present; paint mode is read at the moment the combined
+                // stream emits.
                 statsTweener.globalAmount = Mathf.Clamp01 (x.showStats + (colorController.PaintMode.Value? 1f : 0f));
             }).AddTo (this);
 
