@@ -315,7 +315,7 @@ public class Droid : MonoBehaviour {
 	{
 		// Keeps the travel heading so startMoving can turn back to it.
 		_droidRotationWhilePaused = _targetRotation;
-		var projForward = Vector3.ProjectOnPlane(droidContainer.position - Camera.main.transform.position, -_gravity_dir);
+		var projForward = Vector3.ProjectOnPlane(Camera.main.transform.position - droidContainer.position, -_gravity_dir);
 		_targetRotation = Quaternion.LookRotation(projForward, -_gravity_dir);
 		_isRotating = true;
 		_isDroidMoving = false;
