@@ -593,7 +593,7 @@ public class ForceController: MonoBehaviour
 		DisplayPower.Where(x => x > 0 && vibrate)
 			.Select(x => Mathf.SmoothStep(VIBRATION_POWER_OUT_MIN, VIBRATION_POWER_IN_MIN, Mathf.InverseLerp(VIBRATION_POWER_IN_MIN, VIBRATION_POWER_IN_MAX, x)))
 			.Buffer(TimeSpan.FromMilliseconds(VIBRATION_RATE_MILLIS))
-			.Select(x => x.Count > 0 ? x.AsSafeEnumerable().Take(VIBRATION_SAMPLE_MAX).Aggregate((acc, it) => acc += it) / x.Count : 0.0f)
+			.Select(x => x.Count > 0 ? x.AsSafeEnumerable().Take(VIBRATION_SAMPLE_MAX).Aggregate((acc, it) => acc += it) / Mathf.Min(x.Count, VIBRATION_SAMPLE_MAX) : 0.0f)
 			.Buffer(2, 1)
 		.Where(x => VibrationEnabled)
 		.Subscribe(x =>
