@@ -298,8 +298,7 @@ public class Gallery : MonoBehaviour
 		detailComments.SetActive(thumb.isPublic);
 		detailLikes.SetActive(thumb.isPublic);
 
-		// The delete button is only turned on here; hiding it is left to the delete-confirmation
-		// methods.
+		// The delete button is shown only for rejected items and hidden for all others.
 		if (thumb.moderationStatus != null && thumb.moderationStatus == GalleryThumb.STATUS_REJECTED)
 		{
 			rejectedPanel.SetActive(true);
@@ -308,6 +307,7 @@ public class Gallery : MonoBehaviour
 		} else
 		{
 			rejectedPanel.SetActive(false);
+			btnDeleteRejected.SetActive(false);
 		}
 
 	}

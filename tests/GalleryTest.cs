@@ -6,8 +6,9 @@ using UnityEngine.UI;
 using Xunit;
 
 // Job 31 (gallery, comments, likes): albums listed by recent, by likes and the user's own (with the moderation
-// badges), the detail view, a rejected album deleted, a comment posted and listed, a like counted; then the rules
-// they rest on: the sign-in gates, a server error shown, albums of another system left out, dates in the language.
+// badges), the detail view, a rejected album deleted (only it offers delete), a comment posted and listed, a like
+// counted; then the rules they rest on: the sign-in gates, a server error shown (a comment it failed not shown as
+// posted), albums of another system left out, dates in the language.
 [Collection("Engine")]
 public class GalleryTest : MediaScene
 {
@@ -112,6 +113,11 @@ public class GalleryTest : MediaScene
 		Assert.False(gallery.detailLikes.activeSelf);
 		Assert.EndsWith(" : Not a ship", gallery.rejectedText.text);
 		Assert.True(gallery.btnDeleteRejected.activeSelf);
+		// Closed, then an approved album's detail: no delete there.
+		gallery.hideDetail();
+		Thumbs(gallery)[0].clickThumb();
+		Assert.False(gallery.btnDeleteRejected.activeSelf);
+		bad.clickThumb();
 		gallery.showDeleteConfirmation();
 		gallery.deleteRejectedImage();
 		CoreScene.Until(() => !gallery.detailView.activeSelf);
