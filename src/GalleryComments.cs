@@ -130,6 +130,7 @@ public class GalleryComments : MonoBehaviour
         else
         {
             // Removed again in onLogin, so one login sends only one comment.
+            LegoIDLogin.instance.OnLogin -= onLogin;
             LegoIDLogin.instance.OnLogin += onLogin;
             LegoIDLogin.instance.showLoginPopup();
         }

@@ -60,8 +60,9 @@ public class LikeButton : MonoBehaviour {
         }
         else
         {
-            // Posts the like after a successful sign-in. Each click while logged out adds another
-            // handler, so several clicks can post several likes.
+            // Posts the like after a successful sign-in. The handler is removed before it is
+            // added, so several clicks while logged out post one like.
+            LegoIDLogin.instance.OnLogin -= onLogin;
             LegoIDLogin.instance.OnLogin += onLogin;
             LegoIDLogin.instance.showLoginPopup();
         }

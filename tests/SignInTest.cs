@@ -5,8 +5,8 @@ using Xunit;
 
 // Job 33 (sign-in) through the settings button: a cancelled sign-in changes nothing, a sign-in without a cookie fails,
 // a full one turns the label to log out, the next press logs out (the legal pages are in SettingsTest). Then the
-// sign-in gates of the gallery: "my uploads", a like and a comment asked for while logged out wait for the sign-in
-// and then go through.
+// sign-in gates of the gallery: "my uploads", a like and a comment asked for while logged out (the last two twice)
+// wait for the sign-in and then go through once.
 [Collection("Engine")]
 public class SignInTest : MediaScene
 {
@@ -67,11 +67,14 @@ public class SignInTest : MediaScene
 		Gallery gallery = OpenGallery();
 		CoreScene.Until(() => Thumbs(gallery).Length == 1 && !LegoApi.instance.loadingCanvas.activeSelf);
 		GalleryThumb thumb = Thumbs(gallery)[0];
+		// The like and the comment are each asked for twice, as after a closed popup.
+		thumb.likeButton.GetComponent<Button>().onClick.Invoke();
 		thumb.likeButton.GetComponent<Button>().onClick.Invoke();
 		thumb.clickThumb();
 		gallery.galleryComments.showComments();
 		CoreScene.Until(() => gallery.galleryComments.commentsCanvas.activeSelf);
 		gallery.galleryComments.inputComment.text = "First!";
+		gallery.galleryComments.submitComment();
 		gallery.galleryComments.submitComment();
 		gallery.selectCategory("MY UPLOADS");
 		Assert.True(login.loginPopup.activeSelf);
@@ -84,5 +87,11 @@ public class SignInTest : MediaScene
 		// "My uploads" adds the user's albums and hides the public list.
 		CoreScene.Until(() => Thumbs(gallery).Length == 1 && Thumbs(gallery)[0] != thumb);
 		Assert.Equal("Mine", Thumbs(gallery)[0].textTitle.text);
+		// Each went through once.
+		Assert.Equal(1, thumb.likeButton.likes);
+		gallery.galleryComments.showComments();
+		CoreScene.Until(() => gallery.galleryComments.commentContainer.childCount > 0);
+		EngineHost.Run(30);
+		Assert.Equal(1, gallery.galleryComments.commentContainer.childCount);
 	}
 }
