@@ -285,7 +285,7 @@ public class GameStateManager : MonoBehaviour
         bool pauseTime = GameStateManager.LOAD_SCENE_PAUSE_TIME_DEFAULT)
     {
         // The delayed flag is set now, not when the delay runs out, so a second request made
-        // during the delay is refused. Only LoadLevel clears it again.
+        // during the delay is refused. LoadLevel clears it again, as does a load that fails.
         if (!currentlyLoading && !currentlyLoadingDelayed)
         {
             SoundManager.instance.fadeOutAmbients();
@@ -347,12 +347,14 @@ public class GameStateManager : MonoBehaviour
                 {
                     Debug.LogError("GameStateManager: scene not found " + destinationScene);
                     currentlyLoading = false;
+                    currentlyLoadingDelayed = false;
                 }
             }
             else
             {
                 Debug.LogError("GameStateManager: no previous view to go back to");
                 currentlyLoading = false;
+                currentlyLoadingDelayed = false;
             }
         }
         else
@@ -369,6 +371,7 @@ public class GameStateManager : MonoBehaviour
             else
             {
                 currentlyLoading = false;
+                currentlyLoadingDelayed = false;
                 Debug.LogError("GameStateManager: scene not found " + scene);
             }
         }

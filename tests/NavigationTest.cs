@@ -4,8 +4,8 @@ using Xunit;
 
 // Job 1: scene navigation with history. A delayed load waits, refuses a second request, goes through "Empty" with the
 // default screen transition and time paused, and restores time; the history is popped by BACK in order; a load asked
-// for during a load is dropped; BACK with no history and a scene without a name are refused and leave navigation usable;
-// the scene's objects do not survive a load, the manager does.
+// for during a load is dropped; BACK with no history (at once or delayed) and a scene without a name are refused and
+// leave navigation usable; the scene's objects do not survive a load, the manager does.
 [Collection("Engine")]
 public class NavigationTest
 {
@@ -81,6 +81,8 @@ public class NavigationTest
 		Assert.False(manager.IsCurrentlyLoading);
 		Assert.Equal(1f, Time.timeScale);
 		Assert.Equal(Scene.NONE, manager.getParentScene());
+		// Refused after a delay, it frees navigation too.
+		Assert.Contains("no previous view to go back to", CoreScene.Errors(() => { manager.loadSceneDelayed(Scene.BACK); Assert.True(Settle(manager)); }));
 
 		// Without a transition time stops at once; the scene's own objects go with it, the manager survives the load.
 		Assert.Same(manager, GameStateManager.instance);
