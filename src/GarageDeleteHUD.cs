@@ -36,6 +36,13 @@ public class GarageDeleteHUD : MonoBehaviour
 
     public void Hide()
     {
+        // While inactive, Update does not run, so there is no fade to start.
+        if (!gameObject.activeInHierarchy)
+        {
+            _visible = false;
+            return;
+        }
+
         if (_animationProgress < 1f)
             return;
 

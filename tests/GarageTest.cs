@@ -6,7 +6,8 @@ using UnityEngine.UI;
 using Xunit;
 
 // Job 18: the garage lists the saved ships (a page and a 3D preview each), shows the selected one's stats,
-// deletes one (by the dialog or by holding the force button) and selects one for the hangar.
+// deletes one (by the dialog or by holding the force button, after which the dialog still opens) and selects one for
+// the hangar.
 [Collection("Engine")]
 public class GarageTest : IDisposable
 {
@@ -138,6 +139,14 @@ public class GarageTest : IDisposable
 		Assert.Equal(2, hud._ship3DContainer.ships.Count);
 		Assert.Same(hud._shipContainer.transform.GetChild(0), hud._snapScrollList.CurrentItemTransform.Value); // the first ship centred
 		Assert.Equal(2, new StoredSpecificationsManager().userModelSpecifications.Count);
+		// The delete button still opens its dialog; cancel closes it.
+		hud.DeleteClicked();
+		EngineHost.Run(30);
+		Assert.True(hud._deleteHud.gameObject.activeSelf);
+		Assert.Equal(1f, hud._deleteHud.GetComponent<CanvasGroup>().alpha);
+		hud._deleteHud.Hide();
+		EngineHost.Run(30);
+		Assert.False(hud._deleteHud.gameObject.activeSelf);
 
 		// The player swipes to the other ship and taps it: it goes to the hangar. (A tap before any swipe finds the
 		// list's index stale: SnapScrollList keeps the index its centred page had among the old pages, as in the engine.)
