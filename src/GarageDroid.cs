@@ -44,7 +44,7 @@ public class GarageDroid : MonoBehaviour
     {
         // Any change in the ship count, including a delete, resets the droid and the empty-garage
         // prompt.
-        if (GameStateManager.instance.specificationsManager.userModelSpecifications.Count != lastKnownNumberOfShips)
+        if (droid != null && GameStateManager.instance.specificationsManager.userModelSpecifications.Count != lastKnownNumberOfShips)
         {
             InitDroid();
         }
