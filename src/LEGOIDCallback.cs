@@ -162,12 +162,12 @@ public class LEGOIDCallback : LEGOIDCallbackHandler
 	}
 
 	/// <summary>
-	/// Logging out does not clear logInInformation, so Authenticated and UserId keep the last
-	/// values.
+	/// Logging out clears logInInformation, so Authenticated and UserId return false and empty.
 	/// </summary>
 	public override void LEGOIDLoggedOutImplementation(string json)
 	{
 		Debug.Log(json);
+		logInInformation = null;
 		JsonObject jsonObject = JSonParser.Parse(json);
 		jsonObject.Print();
 		if (OnLogout != null)
