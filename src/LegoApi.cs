@@ -495,8 +495,11 @@ public class LegoApi : MonoBehaviour
         yield return www;
 
 		Log(www);
+		checkResponseError(www);
 
-        if (OnPostedComment != null)
+        // The rest of this step still runs after checkResponseError stops the coroutine, so only a
+        // comment the server took is reported as posted.
+        if (string.IsNullOrEmpty(www.error) && OnPostedComment != null)
             OnPostedComment();
 
         www.Dispose ();

@@ -174,6 +174,13 @@ public class GalleryTest : MediaScene
 		Assert.False(LegoApi.instance.loadingCanvas.activeSelf);
 		Assert.True(LegoApi.instance.droidBackgroundError.gameObject.activeSelf);
 		Assert.Empty(Thumbs(gallery));
+		// A comment the server never took is not shown as posted.
+		gallery.galleryComments.inputComment.text = "Lost";
+		gallery.galleryComments.submitComment();
+		Assert.True(LegoApi.instance.loadingCanvas.activeSelf);
+		CoreScene.Until(() => LegoApi.instance.errorCanvas.activeSelf);
+		EngineHost.Run(5);
+		Assert.False(gallery.galleryComments.commentPostedText.activeSelf);
 	}
 
 	[Fact]
