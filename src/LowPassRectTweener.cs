@@ -296,7 +296,7 @@ public class LowPassRectTweener : MonoBehaviour
                             localRotationDestination += sourceValue;
                         else
                             localRotationDestination +=
-                                (transform.parent.rotation * Quaternion.Euler(sourceValue)).eulerAngles;
+                                (Quaternion.Inverse(transform.parent.rotation) * Quaternion.Euler(sourceValue)).eulerAngles;
                         break;
                 }
             }
@@ -413,7 +413,7 @@ public class LowPassRectTweener : MonoBehaviour
                             localRotationDestination += sourceValue;
                         else
                             localRotationDestination +=
-                                (transform.parent.rotation * Quaternion.Euler(sourceValue)).eulerAngles;
+                                (Quaternion.Inverse(transform.parent.rotation) * Quaternion.Euler(sourceValue)).eulerAngles;
                         break;
                 }
             }
