@@ -27,7 +27,7 @@ public static class LowPassRx
 
             var checkedSource = source.Where(x => (isFirst) || (!x.Equals(prev)));
 
-            subscription = checkedSource.Subscribe(x =>
+            var sub = checkedSource.Subscribe(x =>
             {
                 if (isFirst)
                 {
@@ -52,10 +52,10 @@ public static class LowPassRx
 
             return Disposable.Create(() =>
             {
-                if (subscription != null)
+                if (sub != null)
                 {
-                    subscription.Dispose();
-                    subscription = null;
+                    sub.Dispose();
+                    sub = null;
                 }
             });
         })
@@ -80,7 +80,7 @@ public static class LowPassRx
 
             var checkedSource = source.Where(x => (isFirst) || (!x.Equals(prev)));
 
-            subscription = checkedSource.Subscribe(x =>
+            var sub = checkedSource.Subscribe(x =>
             {
                 if (isFirst)
                 {
@@ -106,10 +106,10 @@ public static class LowPassRx
 
             return Disposable.Create(() =>
             {
-                if (subscription != null)
+                if (sub != null)
                 {
-                    subscription.Dispose();
-                    subscription = null;
+                    sub.Dispose();
+                    sub = null;
                 }
             });
         })
@@ -134,7 +134,7 @@ public static class LowPassRx
 
             var checkedSource = source.Where(x => (isFirst) || (!x.Equals(prev)));
 
-            subscription = checkedSource.Subscribe(x =>
+            var sub = checkedSource.Subscribe(x =>
             {
                 if (isFirst)
                 {
@@ -159,10 +159,10 @@ public static class LowPassRx
 
             return Disposable.Create(() =>
             {
-                if (subscription != null)
+                if (sub != null)
                 {
-                    subscription.Dispose();
-                    subscription = null;
+                    sub.Dispose();
+                    sub = null;
                 }
             });
         })
@@ -195,7 +195,7 @@ public static class LowPassRx
                 return !x.Equals(prev);
             });
 
-            subscription = checkedSource.Subscribe(x =>
+            var sub = checkedSource.Subscribe(x =>
             {
                 TR value;
                 try
@@ -215,10 +215,10 @@ public static class LowPassRx
 
             return Disposable.Create(() =>
             {
-                if (subscription != null)
+                if (sub != null)
                 {
-                    subscription.Dispose();
-                    subscription = null;
+                    sub.Dispose();
+                    sub = null;
                 }
             });
         })
@@ -251,7 +251,7 @@ public static class LowPassRx
                 return !x.Equals(prev);
             });
 
-            subscription = checkedSource.Subscribe(x =>
+            var sub = checkedSource.Subscribe(x =>
             {
                 T value;
                 try
@@ -270,10 +270,10 @@ public static class LowPassRx
 
             return Disposable.Create(() =>
             {
-                if (subscription != null)
+                if (sub != null)
                 {
-                    subscription.Dispose();
-                    subscription = null;
+                    sub.Dispose();
+                    sub = null;
                 }
             });
         })
