@@ -344,10 +344,10 @@ public class MissionsManager
 		
 			// select from random new era (for unlocking missions)
 			int era;
-			// A given includedMission fixes the era. Otherwise a random era is drawn until a
+			// A given includedMission fixes the era when that era is non-empty. Otherwise a random era is drawn until a
 			// non-empty one comes up, and at least one is non-empty by the check above.
 			do {
-				if (includedMission != null) {
+				if (includedMission != null && allOriginalMissions[(int)includedMission.era].Count > 0) {
 					era = (int)includedMission.era;
 				} else {
 					era = UnityEngine.Random.Range (0, allOriginalMissions.Count);
