@@ -38,7 +38,7 @@ public class ModelRedistance : MonoBehaviour {
     {
         if (m_fitViewport != null)
         {
-            if (ColliderTracker.m_modelSegment.Model.Value == null)
+            if (ColliderTracker.m_modelSegment != null && ColliderTracker.m_modelSegment.Model.Value == null)
             {
                 // Without a model the fit radius is reset to zero.
                 m_fitViewport.radius = 0f;
