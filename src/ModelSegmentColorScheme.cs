@@ -136,7 +136,7 @@ public class ModelSegmentColorScheme : MonoBehaviour
 		if (partOverride != null) {
 			config.MaterialsForParts.Value.TryGetValue(partOverride, out result);
 		}
-		else if (modelSegment.CurrentPrefab != null) {
+		else if (modelSegment != null && modelSegment.CurrentPrefab != null) {
 			config.MaterialsForParts.Value.TryGetValue(modelSegment.CurrentPrefab, out result);
 		}
 		
@@ -144,7 +144,9 @@ public class ModelSegmentColorScheme : MonoBehaviour
 		// is configured. The result stays null if none is.
 		while (result == null && modelSegment != null) {
 			var prefabKey = modelSegment.CurrentPrefab;
-			config.MaterialsForParts.Value.TryGetValue(prefabKey, out result);
+			if (prefabKey != null) {
+				config.MaterialsForParts.Value.TryGetValue(prefabKey, out result);
+			}
 			modelSegment = modelSegment.Parent.Value;
 		}
 
@@ -260,6 +262,7 @@ public class ModelSegmentColorScheme : MonoBehaviour
 		// Cached materials are destroyed only when this component owns them.
 		if (_materialCache != null && AutoDestroyMaterialCache) {
 			foreach (var material in _materialCache.Values) {
+				TRANSITION_CACHE.Remove(material);
 				Destroy(material);
 			}
 		}
