@@ -51,8 +51,8 @@ public class ModelSegmentGlowTracker : MonoBehaviour {
     }
 
     protected virtual bool ShouldGlow(MeshRenderer renderer) {
-        // Only renderers that both cast and receive shadows get a glow.
-        if (!renderer.receiveShadows || renderer.shadowCastingMode == UnityEngine.Rendering.ShadowCastingMode.Off) {
+        // When ignoreUnshadowed is set, only renderers that both cast and receive shadows get a glow.
+        if (ignoreUnshadowed && (!renderer.receiveShadows || renderer.shadowCastingMode == UnityEngine.Rendering.ShadowCastingMode.Off)) {
             return false;
         } else {
             return true;
