@@ -102,7 +102,7 @@ public class ModelSegmentMeshColliderTracker : MonoBehaviour
                         var collider = meshFilter.gameObject.AddComponent<BoxCollider>();
                         // Enabled state here is judged by this tracker's own segment, not by the
                         // collider's nearest ancestor segment.
-                        collider.enabled = ShouldBeEnabled(Segment);
+                        collider.enabled = ShouldBeEnabled(collider, Segment);
 
                         invalidate = true;
                     }
