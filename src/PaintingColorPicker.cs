@@ -496,10 +496,6 @@ public class PaintingColorPicker : MonoBehaviour
             .Select(x => x.MaterialName)
             .ToArray();
 
-        var targetColors = currentPalette
-            .Select(x => x.BrickColor)
-            .ToArray();
-
         TargetMaterials.Value = targetMaterials;
 
         var emptyScheme = new BrickColor[0];
@@ -550,7 +546,7 @@ public class PaintingColorPicker : MonoBehaviour
         // gives 0, which is the "add" slot.
         var currentIndex = schemesList
             .Index()
-            .Where(x => IsSameColors(targetColors, x.Item2))
+            .Where(x => IsSameColors(currentScheme, x.Item2))
             .Select(x => x.Item1)
             .FirstOrDefault();
         
