@@ -419,7 +419,7 @@ public class PhotoBooth : MonoBehaviour {
     {
         savePicture();
         showPhotoBooth();
-        previewImage.texture = screenshotTexture;
+        previewImage.texture = Instantiate(screenshotTexture);
         if (PhotoCount == 0)
         {
             previewBackground.gameObject.SetActive(true);
