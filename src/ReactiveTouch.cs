@@ -184,7 +184,7 @@ public class ReactiveTouch : MonoBehaviour {
   protected virtual void AwakeReactive() {
     // A skip request lasts only until the next release of any pointer. This suppresses exactly one
     // click.
-    this.AnyUp.CombineLatest(SkipCurrentClick, (up, skip) => up && skip).Where(x => x).Subscribe(x => SkipCurrentClick.Value = false).AddTo(this);
+    this.AnyUp.CombineLatest(SkipCurrentClick, (up, skip) => up && skip).Where(x => x).DelayFrame(1).Subscribe(x => SkipCurrentClick.Value = false).AddTo(this);
   }
 
   private void Start() {
