@@ -33,7 +33,7 @@ public class ResetTransform : MonoBehaviour
 		{
 			// Inverting the lossy parent scale makes the world scale come out near scale; under
 			// rotation or skew this holds only approximately.
-			Vector3 parentScale = transform.InverseTransformVector(Vector3.one);
+			Vector3 parentScale = transform.parent != null ? transform.parent.InverseTransformVector(Vector3.one) : Vector3.one;
 			parentScale.Scale(scale);
 			transform.localScale = parentScale;
 		}else if(resetScale == ResetMode.Local)
