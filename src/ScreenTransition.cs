@@ -19,6 +19,7 @@ public class ScreenTransition : MonoBehaviour {
 	public Camera[] m_cameraList = new Camera[]{};
 	public ScreenTransitionCaptureMode m_captureMode = CAPTURE_MODE_DEFAULT;
 	public Material m_transitionMaterial;
+	Material m_materialCopy;
 	
 	public RawImage m_displayImage;
 	public RawImage DisplayImage {
@@ -247,14 +248,20 @@ public class ScreenTransition : MonoBehaviour {
 	public IObservable<ScreenTransition> Prepare(ScreenTransitionCaptureMode? captureModeOverride = null, Camera[] cameraListOverride = null) {
 		return Capture(captureModeOverride, cameraListOverride)
 			.Do(texture => {
+				var previousTexture = m_texture.Value;
 				m_texture.Value = texture;
+				if (previousTexture != null && previousTexture != texture) { Destroy(previousTexture); }
 				// The first material found on the image becomes the template. Each run then draws
 				// with its own copy, so setting shader values never changes the shared asset.
 				if (m_transitionMaterial == null) {
 					m_transitionMaterial = DisplayImage.material;
 				}
-				// Prepare makes a new copy on every call. CleanUp is what destroys it.
-				DisplayImage.material = new Material(m_transitionMaterial);
+				// Prepare makes a new copy on every call and destroys the previous one. CleanUp
+				// destroys the last one.
+				var previousCopy = m_materialCopy;
+				m_materialCopy = new Material(m_transitionMaterial);
+				DisplayImage.material = m_materialCopy;
+				if (previousCopy != null) { Destroy(previousCopy); }
 			})
 			.Select(x => this);
 	}
