@@ -49,8 +49,8 @@ public class SimplexNoiseMotion : MonoBehaviour
     void Update()
     {
         Vector3 positionChange = RandomVector();
-        // localScale is rotated by the object's rotation before it scales the direction.
-        positionChange.Scale(transform.rotation * localScale);
+        // localScale scales the direction along the object's local axes.
+        positionChange.Scale(localScale);
         positionChange = transform.TransformVector(positionChange);
         Vector3 currentGlobalScale = globalScale;
         // Dividing out the transform's own scale lets globalScale act in world units.
