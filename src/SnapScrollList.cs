@@ -231,7 +231,7 @@ public class SnapScrollList : MonoBehaviour
 			_scrollRange = list.CalculateScrollRange();
 			Time = UnityEngine.Time.time;
 			Origin = list.NormalizedPosition.Value;
-			InitialVelocity = list.BaseVelocity.Value / _scrollRange;
+			InitialVelocity = _scrollRange > 0 ? list.BaseVelocity.Value / _scrollRange : 0;
 			DecelerationRate = list.ScrollRect.decelerationRate;
 			FlingTimeMultiplier = list.FlingTimeMultiplier.Value;
 			SnapTweenExponent = list.FlingSnapTweenExponent.Value;
@@ -245,6 +245,7 @@ public class SnapScrollList : MonoBehaviour
 			}
 			else
 			{
+				SnapDuration = immediate ? 0 : list.SnapDuration.Value;
 				var normalizedOffset = list.CalculateNormalizedOffset(snapItem);
 				// Chosen so that -SnapVelocity * DecelerationRate equals the item's normalized
 				// offset, which is the limit reached in CurrentNormalizedPosition. Example: offset
