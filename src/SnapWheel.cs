@@ -491,10 +491,10 @@ public class SnapWheel : MonoBehaviour
 			// SnapPositions is indexed by the wrapped slot; a non-null entry replaces the rounded
 			// position, and a null entry or an index past the array keeps it. The offset is then
 			// built from the unwrapped position, so whole turns are preserved.
-			pos = wheel.SnapPositions.Skip((pos + wheel.SnapSteps.Value) % wheel.SnapSteps.Value)
+			pos = wheel.SnapPositions.Skip((pos % wheel.SnapSteps.Value + wheel.SnapSteps.Value) % wheel.SnapSteps.Value)
 				.FirstOrDefault() ?? pos;
 			var offset = θ * pos;
-			pos = (pos + wheel.SnapSteps.Value) % wheel.SnapSteps.Value;
+			pos = (pos % wheel.SnapSteps.Value + wheel.SnapSteps.Value) % wheel.SnapSteps.Value;
 			// The span is read with the wrapped position and shifts the result by half a slot per
 			// unit. With 4 steps, span -1 gives -45 degrees.
 			var span = wheel.SnapSpans.Skip(pos)
