@@ -9,12 +9,12 @@ public class StoredSpecificationsManager
 		get {
 			// Lazily resolved; stays null while no designs are saved.
 			if (_currentShip == null && userModelSpecifications.Count > 0) {
-				if (PlayerPrefs.HasKey("current_ship")) {
-					// The stored index is not range-checked, so it must still be valid after
-					// deletions or this throws.
-					_currentShip = userModelSpecifications[PlayerPrefs.GetInt("current_ship")];
+				int storedIndex = PlayerPrefs.GetInt("current_ship", -1);
+				if (storedIndex >= 0 && storedIndex < userModelSpecifications.Count) {
+					// The stored index is used only while it is still within the list.
+					_currentShip = userModelSpecifications[storedIndex];
 				} else {
-					// With no saved choice, the most recently added design is used.
+					// With no valid saved choice, the most recently added design is used.
 					_currentShip = userModelSpecifications[userModelSpecifications.Count - 1];
 				}
 			}
@@ -70,6 +70,17 @@ public class StoredSpecificationsManager
 	{
 		userModelSpecifications.Remove(specification);
 		DataManager.saveEntityAtPath(userModelSpecifications, userModelSpecificationsKey);
+		refreshCurrentShipAfterRemoval();
+	}
+
+	private void refreshCurrentShipAfterRemoval()
+	{
+		if (_currentShip != null && !userModelSpecifications.Contains(_currentShip)) {
+			_currentShip = null;
+			PlayerPrefs.DeleteKey("current_ship");
+		} else if (_currentShip != null) {
+			PlayerPrefs.SetInt("current_ship", userModelSpecifications.IndexOf(_currentShip));
+		}
 	}
 
 	public void deleteUserModelSpecification(int index)
@@ -81,6 +92,7 @@ public class StoredSpecificationsManager
 			// duplicates exist.
 			userModelSpecifications.Remove(userModelSpecifications[index]);
 			DataManager.saveEntityAtPath(userModelSpecifications, userModelSpecificationsKey);
+			refreshCurrentShipAfterRemoval();
 		}
 	}
 
@@ -92,8 +104,8 @@ public class StoredSpecificationsManager
 
 	public void deleteAll()
 	{
-		// The cached list is not cleared, so this instance still returns the old designs until
-		// reloaded.
+		// The cached list is cleared as well, so this instance no longer returns the old designs.
 		DataManager.deleteEntryAtPath(userModelSpecificationsKey);
+		_userModelSpecifications = new List<ModelSpecification>();
 	}
 }

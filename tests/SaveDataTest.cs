@@ -71,6 +71,21 @@ public class SaveDataTest : IDisposable
 	}
 
 	[Fact]
+	public void TheChosenShipIsKeptAcrossADeleteAndARestart()
+	{
+		var ships = new StoredSpecificationsManager();
+		foreach (var core in new[] { "XW_Core", "Tie_Core", "XW_Core" })
+			ships.addUserModelSpecification(ModelSpecification.FromJson("{\"Core\":{\"Model\":\"" + core + "\",\"Connectors\":{}}}"));
+		ships.currentShip = ships.userModelSpecifications[2];
+		ships.deleteUserModelSpecification(0);
+		Assert.Equal(1, new StoredSpecificationsManager().currentShipIndex);
+		// The builder's Back with no model left clears the choice, then drops the design it edited.
+		ships.currentShip = null;
+		ships.deleteUserModelSpecification(1);
+		Assert.Equal("Tie_Core", new StoredSpecificationsManager().currentShip.Core.Model);
+	}
+
+	[Fact]
 	public void ForcePointsAreKeptAcrossARestart()
 	{
 		AddSoundManager();
