@@ -284,7 +284,7 @@ public class TunnelShip : MonoBehaviour
     void OnTriggerEnter (Collider collider)
     {
         TunnelObstacle objectHit = collider.gameObject.GetComponentInParent<TunnelObstacle>();
-        if (objectHit!=null && !objectHit.isDestroyed)
+        if (objectHit!=null && !objectHit.isDestroyed && !hasCrashed)
         {
             TunnelHighScoreModel.currentModel.amountOfCrashes++;
             if (objectHit.type == TunnelObstacle.Type.Manouver)
