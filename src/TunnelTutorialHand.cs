@@ -77,12 +77,12 @@ public class TunnelTutorialHand : MonoBehaviour
         if( gesture == Gesture.SwipeLeft )
         {
             // Hand moves from +350 to -350 as the multiplier goes from 0 to 1.
-            handImage.localPosition = new Vector3( 700 * (multiplier - 0.5f), 0, 0 );
+            handImage.localPosition = new Vector3( -700 * (multiplier - 0.5f), 0, 0 );
             ((RectTransform)swipeImage.GetComponent<RectTransform>()).localPosition = new Vector3( -400 * (multiplier - 0.5f) - 100, 0, 0 );
         }
         else if( gesture == Gesture.SwipeRight )
         {
-            handImage.localPosition = new Vector3(-700 * (multiplier - 0.5f), 0, 0);
+            handImage.localPosition = new Vector3(700 * (multiplier - 0.5f), 0, 0);
             ((RectTransform)swipeImage.GetComponent<RectTransform>()).localPosition = new Vector3(-400 * (multiplier - 0.5f) -100, 0, 0);
         }
         else if( gesture == Gesture.SwipeUp )
