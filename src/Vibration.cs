@@ -3,15 +3,21 @@ using UnityEngine;
 
 public static class Vibration  {
 
+	#if UNITY_ANDROID && !UNITY_EDITOR
 	public static AndroidJavaClass  unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 	public static AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
 	public static AndroidJavaObject vibrator = currentActivity.Call<AndroidJavaObject>("getSystemService", "vibrator");
+	#else
+	public static AndroidJavaClass  unityPlayer;
+	public static AndroidJavaObject currentActivity;
+	public static AndroidJavaObject vibrator;
+	#endif
 
 		
 	// runs continuously until cancel
 	public static void Vibrate() {
 		if (isAndroid())
-			vibrator.Call("vibrate");
+			vibrator.Call("vibrate", new long[] { 0, 1000 }, 0);
 		else
 			Handheld.Vibrate();
 	}
@@ -35,7 +41,8 @@ public static class Vibration  {
 	}
 		
 	public static void Cancel() {
-		vibrator.Call("cancel");
+		if (isAndroid())
+			vibrator.Call("cancel");
 	}
 		
 	private static bool isAndroid() {
