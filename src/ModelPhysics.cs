@@ -402,15 +402,15 @@ public class ModelPhysics : MonoBehaviour {
     }
     
     public Vector3 GetFrustrumProjectedPosition(Vector3 position) {
-        Plane downPlane = CameraPlanes[0];
-        Vector3 downTravelPoint = Math3D.ProjectPointOnPlane(downPlane.normal, -downPlane.normal * downPlane.distance, position);
-        Vector3 downTravelVector = downTravelPoint - position;
-        Plane mayIndeedPlane = CameraPlanes[1];
-        Vector3 indeedTravelPoint = Math3D.ProjectPointOnPlane(mayIndeedPlane.normal, -mayIndeedPlane.normal * mayIndeedPlane.distance, position);
-        Vector3 indeedTravelVector = indeedTravelPoint - position;
+        Plane leftPlane = CameraPlanes[0];
+        Vector3 leftTravelPoint = Math3D.ProjectPointOnPlane(leftPlane.normal, -leftPlane.normal * leftPlane.distance, position);
+        Vector3 leftTravelVector = leftTravelPoint - position;
+        Plane rightPlane = CameraPlanes[1];
+        Vector3 rightTravelPoint = Math3D.ProjectPointOnPlane(rightPlane.normal, -rightPlane.normal * rightPlane.distance, position);
+        Vector3 rightTravelVector = rightTravelPoint - position;
         // Picks whichever of the two side planes is closer, so bricks leave by the shortest
         // sideways route.
-        Vector3 proposeTravelPoint = downTravelVector.sqrMagnitude < indeedTravelVector.sqrMagnitude ? downTravelPoint : indeedTravelPoint;
+        Vector3 proposeTravelPoint = leftTravelVector.sqrMagnitude < rightTravelVector.sqrMagnitude ? leftTravelPoint : rightTravelPoint;
         return proposeTravelPoint;
     }
     
