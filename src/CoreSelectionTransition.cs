@@ -309,10 +309,9 @@ public class CoreSelectionTransition : MonoBehaviour
 				{
 					var angle = Quaternion.Angle(prevShipRotation, shipTransform.rotation);
 					// Faster rotation per frame raises the pitch, bounded to between
-					// DESTROY_ZOOM_DELAY and 1.25; volume is bounded to between 0 and
-					// DESTROY_ZOOM_DELAY.
-					var pitch = Mathf.Clamp(angle, DESTROY_ZOOM_DELAY, 1.25f);
-					volume = Mathf.Clamp(angle, 0f, DESTROY_ZOOM_DELAY);
+					// 0.75 and 1.25; volume is bounded to between 0 and 0.75.
+					var pitch = Mathf.Clamp(angle, 0.75f, 1.25f);
+					volume = Mathf.Clamp(angle, 0f, 0.75f);
 					shipRotateSound.pitch = Mathf.Lerp(shipRotateSound.pitch, pitch, Time.deltaTime * 4f);
 
 

@@ -153,7 +153,7 @@ public class ModelPhysics : MonoBehaviour {
                         // exactly on its target.
                         float accelPower = Mathf.Pow(physics.force.power.Value, 6.0f);
                         float torqueTerm = Mathf.Pow(physics.force.power.Value, 4.83f);
-                        float offsetTerm = Mathf.Pow(physics.force.power.Value, POP_VELOCITY_RANDOM);
+                        float offsetTerm = Mathf.Pow(physics.force.power.Value, 2.5f);
                         Vector3 dstPos = targetObject.Value.transform.position;
                         if(TargetOffsetDir.Value != null && TargetParentTransform.Value != null) {
                             // Seeding with the target's instance id gives each brick its own drift
