@@ -828,11 +828,11 @@ public partial class ModelSegment : MonoBehaviour
     /// The first optional parameter is passed to the sorter's sortAsIfUnlocked slot, and the caller
     /// passes sortAsIfUnlocked there, so the names keep their meaning end to end.
     /// </summary>
-    private IList<string> ReorderPrefabs(IList<string> prefabs, IEnumerable<string> sortAsIfNew = null, IEnumerable<string> sortAsIfUnlocked = null)
+    private IList<string> ReorderPrefabs(IList<string> prefabs, IEnumerable<string> sortAsIfUnlocked = null, IEnumerable<string> sortAsIfNew = null)
     {
         // Index pairs each name with its position so the sorter can fall back to the original
         // order on ties.
-        return prefabs.Index().ToList().OrderBy(x => x, new PrefabSorter(this, sortAsIfNew, sortAsIfUnlocked)).Select(x => x.Item2).ToList();
+        return prefabs.Index().ToList().OrderBy(x => x, new PrefabSorter(this, sortAsIfUnlocked, sortAsIfNew)).Select(x => x.Item2).ToList();
     }
 
     private static IList<string> ListPrefabs(string assetPath, ModelSegmentType type)
