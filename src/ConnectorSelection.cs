@@ -145,9 +145,9 @@ public class ConnectorSelection : MonoBehaviour
             colliders.ForEach (y => y.enabled = true);
         }
 
-        var rayOrigin = connector.position - Camera.transform.position;
-        var targetDist = rayOrigin.magnitude - CONNECTOR_VISIBLE_Z_BIAS; // distance to the target point
-        var targetRay = new Ray (Camera.transform.position, rayOrigin.normalized);
+        var rayDirection = connector.position - Camera.transform.position;
+        var targetDist = rayDirection.magnitude - CONNECTOR_VISIBLE_Z_BIAS; // distance to the target point
+        var targetRay = new Ray (Camera.transform.position, rayDirection.normalized);
 
         // A hit within the shortened distance means something lies in front of the connector.
         var hit = Physics.Raycast (targetRay, targetDist); // if there is something in the way before we even hit the icon
@@ -372,13 +372,13 @@ public class ConnectorSelection : MonoBehaviour
             .ThrottleFrame (1)
             .Subscribe (touch => {
                 if (!touch.multitouch && !force.DeleteButtonPressed.Value) {
-                    bool onTopOfIcon, onTopOfShip;
-                    var withIcons = GetConnectorAtPoint (touch.position, out onTopOfIcon, true);
-                    var withoutIcons = GetConnectorAtPoint (touch.position, out onTopOfShip, false);
+                    bool onTopOfShip, onTopOfIcon;
+                    var withoutIcons = GetConnectorAtPoint (touch.position, out onTopOfShip, true);
+                    var withIcons = GetConnectorAtPoint (touch.position, out onTopOfIcon, false);
 
-                    if (withIcons != null && onTopOfIcon) {
-                        if (withoutIcons == null || modelRoot.SelectedConnector.Value != withoutIcons) {
-                            var container = ModelSegment.GetContainer (withIcons);
+                    if (withoutIcons != null && onTopOfShip) {
+                        if (withIcons == null || modelRoot.SelectedConnector.Value != withIcons) {
+                            var container = ModelSegment.GetContainer (withoutIcons);
                             // Only attached containers are auto-selected. The previous selection
                             // is kept so that the click handler can tell the touch apart from the
                             // release.
