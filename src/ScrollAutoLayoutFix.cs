@@ -50,34 +50,34 @@ public class ScrollAutoLayoutFix : MonoBehaviour
 		content.transform.SetParent(scrollRect.transform.parent, worldPositionStays: false);
 		if (scrollRect.vertical)
 		{
-			VerticalLayoutGroup componentInChildren = scrollRect.GetComponentInChildren<VerticalLayoutGroup>();
-			ContentSizeFitter componentInChildren2 = scrollRect.GetComponentInChildren<ContentSizeFitter>();
-			if (componentInChildren != null)
+			VerticalLayoutGroup verticalLayoutGroup = scrollRect.GetComponentInChildren<VerticalLayoutGroup>();
+			ContentSizeFitter verticalSizeFitter = scrollRect.GetComponentInChildren<ContentSizeFitter>();
+			if (verticalLayoutGroup != null)
 			{
 				// Child sizes are computed before the group positions them and before the scroll
 				// rect and size fitter use the result.
-				componentInChildren.CalculateLayoutInputVertical();
-				componentInChildren.SetLayoutVertical();
+				verticalLayoutGroup.CalculateLayoutInputVertical();
+				verticalLayoutGroup.SetLayoutVertical();
 			}
 			scrollRect.SetLayoutVertical();
-			if (componentInChildren2 != null)
+			if (verticalSizeFitter != null)
 			{
-				componentInChildren2.SetLayoutVertical();
+				verticalSizeFitter.SetLayoutVertical();
 			}
 		}
 		if (scrollRect.horizontal)
 		{
-			HorizontalLayoutGroup componentInChildren3 = scrollRect.GetComponentInChildren<HorizontalLayoutGroup>();
-			ContentSizeFitter componentInChildren4 = scrollRect.GetComponentInChildren<ContentSizeFitter>();
-			if (componentInChildren3 != null)
+			HorizontalLayoutGroup horizontalLayoutGroup = scrollRect.GetComponentInChildren<HorizontalLayoutGroup>();
+			ContentSizeFitter horizontalSizeFitter = scrollRect.GetComponentInChildren<ContentSizeFitter>();
+			if (horizontalLayoutGroup != null)
 			{
-				componentInChildren3.CalculateLayoutInputHorizontal();
-				componentInChildren3.SetLayoutHorizontal();
+				horizontalLayoutGroup.CalculateLayoutInputHorizontal();
+				horizontalLayoutGroup.SetLayoutHorizontal();
 			}
 			scrollRect.SetLayoutHorizontal();
-			if (componentInChildren4 != null)
+			if (horizontalSizeFitter != null)
 			{
-				componentInChildren4.SetLayoutHorizontal();
+				horizontalSizeFitter.SetLayoutHorizontal();
 			}
 		}
 		content.transform.SetParent(parent, worldPositionStays: false);
