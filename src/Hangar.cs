@@ -263,7 +263,7 @@ public class Hangar : MonoBehaviour {
 				newPartsObject.transform.localScale = new Vector3(progress, progress, progress);
 			}
 		).setOnComplete( 
-			(System.Object qwe) => {
+			(System.Object param) => {
 			}
 		);
 	}
@@ -278,7 +278,7 @@ public class Hangar : MonoBehaviour {
 				newPartsObject.transform.localScale = new Vector3(progress, progress, progress);
 			}
 		).setOnComplete( 
-			(System.Object qwe) => {
+			(System.Object param) => {
 			}
 		);
 	}

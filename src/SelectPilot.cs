@@ -17,7 +17,7 @@ public class SelectPilot : MonoBehaviour
 				canvasGroup.alpha = alpha;
 				SoundManager.instance.fadeIn(SoundEvent.GENERAL_AMBIENT);
                 SoundManager.instance.fadeOut(SoundEvent.TUNNELTEST_PILOT_SELECT_AMBIENT);
-			}).setOnComplete((object qwe)=>{
+			}).setOnComplete((object param)=>{
 				// The object is only deactivated after the fade ends, so it stays on screen during
 				// the fade.
 				gameObject.SetActive(false);

@@ -181,7 +181,7 @@ public class TunnelGameController : MonoBehaviour {
             Color color = hudController.newRecordLabel.color;
             color.a = alphaValue;
             hudController.newRecordLabel.color = color ;
-        }).setOnComplete((object qwe) => {
+        }).setOnComplete((object param) => {
             ForcePointsManager.Instance.addForcePoints(100);
             GameStateManager.instance.loadScene(Scene.BACK);
         });

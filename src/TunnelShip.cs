@@ -406,7 +406,7 @@ public class TunnelShip : MonoBehaviour
                     miniFig.transform.localEulerAngles = new Vector3(MathsHelper.Map01(progress, preRotation.x, postRotation.x),
                                                                      MathsHelper.Map01(progress, preRotation.y, postRotation.y),
                                                                      MathsHelper.Map01(progress, preRotation.z, postRotation.z));
-            }).setOnComplete((object qwe)=>{
+            }).setOnComplete((object param)=>{
             });
         }
         
