@@ -69,7 +69,7 @@ public static class LowPassRx
         });
     }
 
-    public static IObservable<TR> Pairwise<T, TR>(this IObservable<T> source, Func<T, T, TR> selector, bool repeatFirst)
+    public static IObservable<TR> Pairwise<T, TR>(this IObservable<T> source, Func<T, T, TR> selector, bool skipFirst)
     {
         IDisposable subscription = null;
 
@@ -86,7 +86,7 @@ public static class LowPassRx
                 {
                     isFirst = false;
                     prev = x;
-                    if (repeatFirst) return;
+                    if (skipFirst) return;
                 }
                 TR value;
                 try
@@ -123,7 +123,7 @@ public static class LowPassRx
         });
     }
 
-    public static IObservable<T> PairwiseWithOutput<T>(this IObservable<T> source, Func<T, T, T> selector, bool repeatFirst)
+    public static IObservable<T> PairwiseWithOutput<T>(this IObservable<T> source, Func<T, T, T> selector, bool skipFirst)
     {
         IDisposable subscription = null;
 
@@ -140,7 +140,7 @@ public static class LowPassRx
                 {
                     isFirst = false;
                     prev = x;
-                    if (repeatFirst) return;
+                    if (skipFirst) return;
                 }
                 T value;
                 try
