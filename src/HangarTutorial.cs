@@ -108,9 +108,8 @@ public class HangarTutorial : MonoBehaviour
 			if (!PlayerPrefs.HasKey(KEY_MISSIONSBAY_COMPLETE_TUTORIAL)) {
 				hideAll();
 				hangarShip.hideIcon();
-				// Despite its name, this opens the completion message; the buttons return when
-				// that message closes.
-				missionsBayTutorialClosed();
+				// The buttons return when the completion message closes.
+				showTutorialCompleteMessage();
 				PlayerPrefs.SetInt (KEY_MISSIONSBAY_COMPLETE_TUTORIAL, 1);
 				stopDroid();
 				shouldShowTip = false;
@@ -168,7 +167,7 @@ public class HangarTutorial : MonoBehaviour
 		startDroidMovement ();
 	}
 
-	private void missionsBayTutorialClosed()
+	private void showTutorialCompleteMessage()
 	{
 		var infoText = InfoText.showMessage ("TUTORIALNEW/COMPLETE");
 		infoText.OnClose += missionsBayTutorialClosedCompleted;

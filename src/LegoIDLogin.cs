@@ -142,15 +142,13 @@ public class LegoIDLogin : MonoBehaviour {
             debugLog.text += log;
         }
 
-        // The helper names are reversed: showLoggedOut sets the "logout <name>" label used while
-        // logged in, and showLoggedIn sets the "login" label.
         if (isLoggedIn())
         {
-            showLoggedOut();
+            showLoggedIn();
         }
         else
         {
-            showLoggedIn();
+            showLoggedOut();
         }
     }
 
@@ -167,7 +165,7 @@ public class LegoIDLogin : MonoBehaviour {
     {
         // The user name is not stored yet at this point, so the label shows the logout text with
         // the previous stored name, or none. KEY_LOGGEDIN is still 0 until the session arrives.
-        showLoggedOut();
+        showLoggedIn();
         if (LoginStateUpdated != null)
         {
             LoginStateUpdated(true);
@@ -219,7 +217,7 @@ public class LegoIDLogin : MonoBehaviour {
         }
     }
 
-    private void showLoggedIn()
+    private void showLoggedOut()
     {
         updateButtonDisplay(LocalizationManager.Instance.Translate(LOCALIZATION_LOGIN));
     }
@@ -233,7 +231,7 @@ public class LegoIDLogin : MonoBehaviour {
         }
     }
 
-    private void showLoggedOut()
+    private void showLoggedIn()
     {
         updateButtonDisplay(LocalizationManager.Instance.Translate(LOCALIZATION_LOGOUT) + " " + getUserName());
     }
