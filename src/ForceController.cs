@@ -228,8 +228,8 @@ public class ForceController: MonoBehaviour
 						observable.Buffer(2, 1).Select(x => Tuple.Create(x.Last() < x.First(), x.First())).DistinctUntilChanged(x => x.Item1)
 							.Select(tuple => 
 							{
-								bool powerRemaining = tuple.Item1;
-								if (powerRemaining) 
+								bool powerDecreased = tuple.Item1;
+								if (powerDecreased) 
 								{
 									// On a decrease, eases from the value before the drop toward
 									// the current value over FORCE_OUT_DURATION, instead of
@@ -388,10 +388,10 @@ public class ForceController: MonoBehaviour
 							}
 							else
 							{
-								bool connectorIsTooWeak;
-								Transform t = connectorSelection.GetConnectorAtPoint(down.Item2, out connectorIsTooWeak,
+								bool onShip;
+								Transform t = connectorSelection.GetConnectorAtPoint(down.Item2, out onShip,
 										connectorSelection.modelRoot.SelectedConnector.Value != null ? (bool?)false : null);
-								var cs = connectorSelection.GetConnectorAtPoint(down.Item2, out connectorIsTooWeak, true);
+								var cs = connectorSelection.GetConnectorAtPoint(down.Item2, out onShip, true);
 								if (t == null || cs == connectorSelection.modelRoot.SelectedConnector.Value)
 									t = cs;
 								target = ModelSegment.GetContainer(t);

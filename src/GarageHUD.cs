@@ -197,11 +197,11 @@ public class GarageHUD : MonoBehaviour
 			})
 			.AddTo (this);
 
-		var ducksAvailable = GameStateManager.instance.specificationsManager.userModelSpecifications.Count > 0;
-		_deleteButton.transform.parent.gameObject.SetActive (ducksAvailable);
-		_firePowerBar.gameObject.SetActive (ducksAvailable);
-		_maneuverBar.gameObject.SetActive (ducksAvailable);
-		_speedBar.gameObject.SetActive (ducksAvailable);
+		var shipsAvailable = GameStateManager.instance.specificationsManager.userModelSpecifications.Count > 0;
+		_deleteButton.transform.parent.gameObject.SetActive (shipsAvailable);
+		_firePowerBar.gameObject.SetActive (shipsAvailable);
+		_maneuverBar.gameObject.SetActive (shipsAvailable);
+		_speedBar.gameObject.SetActive (shipsAvailable);
 		// The size bar stays hidden even when ships exist.
 		_sizeBar.gameObject.SetActive (false);
 

@@ -353,12 +353,12 @@ public class Hangar : MonoBehaviour {
 
 		_door.Open (true);
 
-		float delay = 1.4f;
+		float duration = 1.4f;
 
 		_animatingFOV = true;
 		_currentTargetCamearFOV = _cameraDefaultFOV;
 
-		iTween.MoveBy (_shipContainer, iTween.Hash("x", 15f, "islocal", true, "time", delay, "delay", 0.3f, "easetype", iTween.EaseType.easeInQuint));
+		iTween.MoveBy (_shipContainer, iTween.Hash("x", 15f, "islocal", true, "time", duration, "delay", 0.3f, "easetype", iTween.EaseType.easeInQuint));
 		iTween.RotateTo (_ship, iTween.Hash("x", 274f, "y", 192f, "z", 178f, "islocal", true, "time", 0.6f, "easetype", iTween.EaseType.easeOutQuad));
 
 		_swipeController.targetRotation = 10f;
@@ -386,8 +386,8 @@ public class Hangar : MonoBehaviour {
 		pos.x = 15;
 		_shipContainer.transform.localPosition = pos;
 
-		float delay = animated ? 2 : 0;
-		iTween.MoveBy (_shipContainer, iTween.Hash ("x", -15f, "islocal", true, "time", delay, "easetype", iTween.EaseType.easeOutQuint));
+		float duration = animated ? 2 : 0;
+		iTween.MoveBy (_shipContainer, iTween.Hash ("x", -15f, "islocal", true, "time", duration, "easetype", iTween.EaseType.easeOutQuint));
 
 		// The first rotation snaps the ship into its arrival pose; the second turns it to the
 		// resting pose after 0.8s.

@@ -297,10 +297,10 @@ public class LegoApi : MonoBehaviour
 			item.likes = json[i]["SocialStatistics"]["Likes"].AsInt;
 			item.comments = json[i]["SocialStatistics"]["Comments"].AsInt;
 
-			string status = json[i]["Reason"];
+			string reason = json[i]["Reason"];
 			// A literal "null" string from the server is treated the same as a missing reason and
 			// becomes empty.
-			item.reason = string.IsNullOrEmpty(status) || status.Equals("null") ? string.Empty : status;
+			item.reason = string.IsNullOrEmpty(reason) || reason.Equals("null") ? string.Empty : reason;
 			
             item.author = json[i]["UserName"];
             item.moderationStatus = json[i]["Status"];

@@ -63,12 +63,12 @@ public class MathsHelper
     /// </summary>
     public static float CurveBezier (float t, float start, float c1, float c2, float end)
     {
-        float minusOne = (end - 3.0f * c2 + 3.0f * c1 - start) * t * t * t;
-        float two = (3.0f * c2 - 6.0f * c1 + 3.0f * start) * t * t;
-        float three = (3.0f * c1 - 3.0f * start) * t;
-        float four = (start);
+        float cubicTerm = (end - 3.0f * c2 + 3.0f * c1 - start) * t * t * t;
+        float quadraticTerm = (3.0f * c2 - 6.0f * c1 + 3.0f * start) * t * t;
+        float linearTerm = (3.0f * c1 - 3.0f * start) * t;
+        float constantTerm = (start);
 
-        return minusOne + two + three + four;
+        return cubicTerm + quadraticTerm + linearTerm + constantTerm;
     }
 
     public static float QuadBezier (float t, float start, float c1, float end)
