@@ -67,23 +67,23 @@ public static class BoxColliderIntersection
 
         // Only the 12 edges are tested, so a box fully inside the other's face without crossing an
         // edge can be missed.
-        if (CheckCorner(pt0, pt2, first, out hit)) return true;
-        if (CheckCorner(pt2, pt6, first, out hit)) return true;
-        if (CheckCorner(pt6, pt4, first, out hit)) return true;
-        if (CheckCorner(pt4, pt0, first, out hit)) return true;
-        if (CheckCorner(pt1, pt3, first, out hit)) return true;
-        if (CheckCorner(pt3, pt7, first, out hit)) return true;
-        if (CheckCorner(pt7, pt5, first, out hit)) return true;
-        if (CheckCorner(pt5, pt1, first, out hit)) return true;
-        if (CheckCorner(pt0, pt1, first, out hit)) return true;
-        if (CheckCorner(pt2, pt3, first, out hit)) return true;
-        if (CheckCorner(pt4, pt5, first, out hit)) return true;
-        if (CheckCorner(pt6, pt7, first, out hit)) return true;
+        if (CheckEdge(pt0, pt2, first, out hit)) return true;
+        if (CheckEdge(pt2, pt6, first, out hit)) return true;
+        if (CheckEdge(pt6, pt4, first, out hit)) return true;
+        if (CheckEdge(pt4, pt0, first, out hit)) return true;
+        if (CheckEdge(pt1, pt3, first, out hit)) return true;
+        if (CheckEdge(pt3, pt7, first, out hit)) return true;
+        if (CheckEdge(pt7, pt5, first, out hit)) return true;
+        if (CheckEdge(pt5, pt1, first, out hit)) return true;
+        if (CheckEdge(pt0, pt1, first, out hit)) return true;
+        if (CheckEdge(pt2, pt3, first, out hit)) return true;
+        if (CheckEdge(pt4, pt5, first, out hit)) return true;
+        if (CheckEdge(pt6, pt7, first, out hit)) return true;
 
         return false;
     }
 
-    private static bool CheckCorner(Vector3 from, Vector3 to, Collider collider, out RaycastHit hit)
+    private static bool CheckEdge(Vector3 from, Vector3 to, Collider collider, out RaycastHit hit)
     {
         Vector3 relativePosition = to - from;
         float distance = relativePosition.magnitude;

@@ -17,12 +17,12 @@ public class BuilderBackgroundSelector : MonoBehaviour {
 		m_controller.CurrentMission
 		.Select(x => x != null)
 		.SelectMany(
-			mission => Observable.Concat(
+			hasMission => Observable.Concat(
 				m_missionObjects.Select(
-					obj => Tuple.Create(obj, (bool)mission)
+					obj => Tuple.Create(obj, hasMission)
 				).ToList().ToObservable(),
 				m_hangarObjects.Select(
-					obj => Tuple.Create(obj, !mission)
+					obj => Tuple.Create(obj, !hasMission)
 				).ToList().ToObservable()
 			)
 		)

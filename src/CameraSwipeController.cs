@@ -46,7 +46,7 @@ public class CameraSwipeController : MonoBehaviour
     private bool currentlyEasing;
     private int numberOfEasingFrames = 5;
     private Vector2 delta;
-    private LinkedList<Vector2> deltaTimes = new LinkedList<Vector2>();
+    private LinkedList<Vector2> recentPositions = new LinkedList<Vector2>();
 
 	public AudioMixer droidTalk;
 	private float initialVolume;
@@ -128,7 +128,7 @@ public class CameraSwipeController : MonoBehaviour
 			{
 				_lastPos = InputHelper.inputPosition ();
 				currentlyEasing = false;
-				deltaTimes.Clear ();
+				recentPositions.Clear ();
 			}
 			else
 			{
@@ -142,9 +142,9 @@ public class CameraSwipeController : MonoBehaviour
 				{
 					// Keeps the last five positions so release speed comes from the oldest,
 					// smoothing out a final jitter.
-					deltaTimes.AddFirst (InputHelper.inputPosition ());
-					if (deltaTimes.Count > numberOfEasingFrames) {
-						deltaTimes.RemoveLast ();
+					recentPositions.AddFirst (InputHelper.inputPosition ());
+					if (recentPositions.Count > numberOfEasingFrames) {
+						recentPositions.RemoveLast ();
 					}
 
 					delta = (_lastPos - InputHelper.inputPosition ()) * ViewportScale;
@@ -167,11 +167,11 @@ public class CameraSwipeController : MonoBehaviour
         {
             currentlyEasing = true;
 
-            if ((deltaTimes.Last != null))
+            if ((recentPositions.Last != null))
             {
                 // Flick speed averages the last frames: distance from the oldest kept position to
                 // the release point.
-                delta = (deltaTimes.Last.Value - _lastPos) * ViewportScale;
+                delta = (recentPositions.Last.Value - _lastPos) * ViewportScale;
             }
         }
         if (parallaxObject != null)

@@ -46,7 +46,7 @@ public class CharacterPicker : MonoBehaviour
         
 		float characterContainerHeight = (transform.parent.GetComponent<RectTransform>().sizeDelta.y - topMargin - bottomMargin);
 
-		int currentY = 0;
+		int currentColumn = 0;
 		int currentItem = 0;
 
 		float sortingCounter = 0;
@@ -54,10 +54,10 @@ public class CharacterPicker : MonoBehaviour
 			sortingCounter++;
 			// Even columns hold 2 items and odd columns hold 3, for example 7 characters fill
 			// columns of 2, 3 and 2.
-			int itemsPerColumnLimit = currentY % 2 == 0 ? 2 : 3;
+			int itemsPerColumnLimit = currentColumn % 2 == 0 ? 2 : 3;
 
 			// For example, column 1 sits at 350*1 + 100 + 189 = 639.
-			float xPosition = itemXSpacing * currentY + sideMargins + 189;
+			float xPosition = itemXSpacing * currentColumn + sideMargins + 189;
 			float yPosition = 0;
 
 			// The first item of a 2-item column is moved to a third of the step rather than the
@@ -78,14 +78,14 @@ public class CharacterPicker : MonoBehaviour
 			// Checking against the count keeps a full last column from adding an empty column to
 			// the width below.
 			if (currentItem >= itemsPerColumnLimit && sortingCounter < _characters.Count) {
-				currentY++;
+				currentColumn++;
 				currentItem = 0;
 			}
 		}
 
-		// The width counts columns, currentY+1, plus both side margins. For example, 3 columns
+		// The width counts columns, currentColumn+1, plus both side margins. For example, 3 columns
 		// give 3*350 + 200 = 1250.
-		GetComponent<RectTransform>().sizeDelta = new Vector2((currentY+1) * itemXSpacing + sideMargins * 2, 0);
+		GetComponent<RectTransform>().sizeDelta = new Vector2((currentColumn+1) * itemXSpacing + sideMargins * 2, 0);
 	}
 
 	public void legoCharacterSelected(LegoCharacter legoCharacter)

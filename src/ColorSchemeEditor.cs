@@ -232,7 +232,7 @@ public class ColorSchemeEditor : MonoBehaviour
 		{
 			var prefabs = x.Item3.Select(prefab => ModelSegment.LoadPrefab(m_modelRoot.prefabAssetPath, prefab));
 
-			var foundMaterials = prefabs.SelectMany(prefab => prefab.GetComponentsInChildren<MeshRenderer>(true)).ToArray();
+			var foundRenderers = prefabs.SelectMany(prefab => prefab.GetComponentsInChildren<MeshRenderer>(true)).ToArray();
 
 			var partMaterials = x.Item4;
 			var savedMaterials = x.Item3.Select(y => partMaterials.Where(z => z.Key == y).Select(z => z.Value).FirstOrDefault()).Select(y => y != null ? y : new string[0] ).ToArray();
@@ -240,7 +240,7 @@ public class ColorSchemeEditor : MonoBehaviour
 			// any difference, or no prefabs, yields an empty palette.
 			var finalSavedMaterials = savedMaterials != null && savedMaterials.Length > 0 && savedMaterials.All(y => y.SequenceEqual(savedMaterials.First())) ? savedMaterials.First() : new string[0];
 
-			return new { SelectionType = x.Item1, Segment = x.Item2, Prefabs = x.Item3, Renderers = foundMaterials, ExtractedPalette = ModelSegmentColorScheme.ExtractPalette(foundMaterials), SavedPalette = finalSavedMaterials };
+			return new { SelectionType = x.Item1, Segment = x.Item2, Prefabs = x.Item3, Renderers = foundRenderers, ExtractedPalette = ModelSegmentColorScheme.ExtractPalette(foundRenderers), SavedPalette = finalSavedMaterials };
 		})
 		.Subscribe(x =>
 			{
@@ -578,11 +578,11 @@ public class ColorSchemeEditor : MonoBehaviour
 	{
 		var color32 = (Color32)color;
 		var input = new Rgb() { R = color32.r, G = color32.g, B = color32.b };
-		var lab = new Luv();
-		lab.Initialize(input);
+		var luv = new Luv();
+		luv.Initialize(input);
 
 		// Luv lightness runs from 0 to 100, so 50 splits light backgrounds, given black text, from
 		// dark ones, given white.
-		return lab.L > 50 ? Color.black : Color.white;
+		return luv.L > 50 ? Color.black : Color.white;
 	}
 }

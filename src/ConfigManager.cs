@@ -678,9 +678,9 @@ public class ConfigManager : MonoBehaviour {
 	public void setSoundStatus (bool status) {
 		// Sound is all or nothing: the volume is set to 0 or 1 and the same number is saved. When
 		// nothing is saved, sound and vibration count as on.
-		int soundFloat = status ? 1 : 0;
-		AudioListener.volume = soundFloat;
-		PlayerPrefs.SetInt(KEY_SOUND, soundFloat);
+		int volume = status ? 1 : 0;
+		AudioListener.volume = volume;
+		PlayerPrefs.SetInt(KEY_SOUND, volume);
 	}
 	
 	public bool isSoundOn () {

@@ -44,9 +44,9 @@ public class DroidManager : MonoBehaviour {
 			mainCameraOriginalPosition = mainCameraTransform.position;
 			mainCameraTransform.position = mainCameraStartPosition.position;
 
-			InfoText ut = InfoText.showMessage("TUTORIALNEW/HELP");
+			InfoText infoText = InfoText.showMessage("TUTORIALNEW/HELP");
 			// The assembly touch input stays off while the help text is shown.
-			ut.disabledDuringTutorial = new MonoBehaviour[] {go.GetComponent<ReactiveTouch>()};
+			infoText.disabledDuringTutorial = new MonoBehaviour[] {go.GetComponent<ReactiveTouch>()};
 		}
 	}
 
@@ -72,10 +72,10 @@ public class DroidManager : MonoBehaviour {
 
 		_assemblyJustCompleted = true;
 
-		InfoText ut = InfoText.showMessage("TUTORIALNEW/HANGAR");
+		InfoText infoText = InfoText.showMessage("TUTORIALNEW/HANGAR");
 		// The droid menu is blocked until the hangar tutorial closes.
-		ut.disabledDuringTutorial = new MonoBehaviour[] {gameObject.GetComponent<DroidMenu>()};
-		ut.OnClose += onCloseUseForceTutorial;
+		infoText.disabledDuringTutorial = new MonoBehaviour[] {gameObject.GetComponent<DroidMenu>()};
+		infoText.OnClose += onCloseUseForceTutorial;
 		hangarTutorial.hideGarageUI();
 
 		SoundManager.instance.playSoundDelayed(SoundEvent.DROID_COMES_ALIVE, 2f);

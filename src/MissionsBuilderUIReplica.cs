@@ -584,15 +584,15 @@ public class MissionsBuilderUIReplica : MonoBehaviour {
 	/// to their own trackers. The glow component is added on first use.
 	/// </summary>
 	void tooglePartGlow(GameObject g, bool shouldGlow) {
-		MeshRenderer[] filters = g.GetComponentsInChildren<MeshRenderer> ();
+		MeshRenderer[] renderers = g.GetComponentsInChildren<MeshRenderer> ();
 
-		for (int i = 0; i < filters.Length; i++) {
+		for (int i = 0; i < renderers.Length; i++) {
 
-			if (filters[i].transform.parent == g.transform) {
-				ModelSegmentGlow glow = filters[i].gameObject.GetComponent<ModelSegmentGlow> ();
+			if (renderers[i].transform.parent == g.transform) {
+				ModelSegmentGlow glow = renderers[i].gameObject.GetComponent<ModelSegmentGlow> ();
 
 				if (glow == null) {
-					glow = filters[i].gameObject.AddComponent<ModelSegmentGlow> ();
+					glow = renderers[i].gameObject.AddComponent<ModelSegmentGlow> ();
 				}
 				glow.Alpha = (shouldGlow ? 1 : 0);
 				glow.Glow = (shouldGlow ? 0 : 1);

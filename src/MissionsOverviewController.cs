@@ -121,9 +121,9 @@ public class MissionsOverviewController : MonoBehaviour
 		}
 	}
 
-	void loadNewMissionScene(Mission shipMission) {
+	void loadNewMissionScene(Mission mission) {
 		SoundManager.instance.playSound(SoundEvent.GENERIC_OK);
-		GameStateManager.instance.currentMission = shipMission;
+		GameStateManager.instance.currentMission = mission;
 		GameStateManager.instance.loadScene(Scene.MISSIONSBRIEFING, GameStateManager.LoadingScreenMode.ExcludeFromTransition, false);
 	}
 

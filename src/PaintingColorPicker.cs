@@ -1137,12 +1137,12 @@ public class PaintingColorPicker : MonoBehaviour
 
         // Only the scheme colour behind the selected quadrant changes. Quadrants 0 and 3 share
         // colour 0.
-        var sector = QUADRANT_TO_COLOR[m_wheel.TargetItem.Value];
+        var colorIndex = QUADRANT_TO_COLOR[m_wheel.TargetItem.Value];
         var brickColor = GetBrickColor(color);
 		
 		for (int i = 0; i < newScheme.Length; i++)
 		{
-            if (i == sector)
+            if (i == colorIndex)
             {
                 newScheme[i] = brickColor;
             }

@@ -108,13 +108,13 @@ public class ProgressShaderController : MonoBehaviour
 	/// </summary>
 	public static ProgressShaderController Prepare(GameObject go)
 	{
-		var showDetailsFeature  = go.GetComponent<ProgressShaderController>();
-		if (showDetailsFeature == null)
+		var controller  = go.GetComponent<ProgressShaderController>();
+		if (controller == null)
 		{
-			showDetailsFeature = go.AddComponent<ProgressShaderController>();
+			controller = go.AddComponent<ProgressShaderController>();
 		}
-		showDetailsFeature.Init();
-		return showDetailsFeature;
+		controller.Init();
+		return controller;
 	}
 }
 

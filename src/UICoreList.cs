@@ -216,8 +216,8 @@ public class UICoreList : MonoBehaviour
             //filter so that there is only 1 version of each core in viable results.
             //if mission required the connectors version, then the equavilant connectorsless core should not show in the list
 
-            var core = missionsController != null? missionsController.CurrentMission.Value : null;
-            var missionPrefab = core != null && core.startSpecification != null && core.startSpecification.Core != null? core.startSpecification.Core.Model : null;
+            var mission = missionsController != null? missionsController.CurrentMission.Value : null;
+            var missionPrefab = mission != null && mission.startSpecification != null && mission.startSpecification.Core != null? mission.startSpecification.Core.Model : null;
 
 
             // Per base name, prefers the prefab the current mission starts with, then the
