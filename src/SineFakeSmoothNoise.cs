@@ -20,11 +20,11 @@ public static class SineFakeSmoothNoise {
 	
 	public static Vector3 SineFakeSmoothNoise3d(Vector3 offset, int hash){
 		//Get some offset to make sure start contions dont match
-		float offsetX = 17 + (hash % 17) * (1f/17f);
-		float offsetY = 23 + (hash % 23) * (1f/23f);
+		float offsetY = 17 + (hash % 17) * (1f/17f);
+		float offsetZ = 23 + (hash % 23) * (1f/23f);
 		
 		return new Vector3(SineFakeSmoothNoise1d(offset.x)
-		                   ,SineFakeSmoothNoise1d(offset.y + offsetX)
-		                   ,SineFakeSmoothNoise1d(offset.z + offsetY)) - (Vector3.one * 0.5f);
+		                   ,SineFakeSmoothNoise1d(offset.y + offsetY)
+		                   ,SineFakeSmoothNoise1d(offset.z + offsetZ)) - (Vector3.one * 0.5f);
 	}
 }

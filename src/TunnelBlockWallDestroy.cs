@@ -29,14 +29,14 @@ public class TunnelBlockWallDestroy : MonoBehaviour {
 	/// away from a point 20 units behind it on Z.
 	/// </summary>
 	void Crash(GameObject obj){
-        var _childs = obj.GetComponentsInChildren<MeshRenderer>();
+        var _renderers = obj.GetComponentsInChildren<MeshRenderer>();
         SoundManager.instance.playRandomSound(SoundEvent.TUNNELTEST_WALL_FALL_DOWN);
         SoundManager.instance.playRandomSoundDelayed(SoundEvent.TUNNELTEST_LARGE_BRICKS, .3f);
         SoundManager.instance.playRandomSoundDelayed(SoundEvent.TUNNELTEST_LARGE_BRICKS, .5f);
         SoundManager.instance.playRandomSoundDelayed(SoundEvent.TUNNELTEST_LARGE_BRICKS, .6f);
         SoundManager.instance.playRandomSoundDelayed(SoundEvent.TUNNELTEST_LARGE_BRICKS, 1f);
-        foreach (var _transform in _childs) {
-            var _t = _transform.transform;
+        foreach (var _renderer in _renderers) {
+            var _t = _renderer.transform;
 
 
             var r = _t.GetComponent<Rigidbody>();

@@ -47,9 +47,9 @@ public class TunnelHUDController : MonoBehaviour {
 
     private ProgressShaderController _progressShaderController;
 
-    public void SetPressHintAlpha(float progress) {
+    public void SetPressHintAlpha(float alpha) {
         Color color = hintImage.color;
-        color.a = progress;
+        color.a = alpha;
         hintImage.color = color;
     }
 

@@ -34,11 +34,11 @@ public class TunnelProgressIndicator : MonoBehaviour
     {
         // Sin and cos start at the top of the circle and go clockwise; progress 0.25 gives (96,
         // 0), progress 0.5 gives (0, -96).
-        var angle = Mathf.Sin(_progress * Mathf.PI * 2) * 96;
-        var dist = Mathf.Cos(_progress * Mathf.PI * 2) * 96;
+        var dotX = Mathf.Sin(_progress * Mathf.PI * 2) * 96;
+        var dotY = Mathf.Cos(_progress * Mathf.PI * 2) * 96;
         // Subtracting half the rect size offsets the circle centre by half the indicator's size,
         // so the dot is not centred on its pivot.
-        dotTransform.localPosition = new Vector2(angle - rectTransform.sizeDelta.x / 2, dist - rectTransform.sizeDelta.y / 2);
+        dotTransform.localPosition = new Vector2(dotX - rectTransform.sizeDelta.x / 2, dotY - rectTransform.sizeDelta.y / 2);
         track.fillAmount = progress;
     }
 }

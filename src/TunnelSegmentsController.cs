@@ -126,9 +126,9 @@ public class TunnelSegmentsController : MonoBehaviour
 
 			if (!TunnelTutorial.instance.tapPassed && canShoot)
 			{
-				TunnelObstacle pauseObstacle = shootObstaclePrefabs[0];
-				pauseObstacle.tutorialGesture = TunnelTutorialHand.Gesture.Tap;
-				tutorialObstacle.Add(pauseObstacle);
+				TunnelObstacle tapObstacle = shootObstaclePrefabs[0];
+				tapObstacle.tutorialGesture = TunnelTutorialHand.Gesture.Tap;
+				tutorialObstacle.Add(tapObstacle);
 			}
 		}
 

@@ -360,9 +360,9 @@ public class TunnelShip : MonoBehaviour
 	            if (t_name.Length < name.Length)
 	                continue;
 	            
-	            string endSubstr = t_name.Substring(0, name.Length);
+	            string prefix = t_name.Substring(0, name.Length);
 	            
-	            if(endSubstr.Equals(name))
+	            if(prefix.Equals(name))
 	            {
 	                transforms.Add(t);
 	            }

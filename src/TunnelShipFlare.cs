@@ -9,7 +9,7 @@ public class TunnelShipFlare : MonoBehaviour {
     
     public TunnelShip ship;
     
-    float update = 0.0f;
+    float pulsePhase = 0.0f;
     
     float targetScale;
     
@@ -19,13 +19,13 @@ public class TunnelShipFlare : MonoBehaviour {
     {
 	    flare = GetComponent<ProFlare>();        
         // Random phase so the nozzles pulse out of step.
-        this.update = UnityEngine.Random.Range(0.0f, Mathf.PI);
+        this.pulsePhase = UnityEngine.Random.Range(0.0f, Mathf.PI);
 	}
 	
 	// Update is called once per frame
 	void Update () 
     {
-        this.update += Time.deltaTime * 2.0f;
+        this.pulsePhase += Time.deltaTime * 2.0f;
 	    
         if(this.ship.hasCrashed)
         {
@@ -36,7 +36,7 @@ public class TunnelShipFlare : MonoBehaviour {
         {
             // Target oscillates between 76 and 84. The scale eases 5% per frame, so after a crash
             // it grows back from 0.
-            this.targetScale = Mathf.Sin(this.update) * 4.0f + 80;
+            this.targetScale = Mathf.Sin(this.pulsePhase) * 4.0f + 80;
 
             
             this.currentScale = Mathf.Lerp(this.currentScale, this.targetScale, 0.05f);

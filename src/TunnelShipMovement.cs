@@ -270,8 +270,8 @@ public class TunnelShipMovement : MonoBehaviour {
 	void StartAnimation (){
         // Faster ships turn quicker: speed 1 gives 1.2 - 0.7 = 0.5 s per half, speed 0 gives 1.2
         // s.
-        float turnDuration = Mathf.Clamp01(_ship.speed) * turnDurationSpeedMultiplier;
-        animationDuration = turnDurationDefault - turnDuration;
+        float speedReduction = Mathf.Clamp01(_ship.speed) * turnDurationSpeedMultiplier;
+        animationDuration = turnDurationDefault - speedReduction;
         reverseAnimationTicker =-animationDuration;
 		animating = true;
 		animationDisabled = true;
@@ -296,12 +296,12 @@ public class TunnelShipMovement : MonoBehaviour {
 		// Raised cosine: 0 at x=0 and x=1, peak 1 at x=0.5.
 		originalSin = (0.5f - 0.5f*Mathf.Cos(Mathf.PI*x*2));
 		
-		float divide=2;
+		float exponent=2;
 
-		divide = Mathf.Pow(2f, factor);
+		exponent = Mathf.Pow(2f, factor);
 		
 		float newSin =0;
-		newSin = Mathf.Pow(originalSin, divide);
+		newSin = Mathf.Pow(originalSin, exponent);
 		
 		return newSin;
 	}

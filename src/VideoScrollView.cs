@@ -30,11 +30,10 @@ public class VideoScrollView : MonoBehaviour, IEventSystemHandler, IEndDragHandl
 			// first.
 			if (scrollRect.velocity.magnitude < 1000)
 			{
-				// Nearest multiple of snapValue; despite the name it is a target position, not a
-				// speed.
-				float velocity = Mathf.Round(content.anchoredPosition.x / snapValue) * snapValue;
+				// Nearest multiple of snapValue, the target position.
+				float targetX = Mathf.Round(content.anchoredPosition.x / snapValue) * snapValue;
 
-				content.offsetMin = new Vector2(Mathf.Lerp(content.offsetMin.x, velocity , Time.deltaTime * snapSpeed), 0);
+				content.offsetMin = new Vector2(Mathf.Lerp(content.offsetMin.x, targetX , Time.deltaTime * snapSpeed), 0);
 			}
 		}
 	}

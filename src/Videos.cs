@@ -237,8 +237,8 @@ public class Videos : MonoBehaviour
 
 		// Treats the slider value as a percent of duration, e.g. 50 with a duration of 60000 seeks
 		// to 30000.
-		int timePercentage = Mathf.RoundToInt(slider.value / 100 * mediaPlayer.GetDuration());
+		int seekPosition = Mathf.RoundToInt(slider.value / 100 * mediaPlayer.GetDuration());
 
-		mediaPlayer.SeekTo(timePercentage);
+		mediaPlayer.SeekTo(seekPosition);
 	}
 }
