@@ -139,7 +139,7 @@ public class BrickColorExtrasConverter : FullSerializer.fsConverter {
       var val = UniRx.Tuple.Create((int)elm[0].AsInt64, elm[1].AsBool, elm[2].AsString);
       // Each hex key is snapped to its closest brick colour, so two keys landing on one colour
       // make Add throw.
-      var key = (BrickColor)BrickColorUtils.GetClosest(BrickColorUtils.ToColor32(Convert.ToUInt32(pair.Key, 16)));
+      var key = BrickColorUtils.GetClosest(BrickColorUtils.ToColor32(Convert.ToUInt32(pair.Key, 16)));
 
       dict.Add(key, val);
     }

@@ -39,7 +39,7 @@ public class ColorSchemeManager
 				{
 					// A load exception or a null result both leave an empty array, so Entries is
 					// never null.
-					_entries = (ColorSchemeEntry[])DataManager.loadEntityAtPath<ColorSchemeEntry[]>(COLOR_SCHEMES_KEY);
+					_entries = DataManager.loadEntityAtPath<ColorSchemeEntry[]>(COLOR_SCHEMES_KEY);
 				}
 				catch
 				{

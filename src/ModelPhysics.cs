@@ -158,7 +158,7 @@ public class ModelPhysics : MonoBehaviour {
                         if(TargetOffsetDir.Value != null && TargetParentTransform.Value != null) {
                             // Seeding with the target's instance id gives each brick its own drift
                             // pattern.
-                            Vector3 hoverOffset = SineFakeSmoothNoise.SineFakeSmoothNoise3d(Time.time * HOVER_DRIFT_RATE, (targetObject.Value as GameObject).GetInstanceID());
+                            Vector3 hoverOffset = SineFakeSmoothNoise.SineFakeSmoothNoise3d(Time.time * HOVER_DRIFT_RATE, targetObject.Value.GetInstanceID());
                             hoverOffset.Scale(HOVER_DRIFT_SCALE);
                             Vector3 offsetPosition = dstPos + HOVER_OFFSET * TargetParentTransform.Value.TransformDirection(TargetOffsetDir.Value.Value) + hoverOffset;
                             // The ratio is raised to the 12th power, so the brick hovers at the

@@ -514,7 +514,7 @@ public partial class ModelSegment : MonoBehaviour
 
     public Transform LoadModel(Transform prefab, bool resetRotation = false, ModelSegmentSpecification specification = null)
     {
-        var model = (Transform) Instantiate(prefab);
+        var model = Instantiate(prefab);
         // The root is detached and its rotation cleared while the model is parented, so the new
         // model's local transform is set in an unrotated frame; both are restored before
         // InitModel.

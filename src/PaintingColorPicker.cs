@@ -617,7 +617,7 @@ public class PaintingColorPicker : MonoBehaviour
         for (int i = 0; i < schemes.Count; i++)
         {
             var scheme = schemes[i];
-            var item = (PaintingSchemeItem)Instantiate(m_schemeListItemPrefab);
+            var item = Instantiate(m_schemeListItemPrefab);
 
             item.SchemeType.Value = GetSchemeType(i);
 

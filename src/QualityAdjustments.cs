@@ -18,7 +18,7 @@ public static class QualityAdjustments
 		get
 		{
 			if (_totalRamMemory == null)
-				_totalRamMemory = (long)RamMemoryUtil.TotalRamMemory;
+				_totalRamMemory = RamMemoryUtil.TotalRamMemory;
 			return _totalRamMemory.Value;
 		}
 	}

@@ -341,7 +341,7 @@ public class ScreenTransition : MonoBehaviour {
 	/// Clones are owned by the transition and destroy themselves when done.
 	/// </summary>
 	static ScreenTransition NewInstance(ScreenTransition toClone) {
-		var st = GameObject.Instantiate(toClone) as ScreenTransition;
+		var st = GameObject.Instantiate(toClone);
 		st.enabled = true;
 		st.gameObject.SetActive(true);
 		st.m_destroySelf.Value = true;

@@ -376,7 +376,7 @@ public class TunnelSegmentsController : MonoBehaviour
 			prefab = segmentPrefabs[randSeg];
 		}
 		
-		TunnelSegment segment = (TunnelSegment)Instantiate(prefab);
+		TunnelSegment segment = Instantiate(prefab);
 		segment.transform.SetParent(transform);
 		segment.transform.localPosition = Vector3.zero;
 		
@@ -408,7 +408,7 @@ public class TunnelSegmentsController : MonoBehaviour
 					
 					if (totalOptions != 0)
 					{
-						int rand = (int) UnityEngine.Random.Range(0, totalOptions);
+						int rand = UnityEngine.Random.Range(0, totalOptions);
 
 						if (rand < obstaclePrefabs.Count)
 						{

@@ -212,7 +212,7 @@ public class TunnelShip : MonoBehaviour
         {
             if(nozzle != null)
             {
-                TunnelShipFlare flare = (TunnelShipFlare)GameObject.Instantiate(flarePrefab);
+                TunnelShipFlare flare = GameObject.Instantiate(flarePrefab);
                 
                 flare.ship = this;
                 

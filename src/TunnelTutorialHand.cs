@@ -78,22 +78,22 @@ public class TunnelTutorialHand : MonoBehaviour
         {
             // Hand moves from +350 to -350 as the multiplier goes from 0 to 1.
             handImage.localPosition = new Vector3( -700 * (multiplier - 0.5f), 0, 0 );
-            ((RectTransform)swipeImage.GetComponent<RectTransform>()).localPosition = new Vector3( -400 * (multiplier - 0.5f) - 100, 0, 0 );
+            swipeImage.GetComponent<RectTransform>().localPosition = new Vector3( -400 * (multiplier - 0.5f) - 100, 0, 0 );
         }
         else if( gesture == Gesture.SwipeRight )
         {
             handImage.localPosition = new Vector3(700 * (multiplier - 0.5f), 0, 0);
-            ((RectTransform)swipeImage.GetComponent<RectTransform>()).localPosition = new Vector3(-400 * (multiplier - 0.5f) -100, 0, 0);
+            swipeImage.GetComponent<RectTransform>().localPosition = new Vector3(-400 * (multiplier - 0.5f) -100, 0, 0);
         }
         else if( gesture == Gesture.SwipeUp )
         {
             handImage.localPosition = new Vector3( 200, 500 * (multiplier - 0.5f) - 100, 0 );
-            ((RectTransform)swipeImage.GetComponent<RectTransform>()).localPosition = new Vector3(-400 * (multiplier - 0.5f) - 100, 0, 0);
+            swipeImage.GetComponent<RectTransform>().localPosition = new Vector3(-400 * (multiplier - 0.5f) - 100, 0, 0);
         }
         else if( gesture == Gesture.SwipeDown )
         {
             handImage.localPosition = new Vector3( 200, -500 * (multiplier - 0.5f) - 100, 0 );
-            ((RectTransform)swipeImage.GetComponent<RectTransform>()).localPosition = new Vector3(-400 * (multiplier - 0.5f) - 100, 0, 0);
+            swipeImage.GetComponent<RectTransform>().localPosition = new Vector3(-400 * (multiplier - 0.5f) - 100, 0, 0);
         }
         else if( gesture == Gesture.Tap )
         {
@@ -101,7 +101,7 @@ public class TunnelTutorialHand : MonoBehaviour
             // Tap uses the whole loop, delays included, so the ring grows from scale 0 to 1 each
             // cycle.
             multiplier = MathsHelper.Map(animationProgress, 0, fullAnimationDuration, 0, 1);
-            ((RectTransform)swipeImage.GetComponent<RectTransform>()).localScale = new Vector3(multiplier, multiplier, multiplier);
+            swipeImage.GetComponent<RectTransform>().localScale = new Vector3(multiplier, multiplier, multiplier);
             var newColor = swipeImage.color;
             // Alpha stays at or above 1 until half scale, then falls to 0 at full scale.
             newColor.a = MathsHelper.Map(multiplier, 0.5f, 1, 1, 0);
