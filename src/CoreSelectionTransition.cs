@@ -90,8 +90,7 @@ public class CoreSelectionTransition : MonoBehaviour
 					// the target instead of approaching it forever.
 					var done = Mathf.Abs(_zoomValue - target) <= ZOOM_TARGET_THRESHOLD;
 
-					var toMax = ZOOM_ALPHA_MAX;
-					var targetZoomAlpha = done ? ZOOM_ALPHA_MIN : toMax;
+					var targetZoomAlpha = done ? ZOOM_ALPHA_MIN : ZOOM_ALPHA_MAX;
 
 					// The easing speed itself eases, so movement ramps up from ZOOM_ALPHA_MIN
 					// toward ZOOM_ALPHA_MAX instead of starting abruptly.

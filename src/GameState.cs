@@ -431,8 +431,7 @@ public class GameStateManager : MonoBehaviour
                 // Clean up the scene.
                 finalizeCurrentScene(pauseTime);
 
-                var any = x;
-                StartCoroutine(LoadLevel(sceneName, loadingObject, true, any));
+                StartCoroutine(LoadLevel(sceneName, loadingObject, true, x));
 
             }).AddTo(this);
     }

@@ -374,8 +374,7 @@ public class ScreenTransition : MonoBehaviour {
 		bool awaitLevelWasLoaded = false,
 		params ScreenTransitionConfig[] configs
 	) {
-		var tmp_cameraList = cameraList;
-		return PrepareTransition(gameObjectOrPrefab, captureMode, tmp_cameraList)
+		return PrepareTransition(gameObjectOrPrefab, captureMode, cameraList)
 			.SelectMany(x => awaitLevelWasLoaded ? x.PlayOnLevelWasLoaded(configs) : x.Play(configs))
 		;
 	}

@@ -457,8 +457,6 @@ public class TunnelShip : MonoBehaviour
             rb.useGravity = false;
             rb.detectCollisions = true;
             
-            Vector3 shipVelocity = transform.position;
-            
             // Each brick drifts forward with the ship's current world speed, without gravity.
             rb.AddForce(Vector3.forward * currentWorldVelocity * CRASH_INERTIA_FACTOR, ForceMode.VelocityChange);
         }
