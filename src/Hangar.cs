@@ -209,7 +209,7 @@ public class Hangar : MonoBehaviour {
 	public void MissionBayClicked()
 	{
 		GameStateManager.instance.currentMission = null;
-		GameStateManager.instance.loadSceneDelayed (Scene.MISSIONSOVERVIEW, GameStateManager.LoadingScreenMode.ExcludeFromTransition, true, null, null, null, 0.8f);
+		GameStateManager.instance.loadSceneDelayed (Scene.MISSIONSOVERVIEW, GameStateManager.LoadingScreenMode.ExcludeFromTransition, true, null, null, null, GameStateManager.LOAD_SCENE_DELAY_DEFAULT);
 	}
 
 	private void ShowShipOptions()
@@ -309,7 +309,7 @@ public class Hangar : MonoBehaviour {
 
 	private void ToBuilder()
 	{
-		GameStateManager.instance.loadSceneDelayed(Scene.BUILDER, GameStateManager.LoadingScreenMode.ExcludeFromTransition, true, null, null, null, 0.8f);
+		GameStateManager.instance.loadSceneDelayed(Scene.BUILDER, GameStateManager.LoadingScreenMode.ExcludeFromTransition, true, null, null, null, GameStateManager.LOAD_SCENE_DELAY_DEFAULT);
 
 		HideNewPartsDot ();
 		CloseShipInfo ();
@@ -317,7 +317,7 @@ public class Hangar : MonoBehaviour {
 
 	public void PhotoboothClicked()
 	{
-		GameStateManager.instance.loadSceneDelayed(Scene.PHOTOBOOTH, GameStateManager.LoadingScreenMode.ExcludeFromTransition, true, null, null, null, 0.8f);
+		GameStateManager.instance.loadSceneDelayed(Scene.PHOTOBOOTH, GameStateManager.LoadingScreenMode.ExcludeFromTransition, true, null, null, null, GameStateManager.LOAD_SCENE_DELAY_DEFAULT);
 
 		HideNewPartsDot ();
 		CloseShipInfo ();

@@ -95,7 +95,7 @@ public class MissionsBriefingController : MonoBehaviour
 		// Start.
 		GameStateManager.instance.currentMission = null;
 
-		GameStateManager.instance.loadSceneDelayed(Scene.BACK, GameStateManager.LoadingScreenMode.ExcludeFromTransition, true, null, null, null, 0.8f);
+		GameStateManager.instance.loadSceneDelayed(Scene.BACK, GameStateManager.LoadingScreenMode.ExcludeFromTransition, true, null, null, null, GameStateManager.LOAD_SCENE_DELAY_DEFAULT);
 	}
 
 	public void startMissionSelected()
@@ -103,7 +103,7 @@ public class MissionsBriefingController : MonoBehaviour
 		SoundManager.instance.fadeOut(SoundEvent.MISSIONSBAY_MUSIC_LIGHT_SIDE);
 		SoundManager.instance.fadeOut(SoundEvent.MISSIONSBAY_MUSIC_DARK_SIDE);
 
-		GameStateManager.instance.loadSceneDelayed(Scene.BUILDER, GameStateManager.LoadingScreenMode.ExcludeFromTransition, true, null, null, null, 0.8f);
+		GameStateManager.instance.loadSceneDelayed(Scene.BUILDER, GameStateManager.LoadingScreenMode.ExcludeFromTransition, true, null, null, null, GameStateManager.LOAD_SCENE_DELAY_DEFAULT);
 
 		// Logged after the scene load is scheduled, which works because loadSceneDelayed waits 0.8
 		// s.

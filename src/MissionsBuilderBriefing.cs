@@ -48,15 +48,15 @@ public class MissionsBuilderBriefing : MonoBehaviour
 		// REPLICA MISSIONS
 		if(mission.missionType == Mission.MissionTypes.Replica){
 
-			if(mission.missionNumber == 1){
+			if(mission.missionNumber == (int)MissionsManager.ReplicaMissionNumbers.OB1){
 				displayForReplicaSprites(replicaImagesOB1);
-			}else if(mission.missionNumber == 12){
+			}else if(mission.missionNumber == (int)MissionsManager.ReplicaMissionNumbers.EscapePod){
 				displayForReplicaSprites(replicaImagesEscapePod);
-			}else if(mission.missionNumber == 29){
+			}else if(mission.missionNumber == (int)MissionsManager.ReplicaMissionNumbers.XWing){
 				displayForReplicaSprites(replicaImagesXWing);
-			}else if(mission.missionNumber == 32){
+			}else if(mission.missionNumber == (int)MissionsManager.ReplicaMissionNumbers.Pirate){
 				displayForReplicaSprites(replicaImagesPirate);
-			}else if(mission.missionNumber == 36){
+			}else if(mission.missionNumber == (int)MissionsManager.ReplicaMissionNumbers.Tie){
 				displayForReplicaSprites(replicaImagesTie);
 			}
 
@@ -154,7 +154,7 @@ public class MissionsBuilderBriefing : MonoBehaviour
 	/// </summary>
 	void createPowerBar(string text, float threshold, int index, int total){
 		PowerBar bar = PowerBar.InstantiateBar(
-			10, 	// totalNotches
+			ModelStatsController.NUMBER_OF_PIECES_DEFAULT, 	// totalNotches
 			text, 	// Key text
 			threshold,
 			transform,

@@ -164,7 +164,7 @@ public class MissionsBuilderController : MonoBehaviour {
 			
 			MissionsManager.Instance.completedMission (currentMission.Value, new ModelSpecification(Ship, true));
 			
-			GameStateManager.instance.loadSceneDelayed (Scene.MISSIONSCOMPLETED, GameStateManager.LoadingScreenMode.ExcludeFromTransition, true, null, null, null, 0.8f, true);
+			GameStateManager.instance.loadSceneDelayed (Scene.MISSIONSCOMPLETED, GameStateManager.LoadingScreenMode.ExcludeFromTransition, true, null, null, null, GameStateManager.LOAD_SCENE_DELAY_DEFAULT, true);
 		}
 	}
 	

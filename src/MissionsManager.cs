@@ -293,15 +293,15 @@ public class MissionsManager
 		// Mission numbers match ReplicaMissionNumbers. Start (34) has no sprite and falls through
 		// to null.
 		if (mission.missionType == Mission.MissionTypes.Replica) {
-			if (mission.missionNumber == 1) {
+			if (mission.missionNumber == (int)ReplicaMissionNumbers.OB1) {
 				return BlueprintSpriteDatabase.Get("ObiWanStarfighter");
-			} else if (mission.missionNumber == 12) {
+			} else if (mission.missionNumber == (int)ReplicaMissionNumbers.EscapePod) {
 				return BlueprintSpriteDatabase.Get("EscapePod");
-			} else if (mission.missionNumber == 29) {
+			} else if (mission.missionNumber == (int)ReplicaMissionNumbers.XWing) {
 				return BlueprintSpriteDatabase.Get("XWing");
-			} else if (mission.missionNumber == 32) {
+			} else if (mission.missionNumber == (int)ReplicaMissionNumbers.Pirate) {
 				return BlueprintSpriteDatabase.Get("PirateTransport");
-			} else if (mission.missionNumber == 36) {
+			} else if (mission.missionNumber == (int)ReplicaMissionNumbers.Tie) {
 				return BlueprintSpriteDatabase.Get("Tie");
 			}
 		}
