@@ -177,7 +177,7 @@ public class ColorSchemeEditor : MonoBehaviour
 			.AddTo(this);
 
 		m_currentConfig.MaterialsForParts
-			.ThrottleFrame(1)
+			.ThrottleFrame(CONFIG_THROTTLE_FRAMES)
 			.Select(x => m_currentConfig.ConfigJson)
 			.Subscribe(x => m_jsonEditView.inputField.text = x)
 			.AddTo(this);
@@ -305,7 +305,7 @@ public class ColorSchemeEditor : MonoBehaviour
 		Observable.CombineLatest(AllMaterials, SchemeMaterials, (all, scheme) => {
 				return all.Where(x => !scheme.Any(y => y.Item1 == x.Item1));
 			})
-			.ThrottleFrame(1)
+			.ThrottleFrame(SCHEME_THROTTLE_FRAMES)
 			.Do(x => container.Cast<Transform>().Select(y => y.gameObject).ToArray().ForEach(y => DestroyImmediate(y)))
 			.Do(materials =>
 			{

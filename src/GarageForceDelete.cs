@@ -137,7 +137,7 @@ public class GarageForceDelete : MonoBehaviour
 
                 // Caps collision sounds per frame and skips contacts with some other rigidbodies
                 // so that each pair plays once.
-                if (s_frameCollisions > 35 || collision.contacts.Length == 0 || (collision.collider.gameObject.GetComponent<Rigidbody>() != null && collision.collider.transform.GetInstanceID() >= transform.GetInstanceID()))
+                if (s_frameCollisions > ModelPhysics.MAX_FRAME_COLLISIONS || collision.contacts.Length == 0 || (collision.collider.gameObject.GetComponent<Rigidbody>() != null && collision.collider.transform.GetInstanceID() >= transform.GetInstanceID()))
                     return;
 
                 if (collision.relativeVelocity.sqrMagnitude < 0.1f)

@@ -133,10 +133,10 @@ public class GarageHUD : MonoBehaviour
 			}
 		}
 		// Part stats are summed and scaled by 1/20, so a total of 10 shows as 0.5.
-		_sizeBar.power = size/20f;
-		_speedBar.power = speed/20f;
-		_maneuverBar.power = maneuver/20f;
-		_firePowerBar.power = firePower/20f;
+		_sizeBar.power = size/ModelStatsController.MAX_SIZE;
+		_speedBar.power = speed/ModelStatsController.MAX_SPEED;
+		_maneuverBar.power = maneuver/ModelStatsController.MAX_STEERING;
+		_firePowerBar.power = firePower/ModelStatsController.MAX_FIREPOWER;
 	}
 
 	public void BackClicked()

@@ -66,10 +66,10 @@ public class MissionsBuilderUI : MonoBehaviour {
 
             // Each bar's marker is threshold / max, for example 6 of 10 gives 0.6; a max of zero
             // would divide by zero.
-            powerBars.Add(PowerBar.InstantiateBar(10, "GARAGE/FIREPOWER", mission.firePowerThreshold / mission.firePowerMaxValue, this.transform, PowerBar.DisplayMode.ThresholdDisplay, false));
-            powerBars.Add(PowerBar.InstantiateBar(10, "GARAGE/STEERING", mission.maneuverThreshold / mission.maneuverMaxValue, this.transform, PowerBar.DisplayMode.ThresholdDisplay, false));
-            powerBars.Add(PowerBar.InstantiateBar(10, "GARAGE/SPEED", mission.speedThreshold / mission.speedMaxValue, this.transform, PowerBar.DisplayMode.ThresholdDisplay, false));
-            powerBars.Add(PowerBar.InstantiateBar(10, "MISSIONBAY/SIZE", mission.sizeThreshold / mission.sizeMaxValue, this.transform, PowerBar.DisplayMode.ThresholdDisplay, false));
+            powerBars.Add(PowerBar.InstantiateBar(ModelStatsController.NUMBER_OF_PIECES_DEFAULT, "GARAGE/FIREPOWER", mission.firePowerThreshold / mission.firePowerMaxValue, this.transform, PowerBar.DisplayMode.ThresholdDisplay, false));
+            powerBars.Add(PowerBar.InstantiateBar(ModelStatsController.NUMBER_OF_PIECES_DEFAULT, "GARAGE/STEERING", mission.maneuverThreshold / mission.maneuverMaxValue, this.transform, PowerBar.DisplayMode.ThresholdDisplay, false));
+            powerBars.Add(PowerBar.InstantiateBar(ModelStatsController.NUMBER_OF_PIECES_DEFAULT, "GARAGE/SPEED", mission.speedThreshold / mission.speedMaxValue, this.transform, PowerBar.DisplayMode.ThresholdDisplay, false));
+            powerBars.Add(PowerBar.InstantiateBar(ModelStatsController.NUMBER_OF_PIECES_DEFAULT, "MISSIONBAY/SIZE", mission.sizeThreshold / mission.sizeMaxValue, this.transform, PowerBar.DisplayMode.ThresholdDisplay, false));
 
             powerBars.ForEach((x) => { x.playSound = false; });
 

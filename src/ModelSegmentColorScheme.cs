@@ -431,10 +431,10 @@ public class ModelSegmentColorScheme : MonoBehaviour
 	}
 
 	public static void ApplyPalette(MeshRenderer[] renderers, PaletteEntry[] palette, IDictionary<Tuple<ModelSegment, string>, Material> materialCache = null, float transitionDuration = 0.0f, ColorSchemeConfig config = null, string partOverride = null) {
-		renderers.ToList().ForEach(x => ApplyPalette(x, palette, materialCache, transitionDuration, config, partOverride, 3));
+		renderers.ToList().ForEach(x => ApplyPalette(x, palette, materialCache, transitionDuration, config, partOverride, MAX_COLOR_COUNT));
 	}
 
-	public static void ApplyPalette(MeshRenderer renderer, PaletteEntry[] palette, IDictionary<Tuple<ModelSegment, string>, Material> materialCache = null, float transitionDuration = 0.0f, ColorSchemeConfig config = null, string partOverride = null, int maxColors = 3) {
+	public static void ApplyPalette(MeshRenderer renderer, PaletteEntry[] palette, IDictionary<Tuple<ModelSegment, string>, Material> materialCache = null, float transitionDuration = 0.0f, ColorSchemeConfig config = null, string partOverride = null, int maxColors = MAX_COLOR_COUNT) {
 		var ancestors = new Transform[] { renderer.transform }.Concat(TransformAncestry.GetAncestors(renderer.transform));
 		var segment = ancestors.Select(x => x.GetComponent<ModelSegment>()).Where(x => x != null).FirstOrDefault();
 

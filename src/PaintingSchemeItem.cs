@@ -77,7 +77,7 @@ public class PaintingSchemeItem : MonoBehaviour
             {
                 // InverseLerp with a falling range: a tween of 0.0075 or more gives alpha 0,
                 // 0.001875 or less gives 1, and 0.0046875 gives 0.5. Unselected items stay opaque.
-                return sel ? Mathf.InverseLerp(0.0075f, 0.001875f, tween) : 1f;
+                return sel ? Mathf.InverseLerp(PaintingColorPicker.TWEEN_CUTOFF, 0.001875f, tween) : 1f;
             })
             .DistinctUntilChanged()
             .Select(x => new Color(1, 1, 1, x))

@@ -195,10 +195,10 @@ public class TunnelShip : MonoBehaviour
         
         // Part stats are scaled by 1/20. For example, a speed total of 14 becomes 0.7. Only speed
         // and maneuver are then clamped to 0..1, so size and firepower may exceed 1.
-        this.size = (this.size / 20.0f);
-        this.speed = (this.speed / 20.0f);
-        this.maneuver = (this.maneuver / 20.0f);
-        this.firepower = (this.firepower / 20.0f);
+        this.size = (this.size / ModelStatsController.MAX_SIZE);
+        this.speed = (this.speed / ModelStatsController.MAX_SPEED);
+        this.maneuver = (this.maneuver / ModelStatsController.MAX_STEERING);
+        this.firepower = (this.firepower / ModelStatsController.MAX_FIREPOWER);
         
         // CLAMP SO THAT WE DON'T EXCEED LIMITS
         this.speed = Mathf.Clamp01(this.speed);
