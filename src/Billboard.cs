@@ -85,8 +85,8 @@ public class Billboard : MonoBehaviour
 		yield return www;
 		global::LegoApi.Log (www);
 
-		// On error this shows the error canvas and stops all coroutines on this object, so the
-		// lines after it run only for a successful response.
+		// On error this shows the error canvas and stops all coroutines on this object; the rest
+		// of this step still runs, so the error branch below clears the items.
 		checkResponseError (www);
 
 		if (!string.IsNullOrEmpty (www.error))

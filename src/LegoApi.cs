@@ -112,8 +112,7 @@ public class LegoApi : MonoBehaviour
 
 		Log(www);
 
-		// The album id is read before the error check because the response body is the quoted id;
-		// on failure this value is unused since checkResponseError stops the coroutine.
+		// The album id is read before the error check because the response body is the quoted id.
 		string albumId = www.text.Trim('\"'); //remove string quotes
         checkResponseError(www);
         www.Dispose();
@@ -539,8 +538,8 @@ public class LegoApi : MonoBehaviour
 		Log(www);
 		checkResponseError(www);
 
-        // checkResponseError stops this coroutine on failure, so the error test here is only
-        // reached on success in practice.
+        // The rest of this step still runs after checkResponseError stops the coroutine, so only a
+        // like the server took is reported as posted.
         if (string.IsNullOrEmpty(www.error) && OnPostedLike != null)
             OnPostedLike();
 

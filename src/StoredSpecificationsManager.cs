@@ -21,8 +21,7 @@ public class StoredSpecificationsManager
 			return _currentShip;
 		}
 		set {
-			// Stores -1 if the value is not in the list, which the getter would later read as an
-			// index.
+			// Stores -1 if the value is not in the list, which the getter treats as no saved choice.
 			PlayerPrefs.SetInt("current_ship", userModelSpecifications.IndexOf(value));
 			_currentShip = value;
 		}
