@@ -3,7 +3,7 @@ using Analytics;
 using UnityEngine;
 using Xunit;
 
-// Issue 12, jobs 1 and 3: the start program's own path. The first scene's objects are built, the player taps twice
+// Jobs 1 and 3: the start program's own path. The first scene's objects are built, the player taps twice
 // (skip hint, skip the crawl), the video ends and the intro loads the hangar through "Empty" with the default
 // screen transition; time runs again and BACK leads to the intro.
 [Collection("Engine")]
