@@ -18,8 +18,6 @@ public static class LowPassRx
 
     public static IObservable<T> PairwiseWithOutput<T>(this IObservable<T> source, Func<T, T, T> selector)
     {
-        IDisposable subscription = null;
-
         return Observable.Create<T>(observer =>
         {
             var isFirst = true;
@@ -58,21 +56,11 @@ public static class LowPassRx
                     sub = null;
                 }
             });
-        })
-        .Finally(() =>
-        {
-            if (subscription != null)
-            {
-                subscription.Dispose();
-                subscription = null;
-            }
         });
     }
 
     public static IObservable<TR> Pairwise<T, TR>(this IObservable<T> source, Func<T, T, TR> selector, bool skipFirst)
     {
-        IDisposable subscription = null;
-
         return Observable.Create<TR>(observer =>
         {
             var isFirst = true;
@@ -112,21 +100,11 @@ public static class LowPassRx
                     sub = null;
                 }
             });
-        })
-        .Finally(() =>
-        {
-            if (subscription != null)
-            {
-                subscription.Dispose();
-                subscription = null;
-            }
         });
     }
 
     public static IObservable<T> PairwiseWithOutput<T>(this IObservable<T> source, Func<T, T, T> selector, bool skipFirst)
     {
-        IDisposable subscription = null;
-
         return Observable.Create<T>(observer =>
         {
             var isFirst = true;
@@ -165,21 +143,11 @@ public static class LowPassRx
                     sub = null;
                 }
             });
-        })
-        .Finally(() =>
-        {
-            if (subscription != null)
-            {
-                subscription.Dispose();
-                subscription = null;
-            }
         });
     }
 
     public static IObservable<TR> Pairwise<T, TR>(this IObservable<T> source, Func<T, T, TR> selector, T initialValue)
     {
-        IDisposable subscription = null;
-
         return Observable.Create<TR>(observer =>
         {
             var isFirst = true;
@@ -221,21 +189,11 @@ public static class LowPassRx
                     sub = null;
                 }
             });
-        })
-        .Finally(() =>
-        {
-            if (subscription != null)
-            {
-                subscription.Dispose();
-                subscription = null;
-            }
         });
     }
 
     public static IObservable<T> PairwiseWithOutput<T>(this IObservable<T> source, Func<T, T, T> selector, T initialValue)
     {
-        IDisposable subscription = null;
-
         return Observable.Create<T>(observer =>
         {
             var isFirst = true;
@@ -276,14 +234,6 @@ public static class LowPassRx
                     sub = null;
                 }
             });
-        })
-        .Finally(() =>
-        {
-            if (subscription != null)
-            {
-                subscription.Dispose();
-                subscription = null;
-            }
         });
     }
 
