@@ -16,9 +16,7 @@ public class BuilderPartsTest : IDisposable
 	[Fact]
 	public void APartIsPickedAttachedByForceAndSaved()
 	{
-		var camera = new GameObject("Main Camera").AddComponent<Camera>();
-		camera.tag = "MainCamera";
-		camera.transform.position = new Vector3(0f, 0f, -10f);
+		var camera = MissionsScene.MainCamera();
 		var cores = BuilderScene.CorePicker(camera);
 		var picker = BuilderScene.Parts(cores);
 		var model = cores.modelRoot;
