@@ -45,13 +45,13 @@ public class ScrollAutoLayoutFix : MonoBehaviour
 		RectTransform content = scrollRect.content;
 		Transform parent = content.transform.parent;
 		// Content is temporarily moved beside the scroll rect and restored to its original parent
-		// at the end; the searches below find layout components still under the scroll rect, such
-		// as on the viewport.
+		// at the end; the searches below look in the content itself, which carries the layout
+		// components.
 		content.transform.SetParent(scrollRect.transform.parent, worldPositionStays: false);
 		if (scrollRect.vertical)
 		{
-			VerticalLayoutGroup verticalLayoutGroup = scrollRect.GetComponentInChildren<VerticalLayoutGroup>();
-			ContentSizeFitter verticalSizeFitter = scrollRect.GetComponentInChildren<ContentSizeFitter>();
+			VerticalLayoutGroup verticalLayoutGroup = content.GetComponentInChildren<VerticalLayoutGroup>();
+			ContentSizeFitter verticalSizeFitter = content.GetComponentInChildren<ContentSizeFitter>();
 			if (verticalLayoutGroup != null)
 			{
 				// Child sizes are computed before the group positions them and before the scroll
@@ -67,8 +67,8 @@ public class ScrollAutoLayoutFix : MonoBehaviour
 		}
 		if (scrollRect.horizontal)
 		{
-			HorizontalLayoutGroup horizontalLayoutGroup = scrollRect.GetComponentInChildren<HorizontalLayoutGroup>();
-			ContentSizeFitter horizontalSizeFitter = scrollRect.GetComponentInChildren<ContentSizeFitter>();
+			HorizontalLayoutGroup horizontalLayoutGroup = content.GetComponentInChildren<HorizontalLayoutGroup>();
+			ContentSizeFitter horizontalSizeFitter = content.GetComponentInChildren<ContentSizeFitter>();
 			if (horizontalLayoutGroup != null)
 			{
 				horizontalLayoutGroup.CalculateLayoutInputHorizontal();

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // Job 13: the builder opens on the core picker when no ship is loaded; tapping the centred core loads it into
@@ -67,5 +68,22 @@ public class CorePickerTest : IDisposable
 		Assert.Equal("XW_Core_Connectors", saved.Single().Core.Model);
 		Assert.Same(GameStateManager.instance.specificationsManager.userModelSpecifications.Last(), GameStateManager.instance.specificationsManager.currentShip);
 		Assert.True(GameStateManager.instance.hasCreatedShip());
+	}
+
+	[Fact]
+	public void ReLayoutLaysTheListContentOutAtOnce()
+	{
+		ScrollRect scroll;
+		BuilderScene.SnapList(out scroll);
+		scroll.content.gameObject.AddComponent<HorizontalLayoutGroup>();
+		scroll.content.gameObject.AddComponent<ContentSizeFitter>().horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
+		for (int i = 0; i < 3; i++)
+			BuilderScene.Rect("Item " + i, new Vector2(40, 50), scroll.content);
+
+		// Before the engine's own layout pass at the end of the frame.
+		ScrollAutoLayoutFix.ReLayout(scroll);
+		Assert.Equal(120f, scroll.content.rect.width);
+		Assert.Equal(40f, scroll.content.GetChild(1).localPosition.x - scroll.content.GetChild(0).localPosition.x);
+		Assert.Same(scroll.transform, scroll.content.parent);
 	}
 }
