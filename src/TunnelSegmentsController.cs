@@ -242,22 +242,27 @@ public class TunnelSegmentsController : MonoBehaviour
 		{
 
 			TunnelSegment prefab = null;
+			bool last = false;
 
 			// Exactly when the count reaches segmentToPass the end piece is queued; in a
-			// non-endless run it is marked last, which stops the run later.
+			// non-endless run its copy is marked last, which stops the run later.
 			if (passedSegments == segmentToPass)
 			{
 				prefab = startPrefab;
 
 				if (!endless)
 				{
-					// Sets last on the prefab asset itself, so every later copy of startPrefab has
-					// it too.
-					prefab.last = true;
+					// Only the copy made below is marked, so the prefab asset that later runs copy
+					// stays unmarked.
+					last = true;
 				}
 			}
 
 			TunnelSegment segment = createSegments(prefab);
+			if (last)
+			{
+				segment.last = true;
+			}
 			// The replacement goes one full row ahead of the removed segment, counted from its z,
 			// so the spacing stays unbroken.
 			segment.transform.localPosition = new Vector3(0f, 0f, (segments.Count * segmentLenght) + oldSegment.transform.position.z);

@@ -42,6 +42,9 @@ public class TunnelTest : System.IDisposable
 			Assert.Equal(0f, flare.GlobalScale);
 
 			Assert.True(EngineHost.RunUntil(() => s.controller.finished, 60 * 90));
+			// The end piece's copy is marked last, not its prefab, which a later endless run copies too.
+			Assert.Contains(s.segments.GetComponentsInChildren<TunnelSegment>(), x => x.last);
+			Assert.False(s.segments.startPrefab.last);
 		});
 		Assert.DoesNotContain("Exception: ", errors);
 		var run = TunnelHighScoreModel.currentModel;
