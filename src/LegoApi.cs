@@ -41,7 +41,7 @@ public class LegoApi : MonoBehaviour
     public delegate void OnPostedLikeEvent();
 	public event OnPostedLikeEvent OnPostedLike;
 
-    public delegate void OnGetLikesEvent(int likes);
+    public delegate void OnGetLikesEvent(string itemId, int likes);
 	public event OnGetLikesEvent OnGetLikes;
 
     public delegate void OnLoadPrivateImageEvent(string imgUrl, Texture2D texture);
@@ -564,7 +564,7 @@ public class LegoApi : MonoBehaviour
 
         JSONNode json = JSON.Parse(www.text);
         if (OnGetLikes != null && json != null)
-            OnGetLikes(json["TotalLikes"].AsInt);
+            OnGetLikes(itemId, json["TotalLikes"].AsInt);
 
         www.Dispose ();
 	}

@@ -73,8 +73,14 @@ public class LikeButton : MonoBehaviour {
         legoApi = api;
     }
 
-    void onGetLikes(int newLikes)
+    void onGetLikes(string id, int newLikes)
     {
+        // Replies for other items, such as the list's thumbs, are left to their own handlers.
+        if (id != itemId)
+        {
+            return;
+        }
+
         legoApi.OnGetLikes -= onGetLikes;
 
         likes = newLikes;

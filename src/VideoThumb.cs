@@ -134,8 +134,7 @@ public class VideoThumb : MonoBehaviour
 						fsData format;
 						formatRow.AsDictionary.TryGetValue("Format", out format);
 						
-						// Only a Medium-quality Mp4 format plays; with none, playback never starts
-						// after showLoading.
+						// Only a Medium-quality Mp4 format plays.
 						if (quality.AsString.Equals("Medium") && format.AsString.Equals("Mp4"))
 						{
 							fsData url;
@@ -148,6 +147,12 @@ public class VideoThumb : MonoBehaviour
 					}
 				}
 			}
+		}
+		// A failed request or no Medium Mp4 format plays nothing, so the loading that playVideo
+		// showed is hidden again.
+		if (videoUrl == null)
+		{
+			videos.hideLoading();
 		}
 		www.Dispose();
 		www = null;		
@@ -190,13 +195,20 @@ public class VideoThumb : MonoBehaviour
 
 	private void loadLikes()
 	{
-		// Unsubscribes in onGotLikes; if the reply never arrives the handler stays attached.
+		// Unsubscribes in onGotLikes on the reply for its own video; if that reply never arrives the
+		// handler stays attached.
 		legoApi.OnGetLikes += onGotLikes;
 		legoApi.getLikes(videoId);
 	}
 	
-	private void onGotLikes(int newLikes)
+	private void onGotLikes(string itemId, int newLikes)
 	{
+		// Every thumb hears every reply; only the one for this video is taken.
+		if (itemId != videoId)
+		{
+			return;
+		}
+
 		likeButton.likes = newLikes;
 		
 		legoApi.OnGetLikes -= onGotLikes;

@@ -154,7 +154,7 @@ public class Videos : MonoBehaviour
 		}
 	}
 
-	void hideLoading()
+	public void hideLoading()
 	{
 		videoLoading.SetActive(false);
 	}

@@ -5,7 +5,8 @@ using Xunit;
 
 // Job 32 (videos): the category list and each category's videos come from the servers stand-in as thumbs with their
 // like counts; a category filters them; a thumb plays its video, which pauses, seeks, is liked, plays to its end and
-// plays again; a failed list shows the error view.
+// plays again; each thumb shows its own video's likes; a failed list shows the error view, and failed video details
+// hide the loading again.
 [Collection("Engine")]
 public class VideosTest : MediaScene
 {
@@ -105,6 +106,35 @@ public class VideosTest : MediaScene
 
 		videos.stopMovie();
 		Assert.False(videos.videoUI.activeSelf);
+	}
+
+	[Fact]
+	public void EachThumbShowsTheLikesOfItsOwnVideo()
+	{
+		SignIn(StartServices());
+		bool posted = false;
+		StartApi().OnPostedLike += () => posted = true;
+		LegoApi.instance.postLike("video-2", "Video");
+		CoreScene.Until(() => posted);
+
+		// The three thumbs ask for their likes at once.
+		VideoLoader loader = OpenVideos();
+		CoreScene.Until(() => Array.Exists(Thumbs(loader), t => t.videoId == "video-2" && t.getLikes() == 1));
+		EngineHost.Run(10);
+		Assert.All(Thumbs(loader), t => Assert.Equal(t.videoId == "video-2" ? 1 : 0, t.getLikes()));
+	}
+
+	[Fact]
+	public void AVideoWhoseDetailsFailHidesTheLoadingAgain()
+	{
+		StartServices();
+		VideoLoader loader = OpenVideos();
+		CoreScene.Until(() => Thumbs(loader).Length == 3);
+		Server.Stop();
+		Thumbs(loader)[0].playVideo();
+		Assert.True(loader.videos.videoLoading.activeSelf);
+		CoreScene.Until(() => !loader.videos.videoLoading.activeSelf);
+		Assert.False(loader.videos.videoUI.activeSelf);
 	}
 
 	[Fact]
