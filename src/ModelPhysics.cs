@@ -54,7 +54,7 @@ public class ModelPhysics : MonoBehaviour {
         /// horizontal.
         /// </summary>
         public static readonly Vector3 AXIS_MASK = Vector3.one - Vector3.up;
-        private float creationTime = Time.time;
+        private float creationTime;
         
         public ModelPhysics physics { get; private set; }
         public readonly ReactiveProperty<BrickMode> mode = new ReactiveProperty<BrickMode>(BrickMode.IDLE);
@@ -114,6 +114,12 @@ public class ModelPhysics : MonoBehaviour {
             brick.body.mass = DENSITY * brick.boxCollider.size.x * brick.boxCollider.size.y * brick.boxCollider.size.z;
             brick.type = type;
             return brick;
+        }
+        
+        // The engine time cannot be read in a field initializer, so the age counts from Awake,
+        // which runs when Detach adds the component.
+        private void Awake() {
+            creationTime = Time.time;
         }
         
         private void FixedUpdate() {

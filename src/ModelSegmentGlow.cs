@@ -49,11 +49,12 @@ public class ModelSegmentGlow : MonoBehaviour {
     float _baseGlowOpacity;
     float _glow;
     /// <summary>
-    /// Both start times are reset whenever the segment leaves a state, so the glow-in ramp restarts
-    /// on each transition.
+    /// Both start times are set on Start, as the engine time cannot be read in a field initializer,
+    /// and reset whenever the segment leaves a state, so the glow-in ramp restarts on each
+    /// transition.
     /// </summary>
-    float _selectedAttachedStartTime = Time.time;
-    float _selectedDetachedStartTime = Time.time;
+    float _selectedAttachedStartTime;
+    float _selectedDetachedStartTime;
 
     public MeshRenderer Renderer {
         get {
@@ -276,6 +277,7 @@ public class ModelSegmentGlow : MonoBehaviour {
     }
 
     void Start() {
+        _selectedAttachedStartTime = _selectedDetachedStartTime = Time.time;
         if (forceController == null) {
             forceController = Camera.main.GetComponent<ForceController>();
         }
